@@ -1,0 +1,34 @@
+using System;
+using System.ComponentModel;
+using VisualHint.SmartPropertyGrid;
+
+namespace BaseData.Iec103
+{
+    /// <summary>
+    /// 遥测值及品质描述符 (MEA QUALITIES) 
+    /// </summary>
+    [Description("Quality")]
+    [PropertyLook(typeof(PropertyCheckboxLook))]
+    [PropertyFeel("checkbox")]
+    [Flags()]
+	public enum MeaQualities
+    {
+        /// <summary>
+        /// 正确,溢出
+        /// </summary>
+        [PropertyValueDisplayedAs("No Overflow", "Overflow")]
+        OV = 0x01,
+        /// <summary>
+        /// 有效,无效
+        /// </summary>
+        [PropertyValueDisplayedAs("Valid", "Invalid")]
+        [Description("Invalid")]
+        ER = 0x02,
+        /// <summary>
+        /// 保留
+        /// </summary>
+        [Description("Reserved")]
+        [Browsable(false)]
+        Res = 4,
+    }
+}

@@ -1,0 +1,394 @@
+using System;
+using BaseData;
+using BaseData.Dnp;
+
+namespace Protocols.Dnp3.SaV5
+{
+    /// <summary>
+    /// One state of the Secure Authentication v5 channel state machine, entered while the channel
+    /// waits for a challenge reply. It has no fields of its own, so one shared instance serves
+    /// every channel, and all per-link data lives on the channel passed in.
+    /// </summary>
+    public class Dnp3AppSaV5ChannelStateWaitForReplyResponse : Dnp3AppSaV5ChannelStateWaitForResponseBase
+    {
+        protected static Dnp3AppSaV5ChannelStateWaitForReplyResponse instance = null;
+        public Dnp3AppSaV5ChannelStateWaitForReplyResponse()
+        {
+        }
+        /// <summary>
+        /// Hides the base class Instance. Code that reaches this state through a base-class
+        /// reference gets the base singleton, not this one.
+        /// </summary>
+        internal new static Dnp3AppSaV5ChannelStateWaitForReplyResponse Instance
+        {
+            get
+            {
+                // The lazy creation takes the lock shared by all channel states, so two threads
+                // asking at once still get a single instance.
+                lock (Dnp3AppSaV5ChannelStateBase.lockObject)
+                {
+                    if (instance == null)
+                    {
+                        instance = new Dnp3AppSaV5ChannelStateWaitForReplyResponse();
+                    }
+                    return instance;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Handles a request received while a reply is outstanding. Each case updates the
+        /// statistics, and may then pass the request on, discard the held critical ASDU, send an
+        /// error or change state.
+        /// </summary>
+        public override void OnRequest(Dnp3AppSaV5Channel channel, Dnp3AppApdu apdu, TransportDnp3 transport, Dnp3AppSaV5StateEvent stateEvent, VelroNex startTime, VelroNex endTime, Object context)
+        {
+            switch (stateEvent)
+            {
+                // These events do not affect the pending challenge. They are counted and passed
+                // straight on, and the reply timer keeps running.
+                case Dnp3AppSaV5StateEvent.None:
+                case Dnp3AppSaV5StateEvent.Null:
+                case Dnp3AppSaV5StateEvent.UserCertificateOk:
+                case Dnp3AppSaV5StateEvent.UserCertificateInvalid:
+                case Dnp3AppSaV5StateEvent.UserStatusChangeOk:
+                case Dnp3AppSaV5StateEvent.UserStatusChangeInvalid:
+                case Dnp3AppSaV5StateEvent.UpdateKeyChangeRequest:
+                case Dnp3AppSaV5StateEvent.UpdateKeyChangeOk:
+                case Dnp3AppSaV5StateEvent.UpdateKeyChangeInvalid:
+                case Dnp3AppSaV5StateEvent.UpdateKeyAuthOk:
+                case Dnp3AppSaV5StateEvent.UpdateKeyAuthInvalid:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoRequest(apdu, transport, startTime, endTime, context);
+                    break;
+                // A critical ASDU arriving here is also counted as deferred, but it is forwarded
+                // just like a non-critical one.
+                case Dnp3AppSaV5StateEvent.CriticalAsdu:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DeferredFragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoRequest(apdu, transport, startTime, endTime, context);
+                    break;
+                case Dnp3AppSaV5StateEvent.ReplyOk:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyCount);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    // The timer is cancelled before the user roles are checked, so a slow role
+                    // check cannot trigger OnTimeout for a reply that has already arrived.
+                    channel.CancelReplyTimer();
+                    if (channel.DoProcessDeferrredUserRoles(Dnp3AppSaV5Channel.GetRtuName(apdu), Dnp3AppSaV5Channel.GetUserKey(apdu)) == true)
+                    {
+                        // The state moves to idle before the deferred critical ASDU is processed.
+                        // Anything that processing sends or receives is then handled by idle, not
+                        // by this state.
+                        channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                        channel.DoProcessDeferredCritical();
+                    }
+                    else
+                    {
+                        channel.DoDiscardCriticalAsdu();
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
+                        // Error messages are rate-limited. With MaxErrorMessagesSent at 3, three
+                        // errors go out and later failures are only counted, with no reply. In
+                        // that case the state also stays unchanged, because the move to idle
+                        // happens only inside this branch.
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] <
+                            channel.Statistics.MaxErrorMessagesSent)
+                        {
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                            channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.UserNotAuthorized);
+                        }
+                    }
+                    break;
+                case Dnp3AppSaV5StateEvent.ReplyInvalid:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyFailedValidation);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoDiscardCriticalAsdu();
+                    channel.CancelReplyTimer();
+                    // The error limit and the authentication-failure limit are checked separately.
+                    // A single invalid reply can therefore send an error, report an authentication
+                    // error, do both, or do neither.
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                    {
+                        channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                        channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
+                    }
+                    // ReplyFailedValidation has already been incremented above. With
+                    // MaxAuthenticationFailures at 5, the failures counted as 1 through 4 are
+                    // reported, and the fifth and later ones are not.
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ReplyFailedValidation] < channel.Statistics.MaxAuthenticationFailures)
+                    {
+                        ProcessAuthenticationError(channel, (UInt16)transport.DataLink.RtuId(), Dnp3AppSaV5Channel.GetUserKey(apdu));
+                    }
+                    break;
+                // A received error message abandons the challenge. The held critical ASDU is
+                // dropped and the channel returns to idle without replying.
+                case Dnp3AppSaV5StateEvent.Error:
+                case Dnp3AppSaV5StateEvent.AuthError:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorsReceived);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoDiscardCriticalAsdu();
+                    channel.CancelReplyTimer();
+                    channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                    break;
+                case Dnp3AppSaV5StateEvent.KeyStatusRequest:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    break;
+                case Dnp3AppSaV5StateEvent.AggressiveOk:
+                    // An aggressive-mode request carries its own authentication, so it can be
+                    // accepted in place of the awaited reply. This happens only when the options
+                    // enable aggressive mode.
+                    if (channel.AuthenticationOptions.AggressiveMode == true)
+                    {
+                        channel.DoProcessAggressive(apdu);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyCount);
+                        channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                        channel.DoDiscardCriticalAsdu();
+                        channel.CancelReplyTimer();
+                        if (channel.DoProcessUserRoles(Dnp3AppSaV5Channel.GetRtuName(apdu), Dnp3AppSaV5Channel.GetUserKey(apdu), apdu) == true)
+                        {
+                            // The authentication objects of variation 3 and 9 are removed from the
+                            // APDU before it is passed on. Handlers further along then see only
+                            // the application objects.
+                            apdu.ApplicationObjects.RemoveAll(
+                                delegate(DnpAPObject ap)
+                                {
+                                    return ((ap.GroupType == APObjectType.AUTHENTICATION) &&
+                                        ((ap.Variation == 3) || (ap.Variation == 9)));
+                                });
+                            channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                            channel.DoRequest(apdu, transport, startTime, endTime, context);
+                        }
+                        else
+                        {
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] <
+                                channel.Statistics.MaxErrorMessagesSent)
+                            {
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                                channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                                channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.UserNotAuthorized);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                        {
+                            // NonCriticalFragments is incremented a second time on this path, so
+                            // one rejected aggressive request adds 2 to that counter.
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                            channel.DoDiscardCriticalAsdu();
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                            channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                            channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AggressiveModeNotSupported);
+                        }
+                    }
+                    break;
+                case Dnp3AppSaV5StateEvent.AggressiveInvalid:
+                    if (channel.AuthenticationOptions.AggressiveMode == false)
+                    {
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    }
+                    else
+                    {
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyFailedValidation);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    }
+                    break;
+                // A valid key change discards the held critical ASDU and clears the error,
+                // authentication and timeout counters. The key status response is sent after the
+                // state becomes SendIdle.
+                case Dnp3AppSaV5StateEvent.KeyChangeOk:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.KeyChangeReceived);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorCount);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.AuthenticationCount);
+                    channel.DoDiscardCriticalAsdu();
+                    channel.CancelReplyTimer();
+                    // The RTU id is narrowed to 16 bits by this cast. A larger value would be
+                    // truncated.
+                    channel.DoProcessKeyChange((UInt16)transport.DataLink.RtuId(), Dnp3AppSaV5Channel.GetUserKey(apdu));
+                    channel.State = Dnp3AppSaV5ChannelStateSendIdle.Instance;
+                    channel.DoSendKeyStatusResponse((UInt16)transport.DataLink.RtuId(), apdu);
+                    break;
+                case Dnp3AppSaV5StateEvent.KeyChangeInvalid:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    break;
+                case Dnp3AppSaV5StateEvent.ChallengeOk:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    break;
+                // An event not listed above is passed straight on and leaves the state unchanged.
+                default:
+                    channel.DoRequest(apdu, transport, startTime, endTime, context);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Handles a response while a reply is awaited. The cases mirror OnRequest, but apply them
+        /// to the final response rather than to a forwarded request.
+        /// </summary>
+        public override void OnResponse(Dnp3AppSaV5Channel channel, Dnp3AppApdu apdu, TransportDnp3 transport, Dnp3AppSaV5StateEvent stateEvent, VelroNex startTime, VelroNex endTime, Object context)
+        {
+            switch (stateEvent)
+            {
+                case Dnp3AppSaV5StateEvent.None:
+                case Dnp3AppSaV5StateEvent.Null:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
+                    break;
+                case Dnp3AppSaV5StateEvent.CriticalAsdu:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DeferredFragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
+                    break;
+                case Dnp3AppSaV5StateEvent.ReplyOk:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyCount);
+                    channel.CancelReplyTimer();
+                    // Here the MaxReplyTimeouts limit property is set to 0. OnRequest instead
+                    // resets the MaxReplyTimeouts statistic through DoStatisticsReset.
+                    channel.Statistics.MaxReplyTimeouts = 0;
+                    if (channel.DoProcessDeferrredUserRoles(Dnp3AppSaV5Channel.GetRtuName(apdu), Dnp3AppSaV5Channel.GetUserKey(apdu)) == true)
+                    {
+                        channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                        channel.DoProcessDeferredCritical();
+                    }
+                    else
+                    {
+                        channel.DoDiscardCriticalAsdu();
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                        {
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                            channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.UserNotAuthorized);
+                        }
+                    }
+                    break;
+                case Dnp3AppSaV5StateEvent.ReplyInvalid:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyFailedValidation);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoDiscardCriticalAsdu();
+                    channel.CancelReplyTimer();
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                    {
+                        channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                        channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
+                    }
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ReplyFailedValidation] < channel.Statistics.MaxAuthenticationFailures)
+                    {
+                        ProcessAuthenticationError(channel, (UInt16)transport.DataLink.RtuId(), Dnp3AppSaV5Channel.GetUserKey(apdu));
+                    }
+                    break;
+                case Dnp3AppSaV5StateEvent.Error:
+                case Dnp3AppSaV5StateEvent.AuthError:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorsReceived);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoDiscardCriticalAsdu();
+                    channel.CancelReplyTimer();
+                    channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                    break;
+                case Dnp3AppSaV5StateEvent.ChallengeOk:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    break;
+                default:
+                    channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Handles unsolicited responses. Events not listed here are ignored entirely: nothing is
+        /// counted, nothing is forwarded and the state does not change.
+        /// </summary>
+        public override void OnUnsolResponse(Dnp3AppSaV5Channel channel, Dnp3AppSaV5Channel solChannel, Dnp3AppApdu apdu, TransportDnp3 transport, Dnp3AppSaV5StateEvent stateEvent, VelroNex startTime, VelroNex endTime, Object context)
+        {
+            switch (stateEvent)
+            {
+                case Dnp3AppSaV5StateEvent.UnsolicitedNonCriticalAsdu:
+                    channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
+                    break;
+                case Dnp3AppSaV5StateEvent.UnsolicitedCriticalAsdu:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DeferredFragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
+                    break;
+                case Dnp3AppSaV5StateEvent.ReplyOk:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyCount);
+                    channel.CancelReplyTimer();
+                    channel.Statistics.MaxReplyTimeouts = 0;
+                    if (channel.DoProcessDeferrredUserRoles(Dnp3AppSaV5Channel.GetRtuName(apdu), Dnp3AppSaV5Channel.GetUserKey(apdu)) == true)
+                    {
+                        channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                        channel.DoProcessDeferredCritical();
+                    }
+                    else
+                    {
+                        channel.DoDiscardCriticalAsdu();
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                        {
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                            channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.UserNotAuthorized);
+                        }
+                    }
+                    break;
+                case Dnp3AppSaV5StateEvent.ReplyInvalid:
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyFailedValidation);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoDiscardCriticalAsdu();
+                    channel.CancelReplyTimer();
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                    {
+                        channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                        // This is the only error sent with the first argument set to true. The
+                        // other paths all pass false.
+                        channel.DoSendError(true, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
+                    }
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ReplyFailedValidation] < channel.Statistics.MaxAuthenticationFailures)
+                    {
+                        ProcessAuthenticationError(channel, (UInt16)transport.DataLink.RtuId(), Dnp3AppSaV5Channel.GetUserKey(apdu));
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A timeout gives up on the challenge. The held critical ASDU is discarded and the timeout
+        /// is counted, so it is never processed without a reply.
+        /// </summary>
+        public override void OnTimeout(Dnp3AppSaV5Channel channel, UInt16 rtuId, Object context)
+        {
+            channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
+            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.MaxReplyTimeouts);
+            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+            channel.DoDiscardCriticalAsdu();
+            channel.CancelReplyTimer();
+        }
+    }
+}

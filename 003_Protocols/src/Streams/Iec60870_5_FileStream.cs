@@ -1,0 +1,884 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using BaseData;
+using BaseData.Dnp;
+using BaseData.Iec101;
+using BaseData.Iec104;
+using Protocols.Iec;
+
+namespace Protocols.Streams
+{
+    /// <summary>
+    /// provides a generic view of a sequence of bytes file system access on a remote outstation
+    /// </summary>
+    public class Iec60870_5_FileStream : Stream
+    {
+        private enum FileStates
+        {
+            None,
+            Start,
+            FileReady,
+            CallFile,
+            SectionReady,
+            SectionAck,
+            FileAck,
+            ReadTransfer,
+            Close,
+            ErrorOpen,
+            ErrorAbort,
+            ErrorRead,
+            ErrorWrite,
+            ErrorClose,
+            ErrorBadResponse,
+            ErrorNoResponse
+        }
+        FileStates fileState = FileStates.None;
+        private ManualResetEvent fileOpComplete = new ManualResetEvent(false);
+        
+        public Iec60870_5_FileStream(UInt32 coa, UInt32 inf, FileNames nameFile,
+            FileMode mode, FileAccess access, FileShare share,
+            Iec104DataLinkOptions dlOptions, bool timeBase, Int32 applicationTimeout,
+            int causeOfTransmissionSize, int commonAddressSize, int objectAddressSize, LanParameters lanOptions)
+        {
+            Iec60870_5_Monitor iecMonitor = Iec60870_5_Monitor.CreatePrimaryLan(dlOptions, timeBase, applicationTimeout,
+                    causeOfTransmissionSize, commonAddressSize, objectAddressSize, lanOptions);
+
+            if (iecMonitor == null)
+            {
+                throw new FileNotFoundException(string.Format(Protocols.ConnectError, lanOptions.HostName,
+                                                              lanOptions.PortNum));
+            }
+            IsSerial = false;
+            InitHelper(iecMonitor, coa, inf, nameFile, mode, access);
+        }
+
+        public Iec60870_5_FileStream(UInt32 coa, UInt32 inf, FileNames nameFile,
+            FileMode mode, FileAccess access, FileShare share,
+            Iec101DataLinkOptions dlOptions, bool timeBase, Int32 applicationTimeout,
+            int causeOfTransmissionSize, int commonAddressSize, int objectAddressSize, SerialParameters serialOptions)
+        {
+            Iec60870_5_Monitor iecMonitor = Iec60870_5_Monitor.CreateConnectSerial(null, dlOptions, timeBase, applicationTimeout,
+                 causeOfTransmissionSize, commonAddressSize, objectAddressSize, serialOptions, null);
+            if (iecMonitor == null)
+            {
+                throw new FileNotFoundException(string.Format(Protocols.OpenPortError, serialOptions.PortName));
+            }
+            IsSerial = true;
+            InitHelper(iecMonitor, coa, inf, nameFile, mode, access);
+        }
+
+        private void IecMonitor_ReceiveCompleteHandler(object sender, ProtocolDataEventArgs e)
+        {
+            if (e.Timeout)
+            {
+                FileState = FileStates.ErrorNoResponse;
+                FileOpComplete.Set();
+                return;
+            }
+            global::Protocols.Iec.ApplicationIec iecApplication = e.Message as global::Protocols.Iec.ApplicationIec;
+            if (iecApplication != null && !iecApplication.DataLink.Frame.Error)
+            {
+                switch (FileState)
+                {
+                    default:return;
+
+                    case FileStates.Start:
+                    if (iecApplication.TypeIdentifier != TypeIdentification.M_SC_NA)return;
+                        DataLinkIec104 dl = iecApplication.DataLink as DataLinkIec104;
+                        if (dl != null && ((int)dl.ControlType == (int)BaseData.Iec104.ControlFormat.U && dl.StartDTCon))
+                        {
+                            if (ReadMode)
+                            {
+                                SendSelectFile();
+                                return;
+                            }
+                            SendFileReady();
+                            return;
+                        }
+
+                        break;
+
+                        case FileStates.FileReady:
+                        if (iecApplication.TypeIdentifier != TypeIdentification.F_FR_NA_1)return;
+                        foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
+                        {
+                            if (apObject.Data.DataQuality != 0UL)
+                            {
+                                ReportError(FileStates.ErrorOpen);
+                                return;
+                            }
+                            if (apObject.FileOperation.FileName != NameFile)
+                            {
+                                ReportError(FileStates.ErrorOpen);
+                                return;
+                            }
+                            LengthFile = apObject.FileOperation.Length;
+                        }
+                        SendCallFile();
+                        break;
+
+                        case FileStates.SectionReady:
+                        if (iecApplication.TypeIdentifier != TypeIdentification.F_SR_NA_1)return;
+                        foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
+                        {
+                            if (apObject.Data.DataQuality != 0UL)
+                            {
+                                ReportError(FileStates.ErrorRead);
+                                return;
+                            }
+                            if (apObject.FileOperation.FileName != NameFile)
+                            {
+                                ReportError(FileStates.ErrorRead);
+                                return;
+                            }
+                            if (apObject.FileOperation.SectionName != NameSection)
+                            {
+                                ReportError(FileStates.ErrorRead);
+                                return;
+                            }
+                            LengthFile = apObject.FileOperation.Length;
+                        }
+
+                        FileOpComplete.Set();
+                        break;
+
+                        case FileStates.CallFile:
+                        if (iecApplication.TypeIdentifier != TypeIdentification.F_SC_NA_1)return;
+                        foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
+                        {
+                            Scq scq = new Scq((byte)apObject.Data.DataQuality);
+                            if (scq.ScqValue != BaseData.Iec101.ScqValue.CallFile)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            if (apObject.FileOperation.FileName != NameFile)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            if (apObject.FileOperation.SectionName != NameSection)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            LengthFile = apObject.FileOperation.Length;
+                        }
+
+                        FileOpComplete.Set();
+                        break;
+                    case FileStates.SectionAck:
+                        if (iecApplication.TypeIdentifier != TypeIdentification.F_AF_NA_1)return;
+                        foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
+                        {
+                            Afq afq = new Afq((byte)apObject.Data.DataQuality);
+                            if (afq.AfqValue != AfqValue.SectionAck)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            if (afq.Error != FileError.SectionTransferSuccess)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            if (apObject.FileOperation.FileName != NameFile)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            if (apObject.FileOperation.SectionName != NameSection)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+
+                            ++NameSection;
+                            FileOpComplete.Set();
+                        }
+
+                        break;
+
+                    case FileStates.FileAck:
+                        if (iecApplication.TypeIdentifier != TypeIdentification.F_AF_NA_1)return;
+                        foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
+                        {
+                            Afq afq = new Afq((byte)apObject.Data.DataQuality);
+                            if (afq.AfqValue != AfqValue.FileDeactivationConf)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            if (afq.Error != FileError.SectionTransferSuccess)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            if (apObject.FileOperation.FileName != NameFile)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            if (apObject.FileOperation.SectionName != NameSection)
+                            {
+                                ReportError(FileStates.ErrorWrite);
+                                return;
+                            }
+                            FileOpComplete.Set();
+                        }
+                        break;
+
+                    case FileStates.ReadTransfer:
+                        switch (iecApplication.TypeIdentifier)
+                        {
+                            case TypeIdentification.F_LS_NA_1:
+                                foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
+                                {
+                                    if (apObject.FileOperation.FileName != NameFile)
+                                    {
+                                        ReportError(FileStates.ErrorRead);
+                                        return;
+                                    }
+                                    if (apObject.FileOperation.SectionName != NameSection)
+                                    {
+                                        ReportError(FileStates.ErrorRead);
+                                        return;
+                                    }
+                                    Lsq lsq = (Lsq)AseBitArray.LOByte((ushort)apObject.Data.DataQuality);
+                                    byte checkSum = AseBitArray.HIByte((ushort)apObject.Data.DataQuality);
+                                    switch(lsq)
+                                    {
+                                        case Lsq.NotTransferred:
+                                    if (checkSum != CheckSumFile)
+                                    {
+                                    SendFileNegativeAck();
+                                    ReportError(FileStates.ErrorRead);
+                                    return;
+                                    }
+                                    Eof = true;
+                                    SendFilePositiveAck();
+                                    FileOpComplete.Set();
+                                            break;
+
+                                        case Lsq.ChecksumError:
+                                    if (checkSum != CheckSumSection)
+                                    {
+                                        SendSectionNegativeAck();
+                                        return;
+                                    }
+                                    CheckSumFile += CheckSumSection;
+                                    ++NameSection;
+                                    SendSectionPositiveAck();
+                                    FileOpComplete.Set();
+                                            break;
+
+                                    }
+                                }
+                                break;
+                                
+								case TypeIdentification.F_SG_NA_1:
+                                foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
+                                {
+                                    if (apObject.FileOperation.FileName != NameFile)
+                                    {
+                                        ReportError(FileStates.ErrorRead);
+                                        return;
+                                    }
+                                    if (apObject.FileOperation.SectionName != NameSection)
+                                    {
+                                        ReportError(FileStates.ErrorRead);
+                                        return;
+                                    }
+                                    LengthFile = apObject.FileOperation.Length;
+                                    ByteVector data = (ByteVector)apObject.Data;
+                                    foreach (byte val in data.Items)
+                                    {
+                                        CheckSumSection += (byte)val;
+                                        BlockingBuffer.Add((byte)val);
+                                    }
+                                }
+                                break;
+                                    
+                        }
+                        break;
+                }
+            }
+        }
+
+        #region Stream overrides and members
+
+        private void InitHelper(Iec60870_5_Monitor iecMonitor, UInt32 coa, UInt32 inf, FileNames nameFile,
+            FileMode mode, FileAccess access)
+        {
+
+            fileOpComplete = new ManualResetEvent(false);
+            BlockingBuffer = new List<byte>();
+            BlockingPosition = 0;
+            Coa = coa;
+            Inf = inf;
+            NameFile = nameFile;
+            NameSection = 1;
+
+            switch (mode)
+            {
+                case FileMode.Open:
+                    if (access == FileAccess.Read)
+                    {
+                        ReadMode = true;
+                    }
+                    else
+                    {
+                        throw new NotSupportedException();
+                    }
+                    break;
+
+                case FileMode.Create:
+                    if (access == FileAccess.Write)
+                    {
+                        ReadMode = false;
+                    }
+                    else
+                    {
+                        throw new NotSupportedException();
+                    }
+                    break;
+
+                default:
+                    throw new NotSupportedException();
+            }
+            IecMonitor = iecMonitor;
+            IecMonitor.ReceiveCompleteHandler +=
+                new EventHandler<ProtocolDataEventArgs>(IecMonitor_ReceiveCompleteHandler);
+
+            FileOpComplete.Reset();
+            if (IsSerial)
+            {
+                if (ReadMode)
+                {
+                    SendSelectFile();
+                }
+                else
+                {
+                    SendFileReady();
+                }
+            }
+            else
+            {
+                SendStartDT();
+            }
+            WaitComplete();
+        }
+
+        public override bool CanRead
+        {
+            get { return true;}
+        }
+
+        public override bool CanSeek
+        {
+            get { return false; }
+        }
+
+        public override bool CanWrite
+        {
+            get { return true; }
+        }
+
+        public override long Length
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        public override long Position
+        {
+            get
+            {
+                throw new NotSupportedException();
+            }
+            set
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void SetLength(long value)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void Flush()
+        {
+            if (IecMonitor == null)
+            {
+                throw new IOException(Protocols.StreamClosed);
+            }
+
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            if (IecMonitor == null)
+            {
+                throw new IOException(Protocols.StreamClosed);
+            }
+
+            int i;
+            for (i = 0; i < count; ++i)
+            {
+            if (BlockingPosition >= BlockingBuffer.Count)
+            {
+            if (Eof)break;
+                BlockingBuffer = new List<byte>();
+                BlockingPosition = 0;
+                CheckSumSection = 0;
+                FileOpComplete.Reset();
+                SendCallSection();
+                WaitComplete();
+            }
+            if (BlockingPosition >= BlockingBuffer.Count)break;
+            buffer[offset+i] = BlockingBuffer[BlockingPosition++];
+            }
+            return i;
+
+        }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            if (IecMonitor == null)
+            {
+                throw new IOException(Protocols.StreamClosed);
+            }
+            BlockingBuffer = new List<byte>();
+            BlockingPosition = 0;
+            for(int i = 0; i < count; ++i)
+            {
+                CheckSumSection += buffer[offset+i];
+                BlockingBuffer.Add(buffer[offset+i]);
+            }
+            
+            FileOpComplete.Reset();
+            SendSegments();
+            WaitComplete();
+        }
+
+        public override void Close()
+        {
+            if (IecMonitor == null)
+            {
+                throw new IOException(Protocols.StreamClosed);
+            }
+
+            if (!ReadMode)
+            {
+                FileOpComplete.Reset();
+                SendLastSection();
+                FileOpComplete.Reset();
+            }
+
+            base.Close();
+            IecMonitor.Disconnect(true);
+            IecMonitor = null;
+        }
+
+        private FileStates FileState
+        {
+            get
+            {
+                return fileState;
+            }
+            set
+            {
+                fileState = value;
+            }
+
+        }
+        private ManualResetEvent FileOpComplete
+        {
+            get
+            {
+                return fileOpComplete;
+            }
+            set
+            {
+                fileOpComplete = value;
+            }
+        }
+
+        private void ReportError(FileStates fileState)
+        {
+            FileState = fileState;
+            FileOpComplete.Set();
+        }
+
+        private void WaitComplete()
+        {
+            FileOpComplete.WaitOne();
+            switch (FileState)
+            {
+                default:return;
+
+                case FileStates.ErrorBadResponse:
+                    throw new IOException(Protocols.BadResponse);
+
+                case FileStates.ErrorNoResponse:
+                    throw new IOException(Protocols.NoResponse);
+
+                case FileStates.ErrorOpen:
+                    throw new IOException(string.Format(Protocols.OpenError, Enums.EnumDescription(FileStatus)));
+
+                case FileStates.ErrorAbort:
+                    throw new IOException(string.Format(Protocols.AbortError, Enums.EnumDescription(FileStatus)));
+
+                case FileStates.ErrorRead:
+                    throw new IOException(string.Format(Protocols.ReadError, Enums.EnumDescription(FileStatus)));
+
+                case FileStates.ErrorWrite:
+                    throw new IOException(string.Format(Protocols.WriteError, Enums.EnumDescription(FileStatus)));
+
+                case FileStates.ErrorClose:
+                    throw new IOException(string.Format(Protocols.CloseError, Enums.EnumDescription(FileStatus)));
+            }
+        }
+
+
+        private void Send(TypeIdentification typeId, Vsq vsq, Cot cot, byte cotOrigin, UInt32 coa, IecAPObjectCollection applicationObjects, object context)
+        {
+            if (IsSerial)
+            {
+                IecMonitor.Send(DLFunction.ConfirmAckData, typeId, vsq, cot, cotOrigin, coa, applicationObjects, context);
+            }
+            else
+            {
+                IecMonitor.Send(UFormatTypes.None, typeId, vsq, cot, cotOrigin, coa, applicationObjects, context);
+            }
+            FileOpComplete.WaitOne();
+            switch (FileState)
+            {
+                default: return;
+
+                case FileStates.ErrorBadResponse:
+                    throw new IOException(Protocols.BadResponse);
+
+                case FileStates.ErrorNoResponse:
+                    throw new IOException(Protocols.NoResponse);
+
+                case FileStates.ErrorOpen:
+                    throw new IOException(string.Format(Protocols.OpenError, Enums.EnumDescription(FileStatus)));
+
+                case FileStates.ErrorAbort:
+                    throw new IOException(string.Format(Protocols.AbortError, Enums.EnumDescription(FileStatus)));
+
+                case FileStates.ErrorRead:
+                    throw new IOException(string.Format(Protocols.ReadError, Enums.EnumDescription(FileStatus)));
+
+                case FileStates.ErrorWrite:
+                    throw new IOException(string.Format(Protocols.WriteError, Enums.EnumDescription(FileStatus)));
+
+                case FileStates.ErrorClose:
+                    throw new IOException(string.Format(Protocols.CloseError, Enums.EnumDescription(FileStatus)));
+            }
+        }
+
+        private bool SendStartDT()
+        {
+            FileState = FileStates.Start;
+
+            try
+            {
+                IecMonitor.Send(UFormatTypes.StartDTAct);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+		
+        private bool SendSelectFile()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
+            new Scq(ScqValue.SelectFile)),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.FileReady;
+            try
+            {
+                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+
+        private bool SendCallFile()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
+            new Scq(ScqValue.CallFile)),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.SectionReady;
+            try
+            {
+                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+        
+        private bool SendCallSection()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
+            new Scq(ScqValue.SectionRead)),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.ReadTransfer;
+            try
+            {
+                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+
+        private bool SendSectionPositiveAck()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
+            new Afq(AfqValue.SectionAck)),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.SectionReady;
+            try
+            {
+                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+
+        private bool SendSectionNegativeAck()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
+            new Afq(AfqValue.SectionNegativeAck, FileError.SectionTransferError)),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.SectionReady;
+            try
+            {
+                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+
+        private bool SendFilePositiveAck()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
+            new Afq(AfqValue.FileDeactivationConf)),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.Close;
+            try
+            {
+                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+
+        private bool SendFileNegativeAck()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
+            new Afq(AfqValue.FileNegativeAck, FileError.SectionTransferError)),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.SectionReady;
+            try
+            {
+                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+
+        private bool SendFileReady()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)0),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.CallFile;
+            try
+            {
+                Send(TypeIdentification.F_FR_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+
+        private bool SendSegments()
+        {
+            int nbyte = 234
+				+ (IecMonitor.CauseOfTransmissionSize-1)
+				+ (IecMonitor.CommonAddressSize-1)
+				+ (IecMonitor.ObjectAddressSize-1);
+			
+            if (IsSerial)
+            {
+                nbyte +=((Iec101DataLinkOptions)IecMonitor.DLOptions).AddressSize;
+            }
+			
+			while (BlockingPosition < BlockingBuffer.Count)
+            {
+                nbyte = Math.Min(nbyte, BlockingBuffer.Count - BlockingPosition);
+                IecAPObjectCollection apObjects = new IecAPObjectCollection();
+                byte[] block = new byte[nbyte];
+                BlockingBuffer.CopyTo(BlockingPosition, block, 0, nbyte);
+                AseTypeData apData = new AseTypeData(new ByteVector(block));
+                apData.DataQuality = (UInt64)nbyte;
+                apObjects.Add(new IecAPObject(apData,
+                Inf, new IecFileOperation(NameFile, NameSection, 0)));
+                try
+                {
+                    Send(TypeIdentification.F_SG_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                }
+                catch (IOException ex)
+                {
+                    IecMonitor.Disconnect(true);
+                    IecMonitor = null;
+                    throw ex;
+                }
+                BlockingPosition += nbyte;
+            }
+            SendLastSegment();
+            return true;
+        }
+
+        private bool SendLastSegment()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            ushort lsqAndChecksum = AseBitArray.MakeWord((byte)Lsq.ChecksumError, CheckSumSection);
+            CheckSumFile += CheckSumSection;
+            CheckSumSection = 0;
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, lsqAndChecksum),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.SectionAck;
+            try
+            {
+                Send(TypeIdentification.F_LS_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+
+        private bool SendLastSection()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            ushort lsqAndChecksum = AseBitArray.MakeWord((byte)Lsq.NotTransferred, CheckSumFile);
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, lsqAndChecksum),
+            Inf, new IecFileOperation(NameFile, NameSection, 0)));
+
+            FileState = FileStates.FileAck;
+            try
+            {
+                Send(TypeIdentification.F_LS_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+            }
+            catch (IOException ex)
+            {
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw ex;
+            }
+            return true;
+        }
+        #endregion
+
+        private Iec60870_5_Monitor IecMonitor { get; set; }
+        private bool IsSerial { get; set; }
+        private bool ReadMode { get; set; }
+        private UInt32 Coa { get; set; }
+        private UInt32 Inf { get; set; }
+        private FileNames NameFile { get; set; }
+        private byte NameSection { get; set; }
+        private UInt32 LengthFile { get; set; }
+        private byte CheckSumFile { get; set; }
+        private byte CheckSumSection { get; set; }
+        private List<byte> BlockingBuffer { get; set; }
+        private Int32 BlockingPosition { get; set; }
+		FileStatus fileStatus = FileStatus.FileConfirmed;
+        bool eof = false;
+		private FileStatus FileStatus
+        {
+            get { return fileStatus; }
+            set { fileStatus = value;}
+
+        }
+		private bool Eof
+        {
+            get { return eof; }
+            set { eof = value; }
+
+        }
+
+	}
+}
