@@ -18,8 +18,8 @@ namespace BaseData
         /// Data and Increment start as zero values in the default constructor, so they are not null
         /// unless set to null later.
         /// </summary>
-        private DratedexTypeData data;
-        private DratedexTypeData increment;
+        private AseTypeData data;
+        private AseTypeData increment;
         private uint address;
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace BaseData
         [DisplayName("Value")]
         [Description("Object Value")]
         [Category("Application Service Data Unit (ASDU)")]
-        public DratedexTypeData Data
+        public AseTypeData Data
         {
             get { return data; }
             set { data = value; }
@@ -40,7 +40,7 @@ namespace BaseData
         [DisplayName("Increment")]
         [Description("Object Increment")]
         [Category("Application Service Data Unit (ASDU)")]
-        public DratedexTypeData Increment
+        public AseTypeData Increment
         {
             get { return increment; }
             set { increment = value; }
@@ -79,20 +79,20 @@ namespace BaseData
         /// </summary>
         public IecAPObject()
         {
-            Data = new DratedexTypeData(0L);
-            Increment = new DratedexTypeData(0L);
+            Data = new AseTypeData(0L);
+            Increment = new AseTypeData(0L);
         }
 
         /// <summary>
         /// Chaining to this() first builds a zero Data, which is then replaced by the given value.
         /// </summary>
-        public IecAPObject(DratedexTypeData value)
+        public IecAPObject(AseTypeData value)
             : this()
         {
             Data = value;
         }
 
-        public IecAPObject(DratedexTypeData value, uint address)
+        public IecAPObject(AseTypeData value, uint address)
             : this(value)
         {
             Address = address;
@@ -102,13 +102,13 @@ namespace BaseData
         /// The chain runs this(), then sets Data, then Address, and only then Increment, so every
         /// field ends up with the caller's value.
         /// </summary>
-        public IecAPObject(DratedexTypeData value, DratedexTypeData increment,uint address)
+        public IecAPObject(AseTypeData value, AseTypeData increment,uint address)
             : this(value,address)
         {
             Increment = increment;
         }
 
-        public IecAPObject(DratedexTypeData value, uint address, IecFileOperation fileOperation)
+        public IecAPObject(AseTypeData value, uint address, IecFileOperation fileOperation)
             : this(value,address)
         {
             FileOperation = fileOperation;
@@ -127,8 +127,8 @@ namespace BaseData
             this.Address = obj.Address;
             // Data and Increment are cloned rather than shared, so editing a copy in the grid does
             // not change the original; either being null throws here.
-            this.Data = (DratedexTypeData)obj.Data.Clone();
-            this.Increment = (DratedexTypeData)obj.Increment.Clone();
+            this.Data = (AseTypeData)obj.Data.Clone();
+            this.Increment = (AseTypeData)obj.Increment.Clone();
         }
 
         public object Clone()

@@ -18,7 +18,7 @@ namespace BaseData
             get { return protocols; }
         }
 
-        public ProtocolSpecificAttribute(string[] protocolsSpecific)
+        public ProtocolSpecificAttribute(params string[] protocolsSpecific)
         {
             // The given names are wrapped in a ListCollection. Protocols has no setter, so only
             // this constructor supplies the names.

@@ -926,4 +926,12 @@ namespace BaseData.Dnp
 
     #endregion
 
+    /// <summary>
+    /// Reason for a challenge (g120v1), IEEE 1815: 1 is the only reason defined, a critical
+    /// request to be authenticated.
+    /// </summary>
+    public enum ReasonCode
+    {
+        INITIAL = 1
+    }
 }

@@ -4,11 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using BaseData.Dnp;
-using BaseData.Iec;
-using BaseData.IRIG;
 using BaseData.Messages;
-using BaseData.ModBus;
-using BaseData.RapidTables;
 using BaseData.UITypeEditors;
 
 namespace BaseData.UITypeEditors

@@ -11,8 +11,8 @@ namespace BaseData
 	/// null, and comparisons return false, for type pairs they do not handle.
 	/// </summary>
 	[Serializable]
-	public class DratedexTypeData : ICloneable,
-								IComparable<DratedexTypeData> 
+	public class AseTypeData : ICloneable,
+								IComparable<AseTypeData> 
 	{
 		private BaseDataItem data;//必要なデータ
 		/// <summary>
@@ -31,27 +31,27 @@ namespace BaseData
 		private ulong timestampQuality;
 		private bool timestampQualityValid = false;
 
-		public DratedexTypeData()
+		public AseTypeData()
 		{
 			data = new ValueObject(0L);
 			Data = 0L;
 			dataSize = 32;
 		}
 
-		public DratedexTypeData(bool data)
+		public AseTypeData(bool data)
 		{
 			this.data = new ValueObject(false);
 			Data = (bool)data;
 			dataSize = 1;
 		}
 
-		public DratedexTypeData(bool data, ulong quality)
+		public AseTypeData(bool data, ulong quality)
 			: this(data)
 		{
 			this.DataQuality = (ulong)quality;
 		}
 
-		public DratedexTypeData(long data, int size)
+		public AseTypeData(long data, int size)
 		{
 			this.data = new ValueObject(0L);
 			Data = (long)data;
@@ -61,13 +61,13 @@ namespace BaseData
 			ExtendSign();
 		}
 
-		public DratedexTypeData(long data, int size, ulong quality)
+		public AseTypeData(long data, int size, ulong quality)
 			: this(data, size)
 		{
 			this.DataQuality = (ulong)quality;
 		}
 
-		public DratedexTypeData(long data)
+		public AseTypeData(long data)
 		{
 			this.data = new ValueObject(0L);
 			Data = (long)data;
@@ -76,13 +76,13 @@ namespace BaseData
 			ExtendSign();
 		}
 
-		public DratedexTypeData(long data, ulong quality)
+		public AseTypeData(long data, ulong quality)
 			: this(data)
 		{
 			this.DataQuality = (ulong)quality;
 		}
 
-		public DratedexTypeData(ulong data, int size)
+		public AseTypeData(ulong data, int size)
 		{
 			this.data = new ValueObject((ulong)0);
 			Data = (ulong)data;
@@ -90,51 +90,51 @@ namespace BaseData
 			dataSize = (int)size;
 		}
 
-		public DratedexTypeData(ulong data, int size, ulong quality)
+		public AseTypeData(ulong data, int size, ulong quality)
 			: this(data, size)
 		{
 			this.DataQuality = (ulong)quality;
 		}
 
-		public DratedexTypeData(ulong data)
+		public AseTypeData(ulong data)
 		{
 			this.data = new ValueObject((ulong)0);
 			Data = (ulong)data;
 			dataSize = (int)32;
 		}
 
-		public DratedexTypeData(ulong data, ulong quality)
+		public AseTypeData(ulong data, ulong quality)
 			: this(data)
 		{
 			this.DataQuality = (ulong)quality;
 		}
 
-		public DratedexTypeData(double data)
+		public AseTypeData(double data)
 		{
 			this.data = new ValueObject((double)0);
 			Data = (double)data;
 			dataSize = (int)64;
 		}
 
-		public DratedexTypeData(double data, ulong quality)
+		public AseTypeData(double data, ulong quality)
 			: this(data)
 		{
 			this.DataQuality = (ulong)quality;
 		}
 
-		public DratedexTypeData(string data)
+		public AseTypeData(string data)
 		{
 			// DataSize stays 0 for text.
 			this.data = new ValueObject((string)data);
 		}
 
-		public DratedexTypeData(string data, ulong quality)
+		public AseTypeData(string data, ulong quality)
 			: this(data)
 		{
 			this.DataQuality = (ulong)quality;
 		}
 
-		public DratedexTypeData(DigitalData data, int size)
+		public AseTypeData(DigitalData data, int size)
 		{
 			// The item is stored as given and the size comes from the caller; DataQualityValid
 			// stays false.
@@ -142,19 +142,19 @@ namespace BaseData
 			DataSize = (int)size;
 		}
 
-		public DratedexTypeData(DigitalData data, int size, ulong quality)
+		public AseTypeData(DigitalData data, int size, ulong quality)
 			: this(data, size)
 		{
 			this.DataQuality = (ulong)quality;
 		}
 
-		public DratedexTypeData(McdData data, int size)
+		public AseTypeData(McdData data, int size)
 		{
 			this.data = data;
 			DataSize = (int)size;
 		}
 
-		public DratedexTypeData(ByteVector data)
+		public AseTypeData(ByteVector data)
 		{
 			this.data = data;
 			// One byte per item, so three items give a DataSize of 24. The argument must not be
@@ -162,7 +162,7 @@ namespace BaseData
 			DataSize = (int)(((ByteVector)data).Items.Count * 8);
 		}
 
-		protected DratedexTypeData(DratedexTypeData obj)
+		protected AseTypeData(AseTypeData obj)
 		{
 			//shallow copy
 			this.data = obj.data;
@@ -257,10 +257,10 @@ namespace BaseData
 		}
 
 		/// <summary>
-		/// Compares two DratedexTypeData instances by only data member,
+		/// Compares two AseTypeData instances by only data member,
 		/// For the DigitalData and McdData is not supported
 		/// </summary>
-		public static bool operator <(DratedexTypeData value1, DratedexTypeData value2)
+		public static bool operator <(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -302,7 +302,7 @@ namespace BaseData
 			return false;
 		}
 
-		public static bool operator >(DratedexTypeData value1, DratedexTypeData value2)
+		public static bool operator >(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -344,22 +344,22 @@ namespace BaseData
 		/// Defined as not-greater, so this returns true for any pair that neither &lt; nor &gt;
 		/// supports. Two bool values are both &lt;= and &gt;= each other.
 		/// </summary>
-		public static bool operator <=(DratedexTypeData value1, DratedexTypeData value2)
+		public static bool operator <=(AseTypeData value1, AseTypeData value2)
 		{
 			return !(value1 > value2);
 		}
 
-		public static bool operator >=(DratedexTypeData value1, DratedexTypeData value2)
+		public static bool operator >=(AseTypeData value1, AseTypeData value2)
 		{
 			return !(value1 < value2);
 		}
 
 		/// <summary>
-		/// Compares two DratedexTypeData instances by only data member,
+		/// Compares two AseTypeData instances by only data member,
 		/// but not data quality and change flag,so the == operator not
 		/// totally equal with Equals method
 		/// </summary>
-		public static bool operator ==(DratedexTypeData value1, DratedexTypeData value2)
+		public static bool operator ==(AseTypeData value1, AseTypeData value2)
 		{
 			if (object.ReferenceEquals(value1, value2))
 			{
@@ -419,13 +419,13 @@ namespace BaseData
 			return true;
 		}
 
-		public static bool operator !=(DratedexTypeData value1, DratedexTypeData value2)
+		public static bool operator !=(AseTypeData value1, AseTypeData value2)
 		{
 			return !(value1 == value2);
 		}
 
-		// Multiplies two DratedexTypeData instances.
-		public static DratedexTypeData operator *(DratedexTypeData value1, DratedexTypeData value2)
+		// Multiplies two AseTypeData instances.
+		public static AseTypeData operator *(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -439,36 +439,36 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(long)
 					|| value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((long)value1.Data * ((long)value2)),
+					return new AseTypeData(((long)value1.Data * ((long)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((long)value1.Data * ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((long)value1.Data * ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(ulong))
 			{
 				if (value2.Data.GetType() == typeof(ulong)
 					|| value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((ulong)value1.Data * ((ulong)value2)),
+					return new AseTypeData(((ulong)value1.Data * ((ulong)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((ulong)value1.Data * ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((ulong)value1.Data * ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(double))
 			{
 				if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((double)value1.Data * ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data * ((double)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((double)value1.Data * ((long)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data * ((long)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((double)value1.Data * ((ulong)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data * ((ulong)value2.Data)), value1.DataQuality);
 			}
 			return null;
 		}
 
-		// Divides one DratedexTypeData instance by another and returns the result.
-		public static DratedexTypeData operator /(DratedexTypeData value1, DratedexTypeData value2)
+		// Divides one AseTypeData instance by another and returns the result.
+		public static AseTypeData operator /(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -481,36 +481,36 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(long)
 					|| value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((long)value1.Data / ((long)value2)),
+					return new AseTypeData(((long)value1.Data / ((long)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((long)value1.Data / ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((long)value1.Data / ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(ulong))
 			{
 				if (value2.Data.GetType() == typeof(ulong)
 					|| value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((ulong)value1.Data / ((ulong)value2)),
+					return new AseTypeData(((ulong)value1.Data / ((ulong)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((ulong)value1.Data / ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((ulong)value1.Data / ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(double))
 			{
 				if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((double)value1.Data / ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data / ((double)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((double)value1.Data / ((long)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data / ((long)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((double)value1.Data / ((ulong)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data / ((ulong)value2.Data)), value1.DataQuality);
 			}
 			return null;
 		}
 
-		// Subtracts two DratedexTypeData instances.
-		public static DratedexTypeData operator -(DratedexTypeData value1, DratedexTypeData value2)
+		// Subtracts two AseTypeData instances.
+		public static AseTypeData operator -(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -521,11 +521,11 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(long)
 					|| value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((long)value1.Data - ((long)value2)),
+					return new AseTypeData(((long)value1.Data - ((long)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((long)value1.Data - ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((long)value1.Data - ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(ulong))
 			{
@@ -533,26 +533,26 @@ namespace BaseData
 				// constructor does not mask the result to DataSize.
 				if (value2.Data.GetType() == typeof(ulong)
 					|| value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((ulong)value1.Data - ((ulong)value2)),
+					return new AseTypeData(((ulong)value1.Data - ((ulong)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((ulong)value1.Data - ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((ulong)value1.Data - ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(double))
 			{
 				if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((double)value1.Data - ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data - ((double)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((double)value1.Data - ((long)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data - ((long)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((double)value1.Data - ((ulong)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data - ((ulong)value2.Data)), value1.DataQuality);
 			}
 			return null;
 		}
 
-		// Adds two DratedexTypeData objects and returns the result.
-		public static DratedexTypeData operator +(DratedexTypeData value1, DratedexTypeData value2)
+		// Adds two AseTypeData objects and returns the result.
+		public static AseTypeData operator +(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -565,36 +565,36 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(long)
 					|| value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((long)value1.Data + ((long)value2)),
+					return new AseTypeData(((long)value1.Data + ((long)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((long)value1.Data + ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((long)value1.Data + ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(ulong))
 			{
 				if (value2.Data.GetType() == typeof(ulong)
 					|| value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((ulong)value1.Data + ((ulong)value2)),
+					return new AseTypeData(((ulong)value1.Data + ((ulong)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((ulong)value1.Data + ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((ulong)value1.Data + ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(double))
 			{
 				if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((double)value1.Data + ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data + ((double)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((double)value1.Data + ((long)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data + ((long)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((double)value1.Data + ((ulong)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data + ((ulong)value2.Data)), value1.DataQuality);
 			}
 			return null;
 		}
 
-		// Take the modulus of two DratedexTypeData instances.
-		public static DratedexTypeData operator %(DratedexTypeData value1, DratedexTypeData value2)
+		// Take the modulus of two AseTypeData instances.
+		public static AseTypeData operator %(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -607,38 +607,38 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(long)
 					|| value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((long)value1.Data % ((long)value2)),
+					return new AseTypeData(((long)value1.Data % ((long)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((long)value1.Data % ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((long)value1.Data % ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(ulong))
 			{
 				if (value2.Data.GetType() == typeof(ulong)
 					|| value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((ulong)value1.Data % ((ulong)value2)),
+					return new AseTypeData(((ulong)value1.Data % ((ulong)value2)),
 						Math.Max(value1.DataSize, value2.DataSize),
 						value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((ulong)value1.Data % ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((ulong)value1.Data % ((double)value2.Data)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(double))
 			{
 				if (value2.Data.GetType() == typeof(double))
-					return new DratedexTypeData(((double)value1.Data % ((double)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data % ((double)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((double)value1.Data % ((long)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data % ((long)value2.Data)), value1.DataQuality);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((double)value1.Data % ((ulong)value2.Data)), value1.DataQuality);
+					return new AseTypeData(((double)value1.Data % ((ulong)value2.Data)), value1.DataQuality);
 			}
 			return null;
 		}
 
 		//
 		// Bitwise Logical Operators
-		//   &  and two DratedexTypeData instances and return the result.
-		public static DratedexTypeData operator &(DratedexTypeData value1, DratedexTypeData value2)
+		//   &  and two AseTypeData instances and return the result.
+		public static AseTypeData operator &(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -652,7 +652,7 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(long)
 					|| value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((long)value1.Data & ((long)value2)),
+					return new AseTypeData(((long)value1.Data & ((long)value2)),
 						value1.DataSize,
 						value1.DataQuality);
 			}
@@ -660,31 +660,31 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(ulong)
 					|| value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((ulong)value1.Data & ((ulong)value2)),
+					return new AseTypeData(((ulong)value1.Data & ((ulong)value2)),
 						value1.DataSize,
 						value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(DigitalData))
 			{
 				if (value2.Data.GetType() == typeof(DigitalData))
-					return new DratedexTypeData(new DigitalData((uint)(((DigitalData)value1.Data).Data.Data
+					return new AseTypeData(new DigitalData((uint)(((DigitalData)value1.Data).Data.Data
 						& ((DigitalData)value2.Data).Data.Data)), value1.DataSize);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(new DigitalData((uint)((uint)((DigitalData)value1.Data).Data.Data
+					return new AseTypeData(new DigitalData((uint)((uint)((DigitalData)value1.Data).Data.Data
 						& ((ulong)value2))), value1.DataSize);
 			}
 			else if (value1.Data.GetType() == typeof(McdData))
 			{
 				// The Status and Change words are combined separately.
 				if (value2.Data.GetType() == typeof(McdData))
-					return new DratedexTypeData(new McdData(
+					return new AseTypeData(new McdData(
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						& ((McdData)value2.Data).Status.Data.Data),
 						(uint)(((McdData)value1.Data).Change.Data.Data
 						& ((McdData)value2.Data).Change.Data.Data)),
 						value1.DataSize);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(new McdData(
+					return new AseTypeData(new McdData(
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						& ((int)(ulong)value2.Data)),
 						(uint)((McdData)value1.Data).Change.Data.Data
@@ -695,8 +695,8 @@ namespace BaseData
 			return null;
 		}
 
-		//   |  or two DratedexTypeData instances and return the result.
-		public static DratedexTypeData operator |(DratedexTypeData value1, DratedexTypeData value2)
+		//   |  or two AseTypeData instances and return the result.
+		public static AseTypeData operator |(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -707,7 +707,7 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(long)
 					|| value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((long)value1.Data | ((long)value2)),
+					return new AseTypeData(((long)value1.Data | ((long)value2)),
 						value1.DataSize,
 						value1.DataQuality);
 			}
@@ -715,7 +715,7 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(ulong)
 					|| value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((ulong)value1.Data | ((ulong)value2)),
+					return new AseTypeData(((ulong)value1.Data | ((ulong)value2)),
 						value1.DataSize,
 						value1.DataQuality);
 			}
@@ -723,10 +723,10 @@ namespace BaseData
 			{
 				// The uint cast drops the upper 32 bits of the ulong operand.
 				if (value2.Data.GetType() == typeof(DigitalData))
-					return new DratedexTypeData(new DigitalData((uint)(((DigitalData)value1.Data).Data.Data
+					return new AseTypeData(new DigitalData((uint)(((DigitalData)value1.Data).Data.Data
 						| ((DigitalData)value2.Data).Data.Data)), value1.DataSize);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(new DigitalData((uint)((uint)((DigitalData)value1.Data).Data.Data
+					return new AseTypeData(new DigitalData((uint)((uint)((DigitalData)value1.Data).Data.Data
 						| ((ulong)value2))), value1.DataSize);
 			}
 			else if (value1.Data.GetType() == typeof(McdData))
@@ -734,14 +734,14 @@ namespace BaseData
 				// With a ulong operand, the low 32 bits go to Status and the high 32 bits to
 				// Change, matching the ulong cast.
 				if (value2.Data.GetType() == typeof(McdData))
-					return new DratedexTypeData(new McdData(
+					return new AseTypeData(new McdData(
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						| ((McdData)value2.Data).Status.Data.Data),
 						(uint)(((McdData)value1.Data).Change.Data.Data
 						| ((McdData)value2.Data).Change.Data.Data)),
 						value1.DataSize);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(new McdData(
+					return new AseTypeData(new McdData(
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						| ((int)(ulong)value2.Data)),
 						(uint)((McdData)value1.Data).Change.Data.Data
@@ -751,8 +751,8 @@ namespace BaseData
 			return null;
 		}
 
-		//   ^  xor two DratedexTypeData instances and return the result.
-		public static DratedexTypeData operator ^(DratedexTypeData value1, DratedexTypeData value2)
+		//   ^  xor two AseTypeData instances and return the result.
+		public static AseTypeData operator ^(AseTypeData value1, AseTypeData value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -765,7 +765,7 @@ namespace BaseData
 				// for it.
 				if (value2.Data.GetType() == typeof(long)
 					|| value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(((long)value1.Data ^ ((long)value2)),
+					return new AseTypeData(((long)value1.Data ^ ((long)value2)),
 						value1.DataSize,
 						value1.DataQuality);
 			}
@@ -773,40 +773,40 @@ namespace BaseData
 			{
 				if (value2.Data.GetType() == typeof(ulong)
 					|| value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(((ulong)value1.Data ^ ((ulong)value2)),
+					return new AseTypeData(((ulong)value1.Data ^ ((ulong)value2)),
 						value1.DataSize,
 						value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(DigitalData))
 			{
 				if (value2.Data.GetType() == typeof(DigitalData))
-					return new DratedexTypeData(new DigitalData((uint)(((DigitalData)value1.Data).Data.Data
+					return new AseTypeData(new DigitalData((uint)(((DigitalData)value1.Data).Data.Data
 						^ ((DigitalData)value2.Data).Data.Data)), value1.DataSize);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(new DigitalData((uint)((uint)((DigitalData)value1.Data).Data.Data
+					return new AseTypeData(new DigitalData((uint)((uint)((DigitalData)value1.Data).Data.Data
 						^ ((ulong)value2))), value1.DataSize);
 				else if (value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(new DigitalData((uint)((long)(uint)((DigitalData)value1.Data).Data.Data
+					return new AseTypeData(new DigitalData((uint)((long)(uint)((DigitalData)value1.Data).Data.Data
 						^ ((long)value2))), value1.DataSize);
 			}
 			else if (value1.Data.GetType() == typeof(McdData))
 			{
 				if (value2.Data.GetType() == typeof(McdData))
-					return new DratedexTypeData(new McdData(
+					return new AseTypeData(new McdData(
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						^ ((McdData)value2.Data).Status.Data.Data),
 						(uint)(((McdData)value1.Data).Change.Data.Data
 						^ ((McdData)value2.Data).Change.Data.Data)),
 						value1.DataSize);
 				else if (value2.Data.GetType() == typeof(ulong))
-					return new DratedexTypeData(new McdData(
+					return new AseTypeData(new McdData(
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						^ ((int)(ulong)value2.Data)),
 						(uint)((McdData)value1.Data).Change.Data.Data
 						^ ((uint)(ulong)value2.Data)),
 						value1.DataSize);
 				else if (value2.Data.GetType() == typeof(long))
-					return new DratedexTypeData(new McdData(
+					return new AseTypeData(new McdData(
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						^ ((int)(long)value2.Data)),
 						(uint)((McdData)value1.Data).Change.Data.Data
@@ -820,7 +820,7 @@ namespace BaseData
 		// Bitwise Shift Operators
 		//
 		//   >>  calculating RightShift value 
-		public static DratedexTypeData operator >>(DratedexTypeData value1, int value2)
+		public static AseTypeData operator >>(AseTypeData value1, int value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -830,29 +830,29 @@ namespace BaseData
 			// stays in range.
 			if (value1.Data.GetType() == typeof(long))
 			{
-				return new DratedexTypeData(((long)value1.Data >> value2),
+				return new AseTypeData(((long)value1.Data >> value2),
 					value1.DataSize, value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(ulong))
 			{
-				return new DratedexTypeData(((ulong)value1.Data >> value2),
+				return new AseTypeData(((ulong)value1.Data >> value2),
 					value1.DataSize, value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(double))
 			{
 				// Shifting a double divides by a power of two and keeps the fraction, so 5.0 >> 1
 				// gives 2.5.
-				return new DratedexTypeData(((double)value1.Data / Math.Pow(2, value2)), value1.DataQuality);
+				return new AseTypeData(((double)value1.Data / Math.Pow(2, value2)), value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(DigitalData))
 			{
 				// The word is cast to uint before shifting, so the count is taken modulo 32.
-				return new DratedexTypeData(new DigitalData((uint)((DigitalData)value1.Data).Data.Data >> value2),
+				return new AseTypeData(new DigitalData((uint)((DigitalData)value1.Data).Data.Data >> value2),
 					value1.DataSize);
 			}
 			else if (value1.Data.GetType() == typeof(McdData))
 			{
-				return new DratedexTypeData(new McdData(
+				return new AseTypeData(new McdData(
 					(uint)((McdData)value1.Data).Status.Data.Data >> value2,
 					(uint)((McdData)value1.Data).Change.Data.Data >> value2),
 					value1.DataSize);
@@ -861,7 +861,7 @@ namespace BaseData
 		}
 
 		// calculating LeftShift value 
-		public static DratedexTypeData operator <<(DratedexTypeData value1, int value2)
+		public static AseTypeData operator <<(AseTypeData value1, int value2)
 		{
 			if (value1 == null)
 				throw new ArgumentNullException("value1");
@@ -870,28 +870,28 @@ namespace BaseData
 			{
 				// Bits shifted into the sign position are sign-extended. With size 8, 0x40 << 1
 				// gives 0x80, which is stored as -128.
-				return new DratedexTypeData(((long)value1.Data << value2),
+				return new AseTypeData(((long)value1.Data << value2),
 					value1.DataSize, value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(ulong))
 			{
 				// The ulong result is not masked to DataSize.
-				return new DratedexTypeData(((ulong)value1.Data << value2),
+				return new AseTypeData(((ulong)value1.Data << value2),
 					value1.DataSize, value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(double))
 			{
-				return new DratedexTypeData(((double)value1.Data * Math.Pow(2, value2)),
+				return new AseTypeData(((double)value1.Data * Math.Pow(2, value2)),
 					value1.DataQuality);
 			}
 			else if (value1.Data.GetType() == typeof(DigitalData))
 			{
-				return new DratedexTypeData(new DigitalData((uint)(((DigitalData)value1.Data).Data.Data << value2)),
+				return new AseTypeData(new DigitalData((uint)(((DigitalData)value1.Data).Data.Data << value2)),
 					value1.DataSize);
 			}
 			else if (value1.Data.GetType() == typeof(McdData))
 			{
-				return new DratedexTypeData(new McdData(
+				return new AseTypeData(new McdData(
 					(uint)(((McdData)value1.Data).Status.Data.Data << value2),
 					(uint)(((McdData)value1.Data).Change.Data.Data << value2)),
 					value1.DataSize);
@@ -900,7 +900,7 @@ namespace BaseData
 		}
 
 		//   ~ unary  compute Ones Complement
-		public static DratedexTypeData operator ~(DratedexTypeData value)
+		public static AseTypeData operator ~(AseTypeData value)
 		{
 			if (value == null)
 				throw new ArgumentNullException("value");
@@ -909,12 +909,12 @@ namespace BaseData
 			// masked either, so ~0UL with size 8 is ulong.MaxValue.
 			if (value.Data.GetType() == typeof(long))
 			{
-				return new DratedexTypeData(~(long)value.Data,
+				return new AseTypeData(~(long)value.Data,
 					value.DataSize, value.DataQuality);
 			}
 			else if (value.Data.GetType() == typeof(ulong))
 			{
-				return new DratedexTypeData(~(ulong)value.Data,
+				return new AseTypeData(~(ulong)value.Data,
 					value.DataSize, value.DataQuality);
 			}
 			return null;
@@ -924,7 +924,7 @@ namespace BaseData
 		//
 		// Casting Operators
 		//
-		public static implicit operator long(DratedexTypeData value)
+		public static implicit operator long(AseTypeData value)
 		{
 			if (value != null)
 			{
@@ -946,7 +946,7 @@ namespace BaseData
 			return 0L;
 		}
 
-		public static implicit operator ulong(DratedexTypeData value)
+		public static implicit operator ulong(AseTypeData value)
 		{
 			if (value != null)
 			{
@@ -975,7 +975,7 @@ namespace BaseData
 
 			return 0UL;
 		}
-		public static implicit operator double(DratedexTypeData value)
+		public static implicit operator double(AseTypeData value)
 		{
 			if (value != null)
 			{
@@ -993,14 +993,14 @@ namespace BaseData
 			return 0d;
 		}
 
-		public static implicit operator string(DratedexTypeData value)
+		public static implicit operator string(AseTypeData value)
 		{
 			if (value != null)
 				return value.Data.ToString();
 			return null;
 		}
 
-		public static implicit operator ByteVector(DratedexTypeData value)
+		public static implicit operator ByteVector(AseTypeData value)
 		{
 			// Returns the held instance itself only when the data is a ByteVector; any other type
 			// gives null.
@@ -1011,7 +1011,7 @@ namespace BaseData
 			return null;
 		}
 
-		public static implicit operator bool(DratedexTypeData value)
+		public static implicit operator bool(AseTypeData value)
 		{
 			if (value != null)
 			{
@@ -1040,8 +1040,8 @@ namespace BaseData
 			return false;
 		}
 
-		// Creates a new McdData instance from a DratedexTypeData instance.
-		public static explicit operator McdData(DratedexTypeData value)
+		// Creates a new McdData instance from a AseTypeData instance.
+		public static explicit operator McdData(AseTypeData value)
 		{
 			// Unlike the implicit casts, a null argument throws here instead of giving a default.
 			if (value == null)
@@ -1062,8 +1062,8 @@ namespace BaseData
 				return new McdData();
 		}
 
-		// Creates a new DigitalData instance from a DratedexTypeData instance.
-		public static explicit operator DigitalData(DratedexTypeData value)
+		// Creates a new DigitalData instance from a AseTypeData instance.
+		public static explicit operator DigitalData(AseTypeData value)
 		{
 			if (value == null)
 				throw new ArgumentNullException("value");
@@ -1086,7 +1086,7 @@ namespace BaseData
 		//
 		// Data Transfer Method
 		//
-		// A method to assign an unsigned value to an DratedexTypeData instance.
+		// A method to assign an unsigned value to an AseTypeData instance.
 		//
 		public void Assign(ulong value)
 		{
@@ -1115,7 +1115,7 @@ namespace BaseData
 				Data = new McdData((uint)value, (uint)(value >> 32));
 		}
 
-		// A method to assign a signed value to an DratedexTypeData instance.
+		// A method to assign a signed value to an AseTypeData instance.
 		public void Assign(long value)
 		{
 			// The type is read once, so later checks still see the original type after a branch
@@ -1207,7 +1207,7 @@ namespace BaseData
 				return false;
 			}
 
-			DratedexTypeData second = obj as DratedexTypeData;
+			AseTypeData second = obj as AseTypeData;
 			if ((object)second == null)
 			{
 				return false;
@@ -1288,109 +1288,109 @@ namespace BaseData
 			return Timestamp == null ? false : true;
 		}
 
-		public static DratedexTypeData Multiply(DratedexTypeData value1, DratedexTypeData value2)
+		public static AseTypeData Multiply(AseTypeData value1, AseTypeData value2)
 		{
 			return value1 * value2;
 		}
 
 		// Adds two Overloaded.
-		public static DratedexTypeData Add(DratedexTypeData value1, DratedexTypeData value2)
+		public static AseTypeData Add(AseTypeData value1, AseTypeData value2)
 		{
 			return value1 + value2;
 		}
 
 		// Subtracts two Overloaded.
-		public static DratedexTypeData Subtract(DratedexTypeData value1, DratedexTypeData value2)
+		public static AseTypeData Subtract(AseTypeData value1, AseTypeData value2)
 		{
 			return value1 - value2;
 		}
 
-		// Divides one DratedexTypeData instance by another and returns the result.
-		public static DratedexTypeData Divide(DratedexTypeData value1, DratedexTypeData value2)
+		// Divides one AseTypeData instance by another and returns the result.
+		public static AseTypeData Divide(AseTypeData value1, AseTypeData value2)
 		{
 			return value1 / value2;
 		}
 
-		// Take the modulus of two DratedexTypeData .
-		public static DratedexTypeData Mod(DratedexTypeData value1, DratedexTypeData value2)
+		// Take the modulus of two AseTypeData .
+		public static AseTypeData Mod(AseTypeData value1, AseTypeData value2)
 		{
 			return value1 % value2;
 		}
 
-		// and two DratedexTypeData and return the result.
-		public static DratedexTypeData BitwiseAnd(DratedexTypeData value1, DratedexTypeData value2)
+		// and two AseTypeData and return the result.
+		public static AseTypeData BitwiseAnd(AseTypeData value1, AseTypeData value2)
 		{
 			return value1 & value2;
 		}
 
-		//  or two DratedexTypeData and return the result.
-		public static DratedexTypeData BitwiseOr(DratedexTypeData value1, DratedexTypeData value2)
+		//  or two AseTypeData and return the result.
+		public static AseTypeData BitwiseOr(AseTypeData value1, AseTypeData value2)
 		{
 			return value1 | value2;
 		}
 
-		//  xor two DratedexTypeData instances and return the result.
-		public static DratedexTypeData Xor(DratedexTypeData value1, DratedexTypeData value2)
+		//  xor two AseTypeData instances and return the result.
+		public static AseTypeData Xor(AseTypeData value1, AseTypeData value2)
 		{
 			return value1 ^ value2;
 		}
 
 		// calculating RightShift value 
-		public static DratedexTypeData RightShift(DratedexTypeData value1, int shiftCount)
+		public static AseTypeData RightShift(AseTypeData value1, int shiftCount)
 		{
 			return value1 >> shiftCount;
 		}
 
 		// calculating LeftShift value 
-		public static DratedexTypeData LeftShift(DratedexTypeData value1, int shiftCount)
+		public static AseTypeData LeftShift(AseTypeData value1, int shiftCount)
 		{
 			return value1 << shiftCount;
 		}
 
 		// compute Ones Complement
-		public static DratedexTypeData OnesComplement(DratedexTypeData value)
+		public static AseTypeData OnesComplement(AseTypeData value)
 		{
 			return ~value;
 		}
 
-		// Convert a DratedexTypeData instance to an signed integer.
-		public static long ToValue(DratedexTypeData value)
+		// Convert a AseTypeData instance to an signed integer.
+		public static long ToValue(AseTypeData value)
 		{
 			return (long)value;
 		}
 
-		// Convert a DratedexTypeData instance to an unsigned long integer.
-		public static ulong ToPositive(DratedexTypeData value)
+		// Convert a AseTypeData instance to an unsigned long integer.
+		public static ulong ToPositive(AseTypeData value)
 		{
 			return (ulong)value;
 		}
 
-		// Converts a DratedexTypeData instance to a double value.
-		public static double ToDouble(DratedexTypeData value)
+		// Converts a AseTypeData instance to a double value.
+		public static double ToDouble(AseTypeData value)
 		{
 			return (double)(double)value;
 		}
 
-		// Converts a DratedexTypeData instance to a string representation.
-		public static string ToString(DratedexTypeData value)
+		// Converts a AseTypeData instance to a string representation.
+		public static string ToString(AseTypeData value)
 		{
 			return (string)value;
 		}
 
-		// Converts a DratedexTypeData instance to a boolean value.
-		public static bool ToBoolean(DratedexTypeData value)
+		// Converts a AseTypeData instance to a boolean value.
+		public static bool ToBoolean(AseTypeData value)
 		{
 			return (bool)value;
 		}
 
-		// Converts a DratedexTypeData instance to an McdData instance.
-		public static McdData ToDratedexMcdData(DratedexTypeData value)
+		// Converts a AseTypeData instance to an McdData instance.
+		public static McdData ToDratedexMcdData(AseTypeData value)
 		{
 			return (McdData)value;
 		}
 
-		// Converts a DratedexTypeData instance to an DigitalData instance.
-		public static DigitalData ToDratedexDigitalData(DratedexTypeData value)
+		// Converts a AseTypeData instance to an DigitalData instance.
+		public static DigitalData ToDratedexDigitalData(AseTypeData value)
 		{
 			return (DigitalData)value;
 		}
@@ -1401,14 +1401,14 @@ namespace BaseData
 		{
 			// Goes through the copy constructor, so the data item is copied deeply only when it
 			// implements ICloneable.
-			return new DratedexTypeData(this);
+			return new AseTypeData(this);
 		}
 
 		#endregion
 
-		#region IComparable<DratedexTypeData> Interface
+		#region IComparable<AseTypeData> Interface
 
-		public int CompareTo(DratedexTypeData other)
+		public int CompareTo(AseTypeData other)
 		{
 			if (other == null)
 				throw new ArgumentNullException("other");

@@ -1,0 +1,9 @@
+using System;
+
+namespace BaseData
+{
+	[Serializable]
+	public class TSExchangeCollection : ListCollection<TSExchange>
+	{
+	}
+}

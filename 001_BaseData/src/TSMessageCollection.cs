@@ -1,0 +1,9 @@
+using System;
+
+namespace BaseData
+{
+	[Serializable]
+	public class TSMessageCollection : ListCollection<TSMessage>
+	{
+	}
+}
