@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace TestSet
+{
+	/// <summary>
+	/// The program's start: reads the command line and sets the protocol classes going.
+	/// </summary>
+	public static class Program
+	{
+		public const string Usage =
+@"usage: mono TestSet.exe PROTOCOL ROLE PORT [FILE] [options]
+  PROTOCOL  dnp3 | iec101 | iec104 | exchange
+  ROLE      master | rtu | monitor
+  PORT      tcp:HOST:PORT | listen:PORT | udp:HOST:PORT:LOCALPORT | tls:HOST:PORT
+            | serial:DEVICE[,DEVICE2]:BAUD | capture:ADAPTER
+  FILE      dnp3/iec: an XML task file (TSProtocolTask); exchange: the exchange file (TSExchangeFileDef)
+  options   --NAME VALUE...";
+
+		public static int Main(string[] args)
+		{
+			CommandLine commandLine;
+			try
+			{
+				commandLine = CommandLine.Parse(args);
+			}
+			catch (ArgumentException e)
+			{
+				Console.Error.WriteLine(e.Message);
+				Console.Error.WriteLine(Usage);
+				return 2;
+			}
+			Console.WriteLine("{0} {1} on {2}{3}", commandLine.Protocol, commandLine.Role, commandLine.Port,
+				commandLine.File == null ? "" : " with " + commandLine.File);
+			Console.Error.WriteLine("{0} {1} is not joined to the start yet.", commandLine.Protocol, commandLine.Role);
+			return 1;
+		}
+	}
+
+	/// <summary>
+	/// The command line of shared/PLAN.md: protocol, role, port, an optional file and options.
+	/// </summary>
+	public class CommandLine
+	{
+		private static readonly string[] protocols = { "dnp3", "iec101", "iec104", "exchange" };
+		private static readonly string[] roles = { "master", "rtu", "monitor" };
+
+		public string Protocol { get; private set; }
+		public string Role { get; private set; }
+		public string Port { get; private set; }
+		/// <summary>The kind of port (tcp, listen, udp, tls, serial, capture) and its parts.</summary>
+		public string PortKind { get; private set; }
+		public string[] PortParts { get; private set; }
+		public string File { get; private set; }
+		/// <summary>Each --name with the values that follow it.</summary>
+		public Dictionary<string, List<string>> Options { get; private set; }
+
+		public static CommandLine Parse(string[] args)
+		{
+			if (args.Length < 3)
+				throw new ArgumentException("PROTOCOL, ROLE and PORT are needed.");
+			CommandLine c = new CommandLine();
+			c.Protocol = Choose(args[0], protocols, "protocol");
+			c.Role = Choose(args[1], roles, "role");
+			c.Port = args[2];
+			c.ParsePort();
+			c.Options = new Dictionary<string, List<string>>();
+			List<string> values = null;
+			for (int i = 3; i < args.Length; i++)
+			{
+				if (args[i].StartsWith("--") && args[i].Length > 2)
+				{
+					values = new List<string>();
+					c.Options[args[i].Substring(2)] = values;
+				}
+				else if (values != null)
+					values.Add(args[i]);
+				else if (c.File == null)
+					c.File = args[i];
+				else
+					throw new ArgumentException("Unexpected argument: " + args[i]);
+			}
+			if (c.File != null && !System.IO.File.Exists(c.File))
+				throw new ArgumentException("No such file: " + c.File);
+			return c;
+		}
+
+		private static string Choose(string value, string[] allowed, string what)
+		{
+			string lower = value.ToLowerInvariant();
+			if (Array.IndexOf(allowed, lower) < 0)
+				throw new ArgumentException(string.Format("Unknown {0}: {1}", what, value));
+			return lower;
+		}
+
+		private void ParsePort()
+		{
+			int colon = Port.IndexOf(':');
+			if (colon <= 0)
+				throw new ArgumentException("Bad port: " + Port);
+			PortKind = Port.Substring(0, colon).ToLowerInvariant();
+			string rest = Port.Substring(colon + 1);
+			int number;
+			switch (PortKind)
+			{
+				case "listen":
+					PortParts = new[] { rest };
+					break;
+				case "tcp":
+				case "tls":
+					PortParts = SplitLast(rest, 1);
+					break;
+				case "udp":
+					PortParts = SplitLast(rest, 2);
+					break;
+				case "serial":
+					PortParts = SplitLast(rest, 1);
+					if (!int.TryParse(PortParts[1], out number) || number <= 0)
+						throw new ArgumentException("Bad baud rate: " + Port);
+					return;
+				case "capture":
+					if (rest.Length == 0)
+						throw new ArgumentException("Bad port: " + Port);
+					PortParts = new[] { rest };
+					return;
+				default:
+					throw new ArgumentException("Unknown port kind: " + Port);
+			}
+			for (int i = PortKind == "listen" ? 0 : 1; i < PortParts.Length; i++)
+			{
+				if (!int.TryParse(PortParts[i], out number) || number < 0 || number > 65535)
+					throw new ArgumentException("Bad port number: " + Port);
+			}
+		}
+
+		/// <summary>Splits off the last count parts after colons, so an IPv6 host keeps its own.</summary>
+		private static string[] SplitLast(string text, int count)
+		{
+			string[] parts = new string[count + 1];
+			for (int i = count; i > 0; i--)
+			{
+				int colon = text.LastIndexOf(':');
+				if (colon <= 0)
+					throw new ArgumentException("Bad port: " + text);
+				parts[i] = text.Substring(colon + 1);
+				text = text.Substring(0, colon);
+			}
+			parts[0] = text;
+			return parts;
+		}
+	}
+}
