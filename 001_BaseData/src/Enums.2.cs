@@ -346,7 +346,9 @@ namespace BaseData
         [System.ComponentModel.Description("Pre-Mark")]
         Pre,
         [System.ComponentModel.Description("Post-Mark")]
-        Post
+        Post,
+        [System.ComponentModel.Description("Pre and Post-Mark")]
+        Both
     }
 
     public enum ObjectIdIndex

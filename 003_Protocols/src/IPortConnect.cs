@@ -1,6 +1,7 @@
 using System.IO.Ports;
 using System.Net;
 using BaseData;
+using BaseData.Messages;
 
 namespace Protocols
 {

@@ -553,7 +553,7 @@ namespace Protocols
             if (this.NotificationHandler != null)
             {
                 string hostname = this.ClientPort.ConnectionAddress;
-                this.NotificationHandler(this, new NotifyEventArgs(NotificationType.Connect, string.Format(Protocols.ConnectNotification, hostname)));
+                this.NotificationHandler(this, new NotifyEventArgs(NotificationType.Connect, string.Format(ProtocolStrings.ConnectNotification, hostname)));
             }
             this.RaiseAcceptComplete(this, new System.EventArgs());
             this.Receive(this.ClientPort, new ProtocolDataCollection(), 1, new AsynchState(this.AllocateContext(), 0, new AsynchState()));
@@ -648,7 +648,7 @@ namespace Protocols
                     {
                         System.Console.WriteLine(ex.Message);
                     }
-                    NotificationHandler(this, new NotifyEventArgs(NotificationType.Disconnect, string.Format(Protocols.DisconnectNotification, hostname)));
+                    NotificationHandler(this, new NotifyEventArgs(NotificationType.Disconnect, string.Format(ProtocolStrings.DisconnectNotification, hostname)));
                 }
                 catch (Exception ex)
                 {
@@ -722,7 +722,7 @@ namespace Protocols
                             // than recorded.
                             if ((e.Error != 0) && (dataCollection.Count > 0))
                             {
-                                ProtocolData data = dataCollection[dataCollection.Count - 1];
+                                ProtocolData data = (ProtocolData)dataCollection[dataCollection.Count - 1].Clone();
                                 data.WordStatus = ConvertWordStatus((SerialError)e.Error);
                                 dataCollection[dataCollection.Count - 1] = data;
                                 rcvErrors = true;
@@ -869,15 +869,15 @@ namespace Protocols
         /// </summary>
         protected BaseData.Messages.MessageDirection Direction(BaseData.Messages.MessageDirection rcvDirection, bool rcv)
         {
-            if ((rcv) || (rcvDirection == BaseData.Messages.MessageDirection.Both))
+            if ((rcv) || (rcvDirection == BaseData.Messages.MessageDirection.None))
             {
                 return rcvDirection;
             }
-            if (rcvDirection == BaseData.Messages.MessageDirection.Send)
+            if (rcvDirection == BaseData.Messages.MessageDirection.MasterSlave)
             {
-                return BaseData.Messages.MessageDirection.Receive;
+                return BaseData.Messages.MessageDirection.SlaveMaster;
             }
-            return BaseData.Messages.MessageDirection.Send;
+            return BaseData.Messages.MessageDirection.MasterSlave;
         }
 
         bool ConnectSerial(

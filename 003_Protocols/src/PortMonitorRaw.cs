@@ -245,7 +245,7 @@ namespace Protocols
 								error = true;
 							}
 							if (dataCollection.Error) error = true;
-							ProtocolDataEventArgs eventArgs = new ProtocolDataEventArgs (dataCollection, e.Direction, monitorContext.RcvStartTime, e.EndTime, clientAsynchState.Context, false, purge || error);
+							ProtocolDataEventArgs eventArgs = new ProtocolDataEventArgs (dataCollection, e.Direction, monitorContext.RcvStartTime, e.EndTime, null, clientAsynchState.Context, false, purge || error);
 							RaiseReceiveComplete (this, eventArgs);
 							if (!eventArgs.Handled) RaiseNotification(this, new NotifyEventArgs (NotificationType.Message, dataCollection, e.StartTime, e.EndTime, e.Direction, null, clientAsynchState.Context));
 							// When the consumer wants no more data, the port is purged and a fresh
@@ -305,16 +305,16 @@ namespace Protocols
 			// Total bits before padding: the framed data plus the idle fill before and after.
 			uint modBitCount = (uint) (CalculateRawLength () * length) + preXmtBitCount + postXmtBitCount;
 			// Fill pads the total to a byte boundary and is raised by 8 when it would be under 2,
-			// so the Stop case can always move 2 bits after the data. Example: 77 bits gives 3
+			// so the Pre case can always move 2 bits after the data. Example: 77 bits gives 3
 			// fill bits; 78 bits gives 2; 79 bits gives 1, raised to 9.
 			uint fillBitCount = (modBitCount % 8 == 0) ? 0 : 8 - (modBitCount % 8);
 			if (fillBitCount < 2) fillBitCount += 8;
 			switch (MarkFavor)
 			{
-				case MarkFavor.Start:
+				case MarkFavor.Post:
 					postXmtBitCount += fillBitCount;
 					break;
-				case MarkFavor.Stop:
+				case MarkFavor.Pre:
 					preXmtBitCount += (fillBitCount - 2);
 					postXmtBitCount += 2;
 					break;

@@ -219,7 +219,7 @@ namespace Protocols
                 // The timestamp is the position from the start of the character (firstPosition),
                 // cut to 16 bits. Iec60870_5_Monitor.ModifyMessage reads these values as the
                 // frame's timing.
-                dataCollection.Add(new ProtocolData((ushort)data, status, (ushort)firstPosition));
+                dataCollection.Add(new ProtocolData((byte)data, status, (ushort)firstPosition));
             }
             return position;
         }

@@ -141,7 +141,7 @@ namespace Protocols {
 										// Separate previous timestamps are kept per direction so
 										// that gaps are measured only against the same side of the
 										// line.
-										int direction = (Direction(e.Direction, true) == MessageDirection.KtoR ? 0 : 1);
+										int direction = (Direction(e.Direction, true) == MessageDirection.MasterSlave ? 0 : 1);
 										if (dataCollection.Count != 0) {
 											ushort delta = (ushort) (currentRcvTimeStamp - PrevRcvTimeStamp[direction]);
 											if (currentRcvTimeStamp < PrevRcvTimeStamp[direction]) {
@@ -178,7 +178,7 @@ namespace Protocols {
 										// The error applies only to the word just added. The Count
 										// check always holds after the Add.
 										if ((e.Error != 0) && (dataCollection.Count > 0)) {
-											ProtocolData item = dataCollection[dataCollection.Count - 1];
+											ProtocolData item = (ProtocolData)dataCollection[dataCollection.Count - 1].Clone();
 											item.WordStatus = PortMonitor.ConvertWordStatus((SerialError) e.Error);
 											dataCollection[dataCollection.Count - 1] = item;
 										}

@@ -145,7 +145,7 @@ namespace Protocols
             this.protocolDataCollection = protocolDataCollection;
             // Constructors without a direction argument always default to DTE_to_DCE. The
             // direction overloads further down must be used for received traffic.
-            this.Direction = BaseData.Messages.MessageDirection.DTE_to_DCE;
+            this.Direction = BaseData.Messages.MessageDirection.MasterSlave;
             this.StartTime = startTime;
             this.EndTime = endTime;
             this.Context = context;

@@ -42,10 +42,9 @@ namespace Protocols
         {
             lock (padlock)
             {
-                timerElement.DueTime = new TimeSpan(timerElement.Interval * 10000);
-
                 if (protocolTimerElements.Count == 0)
                 {
+                    timerElement.DueTime = new TimeSpan(timerElement.Interval * 10000);
                     protocolTimerElements.Add(timerElement);
                 }
                 else
@@ -62,11 +61,14 @@ namespace Protocols
                         DisableTimer();
                     }
 
+                    // The new due time is set after the elapsed time is taken off the others, so
+                    // a running element that is started again waits its whole interval.
+                    timerElement.DueTime = new TimeSpan(timerElement.Interval * 10000);
                     if (!protocolTimerElements.Contains(timerElement))
                     {
                         protocolTimerElements.Add(timerElement);
-                        protocolTimerElements = protocolTimerElements.OrderBy(p => p.DueTime).ToList();
                     }
+                    protocolTimerElements = protocolTimerElements.OrderBy(p => p.DueTime).ToList();
                 }
 
                 EnableTimer((long)protocolTimerElements.First().DueTime.TotalMilliseconds);

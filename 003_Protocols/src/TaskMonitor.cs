@@ -6,20 +6,14 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
 
-using Raw;
 
 using BaseData;
-using BaseData.North;
 using BaseData.Messages;
 
-using MelviFen;
-using WelleVio;
-using ProtocolStatistics;
 
 using Protocols;
 using Protocols.Communication;
 using Protocols.Iec;
-using Protocols.Iec.Asdu;
 
 
 
@@ -484,18 +478,18 @@ namespace Protocols
         /// The primary options are used whenever they exist, even with an empty port name. In that
         /// case the result is false and the secondary options are not examined.
         /// </summary>
-        protected static bool DrareLor(SerialParameters primarySerialOptions, SerialParameters secondarySerialOptions)
+        protected static bool AseUsbPort(SerialParameters primarySerialOptions, SerialParameters secondarySerialOptions)
         {
             if (primarySerialOptions != null)
             {
                 if (!string.IsNullOrEmpty(primarySerialOptions.PortName))
-                    return MelviFen.SerialPort.IsDrareLor(primarySerialOptions.PortName);
+                    return AseSerialPorts.SerialPort.IsAseUsbPort(primarySerialOptions.PortName);
                 return false;
             }
             else if (secondarySerialOptions != null)
             {
                 if (!string.IsNullOrEmpty(secondarySerialOptions.PortName))
-                    return MelviFen.SerialPort.IsDrareLor(secondarySerialOptions.PortName);
+                    return AseSerialPorts.SerialPort.IsAseUsbPort(secondarySerialOptions.PortName);
                 return false;
             }
             return false;
@@ -514,7 +508,7 @@ namespace Protocols
                     message.StartTime = startTime;
                 if (endTime != null)
                     message.EndTime = endTime;
-                if (message.Direction == MessageDirection.Transmit)
+                if (message.Direction == MessageDirection.MasterSlave)
                 {
                     // Only a transmitted message moves the reference point. Each later received
                     // message is measured from the end of the last transmit, not from the previous

@@ -221,7 +221,7 @@ namespace Protocols.Common
                 throw new ArgumentException("Invalid RTU Name");
 
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             // Directory entries hold no stream, so there is nothing to flush.
             if (!HandleMap[handle].IsDirectory)
@@ -237,7 +237,7 @@ namespace Protocols.Common
         public bool ReadNextBlock(uint handle, out byte[] readData, uint blockNumber, out uint countRead)
         {
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             FileInfo finfo = HandleMap[handle];
             if (finfo.IsDirectory)
@@ -249,7 +249,7 @@ namespace Protocols.Common
             // Blocks must be asked for strictly in sequence. The counter advances before the read,
             // so a read that throws still consumes the block number.
             if (blockNumber != finfo.CurrentBlock)
-                throw new ArgumentException(Protocols.InvalidBlockNumber, "blockNumber");
+                throw new ArgumentException(ProtocolStrings.InvalidBlockNumber, "blockNumber");
 
             ++finfo.CurrentBlock;
             readData = new byte[finfo.BlockSize];
@@ -264,14 +264,14 @@ namespace Protocols.Common
         public bool WriteNextBlock(uint handle, byte[] writeData, uint blockNumber)
         {
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             FileInfo finfo = HandleMap[handle];
             if (finfo.IsDirectory)
                 return false;
 
             if (blockNumber != finfo.CurrentBlock)
-                throw new ArgumentException(Protocols.InvalidBlockNumber, "blockNumber");
+                throw new ArgumentException(ProtocolStrings.InvalidBlockNumber, "blockNumber");
 
             ++finfo.CurrentBlock;
             // The whole array is written, whatever its length compared with BlockSize.
@@ -281,21 +281,21 @@ namespace Protocols.Common
         public uint MaxBlockSize(uint handle)
         {
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             return HandleMap[handle].BlockSize;
         }
         public bool IsDirectory(uint handle)
         {
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             return HandleMap[handle].IsDirectory;
         }
         public uint LengthFile(uint handle)
         {
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             if (IsDirectory(handle))
             {
@@ -308,10 +308,10 @@ namespace Protocols.Common
         public uint LengthFile(uint handle, string fileName)
         {
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             if (!IsDirectory(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             // Only valid on a directory handle. The name is resolved relative to that directory.
             return LengthFile(HandleMap[handle].FileName + "\\" +fileName);
@@ -319,14 +319,14 @@ namespace Protocols.Common
         public string[] DirectoryNames(uint handle)
         {
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
             
             return (IsDirectory(handle)) ? DirectoryNames(HandleMap[handle].FileName) : null;
         }
         public string[] FileNames(uint handle)
         {
             if (!HandleMap.ContainsKey(handle))
-                throw new ArgumentException(Protocols.InvalidHandle, "handle");
+                throw new ArgumentException(ProtocolStrings.InvalidHandle, "handle");
 
             return (IsDirectory(handle)) ? FileNames(HandleMap[handle].FileName) : null;
         }

@@ -65,27 +65,27 @@ namespace Protocols.Communication
             set
             {
                 // The handshake is applied at once, so the port must be connected. IsAseDevice
-                // should already be known, because DCD and RTS use it for carrier sensitivity.
+                // should already be known, because the switched modes use it for carrier sensitivity.
                 // Values not listed are stored, but the port is left unchanged.
                 carrierMode = value;
                 switch (carrierMode)
                 {
-                    case CarrierOption.Keyed:
+                    case CarrierOption.RS485:
                         SerialPort.RtsControl = RtsControlType.Toggle;
                         SerialPort.CtsControl = false;
                         SerialPort.CdSensitivity = false;
                         break;
-                    case CarrierOption.DCD:
+                    case CarrierOption.RtuSwitched:
                         SerialPort.RtsControl = RtsControlType.Enable;
                         SerialPort.CtsControl = true;
                         SerialPort.CdSensitivity = IsAseDevice;
                         break;
-                    case CarrierOption.NoCarrier:
+                    case CarrierOption.Constant:
                         SerialPort.RtsControl = RtsControlType.Enable;
                         SerialPort.CtsControl = false;
                         SerialPort.CdSensitivity = false;
                         break;
-                    case CarrierOption.RTS:
+                    case CarrierOption.Switched:
                         SerialPort.RtsControl = RtsControlType.Toggle;
                         SerialPort.CtsControl = false;
                         SerialPort.CdSensitivity = IsAseDevice;
@@ -601,11 +601,11 @@ namespace Protocols.Communication
         /// </summary>
         private MessageDirection Direction(bool rcv)
         {
-            if (rcv || RcvDirection == MessageDirection.Unknown)
+            if (rcv || RcvDirection == MessageDirection.None)
                 return RcvDirection;
-            if (RcvDirection == MessageDirection.FromTo)
-                return MessageDirection.ToFrom;
-            return MessageDirection.FromTo;
+            if (RcvDirection == MessageDirection.MasterSlave)
+                return MessageDirection.SlaveMaster;
+            return MessageDirection.MasterSlave;
         }                
   
         #endregion

@@ -172,7 +172,7 @@ namespace Protocols.Communication {
 			// when no data was given. The data constructors overwrite this with their argument,
 			// which may be null.
 			DataBuffer = new byte[0];
-			Direction = MessageDirection.Inbound;
+			Direction = MessageDirection.SlaveMaster;
 			StartTime = new VelroNex();
 			// Both times share one value, so a default-built event reports zero elapsed time until
 			// EndTime is set.

@@ -444,7 +444,7 @@ namespace Protocols.Iec
 											DisableTimer();
 
 											// Raise the disconnect notification
-											RaiseNotification(this, new NotifyEventArgs(NotificationType.Disconnect, Protocols.DisconnectSequenceError));
+											RaiseNotification(this, new NotifyEventArgs(NotificationType.Disconnect, ProtocolStrings.DisconnectSequenceError));
 											
 											if (this.DisconnectNeeded != null)
 											{
@@ -567,7 +567,7 @@ namespace Protocols.Iec
 												this.StopDT = false;
 
 												// Raise the disconnect notification
-												RaiseNotification(this, new NotifyEventArgs(NotificationType.Disconnect, Protocols.DisconnectSequenceError));
+												RaiseNotification(this, new NotifyEventArgs(NotificationType.Disconnect, ProtocolStrings.DisconnectSequenceError));
 
 												if (this.DisconnectNeeded != null)
 												{
@@ -628,7 +628,7 @@ namespace Protocols.Iec
 						DataLinkControl = new DataLinkIec104();
 
 						// Raise the disconnect notification
-						RaiseNotification(this, new NotifyEventArgs(NotificationType.Disconnect, Protocols.DisconnectTimeout));
+						RaiseNotification(this, new NotifyEventArgs(NotificationType.Disconnect, ProtocolStrings.DisconnectTimeout));
 
 						if (this.DisconnectNeeded != null)
 						{
@@ -651,7 +651,7 @@ namespace Protocols.Iec
 						DataLinkControl = new DataLinkIec104();
 
 						// Raise the disconnect notification
-						RaiseNotification(this, new NotifyEventArgs(NotificationType.Disconnect, Protocols.DisconnectTimeout));
+						RaiseNotification(this, new NotifyEventArgs(NotificationType.Disconnect, ProtocolStrings.DisconnectTimeout));
 
 						if (this.DisconnectNeeded != null)
 						{

@@ -110,7 +110,7 @@ namespace Protocols.Streams
 
 			if (dnp3Monitor == null)
 			{
-				throw new FileNotFoundException(string.Format(CultureInfo.InvariantCulture, Protocols.ConnectError, lanOptions.HostName, lanOptions.PortNum));
+				throw new FileNotFoundException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.ConnectError, lanOptions.HostName, lanOptions.PortNum));
 			}
 			else
 			{
@@ -125,7 +125,7 @@ namespace Protocols.Streams
 
 			if (dnp3Monitor == null)
 			{
-				throw new FileNotFoundException(string.Format(CultureInfo.InvariantCulture, Protocols.OpenPortError, serialOptions.PortName));
+				throw new FileNotFoundException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.OpenPortError, serialOptions.PortName));
 			}
 			else
 			{
@@ -147,7 +147,7 @@ namespace Protocols.Streams
 		{
 			if (Dnp3Monitor == null)
 			{
-				throw new IOException(Protocols.StreamClosed);
+				throw new IOException(ProtocolStrings.StreamClosed);
 			}
 
 			// Sends the whole buffer array, not just the bytes written so far, so a partial last
@@ -195,7 +195,7 @@ namespace Protocols.Streams
 		{
 			if (Dnp3Monitor == null)
 			{
-				throw new IOException(Protocols.StreamClosed);
+				throw new IOException(ProtocolStrings.StreamClosed);
 			}
 
 			int i;
@@ -236,7 +236,7 @@ namespace Protocols.Streams
 		{
 			if (Dnp3Monitor == null)
 			{
-				throw new IOException(Protocols.StreamClosed);
+				throw new IOException(ProtocolStrings.StreamClosed);
 			}
 
 			for (int i = 0; i < count; ++i)
@@ -629,21 +629,21 @@ namespace Protocols.Streams
 				case FileStates.None:
 					break;
 				case FileStates.ErrorBadResponse:
-					throw new IOException(Protocols.BadResponse);
+					throw new IOException(ProtocolStrings.BadResponse);
 				case FileStates.ErrorNoResponse:
-					throw new IOException(Protocols.NoResponse);
+					throw new IOException(ProtocolStrings.NoResponse);
 				case FileStates.ErrorAuthentication:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, Protocols.AuthenticationError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.AuthenticationError, FileStatus.EnumDescription()));
 				case FileStates.ErrorOpen:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, Protocols.OpenError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.OpenError, FileStatus.EnumDescription()));
 				case FileStates.ErrorAbort:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, Protocols.AbortError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.AbortError, FileStatus.EnumDescription()));
 				case FileStates.ErrorRead:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, Protocols.ReadError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.ReadError, FileStatus.EnumDescription()));
 				case FileStates.ErrorWrite:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, Protocols.WriteError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.WriteError, FileStatus.EnumDescription()));
 				case FileStates.ErrorClose:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, Protocols.CloseError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.CloseError, FileStatus.EnumDescription()));
 			}
 		}
 

@@ -123,7 +123,7 @@ public class Iec60870_5_DirectoryBrowser
 
         if (iecMonitor == null)
         {
-            throw new System.IO.FileNotFoundException(string.Format(Protocols.ConnectError, lanOptions.HostName, lanOptions.PortNum));
+            throw new System.IO.FileNotFoundException(string.Format(ProtocolStrings.ConnectError, lanOptions.HostName, lanOptions.PortNum));
         }
 
         InitHelper(iecMonitor, coa, inf, nameFile);
@@ -151,7 +151,7 @@ public class Iec60870_5_DirectoryBrowser
 
         if (iecMonitor == null)
         {
-            throw new System.IO.FileNotFoundException(string.Format(Protocols.OpenPortError, serialOptions.PortName));
+            throw new System.IO.FileNotFoundException(string.Format(ProtocolStrings.OpenPortError, serialOptions.PortName));
         }
 
         InitHelper(iecMonitor, coa, inf, nameFile);
@@ -164,7 +164,7 @@ public class Iec60870_5_DirectoryBrowser
     {
         if (IecMonitor == null)
         {
-            throw new System.IO.IOException(Protocols.StreamClosed);
+            throw new System.IO.IOException(ProtocolStrings.StreamClosed);
         }
 
         // The event is reset before any request goes out so a completion signalled by an earlier
@@ -194,7 +194,7 @@ public class Iec60870_5_DirectoryBrowser
     {
         if (IecMonitor == null)
         {
-            throw new System.IO.IOException(Protocols.StreamClosed);
+            throw new System.IO.IOException(ProtocolStrings.StreamClosed);
         }
 
         // Over TCP, data transfer is stopped with StopDT before the link is dropped; a serial link
@@ -388,19 +388,19 @@ public class Iec60870_5_DirectoryBrowser
         switch (FileState)
         {
         case FileStates.ErrorBadResponse:
-            throw new System.IO.IOException(Protocols.BadResponse);
+            throw new System.IO.IOException(ProtocolStrings.BadResponse);
         case FileStates.ErrorNoResponse:
-            throw new System.IO.IOException(Protocols.NoResponse);
+            throw new System.IO.IOException(ProtocolStrings.NoResponse);
         case FileStates.ErrorOpen:
-            throw new System.IO.IOException(string.Format(Protocols.OpenError, Enums.EnumDescription(FileStatus)));
+            throw new System.IO.IOException(string.Format(ProtocolStrings.OpenError, Enums.EnumDescription(FileStatus)));
         case FileStates.ErrorAbort:
-            throw new System.IO.IOException(string.Format(Protocols.AbortError, Enums.EnumDescription(FileStatus)));
+            throw new System.IO.IOException(string.Format(ProtocolStrings.AbortError, Enums.EnumDescription(FileStatus)));
         case FileStates.ErrorRead:
-            throw new System.IO.IOException(string.Format(Protocols.ReadError, Enums.EnumDescription(FileStatus)));
+            throw new System.IO.IOException(string.Format(ProtocolStrings.ReadError, Enums.EnumDescription(FileStatus)));
         case FileStates.ErrorWrite:
-            throw new System.IO.IOException(string.Format(Protocols.WriteError, Enums.EnumDescription(FileStatus)));
+            throw new System.IO.IOException(string.Format(ProtocolStrings.WriteError, Enums.EnumDescription(FileStatus)));
         case FileStates.ErrorClose:
-            throw new System.IO.IOException(string.Format(Protocols.CloseError, Enums.EnumDescription(FileStatus)));
+            throw new System.IO.IOException(string.Format(ProtocolStrings.CloseError, Enums.EnumDescription(FileStatus)));
         }
     }
 

@@ -47,7 +47,7 @@ namespace Protocols.Streams
 
             if (iecMonitor == null)
             {
-                throw new FileNotFoundException(string.Format(Protocols.ConnectError, lanOptions.HostName,
+                throw new FileNotFoundException(string.Format(ProtocolStrings.ConnectError, lanOptions.HostName,
                                                               lanOptions.PortNum));
             }
             IsSerial = false;
@@ -63,7 +63,7 @@ namespace Protocols.Streams
                  causeOfTransmissionSize, commonAddressSize, objectAddressSize, serialOptions, null);
             if (iecMonitor == null)
             {
-                throw new FileNotFoundException(string.Format(Protocols.OpenPortError, serialOptions.PortName));
+                throw new FileNotFoundException(string.Format(ProtocolStrings.OpenPortError, serialOptions.PortName));
             }
             IsSerial = true;
             InitHelper(iecMonitor, coa, inf, nameFile, mode, access);
@@ -417,7 +417,7 @@ namespace Protocols.Streams
         {
             if (IecMonitor == null)
             {
-                throw new IOException(Protocols.StreamClosed);
+                throw new IOException(ProtocolStrings.StreamClosed);
             }
 
         }
@@ -426,7 +426,7 @@ namespace Protocols.Streams
         {
             if (IecMonitor == null)
             {
-                throw new IOException(Protocols.StreamClosed);
+                throw new IOException(ProtocolStrings.StreamClosed);
             }
 
             int i;
@@ -453,7 +453,7 @@ namespace Protocols.Streams
         {
             if (IecMonitor == null)
             {
-                throw new IOException(Protocols.StreamClosed);
+                throw new IOException(ProtocolStrings.StreamClosed);
             }
             BlockingBuffer = new List<byte>();
             BlockingPosition = 0;
@@ -472,7 +472,7 @@ namespace Protocols.Streams
         {
             if (IecMonitor == null)
             {
-                throw new IOException(Protocols.StreamClosed);
+                throw new IOException(ProtocolStrings.StreamClosed);
             }
 
             if (!ReadMode)
@@ -525,25 +525,25 @@ namespace Protocols.Streams
                 default:return;
 
                 case FileStates.ErrorBadResponse:
-                    throw new IOException(Protocols.BadResponse);
+                    throw new IOException(ProtocolStrings.BadResponse);
 
                 case FileStates.ErrorNoResponse:
-                    throw new IOException(Protocols.NoResponse);
+                    throw new IOException(ProtocolStrings.NoResponse);
 
                 case FileStates.ErrorOpen:
-                    throw new IOException(string.Format(Protocols.OpenError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.OpenError, Enums.EnumDescription(FileStatus)));
 
                 case FileStates.ErrorAbort:
-                    throw new IOException(string.Format(Protocols.AbortError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.AbortError, Enums.EnumDescription(FileStatus)));
 
                 case FileStates.ErrorRead:
-                    throw new IOException(string.Format(Protocols.ReadError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.ReadError, Enums.EnumDescription(FileStatus)));
 
                 case FileStates.ErrorWrite:
-                    throw new IOException(string.Format(Protocols.WriteError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.WriteError, Enums.EnumDescription(FileStatus)));
 
                 case FileStates.ErrorClose:
-                    throw new IOException(string.Format(Protocols.CloseError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.CloseError, Enums.EnumDescription(FileStatus)));
             }
         }
 
@@ -564,25 +564,25 @@ namespace Protocols.Streams
                 default: return;
 
                 case FileStates.ErrorBadResponse:
-                    throw new IOException(Protocols.BadResponse);
+                    throw new IOException(ProtocolStrings.BadResponse);
 
                 case FileStates.ErrorNoResponse:
-                    throw new IOException(Protocols.NoResponse);
+                    throw new IOException(ProtocolStrings.NoResponse);
 
                 case FileStates.ErrorOpen:
-                    throw new IOException(string.Format(Protocols.OpenError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.OpenError, Enums.EnumDescription(FileStatus)));
 
                 case FileStates.ErrorAbort:
-                    throw new IOException(string.Format(Protocols.AbortError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.AbortError, Enums.EnumDescription(FileStatus)));
 
                 case FileStates.ErrorRead:
-                    throw new IOException(string.Format(Protocols.ReadError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.ReadError, Enums.EnumDescription(FileStatus)));
 
                 case FileStates.ErrorWrite:
-                    throw new IOException(string.Format(Protocols.WriteError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.WriteError, Enums.EnumDescription(FileStatus)));
 
                 case FileStates.ErrorClose:
-                    throw new IOException(string.Format(Protocols.CloseError, Enums.EnumDescription(FileStatus)));
+                    throw new IOException(string.Format(ProtocolStrings.CloseError, Enums.EnumDescription(FileStatus)));
             }
         }
 
