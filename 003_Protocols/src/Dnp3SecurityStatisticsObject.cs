@@ -90,7 +90,7 @@ namespace Protocols
         /// Creates a key based on values provided including the secret key.
         /// </summary>
         public Dnp3UpdateKey(ushort rtuId, BaseData.Dnp3SymmetricKey key)
-            : this("", rtuId, 1, BaseData.Dnp.KeySize.kZ16)
+            : this("", rtuId, 1, BaseData.Dnp.KeySize.KeySize128)
         {
             if (key != null)
             {
@@ -319,7 +319,7 @@ namespace Protocols
 
         public Dnp3KeyState(string rtuName, ushort rtuId, uint user, BaseData.Dnp.KeySize keySize)
         {
-            this.KeyStatus = BaseData.Dnp.UpdateKeyStatus.kInitial;
+            this.KeyStatus = BaseData.Dnp.UpdateKeyStatus.NotInit;
             this.UpdateKey = new Dnp3UpdateKey(rtuName, rtuId, user, keySize);
             this.ControlSessionKey = new Dnp3SessionKey(keySize);
             this.MonitorSessionKey = new Dnp3SessionKey(keySize); 
@@ -360,7 +360,7 @@ namespace Protocols
             // If the keystate is not maintained, the key is working.
             if (state == null)
             {
-                return BaseData.Dnp.UpdateKeyStatus.kWorking;
+                return BaseData.Dnp.UpdateKeyStatus.OK;
             }
 
             // Otherwise, it's the state maintained by the state object.
@@ -419,7 +419,7 @@ namespace Protocols
             }
 
             state.UpdateKey = updateKey;
-            SetKeyState(updateKey.RtuId, updateKey.User, BaseData.Dnp.UpdateKeyStatus.kInitial);
+            SetKeyState(updateKey.RtuId, updateKey.User, BaseData.Dnp.UpdateKeyStatus.NotInit);
         }
     }
 }

@@ -281,11 +281,11 @@ namespace Protocols
 				switch (appObj.ApplicationFunction)
 				{
 					case APFunction.Response:
-					case APFunction.UnsolicitedResponse:
+					case APFunction.Unsolicited:
 					case APFunction.AuthenticationResponse:
 						// Any one of the three object and class error bits flags the message. The
 						// error code is OR-ed so that flags set earlier are kept.
-						if ((appObj.InternalIndications & (Indications.AllObjectsUnknown | Indications.ClassNotSupported | Indications.ObjectNotSupported)) != Indications.None)
+						if ((appObj.InternalIndications & (Indications.ObjectBad | Indications.ParameterBad | Indications.ObjectBad)) != Indications.None)
 						{
 							message.ErrorCode |= (int)MessageError.MESSAGE_FORMAT_ERROR;
 						}
@@ -322,7 +322,7 @@ namespace Protocols
 								message.ErrorCode |= (int)MessageError.MESSAGE_FORMAT_ERROR;
 							}
 
-							if (point.PointAuthentication.KeyStatus == UpdateKeyStatus.NotAuthorized)
+							if (point.PointAuthentication.KeyStatus == UpdateKeyStatus.AuthFail)
 							{
 								message.ErrorCode |= (int)MessageError.MESSAGE_FORMAT_ERROR;
 							}
@@ -330,7 +330,7 @@ namespace Protocols
 
 						// This check depends only on the object group and variation, so every
 						// point of that object sets the flag, even with no point-level error.
-						if (apObj.GroupType == APObjectType.DNP3Operation && apObj.Variation == 7)
+						if (apObj.GroupType == APObjectType.Authentication && apObj.Variation == 7)
 						{
 							message.ErrorCode |= (int)MessageError.MESSAGE_FORMAT_ERROR;
 						}
@@ -467,7 +467,7 @@ namespace Protocols
 				// no objects.
 				return dnpProtocol.Send(
 				  dlFunction,
-				  APFunction.ApplicationNotSet,
+				  APFunction.None,
 				  false,
 				  null,
 				  new AsynchState(dataCollection, dataCollection.Count, context));
@@ -510,7 +510,7 @@ namespace Protocols
 
 				// The data link function is fixed to user data for application-layer traffic.
 				return dnpProtocol.Send(
-				  DLFunction.UserData,
+				  DLFunction.ReqUserData,
 				  apFunction,
 				  apConfirm,
 				  applicationObjects,
@@ -595,7 +595,7 @@ namespace Protocols
 					ProtocolDataCollection dataCollection = new ProtocolDataCollection();
 
 					return dnpProtocol.Send(
-					  DLFunction.UserData,
+					  DLFunction.ReqUserData,
 					  apFunction,
 					  apConfirm,
 					  indications,
@@ -638,7 +638,7 @@ namespace Protocols
 				return dnpProtocol.Broadcast(
 				  address,
 				  dlFunction,
-				  APFunction.ApplicationNotSet,
+				  APFunction.None,
 				  false,
 				  null,
 				  new AsynchState(dataCollection, dataCollection.Count, context));
@@ -770,7 +770,7 @@ namespace Protocols
 			monitor.DualEndPoints = lanOptions.DualEndPoint;
 			if (lanOptions.DualEndPoint)
 			{
-				if (lanOptions.ClientMode == ClientModes.Standard)
+				if (lanOptions.ClientMode == ClientModes.Stream)
 				{
 					// In dual-endpoint mode the connect is deferred, so an absent remote does not
 					// fail creation.
@@ -781,7 +781,7 @@ namespace Protocols
 					}
 				}
 
-				if (lanOptions.ClientMode == ClientModes.Secure)
+				if (lanOptions.ClientMode == ClientModes.SslStream)
 				{
 					if (!monitor.ListenConnectSslStream(null, null, lanOptions.HostName, lanOptions.SslPortNum, lanOptions.IpV6))
 					{
@@ -792,7 +792,7 @@ namespace Protocols
 			}
 			else
 			{
-				if (lanOptions.ClientMode == ClientModes.Standard)
+				if (lanOptions.ClientMode == ClientModes.Stream)
 				{
 					// In single-endpoint mode the connect is not deferred, so an unreachable host
 					// makes creation fail.
@@ -803,7 +803,7 @@ namespace Protocols
 					}
 				}
 
-				if (lanOptions.ClientMode == ClientModes.Secure)
+				if (lanOptions.ClientMode == ClientModes.SslStream)
 				{
 					if (!monitor.ConnectSslStream(null, null, lanOptions.HostName, lanOptions.SslPortNum, lanOptions.IpV6, false))
 					{
@@ -1063,7 +1063,7 @@ namespace Protocols
 			// this secondary.
 			if (lanOptions.DualEndPoint)
 			{
-				if (lanOptions.ClientMode == ClientModes.Standard)
+				if (lanOptions.ClientMode == ClientModes.Stream)
 				{
 					// The connect is not deferred here, so a secondary in dual-endpoint mode fails
 					// creation if the remote cannot be reached.
@@ -1082,7 +1082,7 @@ namespace Protocols
 					}
 				}
 
-				if (lanOptions.ClientMode == ClientModes.Secure)
+				if (lanOptions.ClientMode == ClientModes.SslStream)
 				{
 					if (!monitor.ListenConnectSslStream(null, null, lanOptions.HostName, lanOptions.SslPortNum, lanOptions.IpV6))
 					{

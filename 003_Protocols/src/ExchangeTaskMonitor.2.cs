@@ -42,14 +42,14 @@ namespace Protocols
 
             // A client mode that is neither Tcp nor Tls opens no connection, yet the monitor is
             // still returned.
-            if (lanOptions.ClientMode == ClientModes.Tcp)
+            if (lanOptions.ClientMode == ClientModes.Stream)
             {
                 // On a failed connect the monitor is dropped and null is returned to the caller.
                 if (!taskMonitor.ConnectStream(lanOptions.HostName, lanOptions.PortNum, lanOptions.IpV6, false))
                     return null;
             }
 
-            if (lanOptions.ClientMode == ClientModes.Tls)
+            if (lanOptions.ClientMode == ClientModes.SslStream)
             {
                 if (!taskMonitor.ConnectSslStream(null, null, lanOptions.HostName, lanOptions.SslPortNum, lanOptions.IpV6, false))
                     return null;
@@ -170,7 +170,7 @@ namespace Protocols
                     taskMonitor.CreateProtocol(primarySerialOptions);
                     // Idle fill follows the direction this station transmits: requests for a
                     // primary, responses for a secondary.
-                    BaseData.Messages.MessageDirection messageDirection = (stationType == Iec.StationType.Primary) ? BaseData.Messages.MessageDirection.Request : BaseData.Messages.MessageDirection.Response;
+                    BaseData.Messages.MessageDirection messageDirection = (stationType == Iec.StationType.Primary) ? BaseData.Messages.MessageDirection.MasterSlave : BaseData.Messages.MessageDirection.SlaveMaster;
                     byte idle1 = protocol.Idle1(messageDirection);
                     byte idle2 = protocol.Idle2(messageDirection);
                     if (primarySerialOptions != null && !taskMonitor.ConnectSerialRawAsyncTestSet(
@@ -226,7 +226,7 @@ namespace Protocols
                 taskMonitor.PortMonitor = new PortMonitorRawTestSet(primarySerialOptions.Invert, primarySerialOptions.Reverse);
                 taskMonitor.CreateProtocol(primarySerialOptions);
                 // Same idle-byte rule as the async raw path.
-                BaseData.Messages.MessageDirection messageDirection = (stationType == Iec.StationType.Primary) ? BaseData.Messages.MessageDirection.Request : BaseData.Messages.MessageDirection.Response;
+                BaseData.Messages.MessageDirection messageDirection = (stationType == Iec.StationType.Primary) ? BaseData.Messages.MessageDirection.MasterSlave : BaseData.Messages.MessageDirection.SlaveMaster;
                 byte idle1 = protocol.Idle1(messageDirection);
                 byte idle2 = protocol.Idle2(messageDirection);
                 if (primarySerialOptions != null && !taskMonitor.ConnectSerialRawTestSet(

@@ -90,7 +90,7 @@ namespace Protocols
                     // A Vsc element with a linked exchange redirects the response to that
                     // exchange, which receives this exchange's values and starts from its first
                     // item.
-                    if (exchangeElement.ExchangeElementType == ExchangeElementType.Vsc && exchangeElement.LinkExchange != null)
+                    if (exchangeElement.ExchangeElementType == ExchangeElementType.Link && exchangeElement.LinkExchange != null)
                     {
                         exchangeElement.LinkExchange.Values.Clear();
                         exchangeElement.LinkExchange.Values.AddRange(exchange.Values);

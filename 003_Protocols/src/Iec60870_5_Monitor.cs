@@ -414,7 +414,7 @@ namespace Protocols
                 objectAddressSize);
             monitor.PortMonitor = new PortMonitor(monitor.AllowReconnect);
             monitor.CreateProtocol(false);
-            if (lanOptions.ClientMode == BaseData.ClientModes.UseOriginalConnection)
+            if (lanOptions.ClientMode == BaseData.ClientModes.Stream)
             {
                 if (!monitor.ConnectStream(lanOptions.HostName, lanOptions.PortNum, lanOptions.IpV6, false))
                 {

@@ -206,6 +206,12 @@ namespace BaseData.Dnp
         [AuthenticationClass(AuthenticationClass.Mandatory)]
         FileAbort=30,
         /// <summary>
+        /// Activate Configuration
+        /// </summary>
+        [Description("Activate Configuration")]
+        [AuthenticationClass(AuthenticationClass.Mandatory)]
+        ActivateConfiguration=31,
+        /// <summary>
         /// Secure Authentication Request
         /// </summary>
         [Description("Secure Authentication Request")]

@@ -506,6 +506,8 @@ namespace BaseData.Dnp
 
     public enum AuthenticationVersion
     {
+        [Browsable(false)]
+        None = 0,
         V2 = 2,
         V5 = 5
     }

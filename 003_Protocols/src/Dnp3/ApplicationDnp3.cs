@@ -32,7 +32,7 @@ namespace Protocols.Dnp3
         public ApplicationDnp3()
         {
             Transport = new TransportDnp3();
-            ApplicationFunction = APFunction.NONE;
+            ApplicationFunction = APFunction.None;
             ApplicationControl = new APControl();
             applicationObjects = new DnpApplicationGroupCollection();
         }
@@ -71,10 +71,10 @@ namespace Protocols.Dnp3
             // additional processing to ensure the correct bits are set
             switch (applicationFunction)
             {
-                case APFunction.RESPONSE:
+                case APFunction.Response:
                     ApplicationControl.Uns = false;
                     break;
-                case APFunction.UNSOLICITED_RESPONSE:
+                case APFunction.Unsolicited:
                     ApplicationControl.Con = true;
                     ApplicationControl.Uns = true;
                     break;

@@ -4,12 +4,10 @@ using System.Linq;
 using BaseData;
 using BaseData.Messages;
 using BaseData.Dnp;
-using BaseData.Dnp.Ap;
 using Dnp_SaV2 = Protocols.Dnp3.SaV2;
 using Dnp_SaV5 = Protocols.Dnp3.SaV5;
 using Protocols.Communication;
 using Protocols.Iec;
-using Protocols.Dnp3.SecureAuthentication;
 
 namespace Protocols.Dnp3
 {
@@ -78,7 +76,7 @@ namespace Protocols.Dnp3
 
             // Only a master starts the solicited channel at the configured initial sequence. An
             // outstation starts at -1.
-            SolicitedChannel = new Dnp3AppChannelSolicited(dlOptions.StationType == StationType.Primary ? AppOptions.InitialSequence : -1, AppOptions, AppParameters);
+            SolicitedChannel = new Dnp3AppChannelSolicited(dlOptions.StationType == StationType.Primary ? (int)AppOptions.InitialSequence : -1, AppOptions, AppParameters);
             UnsolicitedChannel = new Dnp3AppChannelUnsolicited(AppOptions, AppParameters, DLOptions.StationType == StationType.Primary);
 
             //init
@@ -123,7 +121,7 @@ namespace Protocols.Dnp3
             switch (AuthenticationOptions.Version)
             {
                 case AuthenticationVersion.None: break;
-                case AuthenticationVersion.SAv2:
+                case AuthenticationVersion.V2:
                     {
                         Dnp_SaV2.Dnp3AppSaV2 dnp3SA = new Dnp_SaV2.Dnp3AppSaV2(DLOptions, AppOptions, AppParameters, 
                             AuthenticationOptions, AuthenticationKeyState, AuthenticationState);
@@ -131,7 +129,7 @@ namespace Protocols.Dnp3
                         UnsolicitedChannel.Dnp3AppSa = dnp3SA;
                         break;
                     }
-                case AuthenticationVersion.SAv5:
+                case AuthenticationVersion.V5:
                     {
                         Dnp_SaV5.Dnp3AppSaV5 dnp3SA = new Dnp_SaV5.Dnp3AppSaV5(DLOptions, AppOptions, AppParameters, 
                             AuthenticationOptions, AuthenticationKeyState, AuthenticationAsymmetricKeys, AuthenticationState);
@@ -264,7 +262,7 @@ namespace Protocols.Dnp3
         {
             // NoFunction sends the prebuilt fragment straight to the transport and bypasses the
             // channels, the queue and the sequence handling.
-            if (apdu.ApplicationFunction == APFunction.NoFunction)
+            if (apdu.ApplicationFunction == APFunction.None)
             {
                 Transport.Send(dlFunction, apdu.ApplicationFragment, new AsynchState(new ProtocolDataCollection(), 0, context));
                 return true;
@@ -290,7 +288,7 @@ namespace Protocols.Dnp3
 
         public bool SendResponse(BaseData.Iec101.DLFunction dlFunction, bool apConfirm, Dnp3AppApdu apdu, Object context)
         {
-            if (apdu.ApplicationFunction == APFunction.NoFunction)
+            if (apdu.ApplicationFunction == APFunction.None)
             {
                 Transport.Send(dlFunction, apdu.ApplicationFragment, new AsynchState(new ProtocolDataCollection(), 0, context));
                 return true;
@@ -303,7 +301,7 @@ namespace Protocols.Dnp3
 
             // Unsolicited responses always request a confirm and use the unsolicited channel's own
             // sequence.
-            if (apdu.ApplicationFunction == APFunction.UnsolicitedResponse)
+            if (apdu.ApplicationFunction == APFunction.Unsolicited)
             {
                 apdu.ApplicationControl.Uns = true;
                 apdu.ApplicationControl.Con = true;
@@ -324,7 +322,7 @@ namespace Protocols.Dnp3
 
         public bool SendBroadcast(ushort address, BaseData.Iec101.DLFunction dlFunction, Dnp3AppApdu apdu, Object context)
         {
-            if (apdu.ApplicationFunction == APFunction.NoFunction)
+            if (apdu.ApplicationFunction == APFunction.None)
             {
                 Transport.Broadcast(address, dlFunction, apdu.ApplicationFragment, new AsynchState(new ProtocolDataCollection(), 0, context));
                 return true;
@@ -438,7 +436,7 @@ namespace Protocols.Dnp3
                                     // Groups are parsed only when the header gave a direction. On
                                     // a continuation segment messageDirection stays 0, so it is
                                     // reparsed only if 0 is not Unknown.
-                                    if (messageDirection != MessageDirection.Unknown)
+                                    if (messageDirection != MessageDirection.None)
                                         NotificationApdu.ParseApplicationGroups(NotificationObjectParser, NotificationApplicationData, applicationOffset, RtuName, transport.DataLink.RtuId(), AppOptions.NetworkConnection, AuthenticationOptions.Version, messageDirection, transport.DataLink.Source);
 
                                     // The APDU is cloned so the notification carries a snapshot
@@ -520,7 +518,7 @@ namespace Protocols.Dnp3
                     // object.
                     foreach (DnpAPObject apObject in apduEvent.Apdu.ApplicationObjects)
                     {
-                        if (apObject.GroupType == APObjectType.AuthKeyExchange && apObject.Variation == 1)
+                        if (apObject.GroupType == APObjectType.Authentication && apObject.Variation == 1)
                         {
                             foreach (AsePointData pointData in apObject.PointDataVector)
                             {
@@ -534,9 +532,9 @@ namespace Protocols.Dnp3
                     // to it.
                     switch (apduEvent.Apdu.ApplicationFunction)
                     {
-                        case APFunction.AuthRequest:
-                        case APFunction.AuthRequestNoAck:
-                        case APFunction.AuthResponse:
+                        case APFunction.AuthenticationRequest:
+                        case APFunction.AuthenticationRequestNA:
+                        case APFunction.AuthenticationResponse:
                             break;
                         default:
                             AuthenticationState.ChallengedFragment(apduEvent.Apdu.ApplicationControl.Uns, (ProtocolDataCollection)apduEvent.Apdu.ApplicationFragment.Clone());
@@ -602,8 +600,8 @@ namespace Protocols.Dnp3
                                         OnConfirm(apdu, transport, e.StartTime, e.EndTime, state.Context);
                                         break;
                                     case APFunction.Response:
-                                    case APFunction.UnsolicitedResponse:
-                                    case APFunction.AuthResponse:
+                                    case APFunction.Unsolicited:
+                                    case APFunction.AuthenticationResponse:
                                         OnResponse(apdu, transport, e.StartTime, e.EndTime, state.Context);
                                         break;
                                     default:
@@ -684,7 +682,7 @@ namespace Protocols.Dnp3
                                 DataLinkApplicationData.AddRange(applicationFragment);
                                 if (DataLinkApdu != null)
                                 {
-                                    if (messageDirection != MessageDirection.Unknown)
+                                    if (messageDirection != MessageDirection.None)
                                         DataLinkApdu.ParseApplicationGroups(DataLinkObjectParser, DataLinkApplicationData, applicationOffset, RtuName, transport.DataLink.RtuId(), AppOptions.NetworkConnection, AuthenticationOptions.Version, messageDirection, transport.DataLink.Source);
 
                                     Dnp3AppApdu apdu = (Dnp3AppApdu)DataLinkApdu.Clone();
@@ -725,7 +723,7 @@ namespace Protocols.Dnp3
             switch (e.Apdu.ApplicationFunction)
             {
                 case APFunction.Response:
-                case APFunction.AuthResponse:
+                case APFunction.AuthenticationResponse:
                     e.Apdu.BuildApplicationResponse(ObjectBuilder, RtuName, DLOptions.SourceAddress, AppOptions.NetworkConnection, AuthenticationOptions.Version, DLOptions.SourceAddress, AppOptions.BuildUtcDateTime, AppOptions.FragmentSize);
                     break;
                 default:
@@ -772,7 +770,7 @@ namespace Protocols.Dnp3
 
         private void SolicitedChannel_ResponseTimeout(object sender, Dnp3AppTimeoutEvent e)
         {
-            RaiseNotification(this, new NotifyEventArgs(NotificationType.Timeout, MessageDirection.Receive, null, AppParameters.MessageTag));
+            RaiseNotification(this, new NotifyEventArgs(NotificationType.Timeout, MessageDirection.SlaveMaster, null, AppParameters.MessageTag));
             RaiseReceiveComplete(this, new ProtocolDataEventArgs(null, new VelroNex(), new VelroNex(), new ApplicationDnp3(null), e.Context, true));
             CheckIdle();
         }
@@ -840,8 +838,8 @@ namespace Protocols.Dnp3
 
             switch (e.Apdu.ApplicationFunction)
             {
-                case APFunction.UnsolicitedResponse:
-                case APFunction.AuthResponse:
+                case APFunction.Unsolicited:
+                case APFunction.AuthenticationResponse:
                     e.Apdu.BuildApplicationResponse(ObjectBuilder, RtuName, DLOptions.SourceAddress, AppOptions.NetworkConnection, AuthenticationOptions.Version, DLOptions.SourceAddress, AppOptions.BuildUtcDateTime, AppOptions.FragmentSize);
                     break;
                 default:
@@ -889,7 +887,7 @@ namespace Protocols.Dnp3
 
         private void UnsolicitedChannel_ResponseTimeout(object sender, Dnp3AppTimeoutEvent e)
         {
-            RaiseNotification(this, new NotifyEventArgs(NotificationType.Timeout, MessageDirection.Receive, null, AppParameters.MessageTag));
+            RaiseNotification(this, new NotifyEventArgs(NotificationType.Timeout, MessageDirection.SlaveMaster, null, AppParameters.MessageTag));
             RaiseReceiveComplete(this, new ProtocolDataEventArgs(null, new VelroNex(), new VelroNex(), new ApplicationDnp3(null), e.Context, true));
         }
 
@@ -1003,10 +1001,10 @@ namespace Protocols.Dnp3
             switch (apdu.ApplicationFunction)
             {
                 case APFunction.Write:
-                case APFunction.DirectOperate:
-                case APFunction.DirectOperateNoAck:
+                case APFunction.Direct:
+                case APFunction.DirectNA:
                 case APFunction.Response:
-                case APFunction.AuthResponse:
+                case APFunction.AuthenticationResponse:
                     return 0;
                 default:
                     return AppOptions.NumberRetries;

@@ -61,7 +61,7 @@ namespace Protocols.Dnp3
     {
       ApplicationFragment = new ProtocolDataCollection();
 
-      ApplicationFunction = APFunction.Reserved;
+      ApplicationFunction = APFunction.None;
       ApplicationControl = new APControl();
       applicationObjects = new DnpApplicationGroupCollection();
       ParseState          = ParseState.Header;
@@ -150,7 +150,7 @@ namespace Protocols.Dnp3
       // Only response functions return a known direction. Any other function code returns Unknown,
       // so requests are rejected here.
       MessageDirection direction = ParseApplicationHeader(applicationFragment, appHeader);
-      if (direction == MessageDirection.Unknown)
+      if (direction == MessageDirection.None)
         return false;
 
       ParseState = ParseState.Header;
@@ -174,29 +174,29 @@ namespace Protocols.Dnp3
       if (applicationFragment != null && applicationFragment.Count != 0)
       {
         if (applicationFragment.Count < 1)
-          return MessageDirection.Unknown;
+          return MessageDirection.None;
 
         ApplicationControl = new APControl((byte)applicationFragment[position++].WordData);
 
         if (applicationFragment.Count < 2)
-          return MessageDirection.Unknown;
+          return MessageDirection.None;
         ApplicationFunction = (APFunction)applicationFragment[position++].WordData;
 
         switch (ApplicationFunction)
         {
-          case APFunction.ResponseContinue:
-          case APFunction.ResponseFinal:
-          case APFunction.ResponseNotify:
+          case APFunction.AuthenticationResponse:
+          case APFunction.Response:
+          case APFunction.Unsolicited:
             // Responses carry two bytes of internal indications after control and function, so at
             // least 4 bytes are needed.
             if (applicationFragment.Count < 4)
-              return MessageDirection.Unknown;
+              return MessageDirection.None;
 
             byte low  = (byte)applicationFragment[position++].WordData;
             byte high = (byte)applicationFragment[position++].WordData;
             // Indications are little endian: the low byte comes first on the wire.
             InternalIndications = (Indications)AseBitArray.MakeWord(low, high);
-            direction = MessageDirection.Response;
+            direction = MessageDirection.SlaveMaster;
             break;
         }
 
@@ -257,15 +257,15 @@ namespace Protocols.Dnp3
               uint objId = APObject.Range1 + currentObject;
 
               uint indexObjId = 0;
-              if (APObject.Qualifier.PrefixCode != ObjectPrefixCode.Zero)
+              if (APObject.Qualifier.PrefixCode != ObjectPrefixCode.Index0)
               {
-                if (APObject.Qualifier.RangeCode == RangeSpecifierCode.SizeIndex8)
+                if (APObject.Qualifier.RangeCode == RangeSpecifierCode.Variable)
                   indexObjId = (uint)GroupIdx;
                 else objId = (uint)GroupIdx;
               }
 
               AseObjectId aseObjectId = new AseObjectId(Unassigned, sourceAddress, Unassigned, Unassigned,
-                                                        PointType.Unassigned, objId);
+                                                        PointType.Unknown, objId);
 
               ParseState = objectParser.ParseApplicationObject(ObjectData, APObject, aseObjectId, indexObjId, ref currentObject, applicationData, ref position, rtuName, rtuId, network, version, direction, ApplicationControl, ApplicationFunction, sourceAddress);
               ObjectIdx = (int) currentObject;
@@ -340,7 +340,7 @@ namespace Protocols.Dnp3
       objectBuilder.BuildUtcDateTime = buildUtcDateTime;
       // The fragment size passed on excludes the 4 header bytes: control, function and the two
       // indication bytes.
-      ApplicationFragment.AddRange(BuildApplicationGroups(objectBuilder, ApplicationFragment, network, version, MessageDirection.Response,
+      ApplicationFragment.AddRange(BuildApplicationGroups(objectBuilder, ApplicationFragment, network, version, MessageDirection.SlaveMaster,
                                                           rtuName, rtuId, sourceAddress, ApplicationControl,
                                                           ApplicationFunction, fragmentSize - 4));
     }
@@ -384,7 +384,7 @@ namespace Protocols.Dnp3
           case 3:
             APObject.Qualifier = new APQualifier(headerdata.ParseUInt8Data(ref signedCount));
             // A qualifier with no range ends the header at 3 bytes, and no objects follow.
-            if (APObject.Qualifier.RangeCode == RangeSpecifierCode.NoRange)
+            if (APObject.Qualifier.RangeCode == RangeSpecifierCode.All)
             {
               APObject.Range1 = 0;
               APObject.Range2 = 0;
@@ -394,12 +394,12 @@ namespace Protocols.Dnp3
           default:
             switch (APObject.Qualifier.RangeCode)
             {
-              case RangeSpecifierCode.StartStop8:
-              case RangeSpecifierCode.StartStop16:
-              case RangeSpecifierCode.StartStop32:
-              case RangeSpecifierCode.StartStopAbsAddr8:
-              case RangeSpecifierCode.StartStopAbsAddr16:
-              case RangeSpecifierCode.StartStopAbsAddr32:
+              case RangeSpecifierCode.Range8:
+              case RangeSpecifierCode.Range16:
+              case RangeSpecifierCode.Range32:
+              case RangeSpecifierCode.Address8:
+              case RangeSpecifierCode.Address16:
+              case RangeSpecifierCode.Address32:
                 // The range code modulo 3 gives a byte width of 1, 2 or 4 per value, 2^0 to 2^2.
                 // Start and stop each take that width, so the header is complete at 3 + 2*scale
                 // bytes.
@@ -412,12 +412,12 @@ namespace Protocols.Dnp3
                 if (headerdata.Count - 3 == scale * 2)
                 {
                   APObject.Range2 = (uint)headerdata.ParseData(ref signedCount, scale);
-                  return Dnp3GroupParser.NextState(APObject);
+                  return Dnp3GroupParser.NextState(APObject, 0);
                 }
                 break;
-              case RangeSpecifierCode.PrefixIndexSize8:
-              case RangeSpecifierCode.PrefixIndexSize16:
-              case RangeSpecifierCode.PrefixIndexSize32:
+              case RangeSpecifierCode.Single8:
+              case RangeSpecifierCode.Single16:
+              case RangeSpecifierCode.Single32:
                 // The count has one width of 1, 2 or 4 bytes after subtracting 7 from the code.
                 // The header is complete at 3 + scale bytes.
                 size = ((int)APObject.Qualifier.RangeCode - 7) % 3;
@@ -426,12 +426,12 @@ namespace Protocols.Dnp3
                 if (headerdata.Count - 3 == scale)
                 {
                   APObject.Range1 = (uint)headerdata.ParseData(ref signedCount, scale);
-                  return Dnp3GroupParser.NextState(APObject);
+                  return Dnp3GroupParser.NextState(APObject, 0);
                 }
                 break;
-              case RangeSpecifierCode.SizeIndex8:
+              case RangeSpecifierCode.Variable:
                 APObject.Range1 = (uint)headerdata.ParseUInt8Data(ref signedCount);
-                return Dnp3GroupParser.NextState(APObject);
+                return Dnp3GroupParser.NextState(APObject, 0);
               default:
                 return ParseState.Done;
             }
@@ -454,7 +454,7 @@ namespace Protocols.Dnp3
       {
         // With a zero prefix code no bytes are consumed, so this loop only ends when position
         // reaches the end.
-        if (APObject.Qualifier.PrefixCode != ObjectPrefixCode.Zero)
+        if (APObject.Qualifier.PrefixCode != ObjectPrefixCode.Index0)
         {
           headerdata.Add(applicationData[position++]);
 
@@ -634,38 +634,38 @@ namespace Protocols.Dnp3
 
       switch (apObject.Qualifier.RangeCode)
       {
-        case RangeSpecifierCode.StartStop8:
-        case RangeSpecifierCode.StartStopAbsAddr8:
+        case RangeSpecifierCode.Range8:
+        case RangeSpecifierCode.Address8:
           // For a resumed group, start is advanced by the objects already sent; stop stays at the
           // original end.
           objectData.BuildUInt8Data((byte)((long)start + objectIdx));
           objectData.BuildUInt8Data((byte)stop);
           break;
-        case RangeSpecifierCode.StartStop16:
-        case RangeSpecifierCode.StartStopAbsAddr16:
+        case RangeSpecifierCode.Range16:
+        case RangeSpecifierCode.Address16:
           objectData.BuildUInt16Data((ushort)((long)start + objectIdx));
           objectData.BuildUInt16Data((ushort)stop);
           break;
-        case RangeSpecifierCode.StartStop32:
-        case RangeSpecifierCode.StartStopAbsAddr32:
+        case RangeSpecifierCode.Range32:
+        case RangeSpecifierCode.Address32:
           objectData.BuildUInt32Data(start + (uint)objectIdx);
           objectData.BuildUInt32Data(stop);
           break;
-        case RangeSpecifierCode.NoRange:
+        case RangeSpecifierCode.All:
           buildState = ParseState.Done;
           return true;
-        case RangeSpecifierCode.PrefixIndexSize8:
+        case RangeSpecifierCode.Single8:
           // The count field here is only a placeholder. UpdateApplicationHeader overwrites it with
           // the real count.
           objectData.BuildUInt8Data((byte)((long)start - objectIdx));
           break;
-        case RangeSpecifierCode.PrefixIndexSize16:
+        case RangeSpecifierCode.Single16:
           objectData.BuildUInt16Data((ushort)((long)start - objectIdx));
           break;
-        case RangeSpecifierCode.PrefixIndexSize32:
+        case RangeSpecifierCode.Single32:
           objectData.BuildUInt32Data(start - (uint)objectIdx);
           break;
-        case RangeSpecifierCode.SizeIndex8:
+        case RangeSpecifierCode.Variable:
           objectData.BuildUInt8Data((byte)start);
           break;
       }
@@ -689,31 +689,31 @@ namespace Protocols.Dnp3
 
       switch (apObject.Qualifier.RangeCode)
       {
-        case RangeSpecifierCode.StartStop8:
-        case RangeSpecifierCode.StartStopAbsAddr8:
+        case RangeSpecifierCode.Range8:
+        case RangeSpecifierCode.Address8:
           objectData.BuildUInt8Data(position, (byte)(apObject.Range1 + start));
           objectData.BuildUInt8Data(position + 1, (byte)(apObject.Range1 + size - 1));
           break;
-        case RangeSpecifierCode.StartStop16:
-        case RangeSpecifierCode.StartStopAbsAddr16:
+        case RangeSpecifierCode.Range16:
+        case RangeSpecifierCode.Address16:
           objectData.BuildUInt16Data(position, (ushort)(apObject.Range1 + start));
           objectData.BuildUInt16Data(position + 2, (ushort)(apObject.Range1 + size - 1));
           break;
-        case RangeSpecifierCode.StartStop32:
-        case RangeSpecifierCode.StartStopAbsAddr32:
+        case RangeSpecifierCode.Range32:
+        case RangeSpecifierCode.Address32:
           objectData.BuildUInt32Data(position, apObject.Range1 + start);
           objectData.BuildUInt32Data(position + 4, apObject.Range1 + size - 1);
           break;
-        case RangeSpecifierCode.PrefixIndexSize8:
+        case RangeSpecifierCode.Single8:
           objectData.BuildUInt8Data(position, (byte)size);
           break;
-        case RangeSpecifierCode.PrefixIndexSize16:
+        case RangeSpecifierCode.Single16:
           objectData.BuildUInt16Data(position, (ushort)size);
           break;
-        case RangeSpecifierCode.PrefixIndexSize32:
+        case RangeSpecifierCode.Single32:
           objectData.BuildUInt32Data(position, size);
           break;
-        case RangeSpecifierCode.SizeIndex8:
+        case RangeSpecifierCode.Variable:
           objectData.BuildUInt8Data(position, (byte)size);
           break;
       }
@@ -729,7 +729,7 @@ namespace Protocols.Dnp3
     private bool BuildApplicationObjectIndex(ProtocolDataCollection objectData, ref ParseState buildState,
                                              DnpAPObject apObject, int index, int maxSize)
     {
-      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Zero)
+      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Index0)
       {
         int size = ((int)apObject.Qualifier.PrefixCode - 1) % 3;
         int scale = (int)Math.Pow(2, size);
@@ -749,22 +749,22 @@ namespace Protocols.Dnp3
 
         switch (apObject.Qualifier.PrefixCode)
         {
-          case ObjectPrefixCode.IndexSize8:
+          case ObjectPrefixCode.Index1:
             objectData.BuildUInt8Data((byte)objId);
             break;
-          case ObjectPrefixCode.IndexSize16:
+          case ObjectPrefixCode.Index2:
             objectData.BuildUInt16Data((ushort)objId);
             break;
-          case ObjectPrefixCode.IndexSize32:
+          case ObjectPrefixCode.Index4:
             objectData.BuildUInt32Data(objId);
             break;
-          case ObjectPrefixCode.IndexSize8Size8:
+          case ObjectPrefixCode.Object1:
             objectData.BuildUInt8Data((byte)objSize);
             break;
-          case ObjectPrefixCode.IndexSize16Size16:
+          case ObjectPrefixCode.Object2:
             objectData.BuildUInt16Data((ushort)objSize);
             break;
-          case ObjectPrefixCode.IndexSize32Size32:
+          case ObjectPrefixCode.Object4:
             objectData.BuildUInt32Data(objSize);
             break;
         }
@@ -781,19 +781,19 @@ namespace Protocols.Dnp3
     /// <param name="objSize">Size of the object.</param>
     private void UpdateApplicationObjectIndex(ProtocolDataCollection objectData, DnpAPObject apObject, int position, int objSize)
     {
-      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Zero && objSize >= 0)
+      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Index0 && objSize >= 0)
       {
         switch (apObject.Qualifier.PrefixCode)
         {
-          case ObjectPrefixCode.IndexSize8Size8:
+          case ObjectPrefixCode.Object1:
             // The size prefix counts the object bytes after the prefix, so the prefix width is
             // subtracted. Example: 9 bytes written with a 1-byte prefix gives 8.
             objectData.BuildUInt8Data(position, (byte)(objSize - 1));
             break;
-          case ObjectPrefixCode.IndexSize16Size16:
+          case ObjectPrefixCode.Object2:
             objectData.BuildUInt16Data(position, (ushort)(objSize - 2));
             break;
-          case ObjectPrefixCode.IndexSize32Size32:
+          case ObjectPrefixCode.Object4:
             objectData.BuildUInt32Data(position, (uint)(objSize - 4));
             break;
         }
@@ -822,10 +822,10 @@ namespace Protocols.Dnp3
       {
         switch ((APObj120Var)apObject.Variation)
         {
-          case APObj120Var.FileCtrlMdSt:
+          case APObj120Var.Aggressive:
             fragmentSize -= 100;
             break;
-          case APObj120Var.Mac16:
+          case APObj120Var.Mac:
             fragmentSize += 100;
             break;
         }

@@ -469,7 +469,7 @@ namespace Protocols.Dnp3
             switch (apdu.ApplicationFunction)
             {
                 case APFunction.Response:
-                case APFunction.UnsolicitedResponse:
+                case APFunction.Unsolicited:
                     // Responses and unsolicited responses are stored in ResponseApdu before the
                     // lock is released, so the stored value is already current when handlers run.
                     ResponseApdu = apdu;
@@ -693,11 +693,11 @@ namespace Protocols.Dnp3
                             AppParameters.DelayConfirm = 0;
 
                             if (cancelTimer) StartTimer();
-                            RaiseSendConfirm(apdu, DLFunction.UserConfirm, new AsynchState());
+                            RaiseSendConfirm(apdu, DLFunction.ReqUserData, new AsynchState());
                         }, null, AppOptions.ResponseTimeout + AppParameters.DelayConfirm, System.Threading.Timeout.Infinite
                     );
                 }
-                else RaiseSendConfirm(apdu, DLFunction.UserConfirm, new AsynchState());
+                else RaiseSendConfirm(apdu, DLFunction.ReqUserData, new AsynchState());
             }
         }
 

@@ -137,7 +137,7 @@ namespace Protocols.Dnp3
             // CONFIRM frames keep the sequence already set by the caller, since a confirm must
             // echo the sequence of the fragment it acknowledges; all other frames are stamped with
             // the channel's current sequence.
-            if (apdu.ApplicationFunction != APFunction.CONFIRM)
+            if (apdu.ApplicationFunction != APFunction.Confirm)
             {
                 apdu.ApplicationControl.Sequence = (byte)channel.Sequence;
                 apdu.SetControl(apdu.ApplicationControl);
@@ -206,7 +206,7 @@ namespace Protocols.Dnp3
 			else if (apdu.ApplicationFragment.Equals(channel.AcceptedApdu.ApplicationFragment))
 			{
 				channel.State = Dnp3AppChannelStateSendCanceled.Instance;
-				channel.QueueSend(channel.ResponseApdu, DLFunction.UNCONFIRMED_USER_DATA, null);
+				channel.QueueSend(channel.ResponseApdu, DLFunction.ReqUserData, null);
 				return;
 			}
 			else
@@ -238,13 +238,13 @@ namespace Protocols.Dnp3
 		{
 			switch (apFunction)
 			{
-				case APFunction.CONFIRM:
+				case APFunction.Confirm:
 					return Dnp3AppChannelStateIdle.Instance;
 
-				case APFunction.DIRECT_OPERATE_NR:
-				case APFunction.IMMED_FREEZE_NR:
-				case APFunction.FREEZE_CLEAR_NR:
-				case APFunction.FREEZE_AT_TIME_NR:
+				case APFunction.DirectNA:
+				case APFunction.FreezeNA:
+				case APFunction.FreezeResetNA:
+				case APFunction.FreezeTimeNA:
 					// The "no response" functions cannot carry CON; asking for a confirm on them
 					// throws ArgumentException before any state change.
 					if (confirm)
@@ -254,8 +254,8 @@ namespace Protocols.Dnp3
 					channel.IncrementSequence();
 					return Dnp3AppChannelStateSend.Instance;
 				
-				case APFunction.RESPONSE:
-				case APFunction.AUTHENTICATE_RESPONSE:
+				case APFunction.Response:
+				case APFunction.AuthenticationResponse:
 					// A negative channel sequence means no request has been received yet, so a
 					// response has no sequence to echo and is refused with ArgumentException.
 					if (channel.Sequence < 0)
@@ -268,14 +268,14 @@ namespace Protocols.Dnp3
 					}
 					return Dnp3AppChannelStateSend.Instance;
 
-				case APFunction.UNSOLICITED_RESPONSE:
+				case APFunction.Unsolicited:
 					if (confirm)
 					{
 						return Dnp3AppChannelStateSendConfirmed.Instance;
 					}
 					return Dnp3AppChannelStateSend.Instance;
 				
-				case APFunction.NONE:
+				case APFunction.None:
 					return Dnp3AppChannelStateSend.Instance;
 					
 				// Any function not listed above is handled as a request; requests may not set CON.
@@ -531,14 +531,14 @@ namespace Protocols.Dnp3
 			else if (apdu.ApplicationFragment.Equals(channel.AcceptedApdu.ApplicationFragment))
 			{
 				// Resend the accepted response message
-				channel.QueueSend(channel.ResponseApdu, DLFunction.UNCONFIRMED_USER_DATA, null);
+				channel.QueueSend(channel.ResponseApdu, DLFunction.ReqUserData, null);
 				return;
 			}
 			else
 			{
 				// An authentication request arriving while waiting does not end the wait for the
 				// confirm; any other new request does.
-				if (apdu.ApplicationFunction != APFunction.AUTHENTICATE_REQUEST)
+				if (apdu.ApplicationFunction != APFunction.AuthenticationRequest)
 				{
 					channel.State = Dnp3AppChannelStateIdle.Instance;
 				}
@@ -557,7 +557,7 @@ namespace Protocols.Dnp3
 		/// </summary>
 		public override void SendState(Dnp3AppChannel channel, Dnp3AppApdu apdu, DLFunction dlFunction, int numRetries, object context)
 		{
-            if (apdu.ApplicationFunction != APFunction.CONFIRM)
+            if (apdu.ApplicationFunction != APFunction.Confirm)
             {
                 apdu.ApplicationControl.Sequence = (byte)channel.Sequence;
                 apdu.SetControl(apdu.ApplicationControl);
@@ -609,7 +609,7 @@ namespace Protocols.Dnp3
 
 		public override void SendState(Dnp3AppChannel channel, Dnp3AppApdu apdu, DLFunction dlFunction, int numRetries, object context)
 		{
-            if (apdu.ApplicationFunction != APFunction.CONFIRM)
+            if (apdu.ApplicationFunction != APFunction.Confirm)
             {
                 apdu.ApplicationControl.Sequence = (byte)channel.Sequence;
                 apdu.SetControl(apdu.ApplicationControl);
@@ -669,7 +669,7 @@ namespace Protocols.Dnp3
 
 		public override void SendState(Dnp3AppChannel channel, Dnp3AppApdu apdu, DLFunction dlFunction, int numRetries, object context)
 		{
-            if (apdu.ApplicationFunction != APFunction.CONFIRM)
+            if (apdu.ApplicationFunction != APFunction.Confirm)
             {
                 apdu.ApplicationControl.Sequence = (byte)channel.Sequence;
                 apdu.SetControl(apdu.ApplicationControl);

@@ -3,7 +3,6 @@ using BaseData;
 using BaseData.Iec101;
 using BaseData.Messages;
 using Protocols.Communication;
-using Protocols.SerialChannel;
 
 namespace Protocols.Dnp3
 {

@@ -5,6 +5,7 @@ using BaseData;
 using Protocols.Communication;
 using Protocols.Iec;
 using BaseData.Iec101;
+using FrameType = Protocols.Iec.FrameType;
 
 namespace Protocols.Dnp3
 {
@@ -38,7 +39,7 @@ namespace Protocols.Dnp3
     public Dnp3DataLink()
     {
       Options = new Dnp3DataLinkOptions();
-      RspAck = BaseData.Iec101.DLFunction.Ack;
+      RspAck = BaseData.Iec101.DLFunction.RspAck;
       PrimaryStationState = PrimaryStateNotResetIdle.Instance;
       SecondaryStationState = SecondaryStateNotReset.Instance;
       Lock = new object();
@@ -149,8 +150,8 @@ namespace Protocols.Dnp3
     {
       // This option upgrades every unconfirmed data request to confirmed, so link acknowledgements
       // can be requested without changing callers.
-      if (Options.RequestDLConfirms && dlFunction == BaseData.Iec101.DLFunction.DataUnconfirmed)
-        dlFunction = BaseData.Iec101.DLFunction.DataConfirmed;
+      if (Options.RequestDLConfirms && dlFunction == BaseData.Iec101.DLFunction.ReqUserData)
+        dlFunction = BaseData.Iec101.DLFunction.ReqUserDataConfirm;
 
       // A monitor never transmits. It still returns true, so callers see success without anything
       // being sent.
@@ -163,19 +164,19 @@ namespace Protocols.Dnp3
 
           switch (dlFunction)
           {
-          case BaseData.Iec101.DLFunction.ResetLink:
+          case BaseData.Iec101.DLFunction.ReqResetLink:
             return PrimaryStationState.SendResetLink(this, SendAsynchState);
 
-          case BaseData.Iec101.DLFunction.TestLink:
+          case BaseData.Iec101.DLFunction.ReqTest:
             return PrimaryStationState.SendTestLink(this, SendAsynchState);
 
-          case BaseData.Iec101.DLFunction.DataUnconfirmed:
+          case BaseData.Iec101.DLFunction.ReqUserData:
             return PrimaryStationState.SendUnconfirmed(this, userData, SendAsynchState);
 
-          case BaseData.Iec101.DLFunction.DataConfirmed:
+          case BaseData.Iec101.DLFunction.ReqUserDataConfirm:
             return PrimaryStationState.SendConfirmed(this, userData, SendAsynchState);
 
-          case BaseData.Iec101.DLFunction.LinkStatus:
+          case BaseData.Iec101.DLFunction.ReqLinkStatus:
             return PrimaryStationState.SendLinkStatus(this, SendAsynchState);
 
           default:
@@ -199,8 +200,8 @@ namespace Protocols.Dnp3
 
     public bool Broadcast(ushort address, BaseData.Iec101.DLFunction dlFunction, ProtocolDataCollection userData, object context)
     {
-      if (Options.RequestDLConfirms && dlFunction == BaseData.Iec101.DLFunction.DataUnconfirmed)
-        dlFunction = BaseData.Iec101.DLFunction.DataConfirmed;
+      if (Options.RequestDLConfirms && dlFunction == BaseData.Iec101.DLFunction.ReqUserData)
+        dlFunction = BaseData.Iec101.DLFunction.ReqUserDataConfirm;
 
       // Broadcast bypasses the primary state machine. The frame is sent directly, no
       // acknowledgement is tracked, and it can carry any address.
@@ -209,12 +210,12 @@ namespace Protocols.Dnp3
       ProtocolDataCollection   dataCollection;
       switch (dlFunction)
       {
-      case BaseData.Iec101.DLFunction.DataUnconfirmed:
-        dataCollection = BuildDataLink(address, new IecDLControl(GetDirection(Options), true, false, false, BaseData.Iec101.DLFunction.DataUnconfirmed), userData);
+      case BaseData.Iec101.DLFunction.ReqUserData:
+        dataCollection = BuildDataLink(address, new IecDLControl(GetDirection(Options), true, false, false, BaseData.Iec101.DLFunction.ReqUserData), userData);
         break;
 
-      case BaseData.Iec101.DLFunction.DataConfirmed:
-        dataCollection = BuildDataLink(address, new IecDLControl(GetDirection(Options), true, true, false, BaseData.Iec101.DLFunction.DataConfirmed), userData);
+      case BaseData.Iec101.DLFunction.ReqUserDataConfirm:
+        dataCollection = BuildDataLink(address, new IecDLControl(GetDirection(Options), true, true, false, BaseData.Iec101.DLFunction.ReqUserDataConfirm), userData);
         break;
 
       default:
@@ -313,19 +314,19 @@ namespace Protocols.Dnp3
 
             switch (dlControl.Function)
             {
-            case BaseData.Iec101.DLFunction.ResetLink:
+            case BaseData.Iec101.DLFunction.ReqResetLink:
               lock (Lock)
                 SecondaryStationState.ReceiveResetLink(this, dataLinkDnp, asynchState);
               RaiseRequestReceived(this, new ProtocolDataEventArgs(userData, e.StartTime, e.EndTime, dataLinkDnp, asynchState.Context));
               break;
 
-            case BaseData.Iec101.DLFunction.TestLink:
+            case BaseData.Iec101.DLFunction.ReqTest:
               lock (Lock)
                 SecondaryStationState.ReceiveTestLink(this, dataLinkDnp, asynchState);
               RaiseRequestReceived(this, new ProtocolDataEventArgs(userData, e.StartTime, e.EndTime, dataLinkDnp, asynchState.Context));
               break;
 
-            case BaseData.Iec101.DLFunction.DataConfirmed:
+            case BaseData.Iec101.DLFunction.ReqUserDataConfirm:
               // ReceiveComplete is raised only when the secondary state accepts the data. A
               // rejected frame, for example a repeated FCB, is not delivered twice.
               lock (Lock)
@@ -334,14 +335,14 @@ namespace Protocols.Dnp3
               RaiseReceiveComplete(this, new ProtocolDataEventArgs(userData, e.StartTime, e.EndTime, dataLinkDnp, asynchState.Context));
               break;
 
-            case BaseData.Iec101.DLFunction.DataUnconfirmed:
+            case BaseData.Iec101.DLFunction.ReqUserData:
               lock (Lock)
                 if (!SecondaryStationState.ReceiveUnconfirmedUserData(this, dataLinkDnp, userData, e.StartTime, e.EndTime, asynchState))
                   break;
               RaiseReceiveComplete(this, new ProtocolDataEventArgs(userData, e.StartTime, e.EndTime, dataLinkDnp, asynchState.Context));
               break;
 
-            case BaseData.Iec101.DLFunction.LinkStatus:
+            case BaseData.Iec101.DLFunction.ReqLinkStatus:
               lock (Lock)
                 SecondaryStationState.ReceiveRequestLinkStatus(this, dataLinkDnp, asynchState);
               RaiseRequestReceived(this, new ProtocolDataEventArgs(userData, e.StartTime, e.EndTime, dataLinkDnp, asynchState.Context));
@@ -360,19 +361,19 @@ namespace Protocols.Dnp3
           {
             switch (dlControl.Function)
             {
-            case BaseData.Iec101.DLFunction.Ack:
+            case BaseData.Iec101.DLFunction.RspAck:
               lock (Lock)
                 if (!PrimaryStationState.ReceiveAck(this, dataLinkDnp, e.StartTime, e.EndTime, asynchState.Context))
                   return;
               RaiseReceiveComplete(this, new ProtocolDataEventArgs(userData, e.StartTime, e.EndTime, dataLinkDnp, asynchState.Context));
               return;
 
-            case BaseData.Iec101.DLFunction.Nack:
+            case BaseData.Iec101.DLFunction.RspNack:
               lock (Lock)
                 PrimaryStationState.ReceiveNack(this, dataLinkDnp, e.StartTime, e.EndTime, asynchState.Context);
               return;
 
-            case BaseData.Iec101.DLFunction.StatusOfLink:
+            case BaseData.Iec101.DLFunction.RspLinkStatus:
               lock (Lock)
                 if (!PrimaryStationState.ReceiveLinkStatus(this, dataLinkDnp, e.StartTime, e.EndTime, asynchState.Context))
                   return;
@@ -616,7 +617,7 @@ namespace Protocols.Dnp3
       var direction = GetMessageDirection(Options, dataLinkDnp.DLControl);
       // A failure on a frame being transmitted is reported as an error message, and on a received
       // frame as a frame error. Neither carries a payload.
-      var type = direction == BaseData.Messages.MessageDirection.Transmit ? NotificationType.ErrorMessage : NotificationType.FrameError;
+      var type = direction == BaseData.Messages.MessageDirection.MasterSlave ? NotificationType.ErrorMessage : NotificationType.FrameError;
 
       RaiseNotification(this, new NotifyEventArgs(type, null));
     }
@@ -634,7 +635,7 @@ namespace Protocols.Dnp3
 
     public bool SendNack(AsynchState asynchState)
     {
-      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), false, false, BaseData.Iec101.DLFunction.Nack), null);
+      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), false, false, BaseData.Iec101.DLFunction.RspNack), null);
 
       return SendFrame(FrameType.Variable, dataCollection, dataCollection.Count, asynchState);
     }
@@ -642,7 +643,7 @@ namespace Protocols.Dnp3
 
     public bool SendLinkStatusReply(AsynchState asynchState)
     {
-      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), false, false, false, BaseData.Iec101.DLFunction.StatusOfLink), null);
+      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), false, false, false, BaseData.Iec101.DLFunction.RspLinkStatus), null);
 
       return SendFrame(FrameType.Variable, dataCollection, dataCollection.Count, asynchState);
     }
@@ -650,7 +651,7 @@ namespace Protocols.Dnp3
 
     public bool SendLinkStatus()
     {
-      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, MasterStationNextFcv, MasterStationNextFcb, BaseData.Iec101.DLFunction.LinkStatus), null);
+      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, MasterStationNextFcv, MasterStationNextFcb, BaseData.Iec101.DLFunction.ReqLinkStatus), null);
 
       return SendFrame(FrameType.Variable, dataCollection, dataCollection.Count, SendAsynchState);
     }
@@ -658,7 +659,7 @@ namespace Protocols.Dnp3
 
     public bool SendResetLinks()
     {
-      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, MasterStationNextFcv, MasterStationNextFcb, BaseData.Iec101.DLFunction.ResetLink), null);
+      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, MasterStationNextFcv, MasterStationNextFcb, BaseData.Iec101.DLFunction.ReqResetLink), null);
 
       return SendFrame(FrameType.Variable, dataCollection, dataCollection.Count, SendAsynchState);
     }
@@ -668,7 +669,7 @@ namespace Protocols.Dnp3
     {
       // FCV is inverted from the stored flag. The test link carries FCV by default, and the
       // DLMasterNextFCV test option therefore produces a wrong FCV.
-      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, !MasterStationNextFcv, fcb, BaseData.Iec101.DLFunction.TestLink), null);
+      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, !MasterStationNextFcv, fcb, BaseData.Iec101.DLFunction.ReqTest), null);
 
       return SendFrame(FrameType.Variable, dataCollection, dataCollection.Count, SendAsynchState);
     }
@@ -676,7 +677,7 @@ namespace Protocols.Dnp3
 
     public bool SendUnconfirmedUserData(ProtocolDataCollection userData, AsynchState asynchState)
     {
-      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, MasterStationNextFcv, false, BaseData.Iec101.DLFunction.DataUnconfirmed), userData);
+      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, MasterStationNextFcv, false, BaseData.Iec101.DLFunction.ReqUserData), userData);
 
       return SendFrame(FrameType.Variable, dataCollection, dataCollection.Count, asynchState);
     }
@@ -686,7 +687,7 @@ namespace Protocols.Dnp3
     {
       // Sends the payload stored by SetDelayedConfirmedUserData, with FCV inverted in the same way
       // as the test link, and with its own stored context.
-      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, !MasterStationNextFcv, fcb, BaseData.Iec101.DLFunction.DataConfirmed), DelayedConfirmData);
+      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), true, !MasterStationNextFcv, fcb, BaseData.Iec101.DLFunction.ReqUserDataConfirm), DelayedConfirmData);
 
       return SendFrame(FrameType.Variable, dataCollection, dataCollection.Count, DelayedAsynchState);
     }
@@ -701,7 +702,7 @@ namespace Protocols.Dnp3
 
     public bool SendServiceNotImplemented(AsynchState asynchState)
     {
-      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), false, false, BaseData.Iec101.DLFunction.ServiceNotImplemented), null);
+      var dataCollection = BuildDataLink(Options.DestinationAddress, new IecDLControl(GetDirection(Options), false, false, BaseData.Iec101.DLFunction.RspLinkServiceNotImplemented), null);
 
       return SendFrame(FrameType.Variable, dataCollection, dataCollection.Count, asynchState);
     }
@@ -791,14 +792,14 @@ namespace Protocols.Dnp3
       {
         switch (dlControl.Function)
         {
-        case BaseData.Iec101.DLFunction.ResetLink:
-        case BaseData.Iec101.DLFunction.Nack:
-        case BaseData.Iec101.DLFunction.TestLink:
-        case BaseData.Iec101.DLFunction.LinkStatus:
+        case BaseData.Iec101.DLFunction.ReqResetLink:
+        case BaseData.Iec101.DLFunction.ReqResetUser:
+        case BaseData.Iec101.DLFunction.ReqTest:
+        case BaseData.Iec101.DLFunction.ReqLinkStatus:
           break;
 
-        case BaseData.Iec101.DLFunction.DataConfirmed:
-        case BaseData.Iec101.DLFunction.DataUnconfirmed:
+        case BaseData.Iec101.DLFunction.ReqUserDataConfirm:
+        case BaseData.Iec101.DLFunction.ReqUserData:
           if (userData != null)
             for (int i = 0; i < userData.Count; ++i)
               dataCollection.Add(userData[i]);

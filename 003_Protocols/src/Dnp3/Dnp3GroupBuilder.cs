@@ -90,52 +90,52 @@ namespace Protocols.Dnp3
       bool ret = true;
       switch (apObject.GroupType)
       {
-        case APObjectType.obj00: ret = BuildApplicationGroup0(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj01: ret = BuildApplicationGroup1(objectData, apObject, ref objectIdx, maxSize); break;
-        case APObjectType.obj02: ret = BuildApplicationGroup2(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj03: ret = BuildApplicationGroup3(objectData, apObject, ref objectIdx, maxSize); break;
-        case APObjectType.obj04: ret = BuildApplicationGroup4(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj10: ret = BuildApplicationGroup10(objectData, apObject, ref objectIdx, maxSize); break;
-        case APObjectType.obj11: ret = BuildApplicationGroup11(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj12: ret = BuildApplicationGroup12(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj13: ret = BuildApplicationGroup13(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj20: ret = BuildApplicationGroup20(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj21: ret = BuildApplicationGroup21(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj22: ret = BuildApplicationGroup22(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj23: ret = BuildApplicationGroup23(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj30: ret = BuildApplicationGroup30(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj31: ret = BuildApplicationGroup31(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj32: ret = BuildApplicationGroup32(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj33: ret = BuildApplicationGroup33(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj34: ret = BuildApplicationGroup34(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj40: ret = BuildApplicationGroup40(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj41: ret = BuildApplicationGroup41(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj42: ret = BuildApplicationGroup42(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj43: ret = BuildApplicationGroup43(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj50: ret = BuildApplicationGroup50(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj51: ret = BuildApplicationGroup51(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj52: ret = BuildApplicationGroup52(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj70: ret = BuildApplicationGroup70(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj80: ret = BuildApplicationGroup80(objectData, apObject, ref objectIdx, maxSize); break;
-        case APObjectType.obj81: ret = BuildApplicationGroup81(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj82: ret = BuildApplicationGroup82(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj83: ret = BuildApplicationGroup83(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj85: ret = BuildApplicationGroup85(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj86: ret = BuildApplicationGroup86(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj87: ret = BuildApplicationGroup87(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj88: ret = BuildApplicationGroup88(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj100: ret = BuildApplicationGroup100(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj101: ret = BuildApplicationGroup101(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj102: ret = BuildApplicationGroup102(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj110: ret = BuildApplicationGroup110(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj111: ret = BuildApplicationGroup111(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj112: ret = BuildApplicationGroup112(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj113: ret = BuildApplicationGroup113(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.DeviceAttribute: ret = BuildApplicationGroup0(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.Binary: ret = BuildApplicationGroup1(objectData, apObject, ref objectIdx, maxSize); break;
+        case APObjectType.BinaryException: ret = BuildApplicationGroup2(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.Binary2: ret = BuildApplicationGroup3(objectData, apObject, ref objectIdx, maxSize); break;
+        case APObjectType.BinaryException2: ret = BuildApplicationGroup4(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.BinaryOutputStatus: ret = BuildApplicationGroup10(objectData, apObject, ref objectIdx, maxSize); break;
+        case APObjectType.BinaryOutputEvent: ret = BuildApplicationGroup11(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.ControlBlock: ret = BuildApplicationGroup12(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.BinaryOutputCommandEvent: ret = BuildApplicationGroup13(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.BinaryCounter: ret = BuildApplicationGroup20(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.FrozenCounter: ret = BuildApplicationGroup21(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.BinaryCounterException: ret = BuildApplicationGroup22(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.FrozenCounterException: ret = BuildApplicationGroup23(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.Analog: ret = BuildApplicationGroup30(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.FrozenAnalog: ret = BuildApplicationGroup31(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.AnalogException: ret = BuildApplicationGroup32(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.FrozenAnalogException: ret = BuildApplicationGroup33(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.AnalogDeadBand: ret = BuildApplicationGroup34(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.AnalogOutputStatus: ret = BuildApplicationGroup40(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.AnalogBlock: ret = BuildApplicationGroup41(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.AnalogOutputEvent: ret = BuildApplicationGroup42(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.AnalogOutputCommandEvent: ret = BuildApplicationGroup43(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.TimeDate: ret = BuildApplicationGroup50(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.TimeDateCto: ret = BuildApplicationGroup51(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.TimeDelay: ret = BuildApplicationGroup52(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.FileIdentifier: ret = BuildApplicationGroup70(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.Indication: ret = BuildApplicationGroup80(objectData, apObject, ref objectIdx, maxSize); break;
+        case APObjectType.Storage: ret = BuildApplicationGroup81(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.DevProfile: ret = BuildApplicationGroup82(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.Registration: ret = BuildApplicationGroup83(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.DataSetPrototype: ret = BuildApplicationGroup85(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.DataSetDescriptor: ret = BuildApplicationGroup86(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.DataSet: ret = BuildApplicationGroup87(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.DataSetEvent: ret = BuildApplicationGroup88(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.Float: ret = BuildApplicationGroup100(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.Bcd: ret = BuildApplicationGroup101(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.UnsignedInteger: ret = BuildApplicationGroup102(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.OctetString: ret = BuildApplicationGroup110(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.OctetStringException: ret = BuildApplicationGroup111(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.VirtualTerminal: ret = BuildApplicationGroup112(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.VirtualTerminalException: ret = BuildApplicationGroup113(objectData, apObject, objectIdx, maxSize); break;
         // Only group 120 needs the message context. The MACs cover the address, user and
         // direction, and the aggressive-mode MAC also covers the application header already built.
-        case APObjectType.obj120: ret = BuildApplicationGroup120(objectData, apObject, objectIdx, maxSize, direction, rtuName, rtuId, sourceAddress, network, version, applicationData, apControl, apFunction); break;
-        case APObjectType.obj121: ret = BuildApplicationGroup121(objectData, apObject, objectIdx, maxSize); break;
-        case APObjectType.obj122: ret = BuildApplicationGroup122(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.Authentication: ret = BuildApplicationGroup120(objectData, apObject, objectIdx, maxSize, direction, rtuName, rtuId, sourceAddress, network, version, applicationData, apControl, apFunction); break;
+        case APObjectType.SecurityStatistics: ret = BuildApplicationGroup121(objectData, apObject, objectIdx, maxSize); break;
+        case APObjectType.SecurityStatisticsException: ret = BuildApplicationGroup122(objectData, apObject, objectIdx, maxSize); break;
       }
       
 
@@ -148,7 +148,7 @@ namespace Protocols.Dnp3
     /// </summary>
     public static ParseState NextState(DnpAPObject apObject)
     {
-      ParseState ret = apObject.Qualifier.PrefixCode == ObjectPrefixCode.Pc0 ? ParseState.AppObjectPointData : ParseState.AppObjectPointIndex;
+      ParseState ret = apObject.Qualifier.PrefixCode == ObjectPrefixCode.Index0 ? ParseState.Object : ParseState.Index;
       return ret;
     }
     
@@ -161,12 +161,12 @@ namespace Protocols.Dnp3
     {
       switch (apObject.Qualifier.RangeCode)
       {
-        case RangeSpecifierCode.Rc0:
-        case RangeSpecifierCode.Rc1:
-        case RangeSpecifierCode.Rc2:
-        case RangeSpecifierCode.Rc3:
-        case RangeSpecifierCode.Rc4:
-        case RangeSpecifierCode.Rc5:
+        case RangeSpecifierCode.Range8:
+        case RangeSpecifierCode.Range16:
+        case RangeSpecifierCode.Range32:
+        case RangeSpecifierCode.Address8:
+        case RangeSpecifierCode.Address16:
+        case RangeSpecifierCode.Address32:
         {
           if (apObject.Range2 < apObject.Range1)
           {
@@ -176,10 +176,10 @@ namespace Protocols.Dnp3
           // Unsigned subtraction. The check above keeps it from wrapping around.
           return apObject.Range2 - apObject.Range1 + 1;
         }
-        case RangeSpecifierCode.Rc7:
-        case RangeSpecifierCode.Rc8:
-        case RangeSpecifierCode.Rc9:
-        case RangeSpecifierCode.rc11:
+        case RangeSpecifierCode.Single8:
+        case RangeSpecifierCode.Single16:
+        case RangeSpecifierCode.Single32:
+        case RangeSpecifierCode.Variable:
         {
           return apObject.Range1;
         }
@@ -205,42 +205,42 @@ namespace Protocols.Dnp3
     {
       switch (apObject.Qualifier.RangeCode)
       {
-        case RangeSpecifierCode.Rc0:
-        case RangeSpecifierCode.Rc3:
+        case RangeSpecifierCode.Range8:
+        case RangeSpecifierCode.Address8:
         {
           if (apObject.Range1 > 255 || apObject.Range2 > 255)
           {
             // The recursive call re-runs both adjustments. This lets the new two-byte code be
             // widened again to four bytes in the same pass, and also rechecks the prefix.
-            apObject.Qualifier.RangeCode = RangeSpecifierCode.Rc1;
+            apObject.Qualifier.RangeCode = RangeSpecifierCode.Range16;
             AdjustQualifier(apObject);
           }
           break;
         }
-        case RangeSpecifierCode.Rc1:
-        case RangeSpecifierCode.Rc4:
+        case RangeSpecifierCode.Range16:
+        case RangeSpecifierCode.Address16:
         {
           if (apObject.Range1 > ushort.MaxValue || apObject.Range2 > ushort.MaxValue)
           {
             // There is no wider start/stop code than Rc2 here, so no further recursion is needed.
-            apObject.Qualifier.RangeCode = RangeSpecifierCode.Rc2;
+            apObject.Qualifier.RangeCode = RangeSpecifierCode.Range32;
           }
           break;
         }
-        case RangeSpecifierCode.Rc7:
+        case RangeSpecifierCode.Single8:
         {
           if (apObject.Range1 > 255)
           {
-            apObject.Qualifier.RangeCode = RangeSpecifierCode.Rc8;
+            apObject.Qualifier.RangeCode = RangeSpecifierCode.Single16;
             AdjustQualifier(apObject);
           }
           break;
         }
-        case RangeSpecifierCode.Rc8:
+        case RangeSpecifierCode.Single16:
         {
           if (apObject.Range1 > ushort.MaxValue)
           {
-            apObject.Qualifier.RangeCode = RangeSpecifierCode.Rc9;
+            apObject.Qualifier.RangeCode = RangeSpecifierCode.Single32;
           }
           break;
         }
@@ -255,7 +255,7 @@ namespace Protocols.Dnp3
     {
       switch (apObject.Qualifier.PrefixCode)
       {
-        case ObjectPrefixCode.Pc1:
+        case ObjectPrefixCode.Index1:
         {
           foreach (AsePointData pointData in apObject.PointDataVector)
           {
@@ -263,7 +263,7 @@ namespace Protocols.Dnp3
             // indexes, because the qualifier is shared by all points.
             if (pointData.PointId.PointId > 255)
             {
-              apObject.Qualifier.PrefixCode = ObjectPrefixCode.Pc2;
+              apObject.Qualifier.PrefixCode = ObjectPrefixCode.Index2;
               // The recursion may widen to Pc3 right away. The outer loop then keeps running over
               // the remaining points with the updated code.
               AdjustQualifier(apObject);
@@ -271,13 +271,13 @@ namespace Protocols.Dnp3
           }
           break;
         }
-        case ObjectPrefixCode.Pc2:
+        case ObjectPrefixCode.Index2:
         {
           foreach (AsePointData pointData in apObject.PointDataVector)
           {
             if (pointData.PointId.PointId > ushort.MaxValue)
             {
-              apObject.Qualifier.PrefixCode = ObjectPrefixCode.Pc3;
+              apObject.Qualifier.PrefixCode = ObjectPrefixCode.Index4;
               AdjustQualifier(apObject);
             }
           }
@@ -295,12 +295,12 @@ namespace Protocols.Dnp3
       int maxPow;
       switch (apObject.Qualifier.RangeCode)
       {
-        case RangeSpecifierCode.Rc0:
-        case RangeSpecifierCode.Rc1:
-        case RangeSpecifierCode.Rc2:
-        case RangeSpecifierCode.Rc3:
-        case RangeSpecifierCode.Rc4:
-        case RangeSpecifierCode.Rc5:
+        case RangeSpecifierCode.Range8:
+        case RangeSpecifierCode.Range16:
+        case RangeSpecifierCode.Range32:
+        case RangeSpecifierCode.Address8:
+        case RangeSpecifierCode.Address16:
+        case RangeSpecifierCode.Address32:
         {
           // Rc0/Rc3 give power 0, Rc1/Rc4 give 1, Rc2/Rc5 give 2. That is 1-, 2- or 4-byte values,
           // doubled because a start and a stop are both sent: 2, 4 or 8 bytes.
@@ -308,9 +308,9 @@ namespace Protocols.Dnp3
           ret = (int)Math.Pow(2.0, maxPow) * 2;
           break;
         }
-        case RangeSpecifierCode.Rc7:
-        case RangeSpecifierCode.Rc8:
-        case RangeSpecifierCode.Rc9:
+        case RangeSpecifierCode.Single8:
+        case RangeSpecifierCode.Single16:
+        case RangeSpecifierCode.Single32:
         {
           // Count codes carry a single value: Rc7 gives 1 byte, Rc8 gives 2, Rc9 gives 4.
           maxPow = ((int)apObject.Qualifier.RangeCode - 7) % 3;
@@ -318,7 +318,7 @@ namespace Protocols.Dnp3
           break;
         }
         // rc11 carries a one-byte count. Codes not listed give 0, so no range bytes are written.
-        case RangeSpecifierCode.rc11:
+        case RangeSpecifierCode.Variable:
         {
           ret = 1;
           break;
@@ -337,15 +337,15 @@ namespace Protocols.Dnp3
       {
         case APFunction.Read:
         case APFunction.Freeze:
-        case APFunction.FreezeNoResponse:
-        case APFunction.FreezeClear:
-        case APFunction.FreezeClearNoResponse:
-        case APFunction.InitializeData:
+        case APFunction.FreezeNA:
+        case APFunction.FreezeReset:
+        case APFunction.FreezeResetNA:
+        case APFunction.InitData:
         case APFunction.EnableUnsolicited:
         case APFunction.DisableUnsolicited:
         case APFunction.AssignClass:
         {
-          if (groupType != APObjectType.obj70 && groupType != APObjectType.obj120)
+          if (groupType != APObjectType.FileIdentifier && groupType != APObjectType.Authentication)
           {
             return ParseState.Done;
           }
@@ -466,7 +466,7 @@ namespace Protocols.Dnp3
       // range. For example, a range of 11 points starting at index 8 packs the last 3 into one
       // byte.
       uint pointsNumber = (uint)Math.Min(8u, NumberPoints(apObject) - (uint)objectIdx);
-      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Pc0)
+      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Index0)
       {
         // With an index prefix, each point has its own index, so only one bit is packed per byte.
         pointsNumber = 1;
@@ -582,7 +582,7 @@ namespace Protocols.Dnp3
     {
       // Double-bit points take 2 bits each, so at most four fit in a byte.
       uint pointsNumber = (uint)Math.Min(4u, NumberPoints(apObject) - (uint)objectIdx);
-      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Pc0)
+      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Index0)
       {
         pointsNumber = 1;
       }
@@ -691,7 +691,7 @@ namespace Protocols.Dnp3
     {
       // Same packing as group 1 variation 1: up to eight outputs per byte, lowest bit first.
       uint pointsNumber = (uint)Math.Min(8u, NumberPoints(apObject) - (uint)objectIdx);
-      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Pc0)
+      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Index0)
       {
         pointsNumber = 1;
       }
@@ -796,25 +796,25 @@ namespace Protocols.Dnp3
           // held.
           switch (control.RelayType)
           {
-            case APRelayType.latchOnOff:
+            case APRelayType.Breaker:
             {
               switch (cmd)
               {
-                case RelayCommand.Off: control.ControlCode = 0x81; break;
-                case RelayCommand.On: control.ControlCode = 0x41; break;
+                case RelayCommand.Trip: control.ControlCode = 0x81; break;
+                case RelayCommand.Close: control.ControlCode = 0x41; break;
               }
               break;
             }                        
-            case APRelayType.pulseOnOff:
+            case APRelayType.Latching:
             {
               switch (cmd)
               {
-                case RelayCommand.Off: control.ControlCode = 0x04; break;
-                case RelayCommand.On: control.ControlCode = 0x03; break;
+                case RelayCommand.Trip: control.ControlCode = 0x04; break;
+                case RelayCommand.Close: control.ControlCode = 0x03; break;
               }
               break;
             }
-            case APRelayType.nul:
+            case APRelayType.Momentary:
             {
               // A relay type of nul always sends code 0x01, whatever the command.
               control.ControlCode = 0x01;
@@ -2275,7 +2275,7 @@ namespace Protocols.Dnp3
     {
       // Internal indication bits are packed eight per byte, like group 1 variation 1.
       uint pointsNumber = (uint)Math.Min(8u, NumberPoints(apObject) - (uint)objectIdx);
-      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Pc0)
+      if (apObject.Qualifier.PrefixCode != ObjectPrefixCode.Index0)
       {
         pointsNumber = 1;
       }
@@ -2740,12 +2740,12 @@ namespace Protocols.Dnp3
           objectData.BuildUInt8Data((byte)apObject.PointDataVector[objectIdx].PointAuthentication.KeyStatus);
           // The MAC algorithm byte is nonzero only when a MAC follows, which happens only for the
           // Modified status.
-          objectData.BuildUInt8Data(keyStatus == UpdateKeyStatus.Modified ? (byte)Dnp3GroupParserBuilder.BuildMacAlgorithm(apObject.PointDataVector[objectIdx].PointAuthentication.HmacAlgorithm, network, version) : (byte)0);
-          objectData.BuildUInt16Data((ushort)(Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm) / 8));
+          objectData.BuildUInt8Data(keyStatus == UpdateKeyStatus.OK ? (byte)Dnp3GroupParserBuilder.BuildMacAlgorithm(apObject.PointDataVector[objectIdx].PointAuthentication.HmacAlgorithm, network, version) : (byte)0);
+          objectData.BuildUInt16Data((ushort)((int)Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm) / 8));
           // A fresh random challenge as long as the key-wrap key, preceded by its length.
           objectData.BuildByteArrayData(ChallengeData((int)Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm) / 8));
 
-          if (keyStatus == UpdateKeyStatus.Modified)
+          if (keyStatus == UpdateKeyStatus.OK)
           {
             Dnp3SessionKey sk = AuthenticationSymmetricKeyState.GetSessionKey(rtuId, apObject.PointDataVector[objectIdx].PointAuthentication.UserNumber, apFunction, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
             // A one-shot test that sends a MAC made with a random key.
@@ -2778,7 +2778,7 @@ namespace Protocols.Dnp3
             // is never sent.
             keyState.ControlSessionKey = new Dnp3SessionKey(Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
             keyState.MonitorSessionKey = new Dnp3SessionKey(Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
-            sessionKeyData.BuildUInt16Data((ushort)(Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm) / 8));
+            sessionKeyData.BuildUInt16Data((ushort)((int)Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm) / 8));
             sessionKeyData.BuildByteArrayData(keyState.ControlSessionKey.SessionKey());
             sessionKeyData.BuildByteArrayData(keyState.MonitorSessionKey.SessionKey());
           }
@@ -2939,25 +2939,25 @@ namespace Protocols.Dnp3
           byte[] publicKey = new byte[0];
           switch (changeMethod)
           {
-            case KeyChangeMethod.SymmetricChangeHmac256Aes128:
-            case KeyChangeMethod.SymmetricChangeHmac384Aes256:
-            case KeyChangeMethod.SymmetricChangeGcmAes256Allusers:
+            case KeyChangeMethod.Sym_3:
+            case KeyChangeMethod.Sym_4:
+            case KeyChangeMethod.Sym_5:
             {
               tempSignedData.BuildByteVectorData(apObject.PointDataVector[objectIdx].PointAuthentication.UserRoleInfo.Name);
               // Symmetric methods use the authority key stored under the (0, 0) update key slot.
               // The MAC always uses the aggressive-mode version.
               signatureData = Dnp3GroupParserBuilder.BuildMac(Dnp3GroupParserBuilder.MacKeyChangeMethod(changeMethod),
-                network, AuthenticationVersion.Aggressive, AuthenticationSymmetricKeyState.GetUpdateKey(0, 0).DecryptUpdateKey(),
+                network, AuthenticationVersion.V5, AuthenticationSymmetricKeyState.GetUpdateKey(0, 0).DecryptUpdateKey(),
                 Dnp3GroupParserBuilder.BuildIv(sourceAddress, temp16UserNumber, AuthenticationState.StatusChangeSequence, 0),
                 tempSignedData.ToByteArray());
               break;
             }
 
-            case KeyChangeMethod.AsymmetricChangeRsaSha256:
-            case KeyChangeMethod.AsymmetricChangeRsaSha384:
-            case KeyChangeMethod.AsymmetricChangeRsaSha512:
-            case KeyChangeMethod.AsymmetricChangeEcdsaSha256:
-            case KeyChangeMethod.AsymmetricChangeEcdsaSha384:
+            case KeyChangeMethod.Asym_68:
+            case KeyChangeMethod.Asym_69:
+            case KeyChangeMethod.Asym_71:
+            case KeyChangeMethod.Asym_70:
+            case KeyChangeMethod.Asym_67:
             {
               try
               {
@@ -3058,9 +3058,9 @@ namespace Protocols.Dnp3
           objectData.BuildUInt16Data(apObject.PointDataVector[objectIdx].PointAuthentication.UserNumber);
           switch (changeMethod)
           {
-            case KeyChangeMethod.SymmetricChangeHmac256Aes128:
-            case KeyChangeMethod.SymmetricChangeHmac384Aes256:
-            case KeyChangeMethod.SymmetricChangeGcmAes256Allusers:
+            case KeyChangeMethod.Sym_3:
+            case KeyChangeMethod.Sym_4:
+            case KeyChangeMethod.Sym_5:
             {
               // Symmetric methods wrap with the authority key in the (0, 0) slot.
               AesKeyWrap keyWrap = new AesKeyWrap(AuthenticationSymmetricKeyState.GetUpdateKey(0, 0).DecryptUpdateKey());
@@ -3073,11 +3073,11 @@ namespace Protocols.Dnp3
               break;
             }
 
-            case KeyChangeMethod.AsymmetricChangeRsaSha256:
-            case KeyChangeMethod.AsymmetricChangeRsaSha384:
-            case KeyChangeMethod.AsymmetricChangeRsaSha512:
-            case KeyChangeMethod.AsymmetricChangeEcdsaSha256:
-            case KeyChangeMethod.AsymmetricChangeEcdsaSha384:
+            case KeyChangeMethod.Asym_68:
+            case KeyChangeMethod.Asym_69:
+            case KeyChangeMethod.Asym_71:
+            case KeyChangeMethod.Asym_70:
+            case KeyChangeMethod.Asym_67:
             {
               byte[] encryptedUpdateKey = new byte[0];
               try
@@ -3147,7 +3147,7 @@ namespace Protocols.Dnp3
           ProtocolDataCollection challengeResponse = new ProtocolDataCollection();
           // The two directions order the challenges differently: outgoing puts the name and master
           // challenge first, incoming puts the user name and outstation challenge first.
-          if (direction == MessageDirection.Out)
+          if (direction == MessageDirection.MasterSlave)
           {
             challengeResponse.BuildStringData(rtuName);
             challengeResponse.BuildByteVectorData(AuthenticationState.MasterChallengeData);
@@ -3164,7 +3164,7 @@ namespace Protocols.Dnp3
           // Confirmation MAC under the new update key, using the aggressive-mode version and the
           // method stored in the state.
           objectData.BuildByteArrayData(Dnp3GroupParserBuilder.BuildMac(
-            Dnp3GroupParserBuilder.MacKeyChangeMethod(AuthenticationState.KeyChangeMethod), network, AuthenticationVersion.Aggressive,
+            Dnp3GroupParserBuilder.MacKeyChangeMethod(AuthenticationState.KeyChangeMethod), network, AuthenticationVersion.V5,
             AuthenticationSymmetricKeyState.GetUpdateKey(rtuId, AuthenticationState.UserNumber).DecryptUpdateKey(),
             Dnp3GroupParserBuilder.BuildIv(sourceAddress, AuthenticationState.UserNumber, AuthenticationState.KeyChangeSequence, AuthenticationState.GmacSequence(StationType)),
             challengeResponse.ToByteArray()));

@@ -8,6 +8,8 @@ using BaseData;
 using BaseData.Messages;
 using Protocols.Iec;
 using Security.Cryptography;
+using RSACng = Security.Cryptography.RSACng;
+using Dnp = BaseData.Dnp;
 
 namespace Protocols.Dnp3
 {
@@ -72,64 +74,64 @@ namespace Protocols.Dnp3
                 bool addPoint = true;
                 switch (apObject.GroupType)
                 {
-                    case Dnp.APObjectType.BinaryInput: // Group 0 Device Attributes
+                    case Dnp.APObjectType.DeviceAttribute: // Group 0 Device Attributes
                         addPoint = ParseApplicationGroup0(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.BinaryInputWithStatus: // Group 1 Binary Input w/Stat
+                    case Dnp.APObjectType.Binary: // Group 1 Binary Input w/Stat
                         addPoint = ParseApplicationGroup1(objectData, apObject, objectId, ref objectIdx);
                         break;
-                    case Dnp.APObjectType.BinaryInputChangeWithout: // Group 2 Binary Input Change w/o Time
+                    case Dnp.APObjectType.BinaryException: // Group 2 Binary Input Change w/o Time
                         addPoint = ParseApplicationGroup2(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.BinaryInputChangeWith: // Group 3 Binary Input Change w/Time
+                    case Dnp.APObjectType.Binary2: // Group 3 Binary Input Change w/Time
                         addPoint = ParseApplicationGroup3(objectData, apObject, objectId, ref objectIdx);
                         break;
-                    case Dnp.APObjectType.BinaryInputChangeEvent: // Group 4 Binary Input Change w/Relative Time
+                    case Dnp.APObjectType.BinaryException2: // Group 4 Binary Input Change w/Relative Time
                         addPoint = ParseApplicationGroup4(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.BinaryOutput: // Group 10 Binary Output
+                    case Dnp.APObjectType.BinaryOutputStatus: // Group 10 Binary Output
                         addPoint = ParseApplicationGroup10(objectData, apObject, objectId, ref objectIdx);
                         break;
-                    case Dnp.APObjectType.BinaryOutputChangeEvent: // Group 11 Binary Output Change evt w/o Time
+                    case Dnp.APObjectType.BinaryOutputEvent: // Group 11 Binary Output Change evt w/o Time
                         addPoint = ParseApplicationGroup11(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.BinaryOutputCommand: // Group 12 Binary Output Command
+                    case Dnp.APObjectType.ControlBlock: // Group 12 Binary Output Command
                         addPoint = ParseApplicationGroup12(objectData, apObject, objectId, ref objectIdx);
                         break;
                     case Dnp.APObjectType.BinaryOutputCommandEvent: // Group 13 Binary Output Command Event
                         addPoint = ParseApplicationGroup13(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.CounterStatic: // Group 20 Counter Static
+                    case Dnp.APObjectType.BinaryCounter: // Group 20 Counter Static
                         addPoint = ParseApplicationGroup20(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.FrozenCounterStatic: // Group 21 Frozen Counter Static
+                    case Dnp.APObjectType.FrozenCounter: // Group 21 Frozen Counter Static
                         addPoint = ParseApplicationGroup21(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.CounterEvent: // Group 22 Counter Event
+                    case Dnp.APObjectType.BinaryCounterException: // Group 22 Counter Event
                         addPoint = ParseApplicationGroup22(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.FrozenCounterEvent: // Group 23 Frozen Counter Event
+                    case Dnp.APObjectType.FrozenCounterException: // Group 23 Frozen Counter Event
                         addPoint = ParseApplicationGroup23(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.AnalogInputStatic: // Group 30 Analog Input Static
+                    case Dnp.APObjectType.Analog: // Group 30 Analog Input Static
                         addPoint = ParseApplicationGroup30(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.FrozenAnalogInputStatic: // Group 31 Frozen Analog Input Static
+                    case Dnp.APObjectType.FrozenAnalog: // Group 31 Frozen Analog Input Static
                         addPoint = ParseApplicationGroup31(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.AnalogInputEvent: // Group 32 Analog Input Event
+                    case Dnp.APObjectType.AnalogException: // Group 32 Analog Input Event
                         addPoint = ParseApplicationGroup32(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.FrozenAnalogEvent: // Group 33 Analog Input Event
+                    case Dnp.APObjectType.FrozenAnalogException: // Group 33 Analog Input Event
                         addPoint = ParseApplicationGroup32(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.AnalogInputDeadBand: // Group 34 Analog Input Dead Band
+                    case Dnp.APObjectType.AnalogDeadBand: // Group 34 Analog Input Dead Band
                         addPoint = ParseApplicationGroup34(objectData, apObject, objectId);
                         break;
                     case Dnp.APObjectType.AnalogOutputStatus: // Group 40 Analog Output Status
                         addPoint = ParseApplicationGroup40(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.AnalogOutputCommand: // Group 41 Analog Output Command
+                    case Dnp.APObjectType.AnalogBlock: // Group 41 Analog Output Command
                         addPoint = ParseApplicationGroup41(objectData, apObject, objectId);
                         break;
                     case Dnp.APObjectType.AnalogOutputEvent: // Group 42 Analog Output Event
@@ -142,65 +144,65 @@ namespace Protocols.Dnp3
                     case Dnp.APObjectType.TimeDate: // Group 50 Time and Date
                         addPoint = ParseApplicationGroup50(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.TimeDateCommon: // Group 51 Time and Date CTO
+                    case Dnp.APObjectType.TimeDateCto: // Group 51 Time and Date CTO
                         addPoint = ParseApplicationGroup51(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.TimeDateIntervals: // Group 52 Time Delay
+                    case Dnp.APObjectType.TimeDelay: // Group 52 Time Delay
                         addPoint = ParseApplicationGroup52(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.File: // Group 70 File Control
+                    case Dnp.APObjectType.FileIdentifier: // Group 70 File Control
                         addPoint = ParseApplicationGroup70(objectData, apObject, objectId, objectSize);
                         break;
-                    case Dnp.APObjectType.InternalIndications: // Group 80 Internal Indications
+                    case Dnp.APObjectType.Indication: // Group 80 Internal Indications
                         addPoint = ParseApplicationGroup80(objectData, apObject, objectId, ref objectIdx);
                         break;
-                    case Dnp.APObjectType.DeviceProfile: // Group 81 Device Profile
+                    case Dnp.APObjectType.Storage: // Group 81 Device Profile
                         addPoint = ParseApplicationGroup81(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.EventClearData: // Group 82 Event Clear Data
+                    case Dnp.APObjectType.DevProfile: // Group 82 Event Clear Data
                         addPoint = ParseApplicationGroup82(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.EventTablePosition: // Group 83 Event Table Position
+                    case Dnp.APObjectType.Registration: // Group 83 Event Table Position
                         addPoint = ParseApplicationGroup83(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.DataSetHost: // Group 85 Data Set Host Commands
+                    case Dnp.APObjectType.DataSetPrototype: // Group 85 Data Set Host Commands
                         addPoint = ParseApplicationGroup85(objectData, apObject, objectId, objectSize);
                         break;
-                    case Dnp.APObjectType.DataSetResponse: // Group 86 Data Set Host Responses
+                    case Dnp.APObjectType.DataSetDescriptor: // Group 86 Data Set Host Responses
                         addPoint = ParseApplicationGroup86(objectData, apObject, objectId, objectSize);
                         break;
-                    case Dnp.APObjectType.DataSetSource: // Group 87 Data Set Source Commands
+                    case Dnp.APObjectType.DataSet: // Group 87 Data Set Source Commands
                         addPoint = ParseApplicationGroup87(objectData, apObject, objectId, objectSize);
                         break;
-                    case Dnp.APObjectType.DataSetPrototype: // Group 88 Data Set Prototypes
+                    case Dnp.APObjectType.DataSetEvent: // Group 88 Data Set Prototypes
                         addPoint = ParseApplicationGroup88(objectData, apObject, objectId, objectSize);
                         break;
-                    case Dnp.APObjectType.DataSetDescriptor: // Group 90 Data Set Descriptors
+                    case Dnp.APObjectType.AppObject: // Group 90 Data Set Descriptors
                         addPoint = ParseApplicationGroup90(objectData, apObject, objectId, objectSize);
                         break;
 
-                    case Dnp.APObjectType.FloatingPointEvent: // Group 100 Floating Point Event
+                    case Dnp.APObjectType.Float: // Group 100 Floating Point Event
                         addPoint = ParseApplicationGroup100(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.BcdDataReporting: // Group 101 Bcd Data Reporting
+                    case Dnp.APObjectType.Bcd: // Group 101 Bcd Data Reporting
                         addPoint = ParseApplicationGroup101(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.StringOnly: // Group 102 String Only
+                    case Dnp.APObjectType.UnsignedInteger: // Group 102 String Only
                         addPoint = ParseApplicationGroup102(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.Objects110: // Group 110 Octet String
-                    case Dnp.APObjectType.Objects111: // Group 111 Octet String Event
-                    case Dnp.APObjectType.Objects112: // Group 112 Virtual Terminal Event
-                    case Dnp.APObjectType.Objects113: // Group 113 Virtual Terminal Output
+                    case Dnp.APObjectType.OctetString: // Group 110 Octet String
+                    case Dnp.APObjectType.OctetStringException: // Group 111 Octet String Event
+                    case Dnp.APObjectType.VirtualTerminal: // Group 112 Virtual Terminal Event
+                    case Dnp.APObjectType.VirtualTerminalException: // Group 113 Virtual Terminal Output
                         addPoint = ParseApplicationGroup110(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.Objects120: // Group 120 Authentication
+                    case Dnp.APObjectType.Authentication: // Group 120 Authentication
                         addPoint = ParseApplicationGroup120(objectData, apObject, objectId, objectSize, applicationData, rtuName, rtuId, network, version, direction, apControl, apFunction);
                         break;
-                    case Dnp.APObjectType.Objects121: // Group 121 Security Statistic
+                    case Dnp.APObjectType.SecurityStatistics: // Group 121 Security Statistic
                         addPoint = ParseApplicationGroup121(objectData, apObject, objectId);
                         break;
-                    case Dnp.APObjectType.Objects122: // Group 122 Security Statistic Event
+                    case Dnp.APObjectType.SecurityStatisticsException: // Group 122 Security Statistic Event
                         addPoint = ParseApplicationGroup122(objectData, apObject, objectId);
                         break;
 
@@ -237,24 +239,21 @@ namespace Protocols.Dnp3
         {
             switch (function)
             {
-                case Dnp.APFunction.DelayMeasure:
-                case Dnp.APFunction.DirAtrRespNQ:
-                case Dnp.APFunction.DirAttrRespQ:
+                case Dnp.APFunction.TimeDelay:
+                case Dnp.APFunction.FileInfo:
                 case Dnp.APFunction.FileAuthenticate:
                 case Dnp.APFunction.FileClose:
-                case Dnp.APFunction.FileCreate:
-                case Dnp.APFunction.FileDelete:
-                case Dnp.APFunction.FileGetInfo:
                 case Dnp.APFunction.FileOpen:
+                case Dnp.APFunction.FileDelete:
                     switch (apObject.GroupType)
                     {
-                        case Dnp.APObjectType.File:
-                        case Dnp.APObjectType.Objects120:
+                        case Dnp.APObjectType.FileIdentifier:
+                        case Dnp.APObjectType.Authentication:
                             return pState;
                         default:
                             switch (apObject.Qualifier.PrefixCode)
                             {
-                                case Dnp.ObjectPrefixCode.NoRange:
+                                case Dnp.ObjectPrefixCode.Index0:
                                     return ParseState.Done;
                                 default:
                                     return ParseState.Index;
@@ -269,18 +268,18 @@ namespace Protocols.Dnp3
         {
             switch (apObject.Qualifier.RangeCode)
             {
-                case Dnp.RangeSpecifierCode.Range8bitIndex:
-                case Dnp.RangeSpecifierCode.Range16bitIndex:
-                case Dnp.RangeSpecifierCode.Range32bitIndex:
-                case Dnp.RangeSpecifierCode.Range8bitAddress:
-                case Dnp.RangeSpecifierCode.Range16bitAddress:
-                case Dnp.RangeSpecifierCode.Range32bitAddress:
+                case Dnp.RangeSpecifierCode.Range8:
+                case Dnp.RangeSpecifierCode.Range16:
+                case Dnp.RangeSpecifierCode.Range32:
+                case Dnp.RangeSpecifierCode.Address8:
+                case Dnp.RangeSpecifierCode.Address16:
+                case Dnp.RangeSpecifierCode.Address32:
                     return apObject.Range2 - apObject.Range1 + 1;
-                case Dnp.RangeSpecifierCode.NoRange8bitPrefix:
-                case Dnp.RangeSpecifierCode.NoRange16bitPrefix:
-                case Dnp.RangeSpecifierCode.NoRange32bitPrefix:
+                case Dnp.RangeSpecifierCode.Single8:
+                case Dnp.RangeSpecifierCode.Single16:
+                case Dnp.RangeSpecifierCode.Single32:
                     return apObject.Range1;
-                case Dnp.RangeSpecifierCode.Range1Bit:
+                case Dnp.RangeSpecifierCode.Variable:
                     return apObject.Range1;
                 default:
                     return 0;
@@ -308,43 +307,43 @@ namespace Protocols.Dnp3
                 case Dnp.DataType.UnicodeString:
                 case Dnp.DataType.VisibleString:
                     string strPoint = objectData.ParseStringData(ref pos, objectLength);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, strPoint));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, strPoint));
                     break;
-                case Dnp.DataType.TwosComplementInteger:
+                case Dnp.DataType.SignedInteger:
                     long tcPoint = (long)objectData.ParseData(ref pos, objectLength);
                     AseTypeData tcData = new AseTypeData(tcPoint, objectLength * 8);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, tcData));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, tcData));
                     break;
                 case Dnp.DataType.UnsignedInteger:
                     ulong uiPoint = objectData.ParseData(ref pos, objectLength);
                     AseTypeData uiData = new AseTypeData(uiPoint, objectLength * 8);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, uiData));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, uiData));
                     break;
                 case Dnp.DataType.FloatingPoint:
                     if(objectLength == 4)
                     {
                         float fsPoint = objectData.ParseFloatingPoint32Data(ref pos);
-                        apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fsPoint));
+                        apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fsPoint));
                     }
                     if(objectLength == 8)
                     {
                         double fdPoint = objectData.ParseFloatingPoint64Data(ref pos);
-                        apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fdPoint));
+                        apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fdPoint));
                     }
                     break;
-                case Dnp.DataType.Custom:
+                case Dnp.DataType.BitString:
                     ulong bsPoint = objectData.ParseData(ref pos, objectLength);
                     AseTypeData bsData = new AseTypeData(new DigitalData((uint)bsPoint), objectLength * 8);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, bsData));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, bsData));
                     break;
-                case Dnp.DataType.ByteString:
-                case Dnp.DataType.Reserved3:
-                case Dnp.DataType.Reserved4:
+                case Dnp.DataType.OctetString:
+                case Dnp.DataType.U8BS8List:
+                case Dnp.DataType.U8BS8ExtList:
                     ByteVector bytePoint = objectData.ParseByteVectorData(ref pos);
                     AseTypeData bpData = new AseTypeData(bytePoint);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, bpData));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, bpData));
                     break;
-                case Dnp.DataType.Reserved2:
+                case Dnp.DataType.Time:
                 default:
                     break;
             }
@@ -433,7 +432,7 @@ namespace Protocols.Dnp3
                     doubleInputs = objectData.ParseUInt8Data(ref pos);
                     for (int i = 0; i < numPoints; i++)
                     {
-                        apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DoubleBitInput, new AseTypeData(new DigitalData(doubleInputs & 3), 2)));
+                        apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalInput2, new AseTypeData(new DigitalData(doubleInputs & 3), 2)));
                         doubleInputs >>= 2;
                         objectId.PointId++;
                     }
@@ -441,7 +440,7 @@ namespace Protocols.Dnp3
                     break;
                 case 2:
                     doubleInputs = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DoubleBitInput, new AseTypeData(new DigitalData((doubleInputs >> 6) &  3), 2, doubleInputs)));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalInput2, new AseTypeData(new DigitalData((doubleInputs >> 6) &  3), 2, doubleInputs)));
                     break;
             }
             return true;
@@ -455,7 +454,7 @@ namespace Protocols.Dnp3
             {
                 case 1:
                     doubleInput = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DoubleBitInput, new AseTypeData(new DigitalData((doubleInput >> 6) & 3), 2, doubleInput)));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalInput2, new AseTypeData(new DigitalData((doubleInput >> 6) & 3), 2, doubleInput)));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(7))
@@ -466,7 +465,7 @@ namespace Protocols.Dnp3
                     DateTime timeStamp = objectData.ParseDateTimeData(ref pos);
                     AseTypeData aseData = new AseTypeData(new DigitalData((doubleInput >> 6) & 3), 3, doubleInput);
                     aseData.Timestamp = new VelroNex(timeStamp);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DoubleBitInput, aseData));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalInput2, aseData));
                     break;
                 case 3:
                     if (!objectData.DataAvailable(3))
@@ -478,7 +477,7 @@ namespace Protocols.Dnp3
                     timeStamp = CommonTime + relTime;
                     aseData = new AseTypeData(new DigitalData((doubleInput >> 6) & 3), 3, doubleInput);
                     aseData.Timestamp = new VelroNex(timeStamp);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DoubleBitInput, aseData));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalInput2, aseData));
                     break;
             }
             return true;
@@ -498,12 +497,12 @@ namespace Protocols.Dnp3
             {
                 case 1:
                     binaryOutput = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.BinaryOutput, new AseTypeData(new DigitalData(binaryOutput), (int)numPoints)));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalOutputStatus, new AseTypeData(new DigitalData(binaryOutput), (int)numPoints)));
                     objectIdx += numPoints - 1;
                     break;
                 case 2:
                     binaryOutput = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.BinaryOutputEvent, new AseTypeData(new DigitalData((binaryOutput >> 7) & 1), 1, (ulong)binaryOutput)));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalOutputStatus, new AseTypeData(new DigitalData((binaryOutput >> 7) & 1), 1, (ulong)binaryOutput)));
                     break;
             }
             return true;
@@ -517,7 +516,7 @@ namespace Protocols.Dnp3
             {
                 case 1:
                     binaryOutput = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.BinaryOutputEvent, new AseTypeData(new DigitalData((binaryOutput >> 7) & 1), 1, binaryOutput)));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalOutputStatus, new AseTypeData(new DigitalData((binaryOutput >> 7) & 1), 1, binaryOutput)));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(7))
@@ -528,7 +527,7 @@ namespace Protocols.Dnp3
                     DateTime timeStamp = objectData.ParseDateTimeData(ref pos);
                     AseTypeData aseData = new AseTypeData(new DigitalData((binaryOutput >> 7) & 1), 1, binaryOutput);
                     aseData.Timestamp = new VelroNex(timeStamp);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.BinaryOutputEvent, aseData));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalOutputStatus, aseData));
                     break;
             }
             return true;
@@ -564,33 +563,33 @@ namespace Protocols.Dnp3
                     {
                         case 0x41:
                             relayData = new AseTypeData(1);
-                            relayControl.RelayType = Dnp.APRelayType.Pulse;
+                            relayControl.RelayType = Dnp.APRelayType.Breaker;
                             break;
                         case 0x04:
                             relayData = new AseTypeData(0);
-                            relayControl.RelayType = Dnp.APRelayType.Trip;
+                            relayControl.RelayType = Dnp.APRelayType.Latching;
                             break;
                         case 0x03:
                             relayData = new AseTypeData(1);
-                            relayControl.RelayType = Dnp.APRelayType.Trip;
+                            relayControl.RelayType = Dnp.APRelayType.Latching;
                             break;
                         case 0x01:
-                            relayControl.RelayType = Dnp.APRelayType.NoOption;
+                            relayControl.RelayType = Dnp.APRelayType.Momentary;
                             break;
                         case 0x81:
                             relayData = new AseTypeData(0);
-                            relayControl.RelayType = Dnp.APRelayType.Pulse;
+                            relayControl.RelayType = Dnp.APRelayType.Breaker;
                             break;
                         default:
-                            relayControl.RelayType = Dnp.APRelayType.Invalid;
+                            relayControl.RelayType = Dnp.APRelayType.Echo;
                             break;
                     }
 
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.BinaryOutput, relayData, relayControl));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalOutput, relayData, relayControl));
                     break;
                 case 3:
                     uint binaryOutput = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.BinaryOutput, new AseTypeData(new DigitalData(binaryOutput), (int)numPoints)));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalOutput, new AseTypeData(new DigitalData(binaryOutput), (int)numPoints)));
                     objectIdx += numPoints - 1;
                     break;
             }
@@ -605,7 +604,7 @@ namespace Protocols.Dnp3
             {
                 case 1:
                     binaryOutput = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.BinaryOutputEvent, new AseTypeData(new DigitalData((binaryOutput >> 7) & 1), 1, binaryOutput)));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalOutputStatus, new AseTypeData(new DigitalData((binaryOutput >> 7) & 1), 1, binaryOutput)));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(7))
@@ -616,7 +615,7 @@ namespace Protocols.Dnp3
                     DateTime timeStamp = objectData.ParseDateTimeData(ref pos);
                     AseTypeData aseData = new AseTypeData(new DigitalData((binaryOutput >> 7) & 1), 1, binaryOutput);
                     aseData.Timestamp = new VelroNex(timeStamp);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.BinaryOutputEvent, aseData));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DigitalOutputStatus, aseData));
                     break;
             }
             return true;
@@ -638,7 +637,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseUInt32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Counter, counter, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInputCurrent, counter, flags));
                     break;
 
                 case 2:
@@ -649,7 +648,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseUInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Counter, counter16, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInputCurrent, counter16, flags));
                     break;
 
                 case 5:
@@ -659,7 +658,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     counter = objectData.ParseUInt32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Counter, counter));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInputCurrent, counter));
                     break;
 
                 case 6:
@@ -669,7 +668,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     counter16 = objectData.ParseUInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Counter, counter16));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInputCurrent, counter16));
                     break;
             }
             return true;
@@ -692,7 +691,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseUInt32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter, flags));
                     break;
 
                 case 2:
@@ -703,7 +702,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseUInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter16, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter16, flags));
                     break;
 
                 case 5:
@@ -715,7 +714,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseUInt32Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter, flags, timeStamp));
                     break;
 
                 case 6:
@@ -727,7 +726,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseUInt16Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter16, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter16, flags, timeStamp));
                     break;
 
                 case 9:
@@ -737,7 +736,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     counter = objectData.ParseUInt32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter));
                     break;
 
                 case 10:
@@ -747,7 +746,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     counter16 = objectData.ParseUInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter16));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter16));
                     break;
             }
             return true;
@@ -770,7 +769,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseUInt32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Counter, counter, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInputCurrent, counter, flags));
                     break;
 
                 case 2:
@@ -781,7 +780,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseUInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Counter, counter16, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInputCurrent, counter16, flags));
                     break;
 
                 case 5:
@@ -793,7 +792,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseUInt32Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Counter, counter, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInputCurrent, counter, flags, timeStamp));
                     break;
 
                 case 6:
@@ -805,7 +804,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseUInt16Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Counter, counter16, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInputCurrent, counter16, flags, timeStamp));
                     break;
             }
             return true;
@@ -828,7 +827,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseUInt32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter, flags));
                     break;
 
                 case 2:
@@ -839,7 +838,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseUInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter16, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter16, flags));
                     break;
 
                 case 5:
@@ -851,7 +850,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseUInt32Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter, flags, timeStamp));
                     break;
 
                 case 6:
@@ -863,7 +862,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseUInt16Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.CounterFrozen, counter16, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AccumulatorInput, counter16, flags, timeStamp));
                     break;
             }
             return true;
@@ -884,7 +883,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseInt32IntData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter, flags));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(3))
@@ -893,7 +892,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter16, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter16, flags));
                     break;
                 case 3:
                     if (!objectData.DataAvailable(4))
@@ -901,7 +900,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     counter = objectData.ParseInt32IntData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter));
                     break;
                 case 4:
                     if (!objectData.DataAvailable(2))
@@ -909,7 +908,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     counter16 = objectData.ParseInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter16));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter16));
                     break;
                 case 5:
                     if (!objectData.DataAvailable(5))
@@ -918,7 +917,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     Single counterSingle = objectData.ParseFloatingPoint32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counterSingle, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counterSingle, flags));
                     break;
                 case 6:
                     if (!objectData.DataAvailable(9))
@@ -927,7 +926,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     Double counterDouble = objectData.ParseFloatingPoint64Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counterDouble, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counterDouble, flags));
                     break;
             }
             return true;
@@ -949,7 +948,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseInt32IntData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter, flags));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(3))
@@ -958,7 +957,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter16, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter16, flags));
                     break;
                 case 3:
                     if (!objectData.DataAvailable(11))
@@ -968,7 +967,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseInt32IntData(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter, flags, timeStamp));
                     break;
                 case 4:
                     if (!objectData.DataAvailable(9))
@@ -978,7 +977,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseInt16Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter16, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter16, flags, timeStamp));
                     break;
                 case 5:
                     if (!objectData.DataAvailable(4))
@@ -986,7 +985,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     counter = objectData.ParseInt32IntData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter));
                     break;
                 case 6:
                     if (!objectData.DataAvailable(2))
@@ -994,7 +993,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     counter16 = objectData.ParseInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter16));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter16));
                     break;
                 case 7:
                     if (!objectData.DataAvailable(5))
@@ -1003,7 +1002,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     Single counterSingle = objectData.ParseFloatingPoint32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counterSingle, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counterSingle, flags));
                     break;
                 case 8:
                     if (!objectData.DataAvailable(9))
@@ -1012,7 +1011,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     Double counterDouble = objectData.ParseFloatingPoint64Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counterDouble, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counterDouble, flags));
                     break;
             }
             return true;
@@ -1036,7 +1035,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseInt32IntData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter, flags));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(3))
@@ -1045,7 +1044,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter16, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter16, flags));
                     break;
                 case 3:
                     if (!objectData.DataAvailable(11))
@@ -1055,7 +1054,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter = objectData.ParseInt32IntData(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter, flags, timeStamp));
                     break;
                 case 4:
                     if (!objectData.DataAvailable(9))
@@ -1065,7 +1064,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     counter16 = objectData.ParseInt16Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, counter16, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, counter16, flags, timeStamp));
                     break;
                 case 5:
                     if (!objectData.DataAvailable(5))
@@ -1074,7 +1073,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     valueSingle = objectData.ParseFloatingPoint32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, valueSingle, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, valueSingle, flags));
                     break;
                 case 6:
                     if (!objectData.DataAvailable(9))
@@ -1083,7 +1082,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt8Data(ref pos);
                     valueDouble = objectData.ParseFloatingPoint64Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, valueDouble, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, valueDouble, flags));
                     break;
                 case 7:
                     if (!objectData.DataAvailable(11))
@@ -1093,7 +1092,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     valueSingle = objectData.ParseFloatingPoint32Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, valueSingle, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, valueSingle, flags, timeStamp));
                     break;
                 case 8:
                     if (!objectData.DataAvailable(15))
@@ -1103,7 +1102,7 @@ namespace Protocols.Dnp3
                     flags = objectData.ParseUInt8Data(ref pos);
                     valueDouble = objectData.ParseFloatingPoint64Data(ref pos);
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Analog, valueDouble, flags, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogInput, valueDouble, flags, timeStamp));
                     break;
 
             }
@@ -1121,7 +1120,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     short deadBand16 = objectData.ParseInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogDeadBand, deadBand16));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DeadBand, deadBand16));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(4))
@@ -1129,7 +1128,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     int deadBand = objectData.ParseInt32IntData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogDeadBand, deadBand));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DeadBand, deadBand));
                     break;
                 case 3:
                     if (!objectData.DataAvailable(4))
@@ -1137,7 +1136,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     Single deadBandSingle = objectData.ParseFloatingPoint32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.AnalogDeadBand, deadBandSingle));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.DeadBand, deadBandSingle));
                     break;
             }
             return true;
@@ -1340,7 +1339,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     timeStamp = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, timeStamp));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(10))
@@ -1349,7 +1348,7 @@ namespace Protocols.Dnp3
                     }
                     timeStamp = objectData.ParseDateTimeData(ref pos);
                     int timeInterval = objectData.ParseInt32IntData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, timeInterval, timeStamp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, timeInterval, timeStamp));
                     break;
             }
             return true;
@@ -1367,7 +1366,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     this.CommonTime = objectData.ParseDateTimeData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, this.CommonTime));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, this.CommonTime));
                     break;
             }
             return true;
@@ -1385,7 +1384,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     timeDelay = objectData.ParseUInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, timeDelay));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, timeDelay));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(2))
@@ -1393,7 +1392,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     timeDelay = (Single)objectData.ParseUInt16Data(ref pos) / 1000;
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, timeDelay));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, timeDelay));
                     break;
             }
             return true;
@@ -1414,7 +1413,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     aType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, aType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, aType));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(12, (int)objectSize))
@@ -1435,7 +1434,7 @@ namespace Protocols.Dnp3
                     {
                         fileOp.Password = objectData.ParseStringData(ref offset2, length2);
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fileOp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fileOp));
                     break;
                 case 3:
                     if (!objectData.DataAvailable(26, (int)objectSize))
@@ -1456,7 +1455,7 @@ namespace Protocols.Dnp3
                     {
                         fileOp.RemoteFileName = objectData.ParseStringData(ref offset1, length1);
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fileOp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fileOp));
                     break;
                 case 4:
                     if (!objectData.DataAvailable(13, (int)objectSize))
@@ -1473,7 +1472,7 @@ namespace Protocols.Dnp3
                     {
                         fileOp.OptionalText = objectData.ParseStringData(ref pos);
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fileOp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fileOp));
                     break;
                 case 5:
                     if (!objectData.DataAvailable(8, (int)objectSize))
@@ -1487,7 +1486,7 @@ namespace Protocols.Dnp3
                     {
                         fileOp.FileData = objectData.ParseByteVectorData(ref pos);
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fileOp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fileOp));
                     break;
                 case 6:
                     if (!objectData.DataAvailable(9, (int)objectSize))
@@ -1502,7 +1501,7 @@ namespace Protocols.Dnp3
                     {
                         fileOp.FileData = objectData.ParseByteVectorData(ref pos);
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fileOp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fileOp));
                     break;
                 case 7:
                     if (!objectData.DataAvailable(20, (int)objectSize))
@@ -1521,7 +1520,7 @@ namespace Protocols.Dnp3
                     {
                         fileOp.RemoteFileName = objectData.ParseStringData(ref offset1, length1);
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fileOp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fileOp));
                     break;
                 case 8:
                     if (!objectData.DataAvailable((int)objectSize))
@@ -1530,7 +1529,7 @@ namespace Protocols.Dnp3
                     }
                     fileOp = new DnpFileOperations();
                     fileOp.FileSpecification = objectData.ParseStringData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, fileOp));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, fileOp));
                     break;
             }
             return true;
@@ -1550,7 +1549,7 @@ namespace Protocols.Dnp3
             {
                 case 1:
                     flags = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, new AseTypeData(new DigitalData(flags), (int)numPoints)));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, new AseTypeData(new DigitalData(flags), (int)numPoints)));
                     objectIdx += numPoints - 1;
                     break;
             }
@@ -1569,7 +1568,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     indicators = (uint)objectData.ParseData(ref pos, 3);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, indicators));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, indicators));
                     break;
             }
             return true;
@@ -1592,7 +1591,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     AseTypeData eType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, eType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, eType));
                     break;
             }
             return true;
@@ -1615,7 +1614,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     AseTypeData eType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, eType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, eType));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(8))
@@ -1628,7 +1627,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     eType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, eType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, eType));
                     break;
             }
             return true;
@@ -1645,7 +1644,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     AseTypeData dType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, dType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, dType));
                     break;
             }
             return true;
@@ -1663,11 +1662,11 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     AseTypeData dType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, dType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, dType));
                     break;
                 case 2:
                     byte logError = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, (short)logError));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, (short)logError));
                     break;
             }
             return true;
@@ -1684,7 +1683,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     AseTypeData dType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, dType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, dType));
                     break;
             }
             return true;
@@ -1701,7 +1700,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     AseTypeData dType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, dType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, dType));
                     break;
             }
             return true;
@@ -1718,7 +1717,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     AseTypeData dType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, dType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, dType));
                     break;
             }
             return true;
@@ -1737,7 +1736,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt16Data(ref pos);
                     Single pointSingle = objectData.ParseFloatingPoint32Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, pointSingle, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, pointSingle, flags));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(11))
@@ -1746,7 +1745,7 @@ namespace Protocols.Dnp3
                     }
                     flags = objectData.ParseUInt16Data(ref pos);
                     Double pointDouble = objectData.ParseFloatingPoint64Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, pointDouble, flags));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, pointDouble, flags));
                     break;
             }
             return true;
@@ -1764,7 +1763,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     bcdPoint = ProtocolDataCollection.ConvertFromBcd(objectData.ParseUInt16Data(ref pos), 2);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, bcdPoint));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, bcdPoint));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(4))
@@ -1772,7 +1771,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     bcdPoint = ProtocolDataCollection.ConvertFromBcd(objectData.ParseUInt32Data(ref pos), 4);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, bcdPoint));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, bcdPoint));
                     break;
                 case 3:
                     if (!objectData.DataAvailable(8))
@@ -1780,7 +1779,7 @@ namespace Protocols.Dnp3
                         return false;
                     }
                     bcdPoint = ProtocolDataCollection.ConvertFromBcd(objectData.ParseUInt64Data(ref pos), 8);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, bcdPoint));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, bcdPoint));
                     break;
             }
             return true;
@@ -1794,7 +1793,7 @@ namespace Protocols.Dnp3
             {
                 case 1:
                     cType = objectData.ParseUInt8Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, cType));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, cType));
                     break;
             }
             return true;
@@ -1808,7 +1807,7 @@ namespace Protocols.Dnp3
                 return false;
             }
             AseTypeData dType = new AseTypeData(objectData.ParseByteVectorData(ref pos, apObject.Variation));
-            apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, dType));
+            apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, dType));
             return true;
         }
 
@@ -1835,7 +1834,7 @@ namespace Protocols.Dnp3
                     auth.HmacAlgorithm = (Dnp.MacAlgorithm)objectData.ParseUInt8Data(ref pos);
                     auth.Reason = objectData.ParseUInt8Data(ref pos);
                     auth.ChallengeData = objectData.ParseByteVectorData(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 2:
                     if (!objectData.DataAvailable(6, (int)objectSize))
@@ -1863,7 +1862,7 @@ namespace Protocols.Dnp3
                         auth.AuthenticationValid = auth.HmacValue.Items.Equals(mac.Items);
                     }
 
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 3:
                     if (!objectData.DataAvailable(6))
@@ -1876,7 +1875,7 @@ namespace Protocols.Dnp3
                     auth.UserRoleInfo.RtuName = rtuName;
                     this.AuthenticationState.AggressiveUser = auth.UserNumber;
                     this.AuthenticationState.AggressiveChallengeSequence = auth.SequenceNumber;
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 4:
                     if (!objectData.DataAvailable(2))
@@ -1885,7 +1884,7 @@ namespace Protocols.Dnp3
                     }
                     auth = new DnpAuthentication();
                     auth.UserNumber = objectData.ParseUInt16Data(ref pos);
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 5:
                     if (!objectData.DataAvailable(11, (int)objectSize))
@@ -1903,7 +1902,7 @@ namespace Protocols.Dnp3
                     {
                         auth.ChallengeData = objectData.ParseByteVectorData(ref pos, length);
                         AuthenticationState.SessionKeyStatus = (ProtocolDataCollection)objectData.Clone();
-                        if (auth.KeyStatus == Dnp.UpdateKeyStatus.Operational)
+                        if (auth.KeyStatus == Dnp.UpdateKeyStatus.OK)
                         {
                             AuthenticationState.SessionKeyStatus.RemoveRange(pos, (int)(objectSize - (11 + length)));
                             auth.HmacValue = objectData.ParseByteVectorData(ref pos, (int)(objectSize - (11 + length)));
@@ -1918,7 +1917,7 @@ namespace Protocols.Dnp3
                             }
                         }
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     this.AuthenticationState.KeyChangeSequence = auth.SequenceNumber;
                     break;
                 case 6:
@@ -1930,7 +1929,7 @@ namespace Protocols.Dnp3
                     auth.SequenceNumber = objectData.ParseUInt32Data(ref pos);
                     auth.UserNumber = objectData.ParseUInt16Data(ref pos);
                     AseTypeData sessionKeyStatusType = new AseTypeData(objectData.ParseByteVectorData(ref pos));
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     if (this.AuthenticationSymmetricKeyState != null)
                     {
                         Dnp3UpdateKey updateKey = this.AuthenticationSymmetricKeyState.GetUpdateKey(rtuId, auth.UserNumber);
@@ -1990,7 +1989,7 @@ namespace Protocols.Dnp3
                     auth.Reason = objectData.ParseUInt8Data(ref pos);
                     DateTime eTimeOfOccurrence = objectData.ParseDateTimeData(ref pos);
                     string eRtuName = objectData.ParseStringData(ref pos);
-                    AsePointData asePoint = new AsePointData(objectId, PointType.PointString, auth);
+                    AsePointData asePoint = new AsePointData(objectId, PointType.Unknown, auth);
                     asePoint.PointData.Data = new AseTypeData(eRtuName);
                     asePoint.PointData.Timestamp = new VelroNex(eTimeOfOccurrence);
                     apObject.PointDataVector.Add(asePoint);
@@ -2010,11 +2009,11 @@ namespace Protocols.Dnp3
                         auth.AuthenticationValid = false;
                         switch (auth.KeyChangeMethod)
                         {
-                            case Dnp.KeyChangeMethod.SHA1_RSA:
-                            case Dnp.KeyChangeMethod.SHA256_RSA:
-                            case Dnp.KeyChangeMethod.SHA384_RSA:
-                            case Dnp.KeyChangeMethod.SHA512_RSA:
-                            case Dnp.KeyChangeMethod.SHA256_RSA_GMAC:
+                            case Dnp.KeyChangeMethod.Asym_67:
+                            case Dnp.KeyChangeMethod.Asym_68:
+                            case Dnp.KeyChangeMethod.Asym_69:
+                            case Dnp.KeyChangeMethod.Asym_71:
+                            case Dnp.KeyChangeMethod.Asym_70:
                                 using (CngKey caPublicKey = Dnp3GroupParserBuilder.OpenCAKey(this.AuthenticationAsymmetricKeys, this.AuthenticationOptions.KeyStorageProvider, false))
                                 {
                                     auth.AuthenticationValid = Dnp3GroupParserBuilder.VerifyCertificate(auth.UserRoleInfo.CertificateType, auth.UserRoleInfo.Certificate, caPublicKey);
@@ -2022,7 +2021,7 @@ namespace Protocols.Dnp3
                                 break;
                         }
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 9:
                     if (!objectData.DataAvailable((int)objectSize))
@@ -2047,7 +2046,7 @@ namespace Protocols.Dnp3
                         auth.AuthenticationValid = auth.HmacValue.Items.Equals(mac.Items);
                     }
 
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 10:
                     if (!objectData.DataAvailable(16, (int)objectSize))
@@ -2085,26 +2084,26 @@ namespace Protocols.Dnp3
                     signedMessage.BuildUInt16Data(nameLength);
                     switch (auth.KeyChangeMethod)
                     {
-                        case Dnp.KeyChangeMethod.AES128_GMAC:
-                        case Dnp.KeyChangeMethod.AES256_GMAC:
-                        case Dnp.KeyChangeMethod.SP800_Key_Change:
+                        case Dnp.KeyChangeMethod.Sym_3:
+                        case Dnp.KeyChangeMethod.Sym_5:
+                        case Dnp.KeyChangeMethod.Sym_4:
                             signedMessage.BuildByteVectorData(auth.UserRoleInfo.Name);
                             if (this.AuthenticationSymmetricKeyState != null)
                             {
-                                ushort sourceAddress = (ushort)(auth.UserRoleInfo.Operation == Dnp.UserStatusOperation.AddUser ? 0 : this.AuthenticationOptions.User);
+                                ushort sourceAddress = (ushort)(auth.UserRoleInfo.Operation == Dnp.UserStatusOperation.Add ? 0 : this.AuthenticationOptions.User);
                                 ByteVector mac = new ByteVector(Dnp3GroupParserBuilder.BuildMac(
-                                    Dnp3GroupParserBuilder.MacKeyChangeMethod(auth.KeyChangeMethod), network, Dnp.AuthenticationVersion.Version5,
+                                    Dnp3GroupParserBuilder.MacKeyChangeMethod(auth.KeyChangeMethod), network, Dnp.AuthenticationVersion.V5,
                                     this.AuthenticationSymmetricKeyState.GetUpdateKey(0, 0).DecryptUpdateKey(), 
                                     Dnp3GroupParserBuilder.BuildIv((ushort)objectId.RtuId, sourceAddress, auth.SequenceNumber, 0),
                                     signedMessage.ToByteArray()));
                                 auth.AuthenticationValid = auth.UserRoleInfo.Certificate.Items.Equals(mac.Items);
                             }
                             break;
-                        case Dnp.KeyChangeMethod.SHA1_RSA:
-                        case Dnp.KeyChangeMethod.SHA256_RSA:
-                        case Dnp.KeyChangeMethod.SHA384_RSA:
-                        case Dnp.KeyChangeMethod.SHA512_RSA:
-                        case Dnp.KeyChangeMethod.SHA256_RSA_GMAC:
+                        case Dnp.KeyChangeMethod.Asym_67:
+                        case Dnp.KeyChangeMethod.Asym_68:
+                        case Dnp.KeyChangeMethod.Asym_69:
+                        case Dnp.KeyChangeMethod.Asym_71:
+                        case Dnp.KeyChangeMethod.Asym_70:
                             signedMessage.BuildUInt16Data(publicKeyLength);
                             signedMessage.BuildByteVectorData(auth.UserRoleInfo.Name);
                             signedMessage.BuildByteVectorData(auth.UserRoleInfo.PublicKey);
@@ -2128,7 +2127,7 @@ namespace Protocols.Dnp3
                             break;
                     }
 
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 11:
                     if (!objectData.DataAvailable(5, (int)objectSize))
@@ -2148,7 +2147,7 @@ namespace Protocols.Dnp3
                         auth.ChallengeData = objectData.ParseByteVectorData(ref pos, challengeLength);
                     }
                     auth.UserRoleInfo.RtuName = rtuName;
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     this.AuthenticationState.KeyChangeMethod = auth.KeyChangeMethod;
                     this.AuthenticationState.UserName = auth.UserRoleInfo.Name;
                     this.AuthenticationState.MasterChallengeData = auth.ChallengeData;
@@ -2166,7 +2165,7 @@ namespace Protocols.Dnp3
                     {
                         auth.ChallengeData = objectData.ParseByteVectorData(ref pos, challengeLength2);
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     this.AuthenticationState.KeyChangeSequence = auth.SequenceNumber;
                     this.AuthenticationState.UserNumber = auth.UserNumber;
                     this.AuthenticationState.OutstationChallengeData = auth.ChallengeData;
@@ -2187,17 +2186,17 @@ namespace Protocols.Dnp3
                         byte[] updateKeyData = null;
                         switch (AuthenticationState.KeyChangeMethod)
                         {
-                            case Dnp.KeyChangeMethod.AES128_GMAC:
-                            case Dnp.KeyChangeMethod.AES256_GMAC:
-                            case Dnp.KeyChangeMethod.SP800_Key_Change:
+                            case Dnp.KeyChangeMethod.Sym_3:
+                            case Dnp.KeyChangeMethod.Sym_5:
+                            case Dnp.KeyChangeMethod.Sym_4:
                                 AesKeyWrap transportEncrypt = new AesKeyWrap(AuthenticationSymmetricKeyState.GetUpdateKey(0, 0).DecryptUpdateKey());
                                 updateKeyData = transportEncrypt.KeyUnwrap(AuthenticationState.EncryptedUpdateKey.Items.ToArray());
                                 break;
-                            case Dnp.KeyChangeMethod.SHA1_RSA:
-                            case Dnp.KeyChangeMethod.SHA256_RSA:
-                            case Dnp.KeyChangeMethod.SHA384_RSA:
-                            case Dnp.KeyChangeMethod.SHA512_RSA:
-                            case Dnp.KeyChangeMethod.SHA256_RSA_GMAC:
+                            case Dnp.KeyChangeMethod.Asym_67:
+                            case Dnp.KeyChangeMethod.Asym_68:
+                            case Dnp.KeyChangeMethod.Asym_69:
+                            case Dnp.KeyChangeMethod.Asym_71:
+                            case Dnp.KeyChangeMethod.Asym_70:
                                 try
                                 {
                                     using (CngKey privateKey = Dnp3GroupParserBuilder.OpenRtuKey(
@@ -2239,7 +2238,7 @@ namespace Protocols.Dnp3
                             }
                         }
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 14:
                     if (!objectData.DataAvailable((int)objectSize))
@@ -2282,7 +2281,7 @@ namespace Protocols.Dnp3
                             AuthenticationSymmetricKeyState.SetUpdateKey(AuthenticationState.UpdateKey, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                         }
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
                 case 15:
                     if (!objectData.DataAvailable((int)objectSize))
@@ -2292,7 +2291,7 @@ namespace Protocols.Dnp3
                     auth = new DnpAuthentication();
                     auth.HmacValue = objectData.ParseByteVectorData(ref pos);
                     ProtocolDataCollection signedReply = new ProtocolDataCollection();
-                    if (direction == MessageDirection.Request)
+                    if (direction == MessageDirection.MasterSlave)
                     {
                         signedReply.BuildStringData(rtuName);
                         signedReply.BuildByteVectorData(AuthenticationState.MasterChallengeData);
@@ -2310,7 +2309,7 @@ namespace Protocols.Dnp3
                     if (AuthenticationState.UpdateKey != null)
                     {
                         ByteVector mac = new ByteVector(
-                            Dnp3GroupParserBuilder.BuildMac(Dnp3GroupParserBuilder.MacKeyChangeMethod(AuthenticationState.KeyChangeMethod), network, Dnp.AuthenticationVersion.Version5,
+                            Dnp3GroupParserBuilder.BuildMac(Dnp3GroupParserBuilder.MacKeyChangeMethod(AuthenticationState.KeyChangeMethod), network, Dnp.AuthenticationVersion.V5,
                             AuthenticationState.UpdateKey.DecryptUpdateKey(),
                                 Dnp3GroupParserBuilder.BuildIv((ushort)objectId.RtuId, AuthenticationState.UserNumber, AuthenticationState.KeyChangeSequence, AuthenticationState.GmacSequence(StationType)),
                                 signedReply.ToByteArray()));
@@ -2320,7 +2319,7 @@ namespace Protocols.Dnp3
                             AuthenticationSymmetricKeyState.SetUpdateKey(AuthenticationState.UpdateKey, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                         }
                     }
-                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.PointString, auth));
+                    apObject.PointDataVector.Add(new AsePointData(objectId, PointType.Unknown, auth));
                     break;
             }
             return true;
@@ -2380,9 +2379,8 @@ namespace Protocols.Dnp3
         {
             switch (apFunction)
             {
-                case Dnp.APFunction.AuthRequest:
-                case Dnp.APFunction.AuthRequestNoAck:
-                case Dnp.APFunction.AuthErrorNoAck:
+                case Dnp.APFunction.AuthenticationRequest:
+                case Dnp.APFunction.AuthenticationRequestNA:
                     {
                         if (this.StationType == StationType.Secondary)
                         {
@@ -2411,9 +2409,8 @@ namespace Protocols.Dnp3
         {
             switch (apFunction)
             {
-                case Dnp.APFunction.AuthRequest:
-                case Dnp.APFunction.AuthRequestNoAck:
-                case Dnp.APFunction.AuthErrorNoAck:
+                case Dnp.APFunction.AuthenticationRequest:
+                case Dnp.APFunction.AuthenticationRequestNA:
                     {
                         if (this.StationType == StationType.Secondary)
                         {

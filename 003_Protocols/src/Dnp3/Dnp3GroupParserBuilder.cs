@@ -1,8 +1,6 @@
 namespace Protocols.Dnp3
 {
 	using BaseData;
-	using Protocols.SerialPorts;
-	using Protocols.Tcp;
 	using System;
 	using System.Collections.Generic;
 	using System.Windows.Forms;
@@ -12,6 +10,8 @@ namespace Protocols.Dnp3
 	using TestSet6000.BouncyCastle;
 	using Security.CryptographyDsa;
 	using Security.Cryptography;
+	using RSACng = Security.Cryptography.RSACng;
+	using DSACng = Security.CryptographyDsa.DSACng;
 
 	/// <summary>
 	/// Static dnp3 builder holding a collection of functions within its repertoire.
@@ -22,34 +22,34 @@ namespace Protocols.Dnp3
 		{
 			switch (keyChangeMethod)
 			{
-				case BaseData.Dnp.KeyChangeMethod.SymAes128Sha1:
-					return BaseData.Dnp.AsymKeySize.AsymKeySize128;
+				case BaseData.Dnp.KeyChangeMethod.Sym_3:
+					return BaseData.Dnp.AsymKeySize.KeySize128;
 
-				case BaseData.Dnp.KeyChangeMethod.SymAes256Sha256:
-					return BaseData.Dnp.AsymKeySize.AsymKeySize256;
+				case BaseData.Dnp.KeyChangeMethod.Sym_4:
+					return BaseData.Dnp.AsymKeySize.KeySize256;
 
-				case BaseData.Dnp.KeyChangeMethod.SymAes256Gmac:
-					return BaseData.Dnp.AsymKeySize.AsymKeySize256;
+				case BaseData.Dnp.KeyChangeMethod.Sym_5:
+					return BaseData.Dnp.AsymKeySize.KeySize256;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa1024Sha1:
-					return BaseData.Dnp.AsymKeySize.AsymKeySize1024;
+				case BaseData.Dnp.KeyChangeMethod.Asym_67:
+					return BaseData.Dnp.AsymKeySize.KeySize1024;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa2048Sha256:
-					return BaseData.Dnp.AsymKeySize.AsymKeySize2048;
+				case BaseData.Dnp.KeyChangeMethod.Asym_68:
+					return BaseData.Dnp.AsymKeySize.KeySize2048;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa3072Sha256:
-					return BaseData.Dnp.AsymKeySize.AsymKeySize3072;
+				case BaseData.Dnp.KeyChangeMethod.Asym_69:
+					return BaseData.Dnp.AsymKeySize.KeySize3072;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa2048Sha256Gmac:
-					return BaseData.Dnp.AsymKeySize.AsymKeySize2048;
+				case BaseData.Dnp.KeyChangeMethod.Asym_70:
+					return BaseData.Dnp.AsymKeySize.KeySize2048;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa3072Sha256Gmac:
-					return BaseData.Dnp.AsymKeySize.AsymKeySize3072;
+				case BaseData.Dnp.KeyChangeMethod.Asym_71:
+					return BaseData.Dnp.AsymKeySize.KeySize3072;
 
 				default:
 					// Unknown methods fall back to the 128 size, so an unrecognised value is not
 					// reported as an error here.
-					return BaseData.Dnp.AsymKeySize.AsymKeySize128;
+					return BaseData.Dnp.AsymKeySize.KeySize128;
 			}
 		}
 
@@ -57,10 +57,10 @@ namespace Protocols.Dnp3
 		{
 			switch (keyWrapAlgorithm)
 			{
-				case BaseData.Dnp.KeyWrapAlgorithm.KeyWrapAes128:
+				case BaseData.Dnp.KeyWrapAlgorithm.Aes128:
 					return BaseData.Dnp.KeySize.KeySize128;
 
-				case BaseData.Dnp.KeyWrapAlgorithm.KeyWrapAes256:
+				case BaseData.Dnp.KeyWrapAlgorithm.Aes256:
 					return BaseData.Dnp.KeySize.KeySize256;
 
 				default:
@@ -75,24 +75,24 @@ namespace Protocols.Dnp3
 
 			switch (macAlgorithm)
 			{
-				case BaseData.Dnp.MacAlgorithm.MacAesGmacAes256:
+				case BaseData.Dnp.MacAlgorithm.HMacAesGmac:
 					{
 						AesGmac aesGmac = new AesGmac();
 						mac = aesGmac.EncryptTag(key, iv, data);
 					}
 					break;
 
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha1:
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha1Network:
-				case BaseData.Dnp.MacAlgorithm.MacHmacShaTruncTag5:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Serial:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Net:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Serial8:
 					{
 						HMACSHA1 hmac = new HMACSHA1(key);
 						mac = hmac.ComputeHash(data);
 					}
 					break;
 
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha256:
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha256Network:
+				case BaseData.Dnp.MacAlgorithm.HMacSha256Serial:
+				case BaseData.Dnp.MacAlgorithm.HMacSha256Net:
 					{
 						HMACSHA256 hmac = new HMACSHA256(key);
 						mac = hmac.ComputeHash(data);
@@ -131,16 +131,16 @@ namespace Protocols.Dnp3
 		{
 			switch (hmacAlgorithm)
 			{
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha1:
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha1Network:
-				case BaseData.Dnp.MacAlgorithm.MacHmacShaTruncTag5:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Serial:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Net:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Serial8:
 					// Any SHA1 variant is normalised to the form matching the link: network wins
 					// over version, then Sav5 selects the truncated-tag variant.
-					return network ? BaseData.Dnp.MacAlgorithm.MacHmacSha1Network : version == BaseData.Dnp.AuthenticationVersion.Sav5 ? BaseData.Dnp.MacAlgorithm.MacHmacShaTruncTag5 : BaseData.Dnp.MacAlgorithm.MacHmacSha1;
+					return network ? BaseData.Dnp.MacAlgorithm.HMacSha1Net : version == BaseData.Dnp.AuthenticationVersion.V5 ? BaseData.Dnp.MacAlgorithm.HMacSha1Serial8 : BaseData.Dnp.MacAlgorithm.HMacSha1Serial;
 
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha256:
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha256Network:
-					return network ? BaseData.Dnp.MacAlgorithm.MacHmacSha256Network : BaseData.Dnp.MacAlgorithm.MacHmacSha256;
+				case BaseData.Dnp.MacAlgorithm.HMacSha256Serial:
+				case BaseData.Dnp.MacAlgorithm.HMacSha256Net:
+					return network ? BaseData.Dnp.MacAlgorithm.HMacSha256Net : BaseData.Dnp.MacAlgorithm.HMacSha256Serial;
 			}
 
 			// Algorithms outside the HMAC families, such as GMAC, are passed through unchanged.
@@ -151,20 +151,20 @@ namespace Protocols.Dnp3
 		{
 			switch (hmacAlgorithm)
 			{
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha1:
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha1Network:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Serial:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Net:
 					// Serial SHA1 tags are 4 bytes before Sav5 and 8 bytes from Sav5 onward;
 					// network links always use 10.
-					return network ? 10 : version == BaseData.Dnp.AuthenticationVersion.Sav5 ? 8 : 4;
+					return network ? 10 : version == BaseData.Dnp.AuthenticationVersion.V5 ? 8 : 4;
 
-				case BaseData.Dnp.MacAlgorithm.MacHmacShaTruncTag5:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Serial8:
 					return network ? 10 : 8;
 
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha256:
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha256Network:
+				case BaseData.Dnp.MacAlgorithm.HMacSha256Serial:
+				case BaseData.Dnp.MacAlgorithm.HMacSha256Net:
 					return network ? 16 : 8;
 
-				case BaseData.Dnp.MacAlgorithm.MacAesGmacAes256:
+				case BaseData.Dnp.MacAlgorithm.HMacAesGmac:
 					return 12;
 			}
 
@@ -184,8 +184,8 @@ namespace Protocols.Dnp3
 		{
 			switch (hmacAlgorithm)
 			{
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha1:
-				case BaseData.Dnp.MacAlgorithm.MacHmacSha1Network:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Serial:
+				case BaseData.Dnp.MacAlgorithm.HMacSha1Net:
 					// SHA1-based methods use 20-byte challenges; every other algorithm, including
 					// None, gets 32.
 					return 20;
@@ -215,25 +215,25 @@ namespace Protocols.Dnp3
 		{
 			switch (keyChangeMethod)
 			{
-				case BaseData.Dnp.KeyChangeMethod.SymAes128Sha1:
-					return BaseData.Dnp.MacAlgorithm.MacHmacSha1Network;
+				case BaseData.Dnp.KeyChangeMethod.Sym_3:
+					return BaseData.Dnp.MacAlgorithm.HMacSha1Net;
 
-				case BaseData.Dnp.KeyChangeMethod.SymAes256Sha256:
-					return BaseData.Dnp.MacAlgorithm.MacHmacSha256Network;
+				case BaseData.Dnp.KeyChangeMethod.Sym_4:
+					return BaseData.Dnp.MacAlgorithm.HMacSha256Net;
 
-				case BaseData.Dnp.KeyChangeMethod.SymAes256Gmac:
-					return BaseData.Dnp.MacAlgorithm.MacAesGmacAes256;
+				case BaseData.Dnp.KeyChangeMethod.Sym_5:
+					return BaseData.Dnp.MacAlgorithm.HMacAesGmac;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa1024Sha1:
-					return BaseData.Dnp.MacAlgorithm.MacHmacSha1Network;
+				case BaseData.Dnp.KeyChangeMethod.Asym_67:
+					return BaseData.Dnp.MacAlgorithm.HMacSha1Net;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa2048Sha256:
-				case BaseData.Dnp.KeyChangeMethod.Rsa3072Sha256:
-					return BaseData.Dnp.MacAlgorithm.MacHmacSha256Network;
+				case BaseData.Dnp.KeyChangeMethod.Asym_68:
+				case BaseData.Dnp.KeyChangeMethod.Asym_69:
+					return BaseData.Dnp.MacAlgorithm.HMacSha256Net;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa2048Sha256Gmac:
-				case BaseData.Dnp.KeyChangeMethod.Rsa3072Sha256Gmac:
-					return BaseData.Dnp.MacAlgorithm.MacAesGmacAes256;
+				case BaseData.Dnp.KeyChangeMethod.Asym_70:
+				case BaseData.Dnp.KeyChangeMethod.Asym_71:
+					return BaseData.Dnp.MacAlgorithm.HMacAesGmac;
 			}
 
 			return BaseData.Dnp.MacAlgorithm.None;
@@ -243,13 +243,13 @@ namespace Protocols.Dnp3
 		{
 			switch (keyChangeMethod)
 			{
-				case BaseData.Dnp.KeyChangeMethod.Rsa1024Sha1:
+				case BaseData.Dnp.KeyChangeMethod.Asym_67:
 					return CngAlgorithm.Sha1;
 
-				case BaseData.Dnp.KeyChangeMethod.Rsa2048Sha256:
-				case BaseData.Dnp.KeyChangeMethod.Rsa3072Sha256:
-				case BaseData.Dnp.KeyChangeMethod.Rsa2048Sha256Gmac:
-				case BaseData.Dnp.KeyChangeMethod.Rsa3072Sha256Gmac:
+				case BaseData.Dnp.KeyChangeMethod.Asym_68:
+				case BaseData.Dnp.KeyChangeMethod.Asym_69:
+				case BaseData.Dnp.KeyChangeMethod.Asym_70:
+				case BaseData.Dnp.KeyChangeMethod.Asym_71:
 					return CngAlgorithm.Sha256;
 			}
 
@@ -379,10 +379,10 @@ namespace Protocols.Dnp3
 
 				switch (certificateType)
 				{
-					case CertificateType.PkiUserCertificate:
+					case CertificateType.Id:
 						return Certificate.VerifyIdCertificate(certificateData.Items.ToArray(), publicKey);
 
-					case CertificateType.RoleCertificate:
+					case CertificateType.Attribute:
 						return Certificate.VerifyAttributeCertificate(certificateData.Items.ToArray(), publicKey);
 				}
 

@@ -54,21 +54,21 @@ namespace Protocols.Dnp3
                 return;
             switch (statisticId)
             {
-                case Dnp3SecurityStatistics.SaStatsIndex_ReplyTimeouts:
+                case Dnp3SecurityStatistics.ReplyTimeouts:
                     // uint addition is unchecked by default, so a sum above uint.MaxValue wraps to
                     // a small limit.
                     this.MaxReplyTimeouts = this[(int)statisticId] + threshold;
                     break;
-                case Dnp3SecurityStatistics.SaStatsIndex_AuthFailuresRcvd:
+                case Dnp3SecurityStatistics.AuthenticationFailures:
                     this.MaxAuthenticationFailures = this[(int)statisticId] + threshold;
                     break;
-                case Dnp3SecurityStatistics.SaStatsIndex_AuthRekeysReceived:
+                case Dnp3SecurityStatistics.RekeysAuthenticationFailure:
                     this.MaxAuthenticationRekeys = this[(int)statisticId] + threshold;
                     break;
-                case Dnp3SecurityStatistics.SaStatsIndex_ErrorMsgsSent:
+                case Dnp3SecurityStatistics.ErrorMessagesSent:
                     this.MaxErrorMessagesSent = this[(int)statisticId] + threshold;
                     break;
-                case Dnp3SecurityStatistics.SaStatsIndex_RekeyForTxRestart:
+                case Dnp3SecurityStatistics.RekeysRestarts:
                     this.MaxRekeysRestart = this[(int)statisticId] + threshold;
                     break;
             }

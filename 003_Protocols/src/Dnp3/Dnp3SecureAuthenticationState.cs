@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BaseData;
+using Dnp = BaseData.Dnp;
 
 namespace Protocols.Dnp3
 {
@@ -323,7 +324,7 @@ namespace Protocols.Dnp3
       {
         foreach (DnpAPObject applicationObject in applicationObjects)
         {
-          if ((applicationObject.GroupType == Dnp.APObjectType.SecureAuthentication1))
+          if ((applicationObject.GroupType == Dnp.APObjectType.Authentication))
           {
             foreach (AsePointData element in applicationObject.PointDataVector)
             {
@@ -340,12 +341,12 @@ namespace Protocols.Dnp3
                   }
 
                   // Challenge with unknown user number will return an error
-                  return ((authenticationKeyState[data.UserNumber].KeyStatus == Dnp.UpdateKeyStatus.Ok) ? SecureAuthenticationType.ChallengeOk : SecureAuthenticationType.ChallengeNotOk);
+                  return ((authenticationKeyState[data.UserNumber].KeyStatus == Dnp.UpdateKeyStatus.OK) ? SecureAuthenticationType.ChallengeOk : SecureAuthenticationType.ChallengeInvalid);
 
                 case 2:
 
                   // Challenge reply object
-                  return data.AuthenticationValid ? SecureAuthenticationType.ReplyOk : SecureAuthenticationType.ReplyNotOk;
+                  return data.AuthenticationValid ? SecureAuthenticationType.ReplyOk : SecureAuthenticationType.ReplyInvalid;
 
                 case 4:
 
@@ -355,9 +356,9 @@ namespace Protocols.Dnp3
                 case 5:
 
                   // Key status object
-                  if (data.KeyStatus == Dnp.UpdateKeyStatus.Ok)
+                  if (data.KeyStatus == Dnp.UpdateKeyStatus.OK)
                   {
-                    return (authenticationKeyState[data.UserNumber].KeyStatus == Dnp.UpdateKeyStatus.Committed) ? SecureAuthenticationType.KeyStatusOk : (data.AuthenticationValid ? SecureAuthenticationType.SessionKeyChangeOk : SecureAuthenticationType.SessionKeyChangeNotOk);
+                    return (authenticationKeyState[data.UserNumber].KeyStatus == Dnp.UpdateKeyStatus.NotInit) ? SecureAuthenticationType.KeyStatusOk : (data.AuthenticationValid ? SecureAuthenticationType.KeyStatusOk : SecureAuthenticationType.KeyStatusInvalid);
                   }
                   else
                   {
@@ -367,17 +368,17 @@ namespace Protocols.Dnp3
                 case 6:
 
                   // Key change object
-                  return data.AuthenticationValid ? SecureAuthenticationType.UpdateKeyChangeOk : SecureAuthenticationType.UpdateKeyChangeFail;
+                  return data.AuthenticationValid ? SecureAuthenticationType.KeyChangeOk : SecureAuthenticationType.KeyChangeInvalid;
 
                 case 9:
 
                   // Aggressive mode object
-                  return data.AuthenticationValid ? SecureAuthenticationType.AggressiveModeChangeOk : SecureAuthenticationType.AggressiveModeChangeFail;
+                  return data.AuthenticationValid ? SecureAuthenticationType.AggressiveOk : SecureAuthenticationType.AggressiveInvalid;
 
                 case 7:
 
                   // Error object
-                  return (data.Reason == 1) ? SecureAuthenticationType.NoCriticalReply : SecureAuthenticationType.MacNotValid;
+                  return (data.Reason == 1) ? SecureAuthenticationType.AuthError : SecureAuthenticationType.Error;
               }
             }
           }
@@ -402,8 +403,8 @@ namespace Protocols.Dnp3
       //----------------------------------------------------------------         
       switch (function)
       {
-        case Dnp.APFunction.AuthenticateRequest:
-        case Dnp.APFunction.AuthenticateResponse:
+        case Dnp.APFunction.AuthenticationRequest:
+        case Dnp.APFunction.AuthenticationResponse:
 
           // Authentication requests and success/fail responses
           return ParseApplicationGroups(authenticationKeyState, applicationObjects);
@@ -411,30 +412,30 @@ namespace Protocols.Dnp3
         case Dnp.APFunction.Write:
         case Dnp.APFunction.Select:
         case Dnp.APFunction.Operate:
-        case Dnp.APFunction.DirectOperate:
-        case Dnp.APFunction.DirectOperateNoAck:
+        case Dnp.APFunction.Direct:
+        case Dnp.APFunction.DirectNA:
         case Dnp.APFunction.ColdRestart:
         case Dnp.APFunction.WarmRestart:
-        case Dnp.APFunction.InitializeApplication:
+        case Dnp.APFunction.InitApplication:
         case Dnp.APFunction.StartApplication:
         case Dnp.APFunction.StopApplication:
         case Dnp.APFunction.SaveConfiguration:
         case Dnp.APFunction.EnableUnsolicited:
         case Dnp.APFunction.DisableUnsolicited:
-        case Dnp.APFunction.RecordCurrentTime:
-        case Dnp.APFunction.OpenFile:
-        case Dnp.APFunction.CloseFile:
-        case Dnp.APFunction.DeleteFile:
-        case Dnp.APFunction.GetFileInfo:
-        case Dnp.APFunction.AuthenticateFile:
-        case Dnp.APFunction.AbortFile:
+        case Dnp.APFunction.RecordTime:
+        case Dnp.APFunction.FileOpen:
+        case Dnp.APFunction.FileClose:
+        case Dnp.APFunction.FileDelete:
+        case Dnp.APFunction.FileInfo:
+        case Dnp.APFunction.FileAuthenticate:
+        case Dnp.APFunction.FileAbort:
           {
             // Mandatory critical function codes
             SecureAuthenticationType status = ParseApplicationGroups(authenticationKeyState, applicationObjects);
             return (status == SecureAuthenticationType.None) ? SecureAuthenticationType.CriticalAsdu : status;
           }
 
-        case Dnp.APFunction.UnsolicitedResponse:
+        case Dnp.APFunction.Unsolicited:
           {
             // Unsolicited response
             SecureAuthenticationType status = ParseApplicationGroups(authenticationKeyState, applicationObjects);

@@ -5,8 +5,6 @@ using BaseData.Messages;
 using BaseData.Iec101;
 using BaseData.Dnp;
 using Protocols.Communication;
-using Protocols.Dnp3.TransportDnp3.ReceiveState;
-using Protocols.Dnp3.TransportDnp3.TransmitState;
 
 namespace Protocols.Dnp3
 	{
@@ -179,7 +177,7 @@ namespace Protocols.Dnp3
 								TransportDnp3 transportDnp3 = ParseTransport(transportData, dataLinkDnp, dataCollection);
 								// The Dir bit of the link control decides whether the frame is
 								// logged as received or transmitted.
-								MessageDirection direction = (dataLinkDnp.DLControl.Dir ? MessageDirection.Received : MessageDirection.Transmitted);
+								MessageDirection direction = (dataLinkDnp.DLControl.Dir ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster);
 								RaiseNotification(this, new NotifyEventArgs(e.NotificationType,transportData,
 									e.StartTime, e.EndTime, direction, transportDnp3));
 								// Link frames with data are re-raised with the transport header

@@ -73,7 +73,7 @@ namespace Protocols.Dnp3
 			// We assume that the only way we should receive a NotSupported for Unconfirmed user data is if it has been sent to a non DNP device, e.g.
 			// IEC 101. The protocol specifies that the confirm should not be taken to indicate successful delivery, although this is normal practice. So
 			// we then go ahead and treat this like a confirm received.
-			if (dataLinkDnp.DLControl.Function == DLFunction.UnconfirmedData)
+			if (dataLinkDnp.DLControl.Function == DLFunction.ReqUserData)
 			{
 				// After the confirm is reported, Failure still runs, so the link ends in not-reset
 				// either way.

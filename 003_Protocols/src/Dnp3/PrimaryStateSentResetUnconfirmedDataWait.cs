@@ -1,7 +1,6 @@
 using BaseData;
 using Protocols.Communication;
 using Protocols.Iec;
-using LogMgr;
 
 namespace Protocols.Dnp3
 {

@@ -1,7 +1,5 @@
 using BaseData;
 using BaseData.Iec101;
-using LegacyProtocols;
-using UtilitiesLibrary;
 
 namespace Protocols.Dnp3
 {

@@ -99,8 +99,8 @@ namespace Protocols.Dnp3
 			{
 				switch (dataLinkDnp.DLControl.Function)
 				{
-					case DLFunction.Ack:
-					case DLFunction.Nack:
+					case DLFunction.RspAck:
+					case DLFunction.RspNack:
 						dataLink.DoConfirmSent(dataLinkDnp, null, startTime, endTime, asynchState.Context);
 						break;
 					default:

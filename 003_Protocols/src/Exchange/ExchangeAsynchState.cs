@@ -20,7 +20,7 @@ namespace Protocols.Exchange
         /// </summary>
         public ExchangeAsynchState()
         {
-            this.Direction = BaseData.Messages.MessageDirection.Unknown;
+            this.Direction = BaseData.Messages.MessageDirection.None;
         }
 
         /// <summary>

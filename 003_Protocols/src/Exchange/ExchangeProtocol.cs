@@ -251,7 +251,7 @@ namespace Protocols.Exchange
             // other context is ignored.
             if (state != null)
             {
-                this.RaiseNotification(this, new NotifyEventArgs(NotificationType.Timeout, MessageDirection.Monitor, null));
+                this.RaiseNotification(this, new NotifyEventArgs(NotificationType.Timeout, MessageDirection.SlaveMaster, null));
                 this.RaiseReceiveComplete(this, 
                     new ProtocolDataEventArgs(null, new VelroNex(), new VelroNex(), 
                         state.Context, true));
@@ -299,7 +299,7 @@ namespace Protocols.Exchange
 
                 // A request only stores its last counter value as the reference point for the
                 // reply that follows, and gets no response time of its own.
-                if (message.Direction == MessageDirection.Control)
+                if (message.Direction == MessageDirection.MasterSlave)
                 {
                     this.LastTime = last;
                     return;

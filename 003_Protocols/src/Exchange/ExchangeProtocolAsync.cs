@@ -88,7 +88,7 @@ namespace Protocols.Exchange
             lock (this)
             {
                 ba = Protocol.BuildExchangeWord(exchange, (uint)position, 
-                    MessageDirection.Request, Components, 
+                    MessageDirection.MasterSlave, Components, 
                     new LongCollection(Components.Count));
                 if (ba == null)
                 {
@@ -101,7 +101,7 @@ namespace Protocols.Exchange
             // OnSendComplete and by the primary branch of OnReceiveComplete to know which exchange
             // and position a reply belongs to.
             ExchangeAsynchState = new ExchangeAsynchState(
-                exchange, position, MessageDirection.Request, context);
+                exchange, position, MessageDirection.MasterSlave, context);
             // if we have more messages to send dont really need to worry
             // about getting a response, but if we must wait for a response,
             // might as well set the timeout up right now
@@ -141,7 +141,7 @@ namespace Protocols.Exchange
                 // they echo the values of the most recently parsed request; that field must be set
                 // before a response is sent.
                 ba = Protocol.BuildExchangeWord(exchange, 
-                    (uint)position, MessageDirection.Response,
+                    (uint)position, MessageDirection.SlaveMaster,
                     Components, LastRequestValues);
                 if (ba == null)
                 {
@@ -151,7 +151,7 @@ namespace Protocols.Exchange
             // No timer is enabled for a response because nothing further is expected back from the
             // other side.
             ExchangeAsynchState = new ExchangeAsynchState(
-                exchange, position, MessageDirection.Response, context);
+                exchange, position, MessageDirection.SlaveMaster, context);
             ProtocolDataCollection pdc = ba;
             return PortMonitor.Send(pdc, pdc.Count, ExchangeAsynchState);
         }
@@ -230,7 +230,7 @@ namespace Protocols.Exchange
                     // aState is updated so later handlers see the position after this word rather
                     // than the one it was sent at.
                     aState.Position = (int)position;
-                    if (m.Direction == MessageDirection.Request)
+                    if (m.Direction == MessageDirection.MasterSlave)
                     {
                         // ensure we look at the last request values
                         // not the response values
@@ -318,13 +318,13 @@ namespace Protocols.Exchange
                             eExch = ExchangeAsynchState.Exchange;
                             position = (uint)ExchangeAsynchState.Position;
                         }
-                        dir = MessageDirection.Response;
+                        dir = MessageDirection.SlaveMaster;
                         break;
                     case StationType.Secondary:
-                        dir = MessageDirection.Request;
+                        dir = MessageDirection.MasterSlave;
                         break;
                     case StationType.None:
-                        if ((args.Direction == MessageDirection.Response)
+                        if ((args.Direction == MessageDirection.SlaveMaster)
                             && (ExchangeAsynchState != null))
                         {
                             eExch = ExchangeAsynchState.Exchange;
@@ -374,14 +374,14 @@ namespace Protocols.Exchange
                 if (!pdcData.Error)
                 {
                     // send out a continued request if we are monitoring
-                    if ((Monitor)&&(m.Direction == MessageDirection.Request)&&
+                    if ((Monitor)&&(m.Direction == MessageDirection.MasterSlave)&&
                         (eExch != null)&&(position < eExch.Items.Count))
                     {
                         ExchangeAsynchState = new ExchangeAsynchState(
-                            eExch, (int)position, MessageDirection.Request, null);
+                            eExch, (int)position, MessageDirection.MasterSlave, null);
                         EnableTimer(ApplicationTimeout, ExchangeAsynchState);
                     }
-                    if (m.Direction == MessageDirection.Request)
+                    if (m.Direction == MessageDirection.MasterSlave)
                     {
                         // ensure we look at the last request values
                         // not the response values
@@ -389,7 +389,7 @@ namespace Protocols.Exchange
                             m.ValueVector.Clone();
                     }
                     // disable any timeout
-                    if (m.Direction == MessageDirection.Response)
+                    if (m.Direction == MessageDirection.SlaveMaster)
                     {
                         // A response ends the pending request: the state is cleared so the next
                         // reception is not matched to this exchange, and the timeout is stopped.

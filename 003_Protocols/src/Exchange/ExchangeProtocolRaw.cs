@@ -31,14 +31,14 @@ namespace Protocols.Exchange
             lock (this)
             {
                 data = this.Protocol.BuildExchangeRaw(exchange, (uint) position, 
-                    MessageDirection.Control, this.Components, 
+                    MessageDirection.MasterSlave, this.Components, 
                     new LongCollection(this.Components.Count));
                 if (data == null)
                 {
                     return false;
                 }
             }
-            this.ExchangeAsynchState = new ExchangeAsynchState(exchange, position, MessageDirection.Control, 
+            this.ExchangeAsynchState = new ExchangeAsynchState(exchange, position, MessageDirection.MasterSlave, 
                 context);
             // The reply timer only starts while the position is still inside the exchange; a
             // position at or past the end expects no reply.
@@ -56,13 +56,13 @@ namespace Protocols.Exchange
             lock (this)
             {
                 data = this.Protocol.BuildExchangeRaw(exchange, (uint) position, 
-                    MessageDirection.Monitor, this.Components, this.LastRequestValues);
+                    MessageDirection.SlaveMaster, this.Components, this.LastRequestValues);
                 if (data == null)
                 {
                     return false;
                 }
             }
-            this.ExchangeAsynchState = new ExchangeAsynchState(exchange, position, MessageDirection.Monitor, 
+            this.ExchangeAsynchState = new ExchangeAsynchState(exchange, position, MessageDirection.SlaveMaster, 
                 context);
             ProtocolDataCollection collection = (ProtocolDataCollection) data;
             return this.PortMonitor.Send(collection, collection.Count, this.ExchangeAsynchState);
@@ -121,7 +121,7 @@ namespace Protocols.Exchange
 
                         state.Exchange = exchange;
                         state.Position = (int) position;
-                        if (message.Direction == MessageDirection.Control)
+                        if (message.Direction == MessageDirection.MasterSlave)
                         {
                             // The values of a request are kept so that a later SendResponse can
                             // build a reply from them.
@@ -177,10 +177,10 @@ namespace Protocols.Exchange
                         case StationType.Primary:
                             exchange = this.ExchangeAsynchState.Exchange;
                             position = (uint) this.ExchangeAsynchState.Position;
-                            direction = MessageDirection.Monitor;
+                            direction = MessageDirection.SlaveMaster;
                             break;
                         case StationType.Secondary:
-                            direction = MessageDirection.Control;
+                            direction = MessageDirection.MasterSlave;
                             break;
                     }
                     int pos = 0;
@@ -226,23 +226,23 @@ namespace Protocols.Exchange
                         // When monitoring, a request seen on the link arms the reply timeout as if
                         // this station had sent it, but only if the exchange has further items.
                         if (this.Monitor && 
-                            message.Direction == MessageDirection.Control && exchange != null && 
+                            message.Direction == MessageDirection.MasterSlave && exchange != null && 
                             ((long)position < exchange.Items.Count))
                         {
                             this.ExchangeAsynchState = new ExchangeAsynchState(exchange, (int)position,
-                                MessageDirection.Control, null);
+                                MessageDirection.MasterSlave, null);
                             this.EnableTimer((long)this.ApplicationTimeout, this.ExchangeAsynchState);
                         }
 
 
-                        if (message.Direction == MessageDirection.Control)
+                        if (message.Direction == MessageDirection.MasterSlave)
                         {
                             this.LastRequestValues = (LongCollection) message.ValueVector.Clone();
                         }
 
                         // A reply ends the pending exchange: the state is cleared and the timeout
                         // is cancelled.
-                        if (message.Direction == MessageDirection.Monitor)
+                        if (message.Direction == MessageDirection.SlaveMaster)
                         {
                             this.ExchangeAsynchState = new ExchangeAsynchState();
                             this.DisableTimer();

@@ -6,9 +6,9 @@ namespace Protocols.Iec
 {
     public class DataLink : ICloneable
     {
-        private BaseData.Messages.Frames.Frame frame;
+        private Frame frame;
 
-        public BaseData.Messages.Frames.Frame Frame
+        public Frame Frame
         {
             get { return frame; }
             set { frame = value; }
@@ -16,7 +16,7 @@ namespace Protocols.Iec
 
         public DataLink() {}
 
-        public DataLink(BaseData.Messages.Frames.Frame frame)
+        public DataLink(Frame frame)
         {
             Frame = frame;
         }
@@ -25,7 +25,7 @@ namespace Protocols.Iec
         {
             // The copy constructor calls Clone on the frame, so a DataLink with a null Frame
             // cannot be cloned and throws here.
-            Frame = (BaseData.Messages.Frames.Frame) obj.Frame.Clone();
+            Frame = (Frame) obj.Frame.Clone();
         }
 
         public Object Clone()
@@ -40,9 +40,9 @@ namespace Protocols.Iec
 
         public DataLinkIec() { }
 
-        public DataLinkIec(BaseData.Messages.Frames.Frame frame) : base(frame) {}
+        public DataLinkIec(Frame frame) : base(frame) {}
 
-        public DataLinkIec(BaseData.Messages.Frames.Frame frame, IecDLControl dlControl) 
+        public DataLinkIec(Frame frame, IecDLControl dlControl) 
             : this(frame)
         {
             DLControl = dlControl;
@@ -73,9 +73,9 @@ namespace Protocols.Iec
 
         public DataLinkIec101() { }
 
-        public DataLinkIec101(BaseData.Messages.Frames.Frame frame) : base(frame) {}
+        public DataLinkIec101(Frame frame) : base(frame) {}
 
-        public DataLinkIec101(BaseData.Messages.Frames.Frame frame, IecDLControl dlControl) 
+        public DataLinkIec101(Frame frame, IecDLControl dlControl) 
             : base(frame, dlControl) {}
 
         protected DataLinkIec101(DataLinkIec101 obj)

@@ -1,5 +1,4 @@
 using BaseData;
-using BaseData.Conversion;
 using BaseData.Iec101;
 using Protocols.Communication;
 using System;
@@ -257,7 +256,7 @@ namespace Protocols.Iec
                 ProtocolDataCollection requestUserData = data[1] as ProtocolDataCollection;
                 // SendUserDataPrimary expects no reply, so the response timer is started only for
                 // the other functions. The extra 2 is added to ResponseTimeout.
-                if (dlControl.Function != DLFunction.SendUserDataPrimary)
+                if (dlControl.Function != DLFunction.ReqUserData)
                 {
                     //User data without reply is a special case. It is not a confirmation
                     //from the slave that the previous data was received.
@@ -487,7 +486,7 @@ namespace Protocols.Iec
             if (PrimaryStationState == Iec101StationState.LinkAvailable)
             {
                 //Send Class 2 Request
-                Send(true, DLFunction.RequestDataClass2, null);
+                Send(true, DLFunction.ReqClass2, null);
             }
         }
 
@@ -503,8 +502,8 @@ namespace Protocols.Iec
                 // queued, since the poll timer issues new ones.
                 switch (dlFunction)
                 {
-                    case DLFunction.RequestDataClass1:
-                    case DLFunction.RequestDataClass2:
+                    case DLFunction.ReqClass1:
+                    case DLFunction.ReqClass2:
                         //Not sent if there is any type of error or the station is reset.
                         return true;
                 }
@@ -553,72 +552,72 @@ namespace Protocols.Iec
                     {
                         // Reset and status-of-link are the only requests allowed before the link
                         // is set up, and they are sent as they are.
-                        case DLFunction.Reset:
+                        case DLFunction.ReqResetLink:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.Reset);
-                        case DLFunction.RequestStatusOfLink:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
+                        case DLFunction.ReqLinkStatus:
                             PrimaryStationState = Iec101StationState.ExecuteRequestResponse;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
-                        case DLFunction.UserDataNoReplyPrimary:
-                        case DLFunction.UserDataConfirmPrimary:
-                        case DLFunction.SendUserDataPrimary:
-                        case DLFunction.LinkStatus:
-                        case DLFunction.RequestDataClass1:
-                        case DLFunction.RequestDataClass2:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
+                        case DLFunction.ReqResetUser:
+                        case DLFunction.ReqUserDataConfirm:
+                        case DLFunction.ReqUserData:
+                        case DLFunction.ReqAccessDemand:
+                        case DLFunction.ReqClass1:
+                        case DLFunction.ReqClass2:
                             // Any other request first asks for link status. The original request
                             // waits in SendAsynchState and is sent after the reset, when the reset
                             // is confirmed.
                             PrimaryStationState = Iec101StationState.ExecuteStatusLink;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                     }
                     return null;
 
                 case Iec101StationState.LinkAvailable:
                     switch (function)
                     {
-                        case DLFunction.Reset:
+                        case DLFunction.ReqResetLink:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.Reset);
-                        case DLFunction.UserDataNoReplyPrimary:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
+                        case DLFunction.ReqResetUser:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.UserDataNoReplyPrimary);
-                        case DLFunction.UserDataConfirmPrimary:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetUser);
+                        case DLFunction.ReqUserDataConfirm:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
                             // Confirmed user data is the only send here that uses FCV, so it
                             // carries the FCB that the secondary checks against repeats.
-                            return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, DLFunction.UserDataConfirmPrimary);
-                        case DLFunction.SendUserDataPrimary:
+                            return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, DLFunction.ReqUserDataConfirm);
+                        case DLFunction.ReqUserData:
                             // Send without reply leaves the link idle, since no answer will come.
                             PrimaryStationState = Iec101StationState.LinkAvailable;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.SendUserDataPrimary);
-                        case DLFunction.LinkStatus:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqUserData);
+                        case DLFunction.ReqAccessDemand:
                             PrimaryStationState = Iec101StationState.ExecuteRequestResponse;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.LinkStatus);
-                        case DLFunction.RequestStatusOfLink:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqAccessDemand);
+                        case DLFunction.ReqLinkStatus:
                             PrimaryStationState = Iec101StationState.ExecuteRequestResponse;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
-                        case DLFunction.RequestDataClass1:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
+                        case DLFunction.ReqClass1:
                             PrimaryStationState = Iec101StationState.ExecuteRequestResponse;
                             RetryCount = 0;
                             // The request is class 1 only when the last secondary frame had ACD
                             // set, whichever class the caller asked for. The FCB is the one
                             // expected next, so a repeat after a lost reply carries the same FCB.
-                            return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, PreviousAcd ? DLFunction.RequestDataClass1 : DLFunction.RequestDataClass2);
-                        case DLFunction.RequestDataClass2:
+                            return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, PreviousAcd ? DLFunction.ReqClass1 : DLFunction.ReqClass2);
+                        case DLFunction.ReqClass2:
                             PrimaryStationState = Iec101StationState.ExecuteRequestResponse;
                             RetryCount = 0;
                             // Same choice as for class 1: PreviousAcd picks the class, so a class
                             // 2 poll becomes a class 1 poll while the secondary reports pending
                             // class 1 data.
-                            return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, PreviousAcd ? DLFunction.RequestDataClass1 : DLFunction.RequestDataClass2);
+                            return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, PreviousAcd ? DLFunction.ReqClass1 : DLFunction.ReqClass2);
                     }
                     return null;
             }
@@ -629,10 +628,10 @@ namespace Protocols.Iec
 
             // A secondary answers user data with a LinkStatus frame, which is the function that
             // BuildDataLink and SendDataLink treat as a variable user-data response.
-            if (dlFunction == DLFunction.SendUserDataPrimary || dlFunction == DLFunction.UserDataConfirmPrimary)
+            if (dlFunction == DLFunction.ReqUserData || dlFunction == DLFunction.ReqUserDataConfirm)
             {
                 //User data is answered with the user data response.
-                dlFunction = DLFunction.LinkStatus;
+                dlFunction = DLFunction.RspUserData;
             }
             //Tentative State Change
             Iec101StationState savedStationState = SecondaryStationState;
@@ -684,14 +683,14 @@ namespace Protocols.Iec
             {
                 switch (function)
                 {
-                    case DLFunction.LinkStatus:
+                    case DLFunction.RspUserData:
                         SecondaryStationState = Iec101StationState.LinkAvailable;
                         // The reply carries ACD, so the primary learns about class 1 data in the
                         // same frame.
-                        return new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.LinkStatus);
-                    case DLFunction.RequestStatusOfLink:
+                        return new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspUserData);
+                    case DLFunction.RspNoData:
                         SecondaryStationState = Iec101StationState.LinkAvailable;
-                        return new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RequestStatusOfLink);
+                        return new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspNoData);
                 }
             }
             return null;
@@ -703,7 +702,7 @@ namespace Protocols.Iec
                 case Iec101StationState.LinkNotReset:
                     switch (dlControl.Function)
                     {
-                        case DLFunction.Reset:
+                        case DLFunction.ReqResetLink:
                             // Reset and status requests must come without FCV. With FCV set they
                             // are answered as not implemented.
                             if (!dlControl.Fcv)
@@ -714,17 +713,17 @@ namespace Protocols.Iec
                                 // MasterStationNextFcb being set true once the primary sees the
                                 // reset confirmed.
                                 SecondaryStationExpectedFcb = true;
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.Reset);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspAck);
                                 return true;
                             }
                             dlControl = ServiceNotImpemented(Iec101Options);
                             return false;
-                        case DLFunction.RequestStatusOfLink:
+                        case DLFunction.ReqLinkStatus:
                             if (!dlControl.Fcv)
                             {
                                 // A status-of-link request is answered with the code that DFC and
                                 // status checks on the primary read in ExecuteStatusLink.
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RequestDataClass2);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspLinkStatus);
                                 return true;
                             } 
                             dlControl = ServiceNotImpemented(Iec101Options);
@@ -735,26 +734,26 @@ namespace Protocols.Iec
                 case Iec101StationState.LinkAvailable:
                     switch (dlControl.Function)
                     {
-                        case DLFunction.Reset:
+                        case DLFunction.ReqResetLink:
                               if (!dlControl.Fcv)
                               {
                                   SecondaryStationState = Iec101StationState.LinkAvailable;
                                   SecondaryStationReset = true;
                                   SecondaryStationExpectedFcb = true;
-                                  dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.Reset);
+                                  dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspAck);
                                   return true;
                               }
                               dlControl = ServiceNotImpemented(Iec101Options);
                               return false;
-                        case DLFunction.RequestStatusOfLink:
+                        case DLFunction.ReqLinkStatus:
                             if (!dlControl.Fcv)
                             {
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RequestDataClass2);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspLinkStatus);
                                 return true;
                             }
                             dlControl = ServiceNotImpemented(Iec101Options);
                             return false;
-                        case DLFunction.UserDataConfirmPrimary:
+                        case DLFunction.ReqUserDataConfirm:
                             if (dlControl.Fcv)
                             {
                                 // A new frame toggles the expected FCB. A repeated one is still
@@ -763,15 +762,15 @@ namespace Protocols.Iec
                                 if (SecondaryStationExpectedFcb == dlControl.Fcb)
                                 {
                                     SecondaryStationExpectedFcb = !SecondaryStationExpectedFcb;
-                                    dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.Reset);
+                                    dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspAck);
                                     return true;
                                 }
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.Reset);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspAck);
                                 return false;
                             }
                             dlControl = ServiceNotImpemented(Iec101Options);
                             return false;
-                        case DLFunction.SendUserDataPrimary:
+                        case DLFunction.ReqUserData:
                             // User data without reply must not have FCV. It is passed up and
                             // nothing is sent back.
                             if (!dlControl.Fcv)
@@ -784,8 +783,8 @@ namespace Protocols.Iec
                             // The break leads to the code after the switch, which resets the
                             // secondary link state.
                             break;
-                        case DLFunction.RequestDataClass1:
-                        case DLFunction.RequestDataClass2:
+                        case DLFunction.ReqClass1:
+                        case DLFunction.ReqClass2:
                             if (dlControl.Fcv)
                             {
                                 // With FCV set, an FCB equal to the expected one marks a repeated
@@ -813,13 +812,13 @@ namespace Protocols.Iec
                                 SecondaryStationState = Iec101StationState.WaitResponse;
                                 // A class 1 poll lets SendPending serve only the class 1 queue. A
                                 // class 2 poll may take from either, with class 1 first.
-                                bool acd = dlControl.Function == DLFunction.RequestDataClass1;
+                                bool acd = dlControl.Function == DLFunction.ReqClass1;
                                 dlControl = null;
                                 // With nothing pending, the poll is answered with a status-of-link
                                 // reply that carries the current ACD.
                                 if (!SendPending(acd))
                                 {
-                                    dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RequestStatusOfLink);
+                                    dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspNoData);
                                 }
                                 // The state returns to LinkAvailable whether or not a pending
                                 // message was sent, and the expected FCB toggles for the next new
@@ -903,49 +902,49 @@ namespace Protocols.Iec
                     //reset link first after a new open occurs.
                     switch (function)
                     {
-                        case DLFunction.Reset:
+                        case DLFunction.ReqResetLink:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.Reset);
-                        case DLFunction.RequestStatusOfLink:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
+                        case DLFunction.ReqLinkStatus:
                             PrimaryStationState = Iec101StationState.ExecuteRequestResponse;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                         // In balanced mode every request other than reset or status starts link
                         // setup from LinkNotReset, unlike unbalanced mode, where unknown functions
                         // return null.
                         default: 
                             PrimaryStationState = Iec101StationState.ExecuteStatusLink;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                     }
 
                 case Iec101StationState.LinkAvailable:
                     switch (function)
                     {
-                        case DLFunction.Reset:
+                        case DLFunction.ReqResetLink:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.Reset);
-                        case DLFunction.UserDataNoReplyPrimary:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
+                        case DLFunction.ReqResetUser:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.UserDataNoReplyPrimary);
-                        case DLFunction.TestFunctionForLink:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetUser);
+                        case DLFunction.ReqTest:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.TestFunctionForLink);
-                        case DLFunction.UserDataConfirmPrimary:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqTest);
+                        case DLFunction.ReqUserDataConfirm:
                             PrimaryStationState = Iec101StationState.ExecuteSendConfirm;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, DLFunction.UserDataConfirmPrimary);
-                        case DLFunction.SendUserDataPrimary:
+                            return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, DLFunction.ReqUserDataConfirm);
+                        case DLFunction.ReqUserData:
                             PrimaryStationState = Iec101StationState.LinkAvailable;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.SendUserDataPrimary);
-                        case DLFunction.RequestStatusOfLink:
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqUserData);
+                        case DLFunction.ReqLinkStatus:
                             PrimaryStationState = Iec101StationState.ExecuteRequestResponse;
                             RetryCount = 0;
-                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                            return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                     }
                     // A request that arrives while another exchange runs returns null, and the
                     // caller queues it.
@@ -964,7 +963,7 @@ namespace Protocols.Iec
                 case Iec101StationState.LinkNotReset:
                     switch (dlControl.Function)
                     {
-                        case DLFunction.Reset:
+                        case DLFunction.ReqResetLink:
                             if (!dlControl.Fcv)
                             {
                                 SecondaryStationState = Iec101StationState.LinkAvailable;
@@ -972,15 +971,15 @@ namespace Protocols.Iec
                                 SecondaryStationExpectedFcb = true;
                                 // Balanced replies carry no ACD, so the constructor without that
                                 // flag is used.
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.Reset);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RspAck);
                                 return true;
                             }
                             dlControl = ServiceNotImpemented(Iec101Options);
                             return false;
-                        case DLFunction.RequestStatusOfLink:
+                        case DLFunction.ReqLinkStatus:
                             if (!dlControl.Fcv)
                             {
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RequestDataClass2);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RspLinkStatus);
                                 return true;
                             }
                             dlControl = ServiceNotImpemented(Iec101Options);
@@ -991,7 +990,7 @@ namespace Protocols.Iec
                 case Iec101StationState.LinkAvailable:
                     switch (dlControl.Function)
                     {
-                        case DLFunction.Reset:
+                        case DLFunction.ReqResetLink:
                             if (!dlControl.Fcv)
                             {
                                 //Reset Operating Station User Secondaries!
@@ -999,44 +998,44 @@ namespace Protocols.Iec
                                   SecondaryStationState = Iec101StationState.LinkAvailable;
                                   SecondaryStationReset = true;
                                   SecondaryStationExpectedFcb = true;
-                                  dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.Reset);
+                                  dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RspAck);
                                   return true;
                               }
                               dlControl = ServiceNotImpemented(Iec101Options);
                               return false;
-                        case DLFunction.RequestStatusOfLink:
+                        case DLFunction.ReqLinkStatus:
                             if (!dlControl.Fcv)
                             {
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RequestDataClass2);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RspLinkStatus);
                                 return true;
                             }
                             dlControl = ServiceNotImpemented(Iec101Options);
                             return false;
-                        case DLFunction.TestFunctionForLink:
+                        case DLFunction.ReqTest:
                             // The link test needs FCV and is answered with the Reset function as
                             // its acknowledgement.
                             if (dlControl.Fcv)
                             {
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.Reset);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RspAck);
                                 return true;
                             }
                             dlControl = ServiceNotImpemented(Iec101Options);
                             return false;
-                        case DLFunction.UserDataConfirmPrimary:
+                        case DLFunction.ReqUserDataConfirm:
                             if (dlControl.Fcv)
                             {
                                 if (SecondaryStationExpectedFcb == dlControl.Fcb)
                                 {
                                     SecondaryStationExpectedFcb = !SecondaryStationExpectedFcb;
-                                    dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.Reset);
+                                    dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RspAck);
                                     return true;
                                 }
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.Reset);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, DLFunction.RspAck);
                                 return false;
                             }
                             dlControl = ServiceNotImpemented(Iec101Options);
                             return false;
-                        case DLFunction.SendUserDataPrimary:
+                        case DLFunction.ReqUserData:
                             if (!dlControl.Fcv)
                             {
 
@@ -1259,27 +1258,27 @@ namespace Protocols.Iec
                     {
                         switch (dlControl.Function)
                         {
-                            case DLFunction.RequestDataClass2:
+                            case DLFunction.RspLinkStatus:
                                 // DFC set means the secondary cannot take more data yet, so status
                                 // keeps being requested until it clears.
                                 if (dlControl.Dfc)
                                 {
-                                    dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                                    dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                                     return true;
                                 }
                                 else
                                 {
                                     ///Request Reset process
                                     PrimaryStationState = Iec101StationState.ExecuteResetLink;    
-                                    dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.Reset);
+                                    dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
                                     return true;
                                 }
                             
-                            case DLFunction.Status:
-                            case DLFunction.NotSupported:
+                            case DLFunction.RspLinkServiceNotFunctioning:
+                            case DLFunction.RspLinkServiceNotImplemented:
                                 //Repeat the request in the hope that the client will 
                                 //wake up and send the real response.
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                                 return true;
                         }
                     }
@@ -1294,7 +1293,7 @@ namespace Protocols.Iec
                     {
                         switch (dlControl.Function)
                         {
-                            case DLFunction.Reset: 
+                            case DLFunction.RspAck: 
                                 PrimaryStationState = Iec101StationState.LinkAvailable;
                                 // The first FCV frame after a reset carries FCB true.
                                 MasterStationReset = true;
@@ -1321,11 +1320,11 @@ namespace Protocols.Iec
                                 }
                                 return true;
                             // These answers repeat the reset request.
-                            case DLFunction.UserDataNoReplyPrimary:        
-                            case DLFunction.Status:
-                            case DLFunction.NotSupported:
+                            case DLFunction.RspNack:        
+                            case DLFunction.RspLinkServiceNotFunctioning:
+                            case DLFunction.RspLinkServiceNotImplemented:
                                 //Repeat State
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.Reset);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
                                 return true;
                         }
                     }
@@ -1346,13 +1345,13 @@ namespace Protocols.Iec
                     {
                         switch (dlControl.Function)
                         {
-                            case DLFunction.Reset:
+                            case DLFunction.RspAck:
                                 if (dlControl.Dfc)
                                 {
                                     // A busy secondary is watched with status requests in LinkBusy
                                     // until DFC clears.
                                     PrimaryStationState = Iec101StationState.LinkBusy;
-                                    dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                                    dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                                     return true;
                                 }
                                 //Toggle the Master Station Value
@@ -1360,14 +1359,14 @@ namespace Protocols.Iec
                                 PrimaryStationState = Iec101StationState.LinkAvailable;
                                 dlControl = null;
                                 return true;
-                            case DLFunction.UserDataNoReplyPrimary:
+                            case DLFunction.RspNack:
                                 // This answer is treated as busy and followed up with status
                                 // requests.
                                 PrimaryStationState = Iec101StationState.LinkBusy; 
-                                dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                                dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                                 return true;
-                            case DLFunction.Status:
-                            case DLFunction.NotSupported:
+                            case DLFunction.RspLinkServiceNotFunctioning:
+                            case DLFunction.RspLinkServiceNotImplemented:
                                 //Toggle the Master Station Value
                                 //The station has been reset and the
                                 //FCB starts at false.
@@ -1395,12 +1394,12 @@ namespace Protocols.Iec
                             //All Requests should receive a data response.
                             //It would take a special case not to but these Requests are in
                             //the protocol for including optional responses.
-                            function = DLFunction.RequestStatusOfLink;
+                            function = DLFunction.RspNoData;
                         }
                         switch (function)
                         {
-                            case DLFunction.LinkStatus:
-                            case DLFunction.RequestStatusOfLink:
+                            case DLFunction.RspUserData:
+                            case DLFunction.RspNoData:
                                 // A successful answer toggles the FCB so that the next FCV request
                                 // is seen as new data by the secondary.
                                 MasterStationNextFcb = !MasterStationNextFcb;
@@ -1408,9 +1407,9 @@ namespace Protocols.Iec
 
                                 dlControl = null;
                                 return true;
-                            case DLFunction.RequestDataClass2:
-                            case DLFunction.Status:
-                            case DLFunction.NotSupported:
+                            case DLFunction.RspLinkStatus:
+                            case DLFunction.RspLinkServiceNotFunctioning:
+                            case DLFunction.RspLinkServiceNotImplemented:
                                 // Data and status answers make the link available without toggling
                                 // the FCB.
                                 PrimaryStationState = Iec101StationState.LinkAvailable;
@@ -1435,12 +1434,12 @@ namespace Protocols.Iec
                     {
                         switch (dlControl.Function)
                         {
-                            case DLFunction.RequestDataClass2:
+                            case DLFunction.RspLinkStatus:
                                 // The link stays busy, sending status requests, until a class 2
                                 // answer arrives with DFC clear.
                                 if (dlControl.Dfc)
                                 {
-                                    dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                                    dlControl = new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                                     return true;
                                 }
                                 PrimaryStationState = Iec101StationState.LinkAvailable;
@@ -1471,14 +1470,14 @@ namespace Protocols.Iec
             {
                 case Iec101StationState.ExecuteStatusLink:
                     MasterStationReset = false;
-                    return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                    return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                 case Iec101StationState.ExecuteResetLink:
                     // A timeout during reset falls back to ExecuteStatusLink while still sending a
                     // Reset. The next answer is then judged by the status-link rules, which call
                     // for a reset again when DFC is clear.
                     PrimaryStationState = Iec101StationState.ExecuteStatusLink;
                     MasterStationReset = false;               
-                    return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.Reset);
+                    return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
 
                 case Iec101StationState.ExecuteSendConfirm:
                     // The pre-increment counts this timeout as one attempt. With MaxRetries = 3
@@ -1492,7 +1491,7 @@ namespace Protocols.Iec
                     // The resend carries the same MasterStationNextFcb as the first attempt,
                     // because the FCB only toggles when a confirm arrives. The secondary can
                     // therefore detect the repeat.
-                    return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, DLFunction.UserDataConfirmPrimary);
+                    return new IecDLControl(GetDirection(Iec101Options), true, true, MasterStationNextFcb, DLFunction.ReqUserDataConfirm);
 
                 case Iec101StationState.ExecuteRequestResponse:
                     if (++RetryCount >= Iec101Options.MaxRetries)
@@ -1513,7 +1512,7 @@ namespace Protocols.Iec
                         PrimaryStationState = Iec101StationState.LinkNotReset;
                         return null;
                     }
-                    return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.RequestStatusOfLink);
+                    return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
 
             }
             return null;
@@ -1541,8 +1540,8 @@ namespace Protocols.Iec
             {
                 switch (dlControl.Function)
                 {
-                    case DLFunction.SendUserDataPrimary:    // SendDataNoReply
-                    case DLFunction.UserDataConfirmPrimary: // SendDataConfirm
+                    case DLFunction.ReqUserData:    // SendDataNoReply
+                    case DLFunction.ReqUserDataConfirm: // SendDataConfirm
                         if (userData != null)
                         {
                             // Data Link Layer Message
@@ -1558,7 +1557,7 @@ namespace Protocols.Iec
             {
                 switch (dlControl.Function)
                 {
-                    case DLFunction.LinkStatus:    // User Data Response
+                    case DLFunction.RspUserData:    // User Data Response
                         if (userData != null)
                         {
                             // Data Link Layer Message
@@ -1602,7 +1601,7 @@ namespace Protocols.Iec
                     break;
                 case FrameType.Ack:
                     // Reverse the sense of the Prm that was received in the confirm.
-                    dataLink.DLControl = new IecDLControl(!GetDirection(Iec101Options), false, false, DLFunction.Reset);
+                    dataLink.DLControl = new IecDLControl(!GetDirection(Iec101Options), false, false, DLFunction.RspAck);
                     // Without this the Ack frame would fail the address check and be dropped.
                     dataLink.Address = Iec101Options.Address;
                     // All link status (PRE_LINK) and all confirms in balanced mode are in a single character ACCII message.
@@ -1639,15 +1638,15 @@ namespace Protocols.Iec
             // a fixed frame.
             if (dlControl.Prm)
             {
-                if (dlControl.Function == DLFunction.SendUserDataPrimary ||
-                    dlControl.Function == DLFunction.UserDataConfirmPrimary)
+                if (dlControl.Function == DLFunction.ReqUserData ||
+                    dlControl.Function == DLFunction.ReqUserDataConfirm)
                 {
                     frameType = FrameType.Variable;
                 }
             }
             else
             {
-                if (dlControl.Function == DLFunction.LinkStatus)
+                if (dlControl.Function == DLFunction.RspUserData)
                 {
                     frameType = FrameType.Variable;
                 }
@@ -1738,7 +1737,7 @@ namespace Protocols.Iec
                 ProtocolDataCollection userData = data[1] as ProtocolDataCollection;
                 // This function marks a queued entry that produces no frame. It is removed and
                 // reported as nothing sent.
-                if ((int)dlFunction == (int)DLFunction.AcknowledgeServiceNotImpl) // Special Case
+                if ((int)dlFunction == (int)DLFunction.RspLinkServiceNotImplemented) // Special Case
                 {
                     return false;
                 }
@@ -1775,8 +1774,8 @@ namespace Protocols.Iec
             {
                 switch (dlControl.Function)
                 {
-                    case DLFunction.RequestDataClass1:
-                    case DLFunction.RequestDataClass2:
+                    case DLFunction.ReqClass1:
+                    case DLFunction.ReqClass2:
                         return true;
                 }
             }

@@ -275,7 +275,7 @@ namespace Protocols.Iec
 																							remainingData, 
 																							e.StartTime, 
 																							e.EndTime,
-																							(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.Response : MessageDirection.Request,
+																							(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave,
 																							dataLink));
 												break;
 
@@ -405,7 +405,7 @@ namespace Protocols.Iec
 																	remainingData, 
 																	e.StartTime, 
 																	e.EndTime,
-																	(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.Request : MessageDirection.Response,
+																	(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster,
 																	dataLink));
 										
 											// Send pending S-Frame if VR != AckVS
@@ -502,7 +502,7 @@ namespace Protocols.Iec
 																					remainingData, 
 																					e.StartTime, 
 																					e.EndTime,
-																					(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.Request : MessageDirection.Response,
+																					(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster,
 																					dataLink));
 										break;
 
@@ -691,7 +691,7 @@ namespace Protocols.Iec
 								remainingData, 
 								e.StartTime, 
 								e.EndTime,
-								(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.Response : MessageDirection.Request,
+								(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave,
 								dataLink));
 							return;
 						}

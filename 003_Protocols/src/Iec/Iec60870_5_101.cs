@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using VelroNexType = BaseData.VelroNex;
 using global::Protocols.Communication;
 using BaseData;
-using BaseData.Communication;
 using BaseData.Messages;
 using BaseData.Iec101;
 
@@ -468,7 +467,7 @@ namespace Protocols.Iec
                                 if (applicationData != null)
                                 {
                                     // for application layer statistics
-                                    if (dataLink.DLControl.Prm == false && dataLink.DLControl.Function == DLFunction.UserData08)
+                                    if (dataLink.DLControl.Prm == false && dataLink.DLControl.Function == DLFunction.RspUserData)
                                     {
                                         ApplicationIec  application = ParseApplication((DataLinkIec101)e.Message, applicationData);
                                         RaiseNotification(this, new NotifyEventArgs(e.NotificationType, dataLink.Frame.FrameData, e.StartTime, e.EndTime, e.MessageDirection, application, null));
@@ -479,8 +478,8 @@ namespace Protocols.Iec
                                     {
                                         switch (dataLink.DLControl.Function)
                                         {
-                                            case DLFunction.IdleStatus03:
-                                            case DLFunction.ResetRemoteLink04:
+                                            case DLFunction.ReqUserDataConfirm:
+                                            case DLFunction.ReqUserData:
                                                 {
                                                     ApplicationIec  application = ParseApplication((DataLinkIec101)e.Message, applicationData);
                                                     RaiseNotification(this, new NotifyEventArgs(e.NotificationType, dataLink.Frame.FrameData, e.StartTime, e.EndTime, e.MessageDirection, application, null));
@@ -522,7 +521,7 @@ namespace Protocols.Iec
 
                         if (dataLink != null)
                         {
-                            MessageDirection    direction = (dataLink.DLControl.Dir == true) ? MessageDirection.Transmit : MessageDirection.Receive;
+                            MessageDirection    direction = (dataLink.DLControl.Dir == true) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
                             ApplicationIec      application = null;
 
                             if (dataLink.DLControl.Prm) // primary
@@ -535,7 +534,7 @@ namespace Protocols.Iec
                                 switch (dataLink.DLControl.Function)
                                 {
                                     #region ResetRemoteLink (Primary)
-                                    case DLFunction.ResetRemoteLink04:
+                                    case DLFunction.ReqUserData:
                                         application = ParseApplication(dataLink, applicationData);
                                         RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, dataLink.Frame.FrameData, e.StartTime, e.EndTime, direction, application, null));
                                         RaiseSendComplete(this, new ProtocolDataEventArgs(applicationData, e.StartTime, e.EndTime, application, state.Context));
@@ -545,12 +544,12 @@ namespace Protocols.Iec
                                         if (DLIec101Options.Balanced == false)
                                         {
                                             Poll = true;
-                                            SendDataLinkPoll(true, DLFunction.LinkStsReply11, null);
+                                            SendDataLinkPoll(true, DLFunction.ReqClass2, null);
                                         }
                                         return;
                                     #endregion
                                     #region IdleStatus (Primary)
-                                    case DLFunction.IdleStatus03:
+                                    case DLFunction.ReqUserDataConfirm:
                                         application = ParseApplication(dataLink, applicationData);
                                         RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, dataLink.Frame.FrameData, e.StartTime, e.EndTime, direction, application, null));
                                         return;
@@ -562,7 +561,7 @@ namespace Protocols.Iec
                                 switch (dataLink.DLControl.Function)
                                 {
                                     #region Ack
-                                    case DLFunction.Ack00:
+                                    case DLFunction.RspAck:
                                         // test deferred data
                                         if (ApplicationState.DeferredAsynchState != null)
                                         {
@@ -579,7 +578,7 @@ namespace Protocols.Iec
                                                     {
                                                         switch (((DataLinkIec101)deferredApplication.DataLink).DLControl.Function)
                                                         {
-                                                            case BaseData.Iec101.DLFunction.IdleStatus03:
+                                                            case BaseData.Iec101.DLFunction.ReqUserDataConfirm:
                                                                 ApplicationState.DeferredAsynchState = null;
                                                                 RaiseReceiveComplete(this, new ProtocolDataEventArgs(dlReplyAddress, e.StartTime, e.EndTime, deferredApplication, state.Context));
                                                                 return;
@@ -592,7 +591,7 @@ namespace Protocols.Iec
                                         break;
                                         #endregion
                                     #region UserData
-                                    case DLFunction.UserData08:
+                                    case DLFunction.RspUserData:
                                         application = ParseApplication(dataLink, applicationData);
                                         RaiseSendComplete(this, new ProtocolDataEventArgs(applicationData, e.StartTime, e.EndTime, application, state.Context));
                                         return;
@@ -636,7 +635,7 @@ namespace Protocols.Iec
                     if (dataLink != null)
                     {
                         // for application layer statistics
-                        MessageDirection  direction = (dataLink.DLControl.Dir == true) ? MessageDirection.Transmit : MessageDirection.Receive;
+                        MessageDirection  direction = (dataLink.DLControl.Dir == true) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
                         ApplicationIec    application;
 
                         if (dataLink.DLControl.Prm == false) // Secondary
@@ -646,7 +645,7 @@ namespace Protocols.Iec
                                 #region Ack
                                 // An ack for a primary IdleStatus03 request completes that send.
                                 // Polling then starts again if the link is unbalanced.
-                                case DLFunction.Ack00:
+                                case DLFunction.RspAck:
                                     {
                                         // handle deferred synch (application is OK)
                                         if (ApplicationState.AsynchState != null)
@@ -658,12 +657,12 @@ namespace Protocols.Iec
                                                 {
                                                     switch (((DataLinkIec101)application.DataLink).DLControl.Function)
                                                     {
-                                                        case BaseData.Iec101.DLFunction.IdleStatus03:
+                                                        case BaseData.Iec101.DLFunction.ReqUserDataConfirm:
                                                             RaiseSendComplete(this, new ProtocolDataEventArgs(applicationData, e.StartTime, e.EndTime, application, state.Context));
                                                             if (DLIec101Options.Balanced == false)
                                                             {
                                                                 Poll = true;
-                                                                SendDataLinkPoll(true, DLFunction.LinkStsReply11, null);
+                                                                SendDataLinkPoll(true, DLFunction.ReqClass2, null);
                                                             }
                                                             // MoreData is cleared so that this frame is not
                                                             // handled again as carrying more data.
@@ -677,7 +676,7 @@ namespace Protocols.Iec
                                     }
                                     #endregion
                                     #region LinkStatusRequest
-                                case DLFunction.LinkStsRequest09:
+                                case DLFunction.RspNoData:
                                     {
                                         if (DLIec101Options.Balanced == false)
                                         {
@@ -686,7 +685,7 @@ namespace Protocols.Iec
                                             // active.
                                             if (dataLink.DLControl.Acd == true || Poll == true)
                                             {
-                                                SendDataLinkPoll(true, DLFunction.LinkStsReply11, null);
+                                                SendDataLinkPoll(true, DLFunction.ReqClass2, null);
                                             }
                                         }
                                         e.MoreData = 0;
@@ -694,7 +693,7 @@ namespace Protocols.Iec
                                     }
                                     #endregion
                                     #region UserDataConfirm
-                                case DLFunction.UserData08:
+                                case DLFunction.RspUserData:
                                     {
                                         application = ParseApplication(dataLink, applicationData);
                                         // check for an activation confirm
@@ -730,7 +729,7 @@ namespace Protocols.Iec
                                                 // type of the received data unit. See PollEnabled.
                                                 Poll = PollEnabled(application);
                                                 if (Poll == true)
-                                                    SendDataLinkPoll(true, DLFunction.LinkStsReply11, null);
+                                                    SendDataLinkPoll(true, DLFunction.ReqClass2, null);
                                             }
                                         }
                                         return;
@@ -748,8 +747,8 @@ namespace Protocols.Iec
                             switch (dataLink.DLControl.Function)
                             {
                                 #region IdleStatus / ResetRemoteLink
-                                case DLFunction.IdleStatus03:
-                                case DLFunction.ResetRemoteLink04:
+                                case DLFunction.ReqUserDataConfirm:
+                                case DLFunction.ReqUserData:
                                     {
                                         application = ParseApplication(dataLink, applicationData);
 
@@ -775,7 +774,7 @@ namespace Protocols.Iec
                                             // A primary IdleStatus03 frame is held until the
                                             // matching secondary ack is sent. The ack handling in
                                             // DataLink101_SendCompleteHandler then raises it.
-                                            if (dataLink.DLControl.Function == DLFunction.IdleStatus03)
+                                            if (dataLink.DLControl.Function == DLFunction.ReqUserDataConfirm)
                                             {
                                                 // deferred reply Ack DL with destination address
                                                 ApplicationState.DeferredAsynchState = new AsynchState(new object[] { applicationData, application }, 2, state);

@@ -282,7 +282,7 @@ namespace Protocols.Iec
 
                             // Sent frames are Output for a controlling station and Input
                             // otherwise; the receive handler uses the reverse mapping.
-                            MessageDirection direction = (DLIec104Options.StationType == StationType.Controlling) ? MessageDirection.Output : MessageDirection.Input;
+                            MessageDirection direction = (DLIec104Options.StationType == StationType.Primary) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
                             switch (link.ControlType)
                             {
                                 case ControlFormat.IFormat:
@@ -331,7 +331,7 @@ namespace Protocols.Iec
                         DataLinkIec104 link = e.Message as DataLinkIec104;
                         if (link != null)
                         {
-                            MessageDirection direction = (DLIec104Options.StationType == StationType.Controlling) ? MessageDirection.Input : MessageDirection.Output;
+                            MessageDirection direction = (DLIec104Options.StationType == StationType.Primary) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave;
                             switch (link.ControlType)
                             {
                                 case ControlFormat.IFormat:

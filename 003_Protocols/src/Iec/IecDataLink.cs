@@ -3,7 +3,6 @@ using System;
 using BaseData;
 using BaseData.Iec101;
 using BaseData.Messages;
-using BaseData.Messages.Frames;
 
 using Protocols.Communication;
 
@@ -307,8 +306,8 @@ namespace Protocols.Iec
         protected MessageDirection GetMessageDirection(IecDataLinkOptions options, IecDLControl dlControl)
         {
             if (options.Balanced)
-                return dlControl.Dir ? MessageDirection.Transmit : MessageDirection.Receive;
-            return dlControl.Prm ? MessageDirection.Transmit : MessageDirection.Receive;
+                return dlControl.Dir ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
+            return dlControl.Prm ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
         }
 
         /// <summary>
@@ -319,12 +318,12 @@ namespace Protocols.Iec
         {
             if (dlControl.Prm)
             {
-                if ((dlControl.Function == DLFunction.UserDataConfirm)
-                    || (dlControl.Function == DLFunction.UserDataNoAskConfirm))
+                if ((dlControl.Function == DLFunction.ReqUserDataConfirm)
+                    || (dlControl.Function == DLFunction.ReqUserData))
                     return true;
             }
             if ((!dlControl.Prm)
-                && (dlControl.Function == DLFunction.UserData))
+                && (dlControl.Function == DLFunction.RspUserData))
                 return true;
             return false;
         }
@@ -336,7 +335,7 @@ namespace Protocols.Iec
         protected IecDLControl ServiceNotImpemented(IecDataLinkOptions options)
         {
             if (options.AllowNotImplementedResponse)
-                return new IecDLControl(GetDirection(options), false, false, DLFunction.ServiceNotImplemented);
+                return new IecDLControl(GetDirection(options), false, false, DLFunction.RspLinkServiceNotImplemented);
             return null;
         }
         #endregion

@@ -1,6 +1,5 @@
 using BaseData;
 using BaseData.Messages;
-using BaseData.Messages.Clause;
 using Protocols.Communication;
 using System;
 using System.Threading;
@@ -185,7 +184,7 @@ namespace Protocols.Iec {
 							// handled it yet. It then counts as handled.
 							if (!e.Handled) {
 								e.Handled = true;
-								RaiseNotification(this, new NotifyEventArgs(NotificationType.ErrorMessage, dataCollection, e.StartTime, e.EndTime, MessageDirection.Both, frame));
+								RaiseNotification(this, new NotifyEventArgs(NotificationType.ErrorMessage, dataCollection, e.StartTime, e.EndTime, MessageDirection.None, frame));
 							}
 						} else {
 							// OR keeps a handled flag that the parser already set.

@@ -1,7 +1,6 @@
 using System;
 using BaseData.Messages;
 using BaseData;
-using LegacyProtocols;
 using Protocols.Communication;
 
 namespace Protocols.Iec

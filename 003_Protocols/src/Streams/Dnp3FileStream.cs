@@ -157,8 +157,8 @@ namespace Protocols.Streams
 				FileOps.FileData = new ByteVector(BlockingBuffer);
 
 				DnpApplicationGroupCollection command = new DnpApplicationGroupCollection();
-				command.Add(new DnpAPObject(APObjectType.FileControl, 5, APQualifier.VAR2, 1, 0));
-				command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+				command.Add(new DnpAPObject(APObjectType.FileIdentifier, 5, APQualifier.VAR2, 1, 0));
+				command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 
 				FileState = FileStates.Transfer;
 				Send(APFunction.Write, command, null);
@@ -211,8 +211,8 @@ namespace Protocols.Streams
 					}
 
 					DnpApplicationGroupCollection command = new DnpApplicationGroupCollection();
-					command.Add(new DnpAPObject(APObjectType.FileControl, 5, APQualifier.VAR2, 1, 0));
-					command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+					command.Add(new DnpAPObject(APObjectType.FileIdentifier, 5, APQualifier.VAR2, 1, 0));
+					command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 
 					FileState = FileStates.Transfer;
 					Send(APFunction.Read, command, null);
@@ -256,8 +256,8 @@ namespace Protocols.Streams
 					FileOps.FileData = new ByteVector(BlockingBuffer);
 
 					DnpApplicationGroupCollection command = new DnpApplicationGroupCollection();
-					command.Add(new DnpAPObject(APObjectType.FileControl, 5, APQualifier.VAR2, 1, 0));
-					command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+					command.Add(new DnpAPObject(APObjectType.FileIdentifier, 5, APQualifier.VAR2, 1, 0));
+					command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 
 					FileState = FileStates.Transfer;
 					Send(APFunction.Write, command, null);
@@ -277,11 +277,11 @@ namespace Protocols.Streams
 			// The close request is sent even if the transfer failed. If it throws an IOException,
 			// the disconnect below does not run and the monitor stays set.
 			DnpApplicationGroupCollection command = new DnpApplicationGroupCollection();
-			command.Add(new DnpAPObject(APObjectType.FileControl, 4, APQualifier.VAR2, 1, 0));
-			command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+			command.Add(new DnpAPObject(APObjectType.FileIdentifier, 4, APQualifier.VAR2, 1, 0));
+			command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 
 			FileState = FileStates.Close;
-			Send(APFunction.CloseFile, command, null);
+			Send(APFunction.FileClose, command, null);
 
 			// The monitor is cleared last, so a second Close call returns at once.
 			base.Close();
@@ -306,7 +306,7 @@ namespace Protocols.Streams
 				
 				foreach (DnpAPObject apObject in response.ApplicationObjects)
 				{
-					if (apObject.GroupType == APObjectType.FileControl)
+					if (apObject.GroupType == APObjectType.FileIdentifier)
 					{
 						foreach (AsePointData point in apObject.PointDataVector)
 						{
@@ -327,14 +327,14 @@ namespace Protocols.Streams
 											// and the state stays OpenAuth.
 											FileOps.AuthenticationKey = point.PointFileOperations.AuthenticationKey;
 
-											command.Add(new DnpAPObject(APObjectType.FileControl, 3, APQualifier.VAR2, 1, 0));
-											command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+											command.Add(new DnpAPObject(APObjectType.FileIdentifier, 3, APQualifier.VAR2, 1, 0));
+											command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 
 											// Sent from inside the handler, so the caller in Send
 											// keeps waiting until the open reply is seen. The Open
 											// case then needs FileState to be Open, but here it is
 											// still OpenAuth.
-											Dnp3Monitor.Send(APFunction.OpenFile, false, command, e.Context);
+											Dnp3Monitor.Send(APFunction.FileOpen, false, command, e.Context);
 										}
 										return;
 									}
@@ -392,15 +392,15 @@ namespace Protocols.Streams
 												}
 												else if ((point.PointFileOperations.BlockNumber & 0x7fffffff) != (FileOps.BlockNumber & 0x7fffffff))
 												{
-													command.Add(new DnpAPObject(APObjectType.FileControl, 4, APQualifier.VAR2, 1, 0));
-													command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+													command.Add(new DnpAPObject(APObjectType.FileIdentifier, 4, APQualifier.VAR2, 1, 0));
+													command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 
 													// Kept so that the abort reply can still raise a
 													// read error naming the duplicate block, even when
 													// the abort itself succeeds.
-													FileStatus = FileStatus.DuplicateBlock;
+													FileStatus = FileStatus.BlockSequence;
 													FileState = FileStates.Abort;
-													Dnp3Monitor.Send(APFunction.Abort, false, command, e.Context);
+													Dnp3Monitor.Send(APFunction.FileAbort, false, command, e.Context);
 												}
 												else
 												{
@@ -422,7 +422,7 @@ namespace Protocols.Streams
 											break;
 
 										case APObj70Var.FileTransportStatus: // Write
-											if (FileOps.OperationalMode == FileOperationalModes.Create || FileOps.OperationalMode == FileOperationalModes.Append)
+											if (FileOps.OperationalMode == FileOperationalModes.Write || FileOps.OperationalMode == FileOperationalModes.Append)
 											{
 												if (point.PointFileOperations.StatusCode != FileStatus.Success)
 												{
@@ -430,12 +430,12 @@ namespace Protocols.Streams
 												}
 												else if ((point.PointFileOperations.BlockNumber & 0x7fffffff) != (FileOps.BlockNumber & 0x7fffffff))
 												{
-													command.Add(new DnpAPObject(APObjectType.FileControl, 4, APQualifier.VAR2, 1, 0));
-													command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+													command.Add(new DnpAPObject(APObjectType.FileIdentifier, 4, APQualifier.VAR2, 1, 0));
+													command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 
-													FileStatus = FileStatus.DuplicateBlock;
+													FileStatus = FileStatus.BlockSequence;
 													FileState = FileStates.Abort;
-													Dnp3Monitor.Send(APFunction.Abort, false, command, e.Context);
+													Dnp3Monitor.Send(APFunction.FileAbort, false, command, e.Context);
 												}
 												else
 												{
@@ -481,9 +481,9 @@ namespace Protocols.Streams
 				{
 					// Any of these indications means the device cannot serve the request, so
 					// polling would never bring an answer.
-					if ((response.InternalIndications & (Dnp3.Dnp3.InternalIndicationStates.OperationNotImplemented |
-								Dnp3.Dnp3.InternalIndicationStates.ObjectUnknown |
-								Dnp3.Dnp3.InternalIndicationStates.InvalidParameter)) != 0)
+					if ((response.InternalIndications & (Indications.FunctionBad |
+								Indications.ObjectBad |
+								Indications.ParameterBad)) != 0)
 					{
 						ReportError(FileStatus, FileStates.ErrorBadResponse);
 						return;
@@ -543,7 +543,7 @@ namespace Protocols.Streams
 					switch (access)
 					{
 						case FileAccess.Write:
-							FileOps.OperationalMode = FileOperationalModes.Create;
+							FileOps.OperationalMode = FileOperationalModes.Write;
 							break;
 						default:
 							throw new NotSupportedException();
@@ -569,16 +569,16 @@ namespace Protocols.Streams
 			// from the reply handler once the key arrives; otherwise the open goes out directly.
 			if (!string.IsNullOrEmpty(userName))
 			{
-				DnpAPObject group70var2 = new DnpAPObject(APObjectType.FileControl, 2, APQualifier.VAR2, 1, 0);
-				group70var2.PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+				DnpAPObject group70var2 = new DnpAPObject(APObjectType.FileIdentifier, 2, APQualifier.VAR2, 1, 0);
+				group70var2.PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 				command.Add(group70var2);
 
 				FileState = FileStates.OpenAuth;
 			}
 			else
 			{
-				DnpAPObject group70var3 = new DnpAPObject(APObjectType.FileControl, 3, APQualifier.VAR2, 1, 0);
-				group70var3.PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Analog16BitI, FileOps));
+				DnpAPObject group70var3 = new DnpAPObject(APObjectType.FileIdentifier, 3, APQualifier.VAR2, 1, 0);
+				group70var3.PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 				command.Add(group70var3);
 
 				FileState = FileStates.Open;
@@ -589,7 +589,7 @@ namespace Protocols.Streams
 			Dnp3Monitor.ReceiveCompleteHandler += new EventHandler<ProtocolDataEventArgs>(Dnp3Monitor_ReceiveCompleteHandler);
 			try
 			{
-				Send(APFunction.OpenFile, command, null);
+				Send(APFunction.FileOpen, command, null);
 			}
 			catch (IOException ex)
 			{
@@ -633,26 +633,26 @@ namespace Protocols.Streams
 				case FileStates.ErrorNoResponse:
 					throw new IOException(ProtocolStrings.NoResponse);
 				case FileStates.ErrorAuthentication:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.AuthenticationError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.AuthenticationError, Enums.EnumDescription(FileStatus)));
 				case FileStates.ErrorOpen:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.OpenError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.OpenError, Enums.EnumDescription(FileStatus)));
 				case FileStates.ErrorAbort:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.AbortError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.AbortError, Enums.EnumDescription(FileStatus)));
 				case FileStates.ErrorRead:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.ReadError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.ReadError, Enums.EnumDescription(FileStatus)));
 				case FileStates.ErrorWrite:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.WriteError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.WriteError, Enums.EnumDescription(FileStatus)));
 				case FileStates.ErrorClose:
-					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.CloseError, FileStatus.EnumDescription()));
+					throw new IOException(string.Format(CultureInfo.InvariantCulture, ProtocolStrings.CloseError, Enums.EnumDescription(FileStatus)));
 			}
 		}
 
 		private void SendPoll(object context)
 		{
 			DnpApplicationGroupCollection pollApObjects = new DnpApplicationGroupCollection();
-			pollApObjects.Add(new DnpAPObject(APObjectType.ClassData, 2, APQualifier.All));
-			pollApObjects.Add(new DnpAPObject(APObjectType.ClassData, 3, APQualifier.All));
-			pollApObjects.Add(new DnpAPObject(APObjectType.ClassData, 4, APQualifier.All));
+			pollApObjects.Add(new DnpAPObject(APObjectType.Class, 2, APQualifier.All));
+			pollApObjects.Add(new DnpAPObject(APObjectType.Class, 3, APQualifier.All));
+			pollApObjects.Add(new DnpAPObject(APObjectType.Class, 4, APQualifier.All));
 			Dnp3Monitor.Send(APFunction.Read, false, pollApObjects, context);
 		}
 	}

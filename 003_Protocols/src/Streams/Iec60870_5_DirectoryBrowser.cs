@@ -4,7 +4,6 @@ using BaseData;
 using BaseData.Dnp;
 using BaseData.Iec101;
 using BaseData.Iec104;
-using BaseData.Serial;
 using Protocols.Iec;
 
 /// <summary>
@@ -420,7 +419,7 @@ public class Iec60870_5_DirectoryBrowser
         // type so the frame goes out as an ASDU.
         if (IsSerial)
         {
-            IecMonitor.Send(DLFunction.RequestNACD1, typeId, vsq, cot, cotOrigin, coa, applicationObjects, context);
+            IecMonitor.Send(DLFunction.ReqUserDataConfirm, typeId, vsq, cot, cotOrigin, coa, applicationObjects, context);
             return;
         }
 

@@ -552,7 +552,7 @@ namespace Protocols.Streams
         {
             if (IsSerial)
             {
-                IecMonitor.Send(DLFunction.ConfirmAckData, typeId, vsq, cot, cotOrigin, coa, applicationObjects, context);
+                IecMonitor.Send(DLFunction.ReqUserDataConfirm, typeId, vsq, cot, cotOrigin, coa, applicationObjects, context);
             }
             else
             {
@@ -865,7 +865,7 @@ namespace Protocols.Streams
         private byte CheckSumSection { get; set; }
         private List<byte> BlockingBuffer { get; set; }
         private Int32 BlockingPosition { get; set; }
-		FileStatus fileStatus = FileStatus.FileConfirmed;
+		FileStatus fileStatus = FileStatus.Success;
         bool eof = false;
 		private FileStatus FileStatus
         {

@@ -241,7 +241,7 @@ namespace Protocols.Dnp3.SaV2 {
       SendQueue.Clear();
 
       AuthenticationState.Reset();
-      AuthenticationKeyState.Reset(UpdateKeyStatus.NotInUse, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
+      AuthenticationKeyState.Reset(UpdateKeyStatus.NotInit, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
       SolicitedChannel.Reset();
       UnsolicitedChannel.Reset();
       AuthenticationKeyExchange.Reset();
@@ -364,25 +364,25 @@ namespace Protocols.Dnp3.SaV2 {
       Dnp3AppSaV2StateEvent dnpAppEvent;
 
       switch (apdu.ApplicationFunction) {
-        case APFunction.AuthenticateRequest:
-        case APFunction.AuthenticateResp:
+        case APFunction.AuthenticationRequest:
+        case APFunction.AuthenticationResponse:
           return ParseApplicationGroups(rtuId, apdu.ApplicationObjects);
 
-        case APFunction.WriteFuncCode:
-        case APFunction.SelectFuncCode:
-        case APFunction.OperateFuncCode:
-        case APFunction.DirOperateFuncCode:
-        case APFunction.DirOperateNr:
+        case APFunction.Write:
+        case APFunction.Select:
+        case APFunction.Operate:
+        case APFunction.Direct:
+        case APFunction.DirectNA:
         case APFunction.ColdRestart:
         case APFunction.WarmRestart:
         case APFunction.InitApplication:
         case APFunction.StartApplication:
         case APFunction.StopApplication:
-        case APFunction.SaveConfig:
-        case APFunction.EnableUnsol:
-        case APFunction.DisableUnsol:
-        case APFunction.RecordCurrentTime:
-        case APFunction.AuthenticateFile:
+        case APFunction.SaveConfiguration:
+        case APFunction.EnableUnsolicited:
+        case APFunction.DisableUnsolicited:
+        case APFunction.RecordTime:
+        case APFunction.FileAuthenticate:
           dnpAppEvent = ParseApplicationGroups(rtuId, apdu.ApplicationObjects);
           switch (dnpAppEvent) {
             case Dnp3AppSaV2StateEvent.None:
@@ -392,7 +392,7 @@ namespace Protocols.Dnp3.SaV2 {
           }
           return dnpAppEvent;
 
-        case APFunction.UnsolicitedResp:
+        case APFunction.Unsolicited:
           dnpAppEvent = ParseApplicationGroups(rtuId, apdu.ApplicationObjects);
           switch (dnpAppEvent) {
             case Dnp3AppSaV2StateEvent.None:
@@ -423,21 +423,21 @@ namespace Protocols.Dnp3.SaV2 {
           // critical only if its function code appears in OptionalFunctionCodes below.
           break;
 
-        case APFunction.ImmediateFreeze:
-        case APFunction.ImmediateFreezeNr:
-        case APFunction.FreezeClear:
-        case APFunction.FreezeClearNr:
-        case APFunction.FreezeAtTime:
-        case APFunction.FreezeAtTimeNr:
+        case APFunction.Freeze:
+        case APFunction.FreezeNA:
+        case APFunction.FreezeReset:
+        case APFunction.FreezeResetNA:
+        case APFunction.FreezeTime:
+        case APFunction.FreezeTimeNA:
         case APFunction.InitData:
         case APFunction.AssignClass:
-        case APFunction.DelayMeasure:
-        case APFunction.OpenFile:
-        case APFunction.CloseFile:
-        case APFunction.DeleteFile:
-        case APFunction.ObtainFileInfo:
-        case APFunction.AbortFile:
-        case APFunction.ActivateConfig:
+        case APFunction.TimeDelay:
+        case APFunction.FileOpen:
+        case APFunction.FileClose:
+        case APFunction.FileDelete:
+        case APFunction.FileInfo:
+        case APFunction.FileAbort:
+        case APFunction.ActivateConfiguration:
           break;
       }
       // Function codes not listed above, including the freeze and file group, are treated as
@@ -470,11 +470,11 @@ namespace Protocols.Dnp3.SaV2 {
           return Dnp3AppSaV2StateEvent.Null;
         }
         foreach (DnpAPObject apObj in applicationObjects) {
-          if (apObj.GroupType == APObjectType.AUTHENTICATION) {
+          if (apObj.GroupType == APObjectType.Authentication) {
             foreach (AsePointData pointData in apObj.PointDataVector) {
               auth = pointData.PointAuthentication;
               switch ((APObj120Var)apObj.Variation) {
-                case APObj120Var.ChallengeData:
+                case APObj120Var.Challenge:
                   // User number zero is accepted without a key lookup. Any other user needs a key
                   // state recorded for this station that is in the Established state.
                   if (auth.UserNumber == 0) {
@@ -486,27 +486,27 @@ namespace Protocols.Dnp3.SaV2 {
                       return Dnp3AppSaV2StateEvent.ChallengeInvalid;
                     }
                     else {
-                      return keyState.KeyStatus == UpdateKeyStatus.Established ? Dnp3AppSaV2StateEvent.ChallengeOk : Dnp3AppSaV2StateEvent.ChallengeInvalid;
+                      return keyState.KeyStatus == UpdateKeyStatus.OK ? Dnp3AppSaV2StateEvent.ChallengeOk : Dnp3AppSaV2StateEvent.ChallengeInvalid;
                     }
                   }
 
-                case APObj120Var.ReplyData:
+                case APObj120Var.Reply:
                   return auth.AuthenticationValid ? Dnp3AppSaV2StateEvent.ReplyOk : Dnp3AppSaV2StateEvent.ReplyInvalid;
 
-                case APObj120Var.KeyStatusRequest:
+                case APObj120Var.SessionRequest:
                   return Dnp3AppSaV2StateEvent.KeyStatusRequest;
 
-                case APObj120Var.KeyStatus:
+                case APObj120Var.SessionStatus:
                   // A key status other than Established is reported as not OK regardless of the
                   // MAC. When the local key is still NotInUse, the reported status is accepted
                   // without checking AuthenticationValid, since no session key exists yet to
                   // verify against.
-                  if (auth.KeyStatus == UpdateKeyStatus.Established) {
+                  if (auth.KeyStatus == UpdateKeyStatus.OK) {
                     keyState = AuthenticationKeyState.GetKeyState(rtuId, auth.UserNumber);
                     if (keyState == null) {
                       return Dnp3AppSaV2StateEvent.KeyStatusInvalid;
                     }
-                    else if (AuthenticationKeyState[auth.UserNumber].KeyStatus == UpdateKeyStatus.NotInUse) {
+                    else if (AuthenticationKeyState[auth.UserNumber].KeyStatus == UpdateKeyStatus.NotInit) {
                       return Dnp3AppSaV2StateEvent.KeyStatusOk;
                     }
                     else {
@@ -517,16 +517,16 @@ namespace Protocols.Dnp3.SaV2 {
                     return Dnp3AppSaV2StateEvent.KeyStatusNotOk;
                   }
 
-                case APObj120Var.ChangeData:
+                case APObj120Var.ChangeSessionKey:
                   return auth.AuthenticationValid ? Dnp3AppSaV2StateEvent.KeyChangeOk : Dnp3AppSaV2StateEvent.KeyChangeInvalid;
 
-                case APObj120Var.MacValue:
-                  return auth.AuthenticationValid ? Dnp3AppSaV2StateEvent.AggressiveModeOk : Dnp3AppSaV2StateEvent.AggressiveModeInvalid;
+                case APObj120Var.Mac:
+                  return auth.AuthenticationValid ? Dnp3AppSaV2StateEvent.AggressiveOk : Dnp3AppSaV2StateEvent.AggressiveInvalid;
 
-                case APObj120Var.ErrorMessage:
+                case APObj120Var.Error:
                   // Reason code 1 is treated as the not-authorized error, and every other reason
                   // as an invalid error message.
-                  return auth.Reason == 1 ? Dnp3AppSaV2StateEvent.ErrorMessageNotAuthorized : Dnp3AppSaV2StateEvent.ErrorMessageInvalid;
+                  return auth.Reason == 1 ? Dnp3AppSaV2StateEvent.AuthError : Dnp3AppSaV2StateEvent.Error;
               }
             }
           }
@@ -546,11 +546,11 @@ namespace Protocols.Dnp3.SaV2 {
     /// </summary>
     private void QueueFrame(Dnp3AppApduEvent e) {
       switch (e.Apdu.ApplicationFunction) {
-        case APFunction.AuthenticateRequest:
-        case APFunction.AuthRequestNoAck:
+        case APFunction.AuthenticationRequest:
+        case APFunction.AuthenticationRequestNA:
           RaiseSendRequest(e);
           break;
-        case APFunction.AuthenticateResp:
+        case APFunction.AuthenticationResponse:
           RaiseSendResponse(e);
           break;
         default:
@@ -586,8 +586,8 @@ namespace Protocols.Dnp3.SaV2 {
             // Sending, which blocks further dequeues until SendComplete or SendFailure clears it.
             switch (apduEvent.Apdu.ApplicationFunction) {
               case APFunction.Response:
-              case APFunction.UnsolicitedResp:
-              case APFunction.AuthenticateResp:
+              case APFunction.Unsolicited:
+              case APFunction.AuthenticationResponse:
                 return RaiseSendResponse(apduEvent);
               default:
                 return RaiseSendRequest(apduEvent);
@@ -607,10 +607,10 @@ namespace Protocols.Dnp3.SaV2 {
       if (AuthenticationKeyExchange.CheckSessionKeyCounter()) {
         switch (StationType) {
           case Protocols.Iec.StationType.Secondary:
-            AuthenticationKeyState.Reset(UpdateKeyStatus.NotInUse, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
+            AuthenticationKeyState.Reset(UpdateKeyStatus.NotInit, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
             break;
           case Protocols.Iec.StationType.Primary:
-            AuthenticationKeyState.SetKeyState(rtuId, AuthenticationOptions.User, UpdateKeyStatus.NotInUse);
+            AuthenticationKeyState.SetKeyState(rtuId, AuthenticationOptions.User, UpdateKeyStatus.NotInit);
             break;
         }
       }
@@ -626,10 +626,10 @@ namespace Protocols.Dnp3.SaV2 {
         SessionKeyTimerElapsed = false;
         switch (StationType) {
           case Protocols.Iec.StationType.Secondary:
-            AuthenticationKeyState.Reset(UpdateKeyStatus.NotInUse, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
+            AuthenticationKeyState.Reset(UpdateKeyStatus.NotInit, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
             break;
           case Protocols.Iec.StationType.Primary:
-            AuthenticationKeyState.SetKeyState(rtuId, AuthenticationOptions.User, UpdateKeyStatus.NotInUse);
+            AuthenticationKeyState.SetKeyState(rtuId, AuthenticationOptions.User, UpdateKeyStatus.NotInit);
             break;
         }
       }

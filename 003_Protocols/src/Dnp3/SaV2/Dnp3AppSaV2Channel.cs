@@ -12,13 +12,10 @@ using BaseData;
 #region LegacyProtocols
 using Protocols;
 using Protocols.Communication;
-using Protocols.Interfaces;
 using Protocols.Iec;
-using Protocols.Ethernet;
+using Dnp = BaseData.Dnp;
+using Iec101 = BaseData.Iec101;
 
-using Protocols.Dnp;
-using Protocols.Dnp3.V2;
-using Protocols.Dnp3.Sa;
 #endregion
 
 namespace Protocols.Dnp3.SaV2
@@ -190,13 +187,13 @@ namespace Protocols.Dnp3.SaV2
         {
             // On a successful CONFIRM, the aggressive-mode and MAC objects are removed again. The
             // same APDU object can then be reused without its authentication groups piling up.
-            if (apdu.ApplicationFunction == Dnp.APFunction.CONFIRM)
+            if (apdu.ApplicationFunction == Dnp.APFunction.Confirm)
             {
                 apdu.ApplicationObjects.RemoveAll(delegate(DnpAPObject ap)
                 {
-                    return ap.GroupType == Dnp.APObjectType.AUTHENTICATION && 
-                         (ap.Variation == (byte)Dnp.APObj120Var.AGGRESSIVE_MODE_REQ_MAC ||
-                          ap.Variation == (byte)Dnp.APObj120Var.MAC);
+                    return ap.GroupType == Dnp.APObjectType.Authentication && 
+                         (ap.Variation == (byte)Dnp.APObj120Var.Aggressive ||
+                          ap.Variation == (byte)Dnp.APObj120Var.Mac);
                 });
             }
             State.OnSendSuccess(this, apdu, transport, stateEvent, startTime, endTime, context);
@@ -391,14 +388,14 @@ namespace Protocols.Dnp3.SaV2
         public void DoProcessKeyChange(ushort rtuId, uint user)
         {
             AuthenticationKeyExchange.Reset();
-            AuthenticationKeyState.SetKeyState(rtuId, user, Dnp.UpdateKeyStatus.VALID);
+            AuthenticationKeyState.SetKeyState(rtuId, user, Dnp.UpdateKeyStatus.OK);
             AuthenticationKeyExchange.StartSessionKeyTimer();
         }
 
         public void DoProcessInvalidKeyChange(ushort rtuId, uint user)
         {
             AuthenticationKeyExchange.Reset();
-            AuthenticationKeyState.SetKeyState(rtuId, user, Dnp.UpdateKeyStatus.INVALID);
+            AuthenticationKeyState.SetKeyState(rtuId, user, Dnp.UpdateKeyStatus.AuthFail);
             AuthenticationKeyExchange.CancelSessionKeyTimer();
         }
 
@@ -422,7 +419,7 @@ namespace Protocols.Dnp3.SaV2
             {
                 if (StationType == StationType.Secondary)
                 {
-                    AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NOT_INIT, 
+                    AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NotInit, 
                         Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                 }
             }
@@ -443,8 +440,8 @@ namespace Protocols.Dnp3.SaV2
             {
                 switch (DeferredRequest.Apdu.ApplicationFunction)
                 {
-                    case Dnp.APFunction.RESPONSE:
-                    case Dnp.APFunction.UNSOLICITED_RESPONSE:
+                    case Dnp.APFunction.Response:
+                    case Dnp.APFunction.Unsolicited:
                         DoFinalResponse(DeferredRequest.Apdu, DeferredRequest.Transport, DeferredRequest.StartTime, DeferredRequest.EndTime, DeferredRequest.Context);
                         break;
                     default:
@@ -458,9 +455,9 @@ namespace Protocols.Dnp3.SaV2
         {
             foreach (DnpAPObject apObject in challengeApdu.ApplicationObjects)
             {
-                if (apObject.GroupType == Dnp.APObjectType.AUTHENTICATION)
+                if (apObject.GroupType == Dnp.APObjectType.Authentication)
                 {
-                    if (apObject.Variation == (byte)Dnp.APObj120Var.AGGRESSIVE_MODE_REQ_MAC)
+                    if (apObject.Variation == (byte)Dnp.APObj120Var.Aggressive)
                     {
                         foreach (AsePointData pointData in apObject.PointDataVector)
                         {
@@ -491,7 +488,7 @@ namespace Protocols.Dnp3.SaV2
             {
                 if (StationType == StationType.Secondary)
                 {
-                    AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NOT_INIT, 
+                    AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NotInit, 
                         Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                 }
             }    
@@ -511,8 +508,8 @@ namespace Protocols.Dnp3.SaV2
             // The received challenge sequence will be used by Primary for its response
             foreach (DnpAPObject apObject in challengeApdu.ApplicationObjects)
             {
-                if (apObject.GroupType == Dnp.APObjectType.AUTHENTICATION &&
-                    apObject.Variation == (byte)Dnp.APObj120Var.CHALLENGE)
+                if (apObject.GroupType == Dnp.APObjectType.Authentication &&
+                    apObject.Variation == (byte)Dnp.APObj120Var.Challenge)
                 {
                     foreach (AsePointData pointData in apObject.PointDataVector)
                     {
@@ -528,7 +525,7 @@ namespace Protocols.Dnp3.SaV2
             {
                 if (StationType == StationType.Secondary)
                 {
-                    AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NOT_INIT, 
+                    AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NotInit, 
                         Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                 }
             }
@@ -547,13 +544,13 @@ namespace Protocols.Dnp3.SaV2
                     List<Dnp3KeyState> keyStates = AuthenticationKeyState.FindAll(delegate(Dnp3KeyState ks) { return ks.UpdateKey.RtuId == rtuId; });
                     foreach (Dnp3KeyState keyState in keyStates)
                     {
-                        keyState.KeyStatus = Dnp.UpdateKeyStatus.INVALID;
+                        keyState.KeyStatus = Dnp.UpdateKeyStatus.AuthFail;
                     }
                 }
                 Dnp3KeyState state = AuthenticationKeyState.GetKeyState(rtuId, user);
                 if (state != null)
                 {
-                    state.KeyStatus = Dnp.UpdateKeyStatus.INVALID;
+                    state.KeyStatus = Dnp.UpdateKeyStatus.AuthFail;
                 }
             }
         }
@@ -569,15 +566,15 @@ namespace Protocols.Dnp3.SaV2
             authentication.UserNumber = (ushort)AuthenticationOptions.User;
 
             DnpApplicationGroupCollection AppObjects = new DnpApplicationGroupCollection();
-            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.KEY_STATUS_REQ, 
+            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.SessionRequest, 
                 Dnp.APQualifier.SF08, 1, 0));
             AppObjects[0].PointDataVector.Add(
                 new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication));
 
-            Dnp3AppApdu RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_REQ, AppObjects);
+            Dnp3AppApdu RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, AppObjects);
             RequestApdu.ApplicationControl.Fir = true;
             RequestApdu.ApplicationControl.Fin = true;
             RequestApdu.ApplicationControl.Uns = false;
@@ -587,7 +584,7 @@ namespace Protocols.Dnp3.SaV2
             StartReplyTimer();
             QueueSend(
                 RequestApdu, 
-                Iec101.DLFunction.USER_DATA_NO_REPLY,
+                Iec101.DLFunction.ReqUserData,
                 0,
                 new AsynchState());
         }
@@ -599,15 +596,15 @@ namespace Protocols.Dnp3.SaV2
             authentication.SequenceNumber = KeyChangeSequence;
 
             DnpApplicationGroupCollection AppObjects = new DnpApplicationGroupCollection();
-            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.KEY_CHANGE_REQ, 
+            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.ChangeSessionKey, 
                 Dnp.APQualifier.VAR2, 1, 0));
             AppObjects[0].PointDataVector.Add(
                 new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication));
 
-            Dnp3AppApdu RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_REQ, AppObjects);
+            Dnp3AppApdu RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, AppObjects);
             RequestApdu.ApplicationControl.Fir = true;
             RequestApdu.ApplicationControl.Fin = true;
             RequestApdu.ApplicationControl.Uns = false;
@@ -615,7 +612,7 @@ namespace Protocols.Dnp3.SaV2
             StartReplyTimer();
             QueueSend(
                 RequestApdu, 
-                Iec101.DLFunction.USER_DATA_NO_REPLY,
+                Iec101.DLFunction.ReqUserData,
                 0,
                 new AsynchState());
         }
@@ -634,25 +631,25 @@ namespace Protocols.Dnp3.SaV2
             authentication.SequenceNumber = AuthenticationState.SendChallengeSequence;
             authentication.UserNumber = StationType == StationType.Secondary ? (ushort)0 : (ushort)user;
             authentication.HmacAlgorithm = AuthenticationOptions.HmacAlgorithm;
-            authentication.Reason = (byte)Dnp.ErrorCode.AuthenticationFail;
+            authentication.Reason = (byte)Dnp.ErrorCode.AuthenticationFailed;
 
             DnpApplicationGroupCollection AppObjects = new DnpApplicationGroupCollection();
-            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.CHALLENGE, 
+            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.Challenge, 
                 Dnp.APQualifier.VAR2, 1, 0));
             AppObjects[0].PointDataVector.Add(
                 new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication));
 
             Dnp3AppApdu RequestApdu;
             if (StationType == StationType.Secondary)
             {
-                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_RESP, Dnp.Indications.NONE, AppObjects);
+                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse, Dnp.Indications.None, AppObjects);
             }
             else
             {
-                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_REQ, AppObjects);
+                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, AppObjects);
             }    
             RequestApdu.ApplicationControl.Fir = true;
             RequestApdu.ApplicationControl.Fin = true;
@@ -661,7 +658,7 @@ namespace Protocols.Dnp3.SaV2
             StartReplyTimer();
             QueueSend(
                 RequestApdu, 
-                Iec101.DLFunction.USER_DATA_NO_REPLY,
+                Iec101.DLFunction.ReqUserData,
                 0,
                 new AsynchState());
         }
@@ -682,22 +679,22 @@ namespace Protocols.Dnp3.SaV2
             authentication.HmacAlgorithm = AuthenticationOptions.HmacAlgorithm;
 
             DnpApplicationGroupCollection AppObjects = new DnpApplicationGroupCollection();
-            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.KEY_STATUS_RESP, 
+            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.SessionStatus, 
                 Dnp.APQualifier.VAR2, 1, 0));
             AppObjects[0].PointDataVector.Add(
                 new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication));
 
-            Dnp3AppApdu RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_RESP, Dnp.Indications.NONE, AppObjects);
+            Dnp3AppApdu RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse, Dnp.Indications.None, AppObjects);
             RequestApdu.ApplicationControl.Fir = true;
             RequestApdu.ApplicationControl.Fin = true;
             RequestApdu.ApplicationControl.Uns = false;
             RequestApdu.ApplicationControl.Con = false;
             QueueSend(
                 RequestApdu, 
-                Iec101.DLFunction.USER_DATA_NO_REPLY,
+                Iec101.DLFunction.ReqUserData,
                 0,
                 new AsynchState());
         }
@@ -712,22 +709,22 @@ namespace Protocols.Dnp3.SaV2
                 GetUserKey(apduReq) : UserNumber(SendEvent.Apdu));
 
             DnpApplicationGroupCollection AppObjects = new DnpApplicationGroupCollection();
-            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.REPLY_WITH_MAC, 
+            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.Reply, 
                 Dnp.APQualifier.VAR2, 1, 0));
             AppObjects[0].PointDataVector.Add(
                 new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication));
 
             Dnp3AppApdu RequestApdu;
             if (StationType == StationType.Secondary)
             {
-                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_RESP, Dnp.Indications.NONE, AppObjects);
+                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse, Dnp.Indications.None, AppObjects);
             }
             else
             {
-                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_REQ, AppObjects);
+                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, AppObjects);
             }
             RequestApdu.ApplicationControl.Fir = true;
             RequestApdu.ApplicationControl.Fin = true;
@@ -735,7 +732,7 @@ namespace Protocols.Dnp3.SaV2
             RequestApdu.ApplicationControl.Con = false;
             QueueSend(
                 RequestApdu, 
-                Iec101.DLFunction.USER_DATA_NO_REPLY,
+                Iec101.DLFunction.ReqUserData,
                 0,
                 new AsynchState());
         }
@@ -749,11 +746,11 @@ namespace Protocols.Dnp3.SaV2
 
             DnpApplicationGroupCollection AppObjects = new DnpApplicationGroupCollection();
 
-            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.ERROR, 
+            AppObjects.Add(new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.Error, 
                 Dnp.APQualifier.VAR2, 1, 0));
             AsePointData authenticationPoint = new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication);
             // The error object carries an empty string value stamped with the build UTC time from
             // AppOptions.
@@ -765,11 +762,11 @@ namespace Protocols.Dnp3.SaV2
             Dnp3AppApdu RequestApdu;
             if (StationType == StationType.Secondary)
             {
-                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_RESP, Dnp.Indications.NONE, AppObjects);
+                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse, Dnp.Indications.None, AppObjects);
             }
             else
             {
-                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTHENTICATE_REQ, AppObjects);
+                RequestApdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, AppObjects);
             }
             RequestApdu.ApplicationControl.Fir = true;
             RequestApdu.ApplicationControl.Fin = true;
@@ -777,7 +774,7 @@ namespace Protocols.Dnp3.SaV2
             RequestApdu.ApplicationControl.Con = false;
             QueueSend(
                 RequestApdu, 
-                Iec101.DLFunction.USER_DATA_NO_REPLY,
+                Iec101.DLFunction.ReqUserData,
                 0,
                 new AsynchState());
         }
@@ -804,7 +801,7 @@ namespace Protocols.Dnp3.SaV2
         {
             foreach (DnpAPObject apObject in apdu.ApplicationObjects)
             {
-                if (apObject.GroupType == Dnp.APObjectType.AUTHENTICATION)
+                if (apObject.GroupType == Dnp.APObjectType.Authentication)
                 {
                     foreach (AsePointData pointData in apObject.PointDataVector)
                     {
@@ -823,7 +820,7 @@ namespace Protocols.Dnp3.SaV2
         {
             foreach (DnpAPObject apObject in apdu.ApplicationObjects)
             {
-                if (apObject.GroupType == Dnp.APObjectType.AUTHENTICATION)
+                if (apObject.GroupType == Dnp.APObjectType.Authentication)
                 {
                     foreach (AsePointData pointData in apObject.PointDataVector)
                     {
@@ -842,13 +839,13 @@ namespace Protocols.Dnp3.SaV2
         {
             foreach (DnpAPObject apObject in apdu.ApplicationObjects)
             {
-                if (apObject.GroupType == Dnp.APObjectType.AUTHENTICATION)
+                if (apObject.GroupType == Dnp.APObjectType.Authentication)
                 {
                     switch ((Dnp.APObj120Var)apObject.Variation)
                     {
-                        case Dnp.APObj120Var.CHALLENGE:
-                        case Dnp.APObj120Var.REPLY_WITH_MAC:
-                        case Dnp.APObj120Var.AGGRESSIVE_MODE_REQ_MAC:
+                        case Dnp.APObj120Var.Challenge:
+                        case Dnp.APObj120Var.Reply:
+                        case Dnp.APObj120Var.Aggressive:
                             foreach (AsePointData pointData in apObject.PointDataVector)
                             {
                                 return pointData.PointAuthentication.SequenceNumber;
@@ -892,17 +889,17 @@ namespace Protocols.Dnp3.SaV2
             ushort user = StationType == StationType.Secondary ? (ushort)1 : UserNumber(apdu);
             switch (apdu.ApplicationFunction)
             {
-                case Dnp.APFunction.RESPONSE:
+                case Dnp.APFunction.Response:
                     // A RESPONSE only gets extra groups when it asks for confirmation and CONFIRM
                     // is configured as an optional critical function. Otherwise it falls through
                     // to the generic critical-ASDU check after the switch.
-                    if (apdu.ApplicationControl.Con && AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.CONFIRM))
+                    if (apdu.ApplicationControl.Con && AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.Confirm))
                     {
                         if (AuthenticationOptions.OptionalFunctionCodes.Contains(apdu.ApplicationFunction) && AuthenticationOptions.AggressiveMode)
                         {
                             // With no challenge MAC algorithm agreed for this direction (UNS bit),
                             // no MAC can be built. The response goes out unchanged.
-                            if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) == Dnp.MacAlgorithm.NONE)
+                            if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) == Dnp.MacAlgorithm.None)
                             {
                                 return apdu.ApplicationFunction;
                             }
@@ -923,13 +920,13 @@ namespace Protocols.Dnp3.SaV2
                             apdu.ApplicationObjects.Add(AddChallengeObject(0));
                         }
                     
-                        return Dnp.APFunction.RESPONSE;
+                        return Dnp.APFunction.Response;
                     }
                     break;
-                case Dnp.APFunction.UNSOLICITED_RESPONSE:
+                case Dnp.APFunction.Unsolicited:
                     // Authentication groups are added to unsolicited responses only while the
                     // update key for this RTU and user is VALID.
-                    if (AuthenticationKeyState.GetKeyStatus(rtuId, user) == Dnp.UpdateKeyStatus.VALID)
+                    if (AuthenticationKeyState.GetKeyStatus(rtuId, user) == Dnp.UpdateKeyStatus.OK)
                     {
                         // An unsolicited response with no objects is returned as it is, with no
                         // authentication groups added.
@@ -937,11 +934,11 @@ namespace Protocols.Dnp3.SaV2
                         {
                             return apdu.ApplicationFunction;
                         }
-                        if (apdu.ApplicationControl.Con && AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.CONFIRM))
+                        if (apdu.ApplicationControl.Con && AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.Confirm))
                         {
                             if (AuthenticationOptions.OptionalFunctionCodes.Contains(apdu.ApplicationFunction) && AuthenticationOptions.AggressiveMode)
                             {
-                                if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) == Dnp.MacAlgorithm.NONE)
+                                if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) == Dnp.MacAlgorithm.None)
                                 {
                                     return apdu.ApplicationFunction;
                                 }
@@ -958,18 +955,18 @@ namespace Protocols.Dnp3.SaV2
                             {
                                 apdu.ApplicationObjects.Add(AddChallengeObject(0));
                             }
-                            return Dnp.APFunction.UNSOLICITED_RESPONSE;
+                            return Dnp.APFunction.Unsolicited;
                         }
                     }
                     break;
-                case Dnp.APFunction.CONFIRM:
+                case Dnp.APFunction.Confirm:
                     // Confirms are always authenticated as user 1, whatever user was worked out
                     // above.
                     user = 1;
-                    if (AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.CONFIRM))
+                    if (AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.Confirm))
                     {
-                        if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != Dnp.MacAlgorithm.NONE &&
-                            AuthenticationKeyState.GetKeyStatus(rtuId, user) == Dnp.UpdateKeyStatus.VALID)
+                        if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != Dnp.MacAlgorithm.None &&
+                            AuthenticationKeyState.GetKeyStatus(rtuId, user) == Dnp.UpdateKeyStatus.OK)
                         {
                             // for confirm MAC must add agressive mode object
                             apdu.ApplicationObjects.Insert(0, AddAgressiveObject(apdu.ApplicationFunction, user));
@@ -980,7 +977,7 @@ namespace Protocols.Dnp3.SaV2
                                 apdu.ApplicationObjects[0].PointDataVector[0].PointAuthentication.SequenceNumber));
                         }
                     }
-                    return Dnp.APFunction.CONFIRM;
+                    return Dnp.APFunction.Confirm;
                 default:
                     if (AuthenticationOptions.AggressiveMode)
                     {
@@ -993,8 +990,8 @@ namespace Protocols.Dnp3.SaV2
                             apdu.ApplicationObjects,
                             AuthenticationOptions.OptionalFunctionCodes) == SecureAuthenticationType.CriticalAsdu)
                         {
-                            if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != Dnp.MacAlgorithm.NONE &&
-                                AuthenticationKeyState.GetKeyStatus(rtuId, user) == Dnp.UpdateKeyStatus.VALID)
+                            if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != Dnp.MacAlgorithm.None &&
+                                AuthenticationKeyState.GetKeyStatus(rtuId, user) == Dnp.UpdateKeyStatus.OK)
                             {
                                 apdu.ApplicationObjects.Insert(0, AddAgressiveObject(apdu.ApplicationFunction, user));
                                 apdu.ApplicationObjects.Add(
@@ -1017,8 +1014,8 @@ namespace Protocols.Dnp3.SaV2
                     apdu.ApplicationObjects,
                     AuthenticationOptions.OptionalFunctionCodes) == SecureAuthenticationType.CriticalAsdu)
                 {
-                    if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != Dnp.MacAlgorithm.NONE &&
-                        AuthenticationKeyState.GetKeyStatus(rtuId, user) == Dnp.UpdateKeyStatus.VALID)
+                    if (AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != Dnp.MacAlgorithm.None &&
+                        AuthenticationKeyState.GetKeyStatus(rtuId, user) == Dnp.UpdateKeyStatus.OK)
                     {
                         // We can add the agesenive mode object only if the segment is critical
                         apdu.ApplicationObjects.Insert(0, AddAgressiveObject(apdu.ApplicationFunction, user));
@@ -1040,7 +1037,7 @@ namespace Protocols.Dnp3.SaV2
         /// </summary>
         private DnpAPObject AddAgressiveObject(Dnp.APFunction apFunction, ushort user)
         {
-            if (apFunction != Dnp.APFunction.CONFIRM)
+            if (apFunction != Dnp.APFunction.Confirm)
             {
                 // Agressive mode updates the receive challenge on the Secondary,
                 // note the when a Secondary is starting an agressive operation the
@@ -1052,7 +1049,7 @@ namespace Protocols.Dnp3.SaV2
                     {
                         // The reset happens only on a Secondary. A Primary keeps its key states
                         // when the key exchange counter expires.
-                        AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NOT_INIT,
+                        AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NotInit,
                             Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                     }
                 }
@@ -1062,12 +1059,12 @@ namespace Protocols.Dnp3.SaV2
             authentication.SequenceNumber = AuthenticationState.ReceiveChallengeSequence;
             authentication.UserNumber = user;
 
-            DnpAPObject aggressiveObject = new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.AGGRESSIVE_MODE_REQ_MAC,
+            DnpAPObject aggressiveObject = new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.Aggressive,
                 Dnp.APQualifier.SF08, 1, 0);
             aggressiveObject.PointDataVector.Add(
                 new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication));
             return aggressiveObject;
         }
@@ -1089,19 +1086,19 @@ namespace Protocols.Dnp3.SaV2
                     new byte[Dnp3GroupParserBuilder.MacSize(
                                 AuthenticationState.ChallengeMacAlgorithm(uns),
                                 AppOptions.NetworkConnection,
-                                Dnp.AuthenticationVersion.VERSION_2)]);
+                                Dnp.AuthenticationVersion.V2)]);
             AseTypeData pointData = new AseTypeData(fillMac);
 
             DnpAuthentication authentication = new DnpAuthentication();
             authentication.SequenceNumber = challengeSeqNumber;
             authentication.UserNumber = user;
 
-            DnpAPObject macObj = new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.MAC,
+            DnpAPObject macObj = new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.Mac,
                 Dnp.APQualifier.VAR2, 1, 0);
             macObj.PointDataVector.Add(
                 new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication));
             macObj.PointDataVector[0].PointData = pointData;
             AuthenticationState.KeyChangeCounter += 1;
@@ -1119,14 +1116,14 @@ namespace Protocols.Dnp3.SaV2
             authentication.SequenceNumber = AuthenticationState.SendChallengeSequence;
             authentication.UserNumber = user;
             authentication.HmacAlgorithm = AuthenticationOptions.HmacAlgorithm;
-            authentication.Reason = (byte)Dnp.ErrorCode.AuthenticationFail;
+            authentication.Reason = (byte)Dnp.ErrorCode.AuthenticationFailed;
 
-            DnpAPObject aggressiveObject = new DnpAPObject(Dnp.APObjectType.AUTHENTICATION, (byte)Dnp.APObj120Var.CHALLENGE,
+            DnpAPObject aggressiveObject = new DnpAPObject(Dnp.APObjectType.Authentication, (byte)Dnp.APObj120Var.Challenge,
                 Dnp.APQualifier.VAR2, 1, 0);
             aggressiveObject.PointDataVector.Add(
                 new AsePointData(
                     new AseObjectId(),
-                    PointType.ApplicationData,
+                    PointType.Unknown,
                     authentication));
 
             return aggressiveObject;
@@ -1158,7 +1155,7 @@ namespace Protocols.Dnp3.SaV2
         /// </summary>
         private bool IsCritical(Dnp.APFunction function, ListCollection<Dnp.APFunction> optionalFunctionCodes)
         {
-            return Attributes.AuthenticationClassAttribute(typeof(Dnp.APFunction), function.ToString()) != Dnp.AuthenticationClass.CLASS_3 ||
+            return Attributes.AuthenticationClassAttribute(typeof(Dnp.APFunction), function.ToString()) != Dnp.AuthenticationClass.Optional ||
                    optionalFunctionCodes.Contains(function);
         }
 

@@ -139,7 +139,7 @@ namespace Protocols.Dnp3.SaV2
                 // Only a primary station asks for key status here, and only when the exchange is
                 // not unsolicited. An outstation, or any unsolicited traffic, cannot start that
                 // exchange from this point.
-                if ((channel.StationType == LinkStation.Primary) && !uns)
+                if ((channel.StationType == Iec.StationType.Primary) && !uns)
                 {
                     // The state changes before the request goes out, so the key status response
                     // arrives in the state that expects it.
@@ -195,9 +195,9 @@ namespace Protocols.Dnp3.SaV2
             // Any ordinary send from a primary station first triggers a key status request, unless
             // TestNoKeyChange is set. A send that is itself a key status request skips this, which
             // avoids asking twice.
-            if ((apdu.ApplicationFunction != APFunction.SEC_KEYSTATREQUEST) &&
+            if ((apdu.ApplicationFunction != APFunction.AuthenticationRequest) &&
                 (channel.AuthenticationOptions.TestNoKeyChange == false) &&
-                (channel.StationType == LinkStation.Primary))
+                (channel.StationType == Iec.StationType.Primary))
             {
                 channel.State = Dnp3AppSaV2ChannelStateSendExpectKeyStatusResponse.Instance;
                 channel.DoSendKeyStatusRequest();

@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using BaseData;
+using Dnp = BaseData.Dnp;
+using Iec101 = BaseData.Iec101;
 
 namespace Protocols.Dnp3.SaV2
 {
@@ -231,13 +233,13 @@ namespace Protocols.Dnp3.SaV2
                }
                else
                {
-                  channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BpAggrInvalid);
+                  channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                   if (channel.StationType != Iec.StationType.None)
                   {
                      // The false flag marks this as a solicited exchange; the unsolicited handler
                      // passes true for the same errors.
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.DNP_SEC_AGGRESSIVE_NOT_SUPPORTED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.AggressiveModeNotSupported, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                }
                break;
@@ -246,17 +248,17 @@ namespace Protocols.Dnp3.SaV2
             {
                // The invalid-aggressive statistic is counted whether or not the station type
                // allows an error to be sent.
-               channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BpAggrInvalid);
+               channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                if (channel.StationType != Iec.StationType.None)
                {
                   if (channel.AuthenticationOptions.AggressiveMode)
                   {
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.DNP_SEC_AUTH_FAILED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.AuthenticationFailed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                   else
                   {
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.DNP_SEC_AGGRESSIVE_NOT_SUPPORTED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.AggressiveModeNotSupported, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                }
                break;
@@ -265,7 +267,7 @@ namespace Protocols.Dnp3.SaV2
             {
                // A successful key change clears the invalid-aggressive statistic, so later
                // failures count from zero under the new key.
-               channel.DoStatisticsReset(Dnp3SecurityStatistics.BpAggrInvalid);
+               channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorMessagesSent);
                // The key change is recorded before the key status response is built, so the
                // response can reflect the new key state.
                channel.DoProcessKeyChange(transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
@@ -350,7 +352,7 @@ namespace Protocols.Dnp3.SaV2
                // A secondary station processes critical responses right away; otherwise the update
                // key for this RTU and user must be complete first, or a key status request is sent
                // instead.
-               if (channel.StationType == Iec.StationType.Secondary || channel.AuthenticationKeyState.GetKeyStatus(transport.DataLink.RtuId(), channel.AuthenticationOptions.User) == Dnp.UpdateKeyStatus.KEUS_COMPLETE)
+               if (channel.StationType == Iec.StationType.Secondary || channel.AuthenticationKeyState.GetKeyStatus(transport.DataLink.RtuId(), channel.AuthenticationOptions.User) == Dnp.UpdateKeyStatus.OK)
                {
                   channel.DoProcessDeferCritical(apdu, transport, startTime, endTime, context);
 
@@ -410,28 +412,28 @@ namespace Protocols.Dnp3.SaV2
                }
                else
                {
-                  channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BpAggrInvalid);
+                  channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                   if (channel.StationType != Iec.StationType.None)
                   {
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.DNP_SEC_AGGRESSIVE_NOT_SUPPORTED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.AggressiveModeNotSupported, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                }
                break;
             }
             case Dnp3AppSaV2StateEvent.AggressiveInvalid:
             {
-               channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BpAggrInvalid);
+               channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                if (channel.StationType != Iec.StationType.None)
                {
                   if (channel.AuthenticationOptions.AggressiveMode)
                   {
                      // Both branches report DNP_SEC_AUTH_FAILED for responses, whereas the request
                      // path reports DNP_SEC_AGGRESSIVE_NOT_SUPPORTED when aggressive mode is off.
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.DNP_SEC_AUTH_FAILED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.AuthenticationFailed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                   else
                   {
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.DNP_SEC_AUTH_FAILED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, Dnp.ErrorCode.AuthenticationFailed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                }
                break;
@@ -527,7 +529,7 @@ namespace Protocols.Dnp3.SaV2
             {
                // If the key is not complete on a non-secondary station, the unsolicited critical
                // response is dropped and no key status request is sent.
-               if (channel.StationType == Iec.StationType.Secondary || channel.AuthenticationKeyState.GetKeyStatus(transport.DataLink.RtuId(), channel.AuthenticationOptions.User) == Dnp.UpdateKeyStatus.KEUS_COMPLETE)
+               if (channel.StationType == Iec.StationType.Secondary || channel.AuthenticationKeyState.GetKeyStatus(transport.DataLink.RtuId(), channel.AuthenticationOptions.User) == Dnp.UpdateKeyStatus.OK)
                {
                   channel.DoProcessDeferCritical(apdu, transport, startTime, endTime, context);
 
@@ -558,26 +560,26 @@ namespace Protocols.Dnp3.SaV2
                }
                else
                {
-                  channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BpAggrInvalid);
+                  channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                   if (channel.StationType != Iec.StationType.None)
                   {
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, true, Dnp.ErrorCode.DNP_SEC_AGGRESSIVE_NOT_SUPPORTED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, true, Dnp.ErrorCode.AggressiveModeNotSupported, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                }
                break;
             }
             case Dnp3AppSaV2StateEvent.AggressiveInvalid:
             {
-               channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BpAggrInvalid);
+               channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                if (channel.StationType != Iec.StationType.None)
                {
                   if (channel.AuthenticationOptions.AggressiveMode)
                   {
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, true, Dnp.ErrorCode.DNP_SEC_AUTH_FAILED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, true, Dnp.ErrorCode.AuthenticationFailed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                   else
                   {
-                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, true, Dnp.ErrorCode.DNP_SEC_AGGRESSIVE_NOT_SUPPORTED, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId());
+                     ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, true, Dnp.ErrorCode.AggressiveModeNotSupported, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
                   }
                }
                break;
@@ -626,7 +628,7 @@ namespace Protocols.Dnp3.SaV2
             {
                // A revoked update key for this RTU and user starts a key status request to recover
                // it.
-               if (channel.AuthenticationKeyState.GetKeyStatus(rtuId, channel.AuthenticationOptions.User) == Dnp.UpdateKeyStatus.KEUS_REVOKED)
+               if (channel.AuthenticationKeyState.GetKeyStatus(rtuId, channel.AuthenticationOptions.User) == Dnp.UpdateKeyStatus.NotInit)
                {
                   if (channel.StationType != Iec.StationType.None)
                   {

@@ -1,8 +1,6 @@
 using System;
 
 using BaseData;
-using Protocols.Net;
-using Protocols.SerialPorts;
 using ErrorCode = BaseData.Dnp.ErrorCode;
 
 namespace Protocols.Dnp3.SaV2
@@ -77,31 +75,31 @@ namespace Protocols.Dnp3.SaV2
 
 				case Dnp3AppSaV2StateEvent.ChallengeOk:
 				case Dnp3AppSaV2StateEvent.ChallengeInvalid:
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 					// The limit here is Statistics.MaxErrorMessagesSent, not
 					// AuthenticationOptions.MaxErrorCount as in the key status state.
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] <= channel.Statistics.MaxErrorMessagesSent )
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] <= channel.Statistics.MaxErrorMessagesSent )
 					{
-						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AUTHERR_BadAuthenticationResponse);
+						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AuthenticationFailed);
 					}
 
 					break;
 
 				case Dnp3AppSaV2StateEvent.CriticalAsdu:
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] <= channel.Statistics.MaxErrorMessagesSent )
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] <= channel.Statistics.MaxErrorMessagesSent )
 					{
-						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AUTHERR_BadAuthenticationResponse);
+						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AuthenticationFailed);
 					}
 
 					break;
 
 				case Dnp3AppSaV2StateEvent.KeyStatusInvalid:
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] <= channel.Statistics.MaxErrorMessagesSent )
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] <= channel.Statistics.MaxErrorMessagesSent )
 					{
 						channel.State = Dnp3AppSaV2ChannelStateSendExpectKeyStatusResponse.Instance;
-						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AUTHERR_BadAuthenticationResponse);
+						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AuthenticationFailed);
 						channel.DoSendKeyStatusRequest();
 					}
 

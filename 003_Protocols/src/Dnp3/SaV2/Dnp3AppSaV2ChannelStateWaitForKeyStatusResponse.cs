@@ -1,6 +1,4 @@
 using BaseData;
-using Protocols.Net;
-using Protocols.SerialPorts;
 using ErrorCode = BaseData.Dnp.ErrorCode;
 
 namespace Protocols.Dnp3.SaV2
@@ -73,7 +71,7 @@ namespace Protocols.Dnp3.SaV2
 					channel.CancelReplyTimer();
 					// Only the OK status clears the failure count; a not-OK status keeps the count
 					// it had.
-					channel.DoStatisticsReset(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorMessagesSent);
 					channel.DoProcessKeyStatus(apdu);
 					channel.State = Dnp3AppSaV2ChannelStateSendExpectKeyChangeConfirmResponse.Instance;
 					channel.DoSendKeyChange(channel.AuthenticationOptions.User);
@@ -81,34 +79,34 @@ namespace Protocols.Dnp3.SaV2
 
 				case Dnp3AppSaV2StateEvent.ChallengeOk:
 				case Dnp3AppSaV2StateEvent.ChallengeInvalid:
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 					// Uses "<=", so with MaxErrorCount 2 the first two failures each send an error
 					// and the third is silent.
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] <= channel.AuthenticationOptions.MaxErrorCount )
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] <= channel.AuthenticationOptions.MaxErrorCount )
 					{
-						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AUTHERR_BadAuthenticationResponse);
+						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AuthenticationFailed);
 					}
 
 					break;
 
 				case Dnp3AppSaV2StateEvent.CriticalAsdu:
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] <= channel.AuthenticationOptions.MaxErrorCount )
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] <= channel.AuthenticationOptions.MaxErrorCount )
 					{
-						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AUTHERR_BadAuthenticationResponse);
+						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AuthenticationFailed);
 					}
 
 					break;
 
 				case Dnp3AppSaV2StateEvent.KeyStatusInvalid:
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] <= channel.AuthenticationOptions.MaxErrorCount )
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] <= channel.AuthenticationOptions.MaxErrorCount )
 					{
 						// While errors are still allowed, the request is retried and this state is
 						// left; once the limit is passed, nothing is sent and the channel stays
 						// here.
 						channel.State = Dnp3AppSaV2ChannelStateSendExpectKeyStatusResponse.Instance;
-						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AUTHERR_BadAuthenticationResponse);
+						channel.DoSendError(Dnp3AppSaV2Channel.GetUserKey(apdu), channel.KeyChangeSequence, ErrorCode.AuthenticationFailed);
 						channel.DoSendKeyStatusRequest();
 					}
 

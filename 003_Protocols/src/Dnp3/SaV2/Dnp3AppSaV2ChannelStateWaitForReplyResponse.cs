@@ -1,9 +1,8 @@
 using System;
 
 using BaseData;
-using Protocols.Net;
-using Protocols.SerialPorts;
 using ErrorCode = BaseData.Dnp.ErrorCode;
+using Dnp = BaseData.Dnp;
 
 namespace Protocols.Dnp3.SaV2
 {
@@ -63,25 +62,25 @@ namespace Protocols.Dnp3.SaV2
 				case Dnp3AppSaV2StateEvent.Null:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 					// Uses "<", so with MaxErrorCount 3 the third failure goes to
 					// ProcessErrorCounter instead of being passed on.
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] < channel.AuthenticationOptions.MaxErrorCount )
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.AuthenticationOptions.MaxErrorCount )
 					{
 						channel.State = Dnp3AppSaV2ChannelStateIdle.Instance;
 						channel.DoRequest(apdu, transport, startTime, endTime, context);
 					}
 					else
 					{
-						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.PARAMERR_UnexpectedSecAsduReceived, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
+						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.UnexpectedResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
 					}
 					break;
 
 				case Dnp3AppSaV2StateEvent.CriticalAsdu:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] < channel.AuthenticationOptions.MaxErrorCount )
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.AuthenticationOptions.MaxErrorCount )
 					{
 						// The new critical message is held until its challenge reply checks out;
 						// the held message is released on ReplyOk.
@@ -93,7 +92,7 @@ namespace Protocols.Dnp3.SaV2
 					}
 					else
 					{
-						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendExpectReplyResponse.Instance, false, ErrorCode.PARAMERR_UnexpectedSecAsduReceived, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
+						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendExpectReplyResponse.Instance, false, ErrorCode.UnexpectedResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
 					}
 					break;
 
@@ -101,7 +100,7 @@ namespace Protocols.Dnp3.SaV2
 				// failure count is cleared.
 				case Dnp3AppSaV2StateEvent.ReplyOk:
 					channel.CancelReplyTimer();
-					channel.DoStatisticsReset(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorMessagesSent);
 					channel.State = Dnp3AppSaV2ChannelStateIdle.Instance;
 					channel.DoProcessDeferredCritical();
 					break;
@@ -109,8 +108,8 @@ namespace Protocols.Dnp3.SaV2
 				case Dnp3AppSaV2StateEvent.ReplyInvalid:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendIdle.Instance, false, ErrorCode.AUTHERR_BadAuthenticationResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendIdle.Instance, false, ErrorCode.AuthenticationFailed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
 					break;
 
 				case Dnp3AppSaV2StateEvent.Error:
@@ -127,14 +126,14 @@ namespace Protocols.Dnp3.SaV2
 					{
 						// Drops the secure authentication objects of variations 3 and 9 so that
 						// the remaining data is handled as an ordinary request.
-						apdu.ApplicationObjects.RemoveAll(delegate(DnpAPObject ap) { return (ap.GroupType == Dnp.APObjectType.Secure_Auth ) && ( ap.Variation == 3 || ap.Variation == 9 ); });
+						apdu.ApplicationObjects.RemoveAll(delegate(DnpAPObject ap) { return (ap.GroupType == Dnp.APObjectType.Authentication ) && ( ap.Variation == 3 || ap.Variation == 9 ); });
 						channel.State = Dnp3AppSaV2ChannelStateIdle.Instance;
 						channel.DoRequest(apdu, transport, startTime, endTime, context);
 					}
 					else
 					{
-						channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.AUTHERR_AggressiveModeNotAllowed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
+						channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.AggressiveModeNotSupported, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
 					}
 					break;
 
@@ -142,25 +141,25 @@ namespace Protocols.Dnp3.SaV2
 				case Dnp3AppSaV2StateEvent.AggressiveInvalid:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 					if( channel.AuthenticationOptions.AggressiveMode ) 
 					{
-						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.PARAMERR_UnexpectedSecAsduReceived, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
+						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.UnexpectedResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
 					}
 					else
 					{
-						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.AUTHERR_AggressiveModeNotAllowed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
+						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.AggressiveModeNotSupported, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
 					}
 					break;
 
 				case Dnp3AppSaV2StateEvent.ChallengeOk:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 					channel.State = Dnp3AppSaV2ChannelStateIdle.Instance;
 					// The state is set to Idle here, although ProcessErrorCounter is also passed
 					// Idle as the next state.
-					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.PARAMERR_UnexpectedSecAsduReceived, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
+					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.UnexpectedResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
 					break;
 
 				// A key status request is answered even with a challenge outstanding; the
@@ -175,7 +174,7 @@ namespace Protocols.Dnp3.SaV2
 				case Dnp3AppSaV2StateEvent.KeyChangeOk:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsReset(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorMessagesSent);
 					channel.DoProcessKeyChange(transport.DataLink.RtuId(), Dnp3AppSaV2Channel.GetUserKey(apdu));
 					channel.State = Dnp3AppSaV2ChannelStateSendIdle.Instance;
 					channel.DoSendKeyStatusResponse(transport.DataLink.RtuId(), apdu);
@@ -210,23 +209,23 @@ namespace Protocols.Dnp3.SaV2
 				case Dnp3AppSaV2StateEvent.Null:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] < channel.AuthenticationOptions.MaxErrorCount )
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.AuthenticationOptions.MaxErrorCount )
 					{
 						channel.State = Dnp3AppSaV2ChannelStateIdle.Instance;
 						channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
 					}
 					else
 					{
-						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.PARAMERR_UnexpectedSecAsduReceived, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
+						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.UnexpectedResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
 					}
 					break;
 
 				case Dnp3AppSaV2StateEvent.CriticalAsdu:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					if( channel.Statistics[(int)Dnp3SecurityStatistics.BadAuthenticationCount] < channel.AuthenticationOptions.MaxErrorCount )
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.AuthenticationOptions.MaxErrorCount )
 					{
 						channel.DoProcessDeferCritical(apdu, transport, startTime, endTime, context);
 						channel.State = Dnp3AppSaV2ChannelStateSendExpectReplyResponse.Instance;
@@ -234,13 +233,13 @@ namespace Protocols.Dnp3.SaV2
 					}
 					else
 					{
-						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendExpectReplyResponse.Instance, false, ErrorCode.PARAMERR_UnexpectedSecAsduReceived, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
+						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendExpectReplyResponse.Instance, false, ErrorCode.UnexpectedResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
 					}
 					break;
 
 				case Dnp3AppSaV2StateEvent.ReplyOk:
 					channel.CancelReplyTimer();
-					channel.DoStatisticsReset(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorMessagesSent);
 					channel.State = Dnp3AppSaV2ChannelStateIdle.Instance;
 					channel.DoProcessDeferredCritical();
 					break;
@@ -248,8 +247,8 @@ namespace Protocols.Dnp3.SaV2
 				case Dnp3AppSaV2StateEvent.ReplyInvalid:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendIdle.Instance, false, ErrorCode.AUTHERR_BadAuthenticationResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendIdle.Instance, false, ErrorCode.AuthenticationFailed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
 					break;
 
 				case Dnp3AppSaV2StateEvent.Error:
@@ -262,9 +261,9 @@ namespace Protocols.Dnp3.SaV2
 				case Dnp3AppSaV2StateEvent.ChallengeOk:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 					channel.State = Dnp3AppSaV2ChannelStateIdle.Instance;
-					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.PARAMERR_UnexpectedSecAsduReceived, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
+					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.UnexpectedResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
 					break;
 
 				default:
@@ -303,8 +302,8 @@ namespace Protocols.Dnp3.SaV2
 				case Dnp3AppSaV2StateEvent.ReplyInvalid:
 					channel.DoDiscardCriticalAsdu();
 					channel.CancelReplyTimer();
-					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendIdle.Instance, false, ErrorCode.AUTHERR_BadAuthenticationResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendIdle.Instance, false, ErrorCode.AuthenticationFailed, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), channel.AuthenticationOptions.User);
 					break;
 
 				default:
@@ -326,8 +325,8 @@ namespace Protocols.Dnp3.SaV2
 			channel.DoTimeout(context);
 			channel.DoDiscardCriticalAsdu();
 			channel.CancelReplyTimer();
-			channel.DoStatisticsIncrement(Dnp3SecurityStatistics.BadAuthenticationCount);
-			ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.AUTHERR_ChallengeFailure, channel.AuthenticationOptions.User, channel.AuthenticationState.SendChallengeSequence, rtuId, channel.AuthenticationOptions.User);
+			channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+			ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateIdle.Instance, false, ErrorCode.NoResponse, channel.AuthenticationOptions.User, channel.AuthenticationState.SendChallengeSequence, rtuId, channel.AuthenticationOptions.User);
 		}
 
 		#endregion

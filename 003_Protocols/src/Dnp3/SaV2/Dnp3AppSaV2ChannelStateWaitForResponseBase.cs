@@ -1,4 +1,5 @@
 using BaseData;
+using Iec101 = BaseData.Iec101;
 
 namespace Protocols.Dnp3.SaV2
 {

@@ -58,21 +58,21 @@ namespace Protocols.Dnp3.SaV5
                 case Dnp3AppSaV5StateEvent.UpdateKeyChangeInvalid:
                 case Dnp3AppSaV5StateEvent.UpdateKeyAuthOk:
                 case Dnp3AppSaV5StateEvent.UpdateKeyAuthInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     channel.DoRequest(apdu, transport, startTime, endTime, context);
                     break;
                 // A critical ASDU arriving here is also counted as deferred, but it is forwarded
                 // just like a non-critical one.
                 case Dnp3AppSaV5StateEvent.CriticalAsdu:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DeferredFragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.CriticalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     channel.DoRequest(apdu, transport, startTime, endTime, context);
                     break;
                 case Dnp3AppSaV5StateEvent.ReplyOk:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyCount);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                     // The timer is cancelled before the user roles are checked, so a slow role
                     // check cannot trigger OnTimeout for a reply that has already arrived.
                     channel.CancelReplyTimer();
@@ -92,34 +92,34 @@ namespace Protocols.Dnp3.SaV5
                         // errors go out and later failures are only counted, with no reply. In
                         // that case the state also stays unchanged, because the move to idle
                         // happens only inside this branch.
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] <
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] <
                             channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                             channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
-                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.UserNotAuthorized);
+                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFailed);
                         }
                     }
                     break;
                 case Dnp3AppSaV5StateEvent.ReplyInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyFailedValidation);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                     channel.DoDiscardCriticalAsdu();
                     channel.CancelReplyTimer();
                     // The error limit and the authentication-failure limit are checked separately.
                     // A single invalid reply can therefore send an error, report an authentication
                     // error, do both, or do neither.
-                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                     {
                         channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                         channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
                     }
                     // ReplyFailedValidation has already been incremented above. With
                     // MaxAuthenticationFailures at 5, the failures counted as 1 through 4 are
                     // reported, and the fifth and later ones are not.
-                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ReplyFailedValidation] < channel.Statistics.MaxAuthenticationFailures)
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.AuthenticationFailures] < channel.Statistics.MaxAuthenticationFailures)
                     {
                         ProcessAuthenticationError(channel, (UInt16)transport.DataLink.RtuId(), Dnp3AppSaV5Channel.GetUserKey(apdu));
                     }
@@ -128,16 +128,16 @@ namespace Protocols.Dnp3.SaV5
                 // dropped and the channel returns to idle without replying.
                 case Dnp3AppSaV5StateEvent.Error:
                 case Dnp3AppSaV5StateEvent.AuthError:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorsReceived);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesReceived);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                     channel.DoDiscardCriticalAsdu();
                     channel.CancelReplyTimer();
                     channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
                     break;
                 case Dnp3AppSaV5StateEvent.KeyStatusRequest:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
                 case Dnp3AppSaV5StateEvent.AggressiveOk:
                     // An aggressive-mode request carries its own authentication, so it can be
@@ -146,10 +146,10 @@ namespace Protocols.Dnp3.SaV5
                     if (channel.AuthenticationOptions.AggressiveMode == true)
                     {
                         channel.DoProcessAggressive(apdu);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyCount);
-                        channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
+                        channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                         channel.DoDiscardCriticalAsdu();
                         channel.CancelReplyTimer();
                         if (channel.DoProcessUserRoles(Dnp3AppSaV5Channel.GetRtuName(apdu), Dnp3AppSaV5Channel.GetUserKey(apdu), apdu) == true)
@@ -160,7 +160,7 @@ namespace Protocols.Dnp3.SaV5
                             apdu.ApplicationObjects.RemoveAll(
                                 delegate(DnpAPObject ap)
                                 {
-                                    return ((ap.GroupType == APObjectType.AUTHENTICATION) &&
+                                    return ((ap.GroupType == APObjectType.Authentication) &&
                                         ((ap.Variation == 3) || (ap.Variation == 9)));
                                 });
                             channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
@@ -169,27 +169,27 @@ namespace Protocols.Dnp3.SaV5
                         else
                         {
                             channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
-                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] <
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] <
                                 channel.Statistics.MaxErrorMessagesSent)
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                                 channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
-                                channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.UserNotAuthorized);
+                                channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFailed);
                             }
                         }
                     }
                     else
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
                             // NonCriticalFragments is incremented a second time on this path, so
                             // one rejected aggressive request adds 2 to that counter.
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                             channel.DoDiscardCriticalAsdu();
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                            channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+                            channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                             channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
                             channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AggressiveModeNotSupported);
                         }
@@ -198,24 +198,24 @@ namespace Protocols.Dnp3.SaV5
                 case Dnp3AppSaV5StateEvent.AggressiveInvalid:
                     if (channel.AuthenticationOptions.AggressiveMode == false)
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     }
                     else
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyFailedValidation);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     }
                     break;
                 // A valid key change discards the held critical ASDU and clears the error,
                 // authentication and timeout counters. The key status response is sent after the
                 // state becomes SendIdle.
                 case Dnp3AppSaV5StateEvent.KeyChangeOk:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.KeyChangeReceived);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorCount);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.AuthenticationCount);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SessionKeyChanges);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorMessagesSent);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.AuthenticationFailures);
                     channel.DoDiscardCriticalAsdu();
                     channel.CancelReplyTimer();
                     // The RTU id is narrowed to 16 bits by this cast. A larger value would be
@@ -225,12 +225,12 @@ namespace Protocols.Dnp3.SaV5
                     channel.DoSendKeyStatusResponse((UInt16)transport.DataLink.RtuId(), apdu);
                     break;
                 case Dnp3AppSaV5StateEvent.KeyChangeInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
                 case Dnp3AppSaV5StateEvent.ChallengeOk:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
                 // An event not listed above is passed straight on and leaves the state unchanged.
                 default:
@@ -249,18 +249,18 @@ namespace Protocols.Dnp3.SaV5
             {
                 case Dnp3AppSaV5StateEvent.None:
                 case Dnp3AppSaV5StateEvent.Null:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
                     break;
                 case Dnp3AppSaV5StateEvent.CriticalAsdu:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DeferredFragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.CriticalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
                     break;
                 case Dnp3AppSaV5StateEvent.ReplyOk:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyCount);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
                     channel.CancelReplyTimer();
                     // Here the MaxReplyTimeouts limit property is set to 0. OnRequest instead
                     // resets the MaxReplyTimeouts statistic through DoStatisticsReset.
@@ -274,43 +274,43 @@ namespace Protocols.Dnp3.SaV5
                     {
                         channel.DoDiscardCriticalAsdu();
                         channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                             channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
-                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.UserNotAuthorized);
+                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFailed);
                         }
                     }
                     break;
                 case Dnp3AppSaV5StateEvent.ReplyInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyFailedValidation);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                     channel.DoDiscardCriticalAsdu();
                     channel.CancelReplyTimer();
-                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                     {
                         channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                         channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
                     }
-                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ReplyFailedValidation] < channel.Statistics.MaxAuthenticationFailures)
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.AuthenticationFailures] < channel.Statistics.MaxAuthenticationFailures)
                     {
                         ProcessAuthenticationError(channel, (UInt16)transport.DataLink.RtuId(), Dnp3AppSaV5Channel.GetUserKey(apdu));
                     }
                     break;
                 case Dnp3AppSaV5StateEvent.Error:
                 case Dnp3AppSaV5StateEvent.AuthError:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorsReceived);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesReceived);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                     channel.DoDiscardCriticalAsdu();
                     channel.CancelReplyTimer();
                     channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
                     break;
                 case Dnp3AppSaV5StateEvent.ChallengeOk:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
                 default:
                     channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
@@ -330,13 +330,13 @@ namespace Protocols.Dnp3.SaV5
                     channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
                     break;
                 case Dnp3AppSaV5StateEvent.UnsolicitedCriticalAsdu:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DeferredFragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FragmentsReceived);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.CriticalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
                     break;
                 case Dnp3AppSaV5StateEvent.ReplyOk:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyCount);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
                     channel.CancelReplyTimer();
                     channel.Statistics.MaxReplyTimeouts = 0;
                     if (channel.DoProcessDeferrredUserRoles(Dnp3AppSaV5Channel.GetRtuName(apdu), Dnp3AppSaV5Channel.GetUserKey(apdu)) == true)
@@ -348,29 +348,29 @@ namespace Protocols.Dnp3.SaV5
                     {
                         channel.DoDiscardCriticalAsdu();
                         channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                             channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
-                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.UserNotAuthorized);
+                            channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFailed);
                         }
                     }
                     break;
                 case Dnp3AppSaV5StateEvent.ReplyInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyFailedValidation);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.MaxReplyTimeouts);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                     channel.DoDiscardCriticalAsdu();
                     channel.CancelReplyTimer();
-                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorCount] < channel.Statistics.MaxErrorMessagesSent)
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                     {
                         channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                         // This is the only error sent with the first argument set to true. The
                         // other paths all pass false.
                         channel.DoSendError(true, Dnp3AppSaV5Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
                     }
-                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ReplyFailedValidation] < channel.Statistics.MaxAuthenticationFailures)
+                    if (channel.Statistics[(int)Dnp3SecurityStatistics.AuthenticationFailures] < channel.Statistics.MaxAuthenticationFailures)
                     {
                         ProcessAuthenticationError(channel, (UInt16)transport.DataLink.RtuId(), Dnp3AppSaV5Channel.GetUserKey(apdu));
                     }
@@ -385,8 +385,8 @@ namespace Protocols.Dnp3.SaV5
         public override void OnTimeout(Dnp3AppSaV5Channel channel, UInt16 rtuId, Object context)
         {
             channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
-            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.MaxReplyTimeouts);
-            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.NonCriticalFragments);
+            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyTimeouts);
+            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
             channel.DoDiscardCriticalAsdu();
             channel.CancelReplyTimer();
         }

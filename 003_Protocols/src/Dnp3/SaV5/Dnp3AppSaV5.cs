@@ -405,7 +405,7 @@ namespace Protocols.Dnp3.SaV5 {
             // Clear the challenge sequence number values.
             AuthenticationState.Reset();
             // Set keys to their "reset" value.
-            AuthenticationKeyState.Reset(UpdateKeyStatus.Unestablished, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
+            AuthenticationKeyState.Reset(UpdateKeyStatus.NotInit, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
             // Reset the state machines.
             SolicitedChannel.Reset();
             UnsolicitedChannel.Reset();
@@ -648,31 +648,31 @@ namespace Protocols.Dnp3.SaV5 {
             // return the raw signal, critical functions default to CriticalAsdu, and unsolicited
             // responses default to the non-critical signal.
             switch (apdu.ApplicationFunction) {
-                case APFunction.AuthenticateRequest:
-                case APFunction.AuthenticateRequestNoAck:
-                case APFunction.AuthenticateResponse:
+                case APFunction.AuthenticationRequest:
+                case APFunction.AuthenticationRequestNA:
+                case APFunction.AuthenticationResponse:
                     // Parse the ADPU's object collection for secure authentication objects.
                     return ParseApplicationGroups(rtuId, apdu.ApplicationObjects);
                 case APFunction.Write:
                 case APFunction.Select:
                 case APFunction.Operate:
-                case APFunction.DirectOperate:
-                case APFunction.DirectOperateNoAck:
+                case APFunction.Direct:
+                case APFunction.DirectNA:
                 case APFunction.ColdRestart:
                 case APFunction.WarmRestart:
-                case APFunction.InitializeApplication:
+                case APFunction.InitApplication:
                 case APFunction.StartApplication:
                 case APFunction.StopApplication:
                 case APFunction.SaveConfiguration:
-                case APFunction.EnableUnsolictedResponse:
-                case APFunction.DisableUnsolictedResponse:
-                case APFunction.RecordCurrentTime:
-                case APFunction.OpenFile:
-                case APFunction.CloseFile:
-                case APFunction.DeleteFile:
-                case APFunction.GetFileInformation:
-                case APFunction.AuthenticateFile:
-                case APFunction.AbortFile: {
+                case APFunction.EnableUnsolicited:
+                case APFunction.DisableUnsolicited:
+                case APFunction.RecordTime:
+                case APFunction.FileOpen:
+                case APFunction.FileClose:
+                case APFunction.FileDelete:
+                case APFunction.FileInfo:
+                case APFunction.FileAuthenticate:
+                case APFunction.FileAbort: {
                     // Parse the ADPU's object collection for secure authentication objects.
                     Dnp3AppSaV5StateEvent state = ParseApplicationGroups(rtuId, apdu.ApplicationObjects);
                     // These functions change outstation state, so a fragment without its own
@@ -680,7 +680,7 @@ namespace Protocols.Dnp3.SaV5 {
                     // it is acted on.
                     return state != Dnp3AppSaV5StateEvent.None && state != Dnp3AppSaV5StateEvent.Null ? state : Dnp3AppSaV5StateEvent.CriticalAsdu;
                 }
-                case APFunction.UnsolictedResponse: {
+                case APFunction.Unsolicited: {
                     // Parse the ADPU's object collection for secure authentication objects.
                     Dnp3AppSaV5StateEvent state = ParseApplicationGroups(rtuId, apdu.ApplicationObjects);
                     // An unsolicited response without authentication objects starts out
@@ -705,15 +705,15 @@ namespace Protocols.Dnp3.SaV5 {
                     }
                     break;
                 }
-                case APFunction.ImmediateFreeze:
-                case APFunction.ImmediateFreezeNoAck:
-                case APFunction.FreezeClear:
-                case APFunction.FreezeClearNoAck:
-                case APFunction.FreezeAtTime:
-                case APFunction.FreezeAtTimeNoAck:
-                case APFunction.InitializeData:
+                case APFunction.Freeze:
+                case APFunction.FreezeNA:
+                case APFunction.FreezeReset:
+                case APFunction.FreezeResetNA:
+                case APFunction.FreezeTime:
+                case APFunction.FreezeTimeNA:
+                case APFunction.InitData:
                 case APFunction.AssignClass:
-                case APFunction.DelayMeasurement:
+                case APFunction.TimeDelay:
                 case APFunction.ActivateConfiguration:
                 default:
                     // By not checking for the return value here, the function code gets checked if it is in the OptionalFunctionCodes list.
@@ -743,12 +743,12 @@ namespace Protocols.Dnp3.SaV5 {
                     return Dnp3AppSaV5StateEvent.Null;
                 }
                 foreach (DnpAPObject obj in applicationObjects) {
-                    if (obj.GroupType == APObjectType.Group120SecureAuthentication) {
+                    if (obj.GroupType == APObjectType.Authentication) {
                         // Parse the object collections by inspecting samples within the collections based on the object's variation.
                         foreach (AsePointData data in obj.PointDataVector) {
                             DnpAuthentication auth = data.PointAuthentication;
                             switch ((APObj120Var)obj.Variation) {
-                                case APObj120Var.ChallengeDataRequest:
+                                case APObj120Var.Challenge:
                                     // Compare the received value with that expected and determine whether it is valid and if they keys are valid.
                                     if (auth.UserNumber == 0) {
                                         return Dnp3AppSaV5StateEvent.ChallengeOk;
@@ -760,48 +760,48 @@ namespace Protocols.Dnp3.SaV5 {
                                         if (state == null) {
                                             return Dnp3AppSaV5StateEvent.ChallengeInvalid;
                                         }
-                                        return state.KeyStatus == UpdateKeyStatus.Established ? Dnp3AppSaV5StateEvent.ChallengeOk : Dnp3AppSaV5StateEvent.ChallengeKeyError;
+                                        return state.KeyStatus == UpdateKeyStatus.OK ? Dnp3AppSaV5StateEvent.ChallengeOk : Dnp3AppSaV5StateEvent.ChallengeInvalid;
                                     }
-                                case APObj120Var.ChallengeDataReply:
+                                case APObj120Var.Reply:
                                     return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.ReplyOk : Dnp3AppSaV5StateEvent.ReplyInvalid;
-                                case APObj120Var.KeyStatusRequest:
+                                case APObj120Var.SessionRequest:
                                     // Get the state of the key being exchanged for the remote RTU and determine if it matches that expected.
                                     return Dnp3AppSaV5StateEvent.KeyStatusRequest;
-                                case APObj120Var.KeyStatusResponse:
+                                case APObj120Var.SessionStatus:
                                     // Get the state of the key being exchanged between the local and remote stations.
-                                    if (auth.KeyStatus == UpdateKeyStatus.Established) {
+                                    if (auth.KeyStatus == UpdateKeyStatus.OK) {
                                         Dnp3KeyState state = AuthenticationKeyState.GetKeyState(rtuId, auth.UserNumber);
                                         if (state == null) {
                                             return Dnp3AppSaV5StateEvent.KeyStatusInvalid;
-                                        } else if (AuthenticationKeyState[(Int32)auth.UserNumber].KeyStatus == UpdateKeyStatus.Unestablished) {
+                                        } else if (AuthenticationKeyState[(Int32)auth.UserNumber].KeyStatus == UpdateKeyStatus.NotInit) {
                                             return Dnp3AppSaV5StateEvent.KeyStatusOk;
                                         } else {
-                                            return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.KeyStatusIncorrect : Dnp3AppSaV5StateEvent.KeyStatusInvalid;
+                                            return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.KeyStatusOk : Dnp3AppSaV5StateEvent.KeyStatusInvalid;
                                         }
                                     }
                                     // Any reported key status other than Established ends up here,
                                     // whatever the local key state is.
                                     return Dnp3AppSaV5StateEvent.KeyStatusNotOk;
-                                case APObj120Var.ErrorMessageSent:
-                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.ErrorSent : Dnp3AppSaV5StateEvent.ErrorInvalid;
-                                case APObj120Var.ReplyWithMacReq:
+                                case APObj120Var.ChangeSessionKey:
+                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.KeyChangeOk : Dnp3AppSaV5StateEvent.KeyChangeInvalid;
+                                case APObj120Var.Mac:
                                     // Compare the received value with that expected and determine whether it is valid and if they keys are valid.
-                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.ReplyMacOk : Dnp3AppSaV5StateEvent.ReplyMacInvalid;
-                                case APObj120Var.SessionKeyChangeRequest:
+                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.AggressiveOk : Dnp3AppSaV5StateEvent.AggressiveInvalid;
+                                case APObj120Var.Error:
                                     // Determine from the reason code whether an error is being reported.
-                                    return auth.Reason == 0x01 ? Dnp3AppSaV5StateEvent.SessionKeyChangeError : Dnp3AppSaV5StateEvent.SessionKeyChangeNotError;
+                                    return auth.Reason == 0x01 ? Dnp3AppSaV5StateEvent.AuthError : Dnp3AppSaV5StateEvent.Error;
                                 // Only the first Group 120 object that yields a signal decides the
                                 // result; any later objects in the same fragment are not inspected
                                 // once a case returns.
-                                case APObj120Var.SessionKeyChangeResponse:
+                                case APObj120Var.UpdateKeyChange:
                                     // Compare the received value with that expected and determine whether it is valid and if they keys are valid.
-                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.SessionKeyChangeResponseOk : Dnp3AppSaV5StateEvent.SessionKeyChangeResponseInvalid;
-                                case APObj120Var.SessionKeyStatusResponse:
+                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.UpdateKeyChangeOk : Dnp3AppSaV5StateEvent.UpdateKeyChangeInvalid;
+                                case APObj120Var.UserStatusChange:
                                     // Compare the received value with that expected and determine whether it is valid and if they keys are valid.
-                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.SessionKeyStatusOk : Dnp3AppSaV5StateEvent.SessionKeyStatusInvalid;
+                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.UserStatusChangeOk : Dnp3AppSaV5StateEvent.UserStatusChangeInvalid;
                                 case APObj120Var.UpdateKeyChangeRequest:
                                     return Dnp3AppSaV5StateEvent.UpdateKeyChangeRequest;
-                                case APObj120Var.UpdateKeyChangeResponse:
+                                case APObj120Var.UpdateKeyChangeReply:
                                     return Dnp3AppSaV5StateEvent.UpdateKeyChangeResponse;
                                 case APObj120Var.UpdateKeyChangeConfirmation:
                                     // The confirmation must be valid and accompanied by at least one other object; otherwise parsing continues.
@@ -809,17 +809,17 @@ namespace Protocols.Dnp3.SaV5 {
                                         return Dnp3AppSaV5StateEvent.UpdateKeyChangeInvalid;
                                     }
                                     break;
-                                case APObj120Var.AggressiveModeRekey:
-                                case APObj120Var.AggressiveMode:
+                                case APObj120Var.UpdateKeyChangeSignature:
+                                case APObj120Var.Aggressive:
                                     // Compare the received value with that expected and determine whether it is valid and if they keys are valid.
                                     if (!auth.AuthenticationValid) {
                                         // A lone aggressive mode object signals a challenge. When
                                         // other objects travel with it, the fragment is treated as
                                         // a reply, so the object count decides which pair of
                                         // signals applies.
-                                        return applicationObjects.Count == 1 ? Dnp3AppSaV5StateEvent.AggressiveModeChallengeInvalid : Dnp3AppSaV5StateEvent.AggressiveModeReplyInvalid;
+                                        return applicationObjects.Count == 1 ? Dnp3AppSaV5StateEvent.AggressiveInvalid : Dnp3AppSaV5StateEvent.AggressiveInvalid;
                                     } else {
-                                        return applicationObjects.Count == 1 ? Dnp3AppSaV5StateEvent.AggressiveModeChallenge : Dnp3AppSaV5StateEvent.AggressiveModeReply;
+                                        return applicationObjects.Count == 1 ? Dnp3AppSaV5StateEvent.AggressiveOk : Dnp3AppSaV5StateEvent.AggressiveOk;
                                     }
                             }
                         }
@@ -849,11 +849,11 @@ namespace Protocols.Dnp3.SaV5 {
                 // Authentication messages skip the queue and go out at once, because the channel
                 // is waiting for them in the middle of a transaction. Queueing them behind
                 // ordinary messages would stall it.
-                case APFunction.AuthenticateRequest:
-                case APFunction.AuthenticateRequestNoAck:
+                case APFunction.AuthenticationRequest:
+                case APFunction.AuthenticationRequestNA:
                     RaiseSendRequest(e);
                     break;
-                case APFunction.AuthenticateResponse:
+                case APFunction.AuthenticationResponse:
                     RaiseSendResponse(e);
                     break;
                 default:
@@ -890,8 +890,8 @@ namespace Protocols.Dnp3.SaV5 {
                         // else goes out as a request.
                         switch (item.Apdu.ApplicationFunction) {
                             case APFunction.Response:
-                            case APFunction.UnsolictedResponse:
-                            case APFunction.AuthenticateResponse:
+                            case APFunction.Unsolicited:
+                            case APFunction.AuthenticationResponse:
                                 return RaiseSendResponse(item);
                             default:
                                 return RaiseSendRequest(item);
@@ -915,12 +915,12 @@ namespace Protocols.Dnp3.SaV5 {
                     case StationType.Primary:
                         // A primary invalidates only its configured user's key for this station,
                         // which forces a new session key exchange.
-                        AuthenticationKeyState.SetKeyState(rtuId, AuthenticationOptions.User, UpdateKeyStatus.Unestablished);
+                        AuthenticationKeyState.SetKeyState(rtuId, AuthenticationOptions.User, UpdateKeyStatus.NotInit);
                         break;
                     case StationType.Secondary:
                         // A secondary resets every user's key, so all users must set up their keys
                         // again.
-                        AuthenticationKeyState.Reset(UpdateKeyStatus.Unestablished, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
+                        AuthenticationKeyState.Reset(UpdateKeyStatus.NotInit, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                         break;
                 }
             }
@@ -937,10 +937,10 @@ namespace Protocols.Dnp3.SaV5 {
                 SessionKeyTimerElapsed = false;
                 switch (StationType) {
                     case StationType.Primary:
-                        AuthenticationKeyState.SetKeyState(rtuId, AuthenticationOptions.User, UpdateKeyStatus.Unestablished);
+                        AuthenticationKeyState.SetKeyState(rtuId, AuthenticationOptions.User, UpdateKeyStatus.NotInit);
                         break;
                     case StationType.Secondary:
-                        AuthenticationKeyState.Reset(UpdateKeyStatus.Unestablished, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
+                        AuthenticationKeyState.Reset(UpdateKeyStatus.NotInit, Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                         break;
                 }
             }

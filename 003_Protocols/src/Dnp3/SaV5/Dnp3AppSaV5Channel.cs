@@ -6,8 +6,8 @@ using BaseData;
 using BaseData.Iec101;
 using Protocols.Communication;
 using Protocols.Iec;
-using Protocols.Dnp3.SaSecure;
 using TestSet6000.BouncyCastle;
+using Dnp = BaseData.Dnp;
 
 namespace Protocols.Dnp3.SaV5
 {
@@ -127,15 +127,15 @@ namespace Protocols.Dnp3.SaV5
         public void OnSendSuccess(Dnp3AppApdu apdu, TransportDnp3 transport,
             Dnp3AppSaV5StateEvent stateEvent, VelroNex startTime, VelroNex endTime, object context)
         {
-            if (apdu.ApplicationFunction == Dnp.APFunction.CONFIRM)
+            if (apdu.ApplicationFunction == Dnp.APFunction.Confirm)
             {
                 apdu.ApplicationObjects.RemoveAll(
                     ap => ap.GroupType == Dnp.APObjectType.Authentication
-                        && (ap.Variation == (byte)Dnp.APObj120Var.OBJ120_VAR3
-                        || ap.Variation == (byte)Dnp.APObj120Var.OBJ120_VAR9));
+                        && (ap.Variation == (byte)Dnp.APObj120Var.Aggressive
+                        || ap.Variation == (byte)Dnp.APObj120Var.Mac));
             }
 
-            DoStatisticsIncrement(Dnp3SecurityStatistics.SAV5_TX_AUTH_MESSAGE);
+            DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesSent);
 
             this.State.OnSendSuccess(this, apdu, transport, stateEvent, startTime, endTime, context);
         }
@@ -149,7 +149,7 @@ namespace Protocols.Dnp3.SaV5
         public void OnRequest(Dnp3AppApdu apdu, TransportDnp3 transport,
             Dnp3AppSaV5StateEvent stateEvent, VelroNex startTime, VelroNex endTime, object context)
         {
-            DoStatisticsIncrement(Dnp3SecurityStatistics.SAV5_RX_AUTH_MESSAGE);
+            DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
 
             this.State.OnRequest(this, apdu, transport, stateEvent, startTime, endTime, context);
         }
@@ -265,14 +265,14 @@ namespace Protocols.Dnp3.SaV5
         public void DoProcessKeyChange(UInt16 rtuId, UInt32 user)
         {
             this.AuthenticationKeyExchange.Reset();
-            this.AuthenticationKeyState.SetKeyState(rtuId, user, Dnp.UpdateKeyStatus.SESSION_KEY_OK);
+            this.AuthenticationKeyState.SetKeyState(rtuId, user, Dnp.UpdateKeyStatus.OK);
             this.AuthenticationKeyExchange.StartSessionKeyTimer();
         }
 
         public void DoProcessInvalidKeyChange(UInt16 rtuId, UInt32 user)
         {
             this.AuthenticationKeyExchange.Reset();
-            this.AuthenticationKeyState.SetKeyState(rtuId, user, Dnp.UpdateKeyStatus.KEY_WRAP_INVALIDATED);
+            this.AuthenticationKeyState.SetKeyState(rtuId, user, Dnp.UpdateKeyStatus.AuthFail);
             this.AuthenticationKeyExchange.CancelSessionKeyTimer();
         }
 
@@ -294,7 +294,7 @@ namespace Protocols.Dnp3.SaV5
                 switch (this.StationType)
                 {
                     case Protocols.Iec.StationType.Secondary:
-                        this.AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NOT_INITIALIZED,
+                        this.AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NotInit,
                             Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                         break;
                 }
@@ -312,8 +312,8 @@ namespace Protocols.Dnp3.SaV5
             {
                 switch (this.DeferredRequest.Apdu.ApplicationFunction)
                 {
-                    case Dnp.APFunction.RESPONSE:
-                    case Dnp.APFunction.UNSOLICITED_RESPONSE:
+                    case Dnp.APFunction.Response:
+                    case Dnp.APFunction.Unsolicited:
                         DoFinalResponse(DeferredRequest.Apdu, DeferredRequest.Transport,
                             DeferredRequest.StartTime, DeferredRequest.EndTime, DeferredRequest.Context);
                         break;
@@ -334,7 +334,7 @@ namespace Protocols.Dnp3.SaV5
                 {
                     switch((Dnp.APObj120Var)ap.Variation)
                     {
-                        case Dnp.APObj120Var.OBJ120_VAR3:
+                        case Dnp.APObj120Var.Aggressive:
                             foreach (AsePointData pd in ap.PointDataVector)
                             {
                                 if (pd.PointAuthentication.SequenceNumber > this.AuthenticationState.SendChallengeSequence
@@ -353,7 +353,7 @@ namespace Protocols.Dnp3.SaV5
                 switch (this.StationType)
                 {
                     case Protocols.Iec.StationType.Secondary:
-                        this.AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NOT_INITIALIZED,
+                        this.AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NotInit,
                             Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                         break;
                 }
@@ -371,7 +371,7 @@ namespace Protocols.Dnp3.SaV5
                 {
                     switch((Dnp.APObj120Var)ap.Variation)
                     {
-                        case Dnp.APObj120Var.OBJ120_VAR1:
+                        case Dnp.APObj120Var.Challenge:
                             foreach (AsePointData pd in ap.PointDataVector)
                             {
                                 pd.PointAuthentication.UserNumber = UserNumber(SendEvent.Apdu);
@@ -389,7 +389,7 @@ namespace Protocols.Dnp3.SaV5
                 switch (this.StationType)
                 {
                     case Protocols.Iec.StationType.Secondary:
-                        this.AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NOT_INITIALIZED,
+                        this.AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NotInit,
                             Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                         break;
                 }
@@ -405,14 +405,14 @@ namespace Protocols.Dnp3.SaV5
                     List<Dnp3KeyState> keyStates = this.AuthenticationKeyState.FindAll(ks => ks.UpdateKey.RtuId == rtuId);
                     foreach (Dnp3KeyState ks in keyStates)
                     {
-                        ks.KeyStatus = Dnp.UpdateKeyStatus.KEY_WRAP_INVALIDATED;
+                        ks.KeyStatus = Dnp.UpdateKeyStatus.AuthFail;
                     }
                 }
 
                 Dnp3KeyState keyState = this.AuthenticationKeyState.GetKeyState(rtuId, user);
                 if (keyState != null)
                 {
-                    keyState.KeyStatus = Dnp.UpdateKeyStatus.KEY_WRAP_INVALIDATED;
+                    keyState.KeyStatus = Dnp.UpdateKeyStatus.AuthFail;
                 }
             }
         }
@@ -427,7 +427,7 @@ namespace Protocols.Dnp3.SaV5
                     {
                         List<UserRoleInfo> userRoleInfo =
                             Certificate.DecodeSelfSignedCertificate(
-                            (DnpCertificateType)pd.PointAuthentication.UserRoleInfo.CertificateType,
+                            (Dnp.CertificateType)pd.PointAuthentication.UserRoleInfo.CertificateType,
                             pd.PointAuthentication.UserRoleInfo.Certificate.Items.ToArray());
 
                         foreach (UserRoleInfo uri in userRoleInfo)
@@ -530,21 +530,21 @@ namespace Protocols.Dnp3.SaV5
 
         public bool DoProcessUserRoles(string rtuName, uint userId, Dnp3AppApdu apdu)
         {
-            if (this.AuthenticationOptions.KeyChangeMethod != Dnp.KeyChangeMethod.NONE)
+            if (this.AuthenticationOptions.KeyChangeMethod != Dnp.KeyChangeMethod.None)
             {
                 Dnp3SAV5User user = AuthenticationAsymmetricKeys.Users.Find(u => u.RtuName == rtuName && u.User == userId);
                 foreach (DnpAPObject ap in apdu.ApplicationObjects)
                 {
                     switch (apdu.ApplicationFunction)
                     {
-                        case Dnp.APFunction.WRITE:
-                        case Dnp.APFunction.SELECT:
-                        case Dnp.APFunction.OPERATE:
-                        case Dnp.APFunction.DIRECT_OPERATE:
+                        case Dnp.APFunction.Write:
+                        case Dnp.APFunction.Select:
+                        case Dnp.APFunction.Operate:
+                        case Dnp.APFunction.Direct:
                             switch (user.UserRole)
                             {
-                                case Dnp.UserRole.OPERATOR:
-                                case Dnp.UserRole.SINGLE_USER:
+                                case Dnp.UserRole.Operator:
+                                case Dnp.UserRole.SingleUser:
                                     break;
                                 default:
                                     return false;
@@ -579,18 +579,18 @@ namespace Protocols.Dnp3.SaV5
 
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
             group.Add(new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR4, Dnp.APQualifier.SF08, 1, 0));
+                (byte)Dnp.APObj120Var.SessionRequest, Dnp.APQualifier.SF08, 1, 0));
             group[0].PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
-            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_REQUEST, group);
+            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, group);
             apdu.ApplicationControl.Fir = true;
             apdu.ApplicationControl.Fin = true;
             apdu.ApplicationControl.Uns = false;
             apdu.ApplicationControl.Con = false;
 
             StartReplyTimer();
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         public void DoSendKeyChange(uint user)
@@ -601,18 +601,18 @@ namespace Protocols.Dnp3.SaV5
 
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
             group.Add(new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR6, Dnp.APQualifier.VAR2, 1, 0));
+                (byte)Dnp.APObj120Var.ChangeSessionKey, Dnp.APQualifier.VAR2, 1, 0));
             group[0].PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
-            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_REQUEST, group);
+            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, group);
             apdu.ApplicationControl.Fir = true;
             apdu.ApplicationControl.Fin = true;
             apdu.ApplicationControl.Uns = false;
             apdu.ApplicationControl.Con = false;
 
             StartReplyTimer();
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         public void DoSendChallenge(Dnp3AppApdu apduReq, uint user)
@@ -627,18 +627,18 @@ namespace Protocols.Dnp3.SaV5
 
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
             group.Add(new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR1, Dnp.APQualifier.VAR2, 1, 0));
+                (byte)Dnp.APObj120Var.Challenge, Dnp.APQualifier.VAR2, 1, 0));
             group[0].PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
             Dnp3AppApdu apdu;
             if (this.StationType == Iec.StationType.Secondary)
             {
-                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_RESPONSE,  0, group);
+                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse,  0, group);
             }
             else
             {
-                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_REQUEST, group);
+                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, group);
             }
 
             apdu.ApplicationControl.Fir = true;
@@ -647,7 +647,7 @@ namespace Protocols.Dnp3.SaV5
             apdu.ApplicationControl.Con = false;
 
             StartReplyTimer();
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         public void DoSendKeyStatusResponse(UInt16 rtuId, Dnp3AppApdu apduReq)
@@ -663,18 +663,18 @@ namespace Protocols.Dnp3.SaV5
 
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
             group.Add(new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR5, Dnp.APQualifier.VAR2, 1, 0));
+                (byte)Dnp.APObj120Var.SessionStatus, Dnp.APQualifier.VAR2, 1, 0));
             group[0].PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
-            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_RESPONSE,
+            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse,
                 (Dnp.Indications)0, group);
             apdu.ApplicationControl.Fir = true;
             apdu.ApplicationControl.Fin = true;
             apdu.ApplicationControl.Uns = false;
             apdu.ApplicationControl.Con = false;
 
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         public void DoSendReply(Dnp3AppApdu apduReq)
@@ -685,18 +685,18 @@ namespace Protocols.Dnp3.SaV5
 
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
             group.Add(new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR2, Dnp.APQualifier.VAR2, 1, 0));
+                (byte)Dnp.APObj120Var.Reply, Dnp.APQualifier.VAR2, 1, 0));
             group[0].PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
             Dnp3AppApdu apdu;
             if(StationType == Iec.StationType.Secondary)
             {
-                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_RESPONSE, 0, group);
+                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse, 0, group);
             }
             else
             {
-                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_REQUEST, group);
+                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationRequest, group);
             }
 
             apdu.ApplicationControl.Fir = true;
@@ -704,20 +704,20 @@ namespace Protocols.Dnp3.SaV5
             apdu.ApplicationControl.Uns = apduReq.ApplicationControl.Uns;
             apdu.ApplicationControl.Con = false;
 
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         public void DoSendNullResponse(Dnp3AppApdu apduReq)
         {
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
-            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_RESPONSE,
+            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse,
                 (Dnp.Indications)0, group);
             apdu.ApplicationControl.Fir = true;
             apdu.ApplicationControl.Fin = true;
             apdu.ApplicationControl.Uns = false;
             apdu.ApplicationControl.Con = false;
 
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         public void DoSendUpdateKeyChangeResponse(Dnp3AppApdu apduReq)
@@ -738,18 +738,18 @@ namespace Protocols.Dnp3.SaV5
 
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
             group.Add(new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR12, Dnp.APQualifier.VAR2, 1, 0));
+                (byte)Dnp.APObj120Var.UpdateKeyChangeReply, Dnp.APQualifier.VAR2, 1, 0));
             group[0].PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
-            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_RESPONSE,
+            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse,
                 (Dnp.Indications)0, group);
             apdu.ApplicationControl.Fir = true;
             apdu.ApplicationControl.Fin = true;
             apdu.ApplicationControl.Uns = false;
             apdu.ApplicationControl.Con = false;
 
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         public void DoSendUpdateKeyConfirm(Dnp3AppApdu apduReq)
@@ -759,18 +759,18 @@ namespace Protocols.Dnp3.SaV5
 
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
             group.Add(new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR15, Dnp.APQualifier.VAR2, 1, 0));
+                (byte)Dnp.APObj120Var.UpdateKeyChangeConfirmation, Dnp.APQualifier.VAR2, 1, 0));
             group[0].PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
-            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_RESPONSE,
+            Dnp3AppApdu apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse,
                 (Dnp.Indications)0, group);
             apdu.ApplicationControl.Fir = true;
             apdu.ApplicationControl.Fin = true;
             apdu.ApplicationControl.Uns = false;
             apdu.ApplicationControl.Con = false;
 
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         public void DoSendError(bool uns, uint user, uint sequenceNumber, Dnp.ErrorCode reason)
@@ -782,9 +782,9 @@ namespace Protocols.Dnp3.SaV5
 
             DnpApplicationGroupCollection group = new DnpApplicationGroupCollection();
             group.Add(new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR7, Dnp.APQualifier.VAR2, 1, 0));
+                (byte)Dnp.APObj120Var.Error, Dnp.APQualifier.VAR2, 1, 0));
 
-            AsePointData pd = new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth);
+            AsePointData pd = new AsePointData(new AseObjectId(), PointType.Unknown, auth);
             pd.PointData = new AseTypeData(string.Empty);
             pd.PointData.Timestamp = new VelroNex(AppOptions.BuildUtcDateTime);
 
@@ -793,12 +793,12 @@ namespace Protocols.Dnp3.SaV5
             Dnp3AppApdu apdu;
             if(this.StationType == Iec.StationType.Secondary)
             {
-                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AUTH_RESPONSE,
+                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.AuthenticationResponse,
                 (Dnp.Indications)0, group);
             }
             else
             {
-                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.RESPONSE,
+                apdu = new Dnp3AppApdu(new Dnp.APControl(), Dnp.APFunction.Response,
                 (Dnp.Indications)0, group);
             }
             
@@ -807,7 +807,7 @@ namespace Protocols.Dnp3.SaV5
             apdu.ApplicationControl.Uns = uns;
             apdu.ApplicationControl.Con = false;
 
-            QueueSend(apdu, DLFunction.RESET_REMOTE_LINK, 0, new AsynchState());
+            QueueSend(apdu, DLFunction.ReqUserData, 0, new AsynchState());
         }
 
         #endregion
@@ -836,9 +836,9 @@ namespace Protocols.Dnp3.SaV5
                 {
                     switch ((Dnp.APObj120Var)ap.Variation)
                     {
-                        case Dnp.APObj120Var.OBJ120_VAR1:
-                        case Dnp.APObj120Var.OBJ120_VAR2:
-                        case Dnp.APObj120Var.OBJ120_VAR3:
+                        case Dnp.APObj120Var.Challenge:
+                        case Dnp.APObj120Var.Reply:
+                        case Dnp.APObj120Var.Aggressive:
                             foreach (AsePointData pd in ap.PointDataVector)
                             {
                                 return pd.PointAuthentication.SequenceNumber;
@@ -859,10 +859,10 @@ namespace Protocols.Dnp3.SaV5
                 {
                     switch ((Dnp.APObj120Var)ap.Variation)
                     {
-                        case Dnp.APObj120Var.OBJ120_VAR5:
-                        case Dnp.APObj120Var.OBJ120_VAR6:
-                        case Dnp.APObj120Var.OBJ120_VAR12:
-                        case Dnp.APObj120Var.OBJ120_VAR13:
+                        case Dnp.APObj120Var.SessionStatus:
+                        case Dnp.APObj120Var.ChangeSessionKey:
+                        case Dnp.APObj120Var.UpdateKeyChangeReply:
+                        case Dnp.APObj120Var.UpdateKeyChange:
                             foreach (AsePointData pd in ap.PointDataVector)
                             {
                                 return pd.PointAuthentication.SequenceNumber;
@@ -883,7 +883,7 @@ namespace Protocols.Dnp3.SaV5
                 {
                     switch ((Dnp.APObj120Var)ap.Variation)
                     {
-                        case Dnp.APObj120Var.OBJ120_VAR10:
+                        case Dnp.APObj120Var.UserStatusChange:
                             foreach (AsePointData pd in ap.PointDataVector)
                             {
                                 return pd.PointAuthentication.SequenceNumber;
@@ -978,16 +978,16 @@ namespace Protocols.Dnp3.SaV5
             uint user = (uint) (this.StationType == Protocols.Iec.StationType.Secondary ? 1 : UserNumber(apdu));
             switch (apdu.ApplicationFunction)
             {
-                case Dnp.APFunction.RESPONSE:
+                case Dnp.APFunction.Response:
 
                     if (apdu.ApplicationControl.Con)
                     {
-                        if (this.AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.CONFIRM))
+                        if (this.AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.Confirm))
                         {
                             if (this.AuthenticationOptions.OptionalFunctionCodes.Contains(apdu.ApplicationFunction)
                                 && this.AuthenticationOptions.AggressiveMode)
                             {
-                                if (this.AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != BaseData.Dnp.MacAlgorithm.NOMAC)
+                                if (this.AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != BaseData.Dnp.MacAlgorithm.None)
                                 {
                                     apdu.ApplicationObjects.Insert(0, AddAgressiveObject(apdu.ApplicationFunction, 1));
                                     apdu.ApplicationObjects.Add(AddChallengeObject(0));
@@ -1004,14 +1004,14 @@ namespace Protocols.Dnp3.SaV5
                                 apdu.ApplicationObjects.Add(AddChallengeObject(0));
                             }
 
-                            return Dnp.APFunction.RESPONSE;
+                            return Dnp.APFunction.Response;
                         }
                     }
 
                     break;
 
-                case Dnp.APFunction.UNSOLICITED_RESPONSE:
-                    if (this.AuthenticationKeyState.GetKeyStatus(rtuId, (UInt16)user) == Dnp.UpdateKeyStatus.SESSION_KEY_OK)
+                case Dnp.APFunction.Unsolicited:
+                    if (this.AuthenticationKeyState.GetKeyStatus(rtuId, (UInt16)user) == Dnp.UpdateKeyStatus.OK)
                     {
                         if (apdu.ApplicationObjects.Count == 0)
                         {
@@ -1020,12 +1020,12 @@ namespace Protocols.Dnp3.SaV5
 
                         if (apdu.ApplicationControl.Con)
                         {
-                            if (this.AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.CONFIRM))
+                            if (this.AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.Confirm))
                             {
                                 if (this.AuthenticationOptions.OptionalFunctionCodes.Contains(apdu.ApplicationFunction)
                                     && this.AuthenticationOptions.AggressiveMode)
                                 {
-                                    if (this.AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != BaseData.Dnp.MacAlgorithm.NOMAC)
+                                    if (this.AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != BaseData.Dnp.MacAlgorithm.None)
                                     {
                                         apdu.ApplicationObjects.Insert(0, AddAgressiveObject(apdu.ApplicationFunction, 1));
                                         apdu.ApplicationObjects.Add(AddChallengeObject(0));
@@ -1042,24 +1042,24 @@ namespace Protocols.Dnp3.SaV5
                                     apdu.ApplicationObjects.Add(AddChallengeObject(0));
                                 }
 
-                                return Dnp.APFunction.UNSOLICITED_RESPONSE;
+                                return Dnp.APFunction.Unsolicited;
                             }
                         }
                     }
                     break;
 
-                case Dnp.APFunction.CONFIRM:
+                case Dnp.APFunction.Confirm:
                     user = 1;
-                    if (this.AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.CONFIRM)
-                        && this.AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != BaseData.Dnp.MacAlgorithm.NOMAC
-                        && this.AuthenticationKeyState.GetKeyStatus(rtuId, (UInt16)user) == Dnp.UpdateKeyStatus.SESSION_KEY_OK)
+                    if (this.AuthenticationOptions.OptionalFunctionCodes.Contains(Dnp.APFunction.Confirm)
+                        && this.AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != BaseData.Dnp.MacAlgorithm.None
+                        && this.AuthenticationKeyState.GetKeyStatus(rtuId, (UInt16)user) == Dnp.UpdateKeyStatus.OK)
                     {
                         apdu.ApplicationObjects.Insert(0, AddAgressiveObject(apdu.ApplicationFunction, (UInt16)user));
                         apdu.ApplicationObjects.Add(AddMacObject(apdu.ApplicationControl.Uns, (UInt16)user,
                             apdu.ApplicationObjects[0].PointDataVector[0].PointAuthentication.SequenceNumber));
                     }
 
-                    return Dnp.APFunction.CONFIRM;
+                    return Dnp.APFunction.Confirm;
             }
 
             if (this.AuthenticationOptions.AggressiveMode)
@@ -1068,8 +1068,8 @@ namespace Protocols.Dnp3.SaV5
                     apdu.ApplicationFunction, apdu.ApplicationObjects,
                     this.AuthenticationOptions.OptionalFunctionCodes) == SecureAuthenticationType.CriticalAsdu)
                 {
-                    if (this.AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != BaseData.Dnp.MacAlgorithm.NOMAC
-                        && this.AuthenticationKeyState.GetKeyStatus(rtuId, (UInt16)user) == Dnp.UpdateKeyStatus.SESSION_KEY_OK)
+                    if (this.AuthenticationState.ChallengeMacAlgorithm(apdu.ApplicationControl.Uns) != BaseData.Dnp.MacAlgorithm.None
+                        && this.AuthenticationKeyState.GetKeyStatus(rtuId, (UInt16)user) == Dnp.UpdateKeyStatus.OK)
                     {
                         apdu.ApplicationObjects.Insert(0, AddAgressiveObject(apdu.ApplicationFunction, (UInt16)user));
                         apdu.ApplicationObjects.Add(AddMacObject(apdu.ApplicationControl.Uns, (UInt16)user,
@@ -1086,7 +1086,7 @@ namespace Protocols.Dnp3.SaV5
             // Only increment the sequence number if the message is a critical function.
             // Confirmation messages contain the challenge sequence number for
             // the message being confirmed.
-            if (apFunction != Dnp.APFunction.CONFIRM)
+            if (apFunction != Dnp.APFunction.Confirm)
             {
                 this.AuthenticationState.ReceiveChallengeSequence += 1;
 
@@ -1095,7 +1095,7 @@ namespace Protocols.Dnp3.SaV5
                     switch (this.StationType)
                     {
                         case Protocols.Iec.StationType.Secondary:
-                            this.AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NOT_INITIALIZED,
+                            this.AuthenticationKeyState.Reset(Dnp.UpdateKeyStatus.NotInit,
                                 Dnp3GroupParserBuilder.KeySize(AuthenticationOptions.KeyWrapAlgorithm));
                             break;
                     }
@@ -1107,9 +1107,9 @@ namespace Protocols.Dnp3.SaV5
             auth.UserNumber = user;
 
             DnpAPObject ap = new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR3, Dnp.APQualifier.SF08, 1, 0);
+                (byte)Dnp.APObj120Var.Aggressive, Dnp.APQualifier.SF08, 1, 0);
             ap.PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
             return ap;
         }
@@ -1117,7 +1117,7 @@ namespace Protocols.Dnp3.SaV5
         private BaseData.DnpAPObject AddMacObject(bool uns, ushort user, uint sequence)
         {
             ByteVector bv = new ByteVector(new byte[Dnp3GroupParserBuilder.MacSize(AuthenticationState.ChallengeMacAlgorithm(uns),
-                AppOptions.NetworkConnection, Dnp.AuthenticationVersion.VERSION5)]);
+                AppOptions.NetworkConnection, Dnp.AuthenticationVersion.V5)]);
             AseTypeData ptr = new AseTypeData(bv); 
 
             DnpAuthentication auth = new DnpAuthentication();
@@ -1125,9 +1125,9 @@ namespace Protocols.Dnp3.SaV5
             auth.UserNumber = user;
 
             DnpAPObject ap = new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR9, Dnp.APQualifier.VAR2, 1, 0);
+                (byte)Dnp.APObj120Var.Mac, Dnp.APQualifier.VAR2, 1, 0);
             ap.PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
             ap.PointDataVector[0].PointData = ptr;
 
@@ -1147,9 +1147,9 @@ namespace Protocols.Dnp3.SaV5
             auth.Reason = (byte)Dnp.ReasonCode.INITIAL;
 
             DnpAPObject ap = new DnpAPObject(Dnp.APObjectType.Authentication,
-                (byte)Dnp.APObj120Var.OBJ120_VAR1, Dnp.APQualifier.VAR2, 1, 0);
+                (byte)Dnp.APObj120Var.Challenge, Dnp.APQualifier.VAR2, 1, 0);
             ap.PointDataVector.Add(
-                new AsePointData(new AseObjectId(), PointType.CUSTOMDATA, auth));
+                new AsePointData(new AseObjectId(), PointType.Unknown, auth));
 
             return ap;
         }
@@ -1204,7 +1204,7 @@ namespace Protocols.Dnp3.SaV5
 
             switch (userInfo.Operation)
             {
-                case Dnp.UserStatusOperation.DELETE:
+                case Dnp.UserStatusOperation.Delete:
                     foreach (Dnp3SAV5User u in AuthenticationAsymmetricKeys.Users)
                     {
                         if (u.RtuName == rtuName && u.UserName == userName)
@@ -1222,7 +1222,7 @@ namespace Protocols.Dnp3.SaV5
                     }
                     AuthenticationAsymmetricKeys.Users.RemoveAll(s => s.RtuName == rtuName && s.UserName == userName);
                     break;
-                case Dnp.UserStatusOperation.ADD:
+                case Dnp.UserStatusOperation.Add:
                     foreach (Dnp3SAV5User u in AuthenticationAsymmetricKeys.Users)
                     {
                         if (u.RtuName == rtuName && u.UserName == userName)
@@ -1246,7 +1246,7 @@ namespace Protocols.Dnp3.SaV5
                     }
 
                     break;
-                case Dnp.UserStatusOperation.CHANGE:
+                case Dnp.UserStatusOperation.Change:
                     foreach (Dnp3SAV5User u in AuthenticationAsymmetricKeys.Users)
                     {
                         if (u.RtuName == rtuName && u.UserName == userName)
@@ -1287,7 +1287,7 @@ namespace Protocols.Dnp3.SaV5
         private bool IsCritical(Dnp.APFunction function, ListCollection<Dnp.APFunction> optionalFunctionCodes)
         {
             return (Attributes.AuthenticationClassAttribute(typeof(Dnp.APFunction), function.ToString())
-                            != Dnp.AuthenticationClass.SECURE
+                            != Dnp.AuthenticationClass.Optional
                 || optionalFunctionCodes.Contains(function));
         }
 

@@ -40,15 +40,15 @@ namespace Protocols.Dnp3.SaV5
 			// allowed; for example a maximum of 3 permits rekeys while the count is 0 through 3,
 			// giving 4 in all.
 			if (channel.Statistics[
-				(int)Dnp3SecurityStatistics.AuthenticationRekeys]
+				(int)Dnp3SecurityStatistics.RekeysAuthenticationFailure]
 				<= channel.Statistics.MaxAuthenticationRekeys)
 			{
-				if (channel.StationType == StationType.Master)
+				if (channel.StationType == Iec.StationType.Primary)
 				{
 					// The rekey count is raised and the failure count cleared before the state
 					// changes, so errors raised during the rekey start from zero failures.
 					channel.DoStatisticsIncrement(
-						Dnp3SecurityStatistics.AuthenticationRekeys);
+						Dnp3SecurityStatistics.RekeysAuthenticationFailure);
 					channel.DoStatisticsReset(
 						Dnp3SecurityStatistics.AuthenticationFailures);
 					// The state is set before the key status request goes out, so its reply is
@@ -61,7 +61,7 @@ namespace Protocols.Dnp3.SaV5
 				else
 				{
 					channel.DoStatisticsIncrement(
-						Dnp3SecurityStatistics.AuthenticationRekeys);
+						Dnp3SecurityStatistics.RekeysAuthenticationFailure);
 					channel.DoStatisticsReset(
 						Dnp3SecurityStatistics.AuthenticationFailures);
 					channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;

@@ -73,7 +73,7 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.CriticalAsdu:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.OkCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.CriticalMessagesReceived);
                         // The critical ASDU is deferred before the state changes and the challenge
                         // is sent. It is held until the expected reply arrives, rather than being
                         // delivered now.
@@ -90,8 +90,8 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.ReplyOk:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
                         if (channel.StationType != StationType.None)
                         {
@@ -101,8 +101,8 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.ReplyInvalid:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
                         if (channel.StationType != StationType.None)
                         {
@@ -113,7 +113,7 @@ namespace Protocols.Dnp3.SaV5
                 case Dnp3AppSaV5StateEvent.Error:
                 case Dnp3AppSaV5StateEvent.AuthError:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ConfErrorMessageReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesReceived);
 
                         if (channel.StationType != StationType.None)
                         {
@@ -128,7 +128,7 @@ namespace Protocols.Dnp3.SaV5
                         // response.
                         if (channel.UserValid(transport.DataLink.RtuId(), apdu))
                         {
-                            channel.DoStatisticsReset(Dnp3SecurityStatistics.ResetCount);
+                            channel.DoStatisticsReset(Dnp3SecurityStatistics.RekeysRestarts);
 
                             if (channel.StationType != StationType.None)
                             {
@@ -142,8 +142,8 @@ namespace Protocols.Dnp3.SaV5
                         }
                         else 
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
                             if (channel.StationType != StationType.None)
                             {
@@ -160,7 +160,7 @@ namespace Protocols.Dnp3.SaV5
                         if (channel.AuthenticationOptions.AggressiveMode)
                         {
                             channel.DoProcessAggressive(apdu);
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticatedAggressiveModeCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
 
                             if (channel.StationType != StationType.None)
                             {
@@ -181,39 +181,39 @@ namespace Protocols.Dnp3.SaV5
                                 }
                                 else
                                 {
-                                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthFailCount);
+                                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthorizationFailures);
                                     // The error-reply cap is checked before the counter is
                                     // incremented. With MaxErrorMessagesSent of 2, replies go out
                                     // while the count is 0 and 1, and every later failure only
                                     // updates statistics. The count is cleared again only by a
                                     // KeyChangeOk request.
-                                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                                     {
-                                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                                         // turn around and reply
                                         channel.State = Instance;
                                         channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                            channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFails);
+                                            channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFailed);
                                     }
                                 }
                             }
                         }
                         else
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
                             // The cap and the station type are tested together, so on a None
                             // station the error counter is not consumed.
-                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent &&
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent &&
                                 channel.StationType != StationType.None)
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                                 // turn around and reply
                                 channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetChallengeSequence(apdu), ErrorCode.ObjectsMissing);
+                                    channel.GetChallengeSequence(apdu), ErrorCode.AggressiveModeNotSupported);
                             }
                         }
                         break;
@@ -225,40 +225,40 @@ namespace Protocols.Dnp3.SaV5
                         {
                             // A message with a bad MAC in aggressive mode is counted separately
                             // from general data errors and is never delivered.
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AggressiveModeInvalidMacCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
 
-                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent &&
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent &&
                                 channel.StationType != StationType.None)
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                                 // turn around and reply
                                 channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationError);
+                                    channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
                             }
                         }
                         else
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent &&
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent &&
                                 channel.StationType != StationType.None)
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
                                 // turn around and reply
                                 channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetChallengeSequence(apdu), ErrorCode.ObjectsMissing);
+                                    channel.GetChallengeSequence(apdu), ErrorCode.AggressiveModeNotSupported);
                             }
                         }
                         break;
                     }
                 case Dnp3AppSaV5StateEvent.KeyChangeOk:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AauthenticatedKeyChangeCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SessionKeyChanges);
                         // Clearing ErrorMessagesSentCount here re-opens the error-reply budget
                         // that every invalid-message branch draws on.
-                        channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorMessagesSentCount);
-                        channel.DoStatisticsReset(Dnp3SecurityStatistics.RekeysDueToAuthFailCount);
+                        channel.DoStatisticsReset(Dnp3SecurityStatistics.ErrorMessagesSent);
+                        channel.DoStatisticsReset(Dnp3SecurityStatistics.RekeysAuthenticationFailure);
                         
                         // The key change is recorded before the status response is built, so the
                         // response can reflect the new key.
@@ -315,14 +315,14 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.UserStatusChangeInvalid:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
                         // Unlike the aggressive-mode branches, the counter is incremented before
                         // the station-type test. On a None station an error slot is used up even
                         // though nothing is sent.
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                             if (channel.StationType != StationType.None)
                             {
@@ -348,17 +348,17 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.UserCertificateInvalid:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                             if (channel.StationType != StationType.None)
                             {
                                 // do status response
                                 channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetStatusChangeSequence(apdu), ErrorCode.InvalidCertificateData);
+                                    channel.GetStatusChangeSequence(apdu), ErrorCode.InvalidCertificationData);
                             }
                         }
 
@@ -371,17 +371,17 @@ namespace Protocols.Dnp3.SaV5
                         // accepted. A rejected request yields a MacFailed error, within the cap.
                         if (!channel.DoProcessUpdateKeyChangeRequest(apdu))
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                                 if (channel.StationType != StationType.None)
                                 {
                                     // do status response
                                     channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                        channel.GetKeyChangeSequence(apdu), ErrorCode.MacFailed);
+                                        channel.GetKeyChangeSequence(apdu), ErrorCode.AuthenticationFailed);
                                 }
                             }
                         }
@@ -401,8 +401,8 @@ namespace Protocols.Dnp3.SaV5
                     {
                         // An update key change counts toward both the aggressive-mode tally and
                         // the update key change attempts.
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticatedAggressiveModeCount);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UpdateKeyChangeAttempts);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UpdateKeyChanges);
 
                         channel.DoProcessUpdateKeyChange(apdu);
                         channel.DoRequest(apdu, transport, startTime, endTime, context);
@@ -416,17 +416,17 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.UpdateKeyChangeInvalid:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                             if (channel.StationType != StationType.None)
                             {
                                 // do status response
                                 channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetKeyChangeSequence(apdu), ErrorCode.AuthenticationError);
+                                    channel.GetKeyChangeSequence(apdu), ErrorCode.AuthenticationFailed);
                             }
                         }
 
@@ -437,7 +437,7 @@ namespace Protocols.Dnp3.SaV5
                     {
                         // An authenticated update key message is delivered before the confirmation
                         // is sent.
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticatedAggressiveModeCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
                         channel.DoRequest(apdu, transport, startTime, endTime, context);
 
                         if (!channel.AppParameters.DisableReply && channel.StationType != StationType.None)
@@ -449,17 +449,17 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.UpdateKeyAuthInvalid:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                             if (channel.StationType != StationType.None)
                             {
                                 // do status response
                                 channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetKeyChangeSequence(apdu), ErrorCode.AuthenticationError);
+                                    channel.GetKeyChangeSequence(apdu), ErrorCode.AuthenticationFailed);
                             }
                         }
 
@@ -470,17 +470,17 @@ namespace Protocols.Dnp3.SaV5
                 // from the APDU.
                 case Dnp3AppSaV5StateEvent.ChallengeInvalid:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                             if (channel.StationType != StationType.None)
                             {
                                 // do status response
                                 channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetKeyChangeSequence(apdu), ErrorCode.MacFailed);
+                                    channel.GetKeyChangeSequence(apdu), ErrorCode.AuthenticationFailed);
                             }
                         }
                         break;
@@ -515,13 +515,13 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.CriticalAsdu:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.OkCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.CriticalMessagesReceived);
                         // A secondary station always takes the challenge path. A primary only does
                         // so once the key status for this RTU and user is KeyChangeNotRequired.
                         // Otherwise it first requests key status and moves to the state that
                         // expects the key status response.
                         if (channel.StationType == StationType.Secondary ||
-                            channel.AuthenticationKeyState.GetKeyStatus(transport.DataLink.RtuId(), channel.AuthenticationOptions.User) == UpdateKeyStatus.KeyChangeNotRequired)
+                            channel.AuthenticationKeyState.GetKeyStatus(transport.DataLink.RtuId(), channel.AuthenticationOptions.User) == UpdateKeyStatus.OK)
                         {
                             channel.DoProcessDeferCritical(apdu, transport, startTime, endTime, context);
 
@@ -543,8 +543,8 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.ReplyOk:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                      
                         if (channel.StationType != StationType.None)
                         {
@@ -554,8 +554,8 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.ReplyInvalid:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
                         if (channel.StationType != StationType.None)
                         {
@@ -566,7 +566,7 @@ namespace Protocols.Dnp3.SaV5
                 case Dnp3AppSaV5StateEvent.Error:
                 case Dnp3AppSaV5StateEvent.AuthError:
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ConfErrorMessageReceived);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesReceived);
 
                         if (channel.StationType != StationType.None)
                         {
@@ -579,7 +579,7 @@ namespace Protocols.Dnp3.SaV5
                         if (channel.AuthenticationOptions.AggressiveMode)
                         {
                             channel.DoProcessAggressive(apdu);
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticatedAggressiveModeCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
 
                             if (channel.StationType != StationType.None)
                             {
@@ -594,33 +594,33 @@ namespace Protocols.Dnp3.SaV5
                                 }
                                 else
                                 {
-                                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthFailCount);
-                                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthorizationFailures);
+                                    if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                                     {
-                                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                                         // turn around and reply
                                         channel.State = Instance;
                                         channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                            channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFails);
+                                            channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFailed);
                                     }
                                 }
                             }
                         }
                         else
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                                 if (channel.StationType != StationType.None)
                                 {
                                     // turn around and reply
                                     channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                        channel.GetChallengeSequence(apdu), ErrorCode.ObjectsMissing);
+                                        channel.GetChallengeSequence(apdu), ErrorCode.AggressiveModeNotSupported);
                                 }
                             }
                         }
@@ -630,34 +630,34 @@ namespace Protocols.Dnp3.SaV5
                     {
                         if (channel.AuthenticationOptions.AggressiveMode)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AggressiveModeInvalidMacCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
 
-                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                                 if (channel.StationType != StationType.None)
                                 {
                                     // turn around and reply
                                     channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                        channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationError);
+                                        channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
                                 }
                             }
                         }
                         else
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                            if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                                 if (channel.StationType != StationType.None)
                                 {
                                     // turn around and reply
                                     channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                        channel.GetChallengeSequence(apdu), ErrorCode.ObjectsMissing);
+                                        channel.GetChallengeSequence(apdu), ErrorCode.AggressiveModeNotSupported);
                                 }
                             }
                         }
@@ -737,12 +737,12 @@ namespace Protocols.Dnp3.SaV5
                 }
                 case Dnp3AppSaV5StateEvent.UnsolicitedCriticalAsdu:
                 {
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.OkCount);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.CriticalMessagesReceived);
                     // Same key-status gate as for solicited critical responses. When the key is
                     // not yet confirmed and the station is not secondary, the unsolicited critical
                     // ASDU is neither deferred nor challenged and is not passed on.
                     if (channel.StationType == StationType.Secondary ||
-                        channel.AuthenticationKeyState.GetKeyStatus(transport.DataLink.RtuId(), channel.AuthenticationOptions.User) == UpdateKeyStatus.KeyChangeNotRequired)
+                        channel.AuthenticationKeyState.GetKeyStatus(transport.DataLink.RtuId(), channel.AuthenticationOptions.User) == UpdateKeyStatus.OK)
                     {
                         channel.DoProcessDeferCritical(apdu, transport, startTime, endTime, context);
 
@@ -761,7 +761,7 @@ namespace Protocols.Dnp3.SaV5
                     if (channel.AuthenticationOptions.AggressiveMode)
                     {
                         channel.DoProcessAggressive(apdu);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticatedAggressiveModeCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
 
                         if (channel.StationType != StationType.None)
                         {
@@ -775,33 +775,33 @@ namespace Protocols.Dnp3.SaV5
                             }
                             else
                             {
-                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthFailCount);
-                                if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthorizationFailures);
+                                if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                                 {
-                                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                                     // turn around and reply
                                     channel.State = Instance;
                                     channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                        channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFails);
+                                        channel.GetChallengeSequence(apdu), ErrorCode.AuthorizationFailed);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                             if (channel.StationType != StationType.None)
                             {
                                 // turn around and reply
                                 channel.DoSendError(true, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetChallengeSequence(apdu), ErrorCode.ObjectsMissing);
+                                    channel.GetChallengeSequence(apdu), ErrorCode.AggressiveModeNotSupported);
                             }
                         }
                     }
@@ -811,34 +811,34 @@ namespace Protocols.Dnp3.SaV5
                 {
                     if (channel.AuthenticationOptions.AggressiveMode)
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AggressiveModeInvalidMacCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.AuthenticationFailures);
 
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                             if (channel.StationType != StationType.None)
                             {
                                 // turn around and reply
                                 channel.DoSendError(true, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationError);
+                                    channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
                             }
                         }
                     }
                     else
                     {
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorCount);
-                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalDataMessageErrorCount);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
 
-                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSentCount] < channel.Statistics.MaxErrorMessagesSent)
+                        if (channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.Statistics.MaxErrorMessagesSent)
                         {
-                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSentCount);
+                            channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
 
                             if (channel.StationType != StationType.None)
                             {
                                 // turn around and reply
                                 channel.DoSendError(true, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetChallengeSequence(apdu), ErrorCode.ObjectsMissing);
+                                    channel.GetChallengeSequence(apdu), ErrorCode.AggressiveModeNotSupported);
                             }
                         }
                     }
@@ -879,7 +879,7 @@ namespace Protocols.Dnp3.SaV5
                 // for this RTU and user is still unknown.
                 if (channel.StationType == StationType.Primary)
                 {
-                    if (channel.AuthenticationKeyState.GetKeyStatus(rtuId, channel.AuthenticationOptions.User) == UpdateKeyStatus.StatusUnknown)
+                    if (channel.AuthenticationKeyState.GetKeyStatus(rtuId, channel.AuthenticationOptions.User) == UpdateKeyStatus.NotInit)
                     {
                         // start the  key change request
                         // stop  any data  traffic until we sync keys
@@ -888,7 +888,7 @@ namespace Protocols.Dnp3.SaV5
                             // Statistics are reset and the state is switched before the request is
                             // sent, so data traffic waits in the expect-key-status state until
                             // keys are synced.
-                            channel.DoStatisticsReset(Dnp3SecurityStatistics.ResetCount);
+                            channel.DoStatisticsReset(Dnp3SecurityStatistics.RekeysRestarts);
         
                             channel.State = Dnp3AppSaV5ChannelStateSendExpectKeyStatusResponse.Instance;
                             channel.DoSendKeyStatusRequest();

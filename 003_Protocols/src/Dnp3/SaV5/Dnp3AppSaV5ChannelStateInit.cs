@@ -1,9 +1,5 @@
 using BaseData;
 using BaseData.Dnp;
-using BaseData.Dnp.Objects;
-using BaseData.Dnp.Objects.DocRef;
-using BaseData.Dnp.Objects.SecStatV5;
-using BaseData.Dnp.Objects.TimeSyncV5;
 using BaseData.Iec101;
 
 namespace Protocols.Dnp3.SaV5
@@ -65,9 +61,9 @@ namespace Protocols.Dnp3.SaV5
 			// Only a master starts a key status exchange, and only when the outgoing message is
 			// not itself an authentication request and the test option that skips key changes is
 			// off.
-			if ((apdu.ApplicationFunction != APFunction.AuthenticateRequest) &&
+			if ((apdu.ApplicationFunction != APFunction.AuthenticationRequest) &&
 				(!channel.AuthenticationOptions.TestNoKeyChange) &&
-				(channel.StationType == StationType.Master))
+				(channel.StationType == Iec.StationType.Primary))
 			{
 				// The state is switched before the key status request is sent so its reply goes to
 				// the expecting state.

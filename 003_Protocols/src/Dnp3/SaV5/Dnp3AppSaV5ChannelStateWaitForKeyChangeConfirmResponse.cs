@@ -45,16 +45,16 @@ namespace Protocols.Dnp3.SaV5
                 // counted as a receive only.
                 case Dnp3AppSaV5StateEvent.KeyStatusNotOk:
                     channel.DoProcessKeyStatus(apdu);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumReceives);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
                     break;
 
                 case Dnp3AppSaV5StateEvent.KeyStatusOk:
                     // On success the auth-failure count is raised while the not-updating and
                     // rekey-due-to-failure counters are reset. The timer is then cancelled and the
                     // channel goes idle before the new key is applied.
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumAuthFailures);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.StatsErrorsAddrNotUpdating);
-                    channel.DoStatisticsReset(Dnp3SecurityStatistics.StatsNumRekeysDueToAuthFailure);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SessionKeyChanges);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.UnexpectedMessages);
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.RekeysAuthenticationFailure);
                     channel.CancelReplyTimer();
                     channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
                     channel.DoProcessKeyStatus(apdu);
@@ -67,21 +67,21 @@ namespace Protocols.Dnp3.SaV5
                 // receive, not-updating and invalid-reply counters without changing state.
                 case Dnp3AppSaV5StateEvent.ChallengeOk:
                 case Dnp3AppSaV5StateEvent.ChallengeInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumReceives);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsErrorsAddrNotUpdating);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsReplyInvalid);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
 
                 case Dnp3AppSaV5StateEvent.CriticalAsdu:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumReceives);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsErrorsAddrNotUpdating);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsReplyInvalid);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
 
                 case Dnp3AppSaV5StateEvent.KeyStatusInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumReceives);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsErrorsAddrNotUpdating);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsReplyInvalid);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
 
                 default:
@@ -94,9 +94,9 @@ namespace Protocols.Dnp3.SaV5
             // The same <= limit applies as in the key-status wait, so a failed confirmation is
             // retried by starting again from a key status request.
             channel.DoTimeout(context);
-            if (channel.Statistics[(int)Dnp3SecurityStatistics.StatsNumReplyTimeouts] <= channel.Statistics.MaxReplyTimeouts)
+            if (channel.Statistics[(int)Dnp3SecurityStatistics.ReplyTimeouts] <= channel.Statistics.MaxReplyTimeouts)
             {
-                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumReplyTimeouts);
+                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyTimeouts);
 
                 channel.State = Dnp3AppSaV5ChannelStateSendExpectKeyStatusResponse.Instance;
                 channel.DoSendKeyStatusRequest();
@@ -105,7 +105,7 @@ namespace Protocols.Dnp3.SaV5
             {
                 // When the limit is passed, the removal count is raised and the channel goes idle
                 // before the reply-timeout key change is handled.
-                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsAdministrativeRemovalCount);
+                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FailedSessionKeyChanges);
 
                 channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
                 channel.DoProcessReplyTimeoutKeyChange();

@@ -67,22 +67,22 @@ namespace Protocols.Dnp3.SaV5
                 // left untouched.
                 case Dnp3AppSaV5StateEvent.ChallengeOk:
                 case Dnp3AppSaV5StateEvent.ChallengeInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumReceives);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsErrorsAddrNotUpdating);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsReplyInvalid);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
 
                 case Dnp3AppSaV5StateEvent.CriticalAsdu:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumReceives);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsErrorsAddrNotUpdating);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsReplyInvalid);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
 
                 // An invalid key status is not counted as a receive, only as not-updating and as
                 // an invalid reply.
                 case Dnp3AppSaV5StateEvent.KeyStatusInvalid:
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsErrorsAddrNotUpdating);
-                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsReplyInvalid);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.UnexpectedMessages);
+                    channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     break;
 
                 default:
@@ -96,9 +96,9 @@ namespace Protocols.Dnp3.SaV5
             channel.DoTimeout(context);
             // The comparison is <=, so timeouts are retried until the count exceeds the maximum.
             // With a maximum of 2, the counts 0, 1 and 2 each retry, which gives three retries.
-            if (channel.Statistics[(int)Dnp3SecurityStatistics.StatsNumReplyTimeouts] <= channel.Statistics.MaxReplyTimeouts)
+            if (channel.Statistics[(int)Dnp3SecurityStatistics.ReplyTimeouts] <= channel.Statistics.MaxReplyTimeouts)
             {
-                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsNumReplyTimeouts);
+                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ReplyTimeouts);
 
                 // The state is set before the request goes out so the send completion is handled
                 // by the key-status send state.
@@ -109,7 +109,7 @@ namespace Protocols.Dnp3.SaV5
             {
                 // Once retries run out, the removal count is raised and the channel goes idle
                 // before the reply-timeout key change is processed.
-                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.StatsAdministrativeRemovalCount);
+                channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FailedSessionKeyChanges);
 
                 channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
                 channel.DoProcessReplyTimeoutKeyChange();

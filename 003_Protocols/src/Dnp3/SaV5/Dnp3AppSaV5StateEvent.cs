@@ -35,5 +35,6 @@ namespace Protocols.Dnp3.SaV5
         UpdateKeyChangeInvalid = 27,
         UpdateKeyAuthOk = 28,
         UpdateKeyAuthInvalid = 29,
+        TransportDropped = 30,
     }
 }

@@ -19,6 +19,8 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
+using RSACng = Security.Cryptography.RSACng;
+using DSACng = Security.CryptographyDsa.DSACng;
 
 namespace TestSet6000.BouncyCastle
 {
@@ -316,7 +318,7 @@ namespace TestSet6000.BouncyCastle
 
             switch (certificateType)
             {
-                case CertificateType.ID:
+                case CertificateType.Id:
                     var idCert = CreateSelfSignedIdCertificate(
                         DotNetUtilities.GetDsaKeyPair(dsaKey),
                         DotNetUtilities.GetDsaPublicKey(dsaPublicKey),
@@ -327,7 +329,7 @@ namespace TestSet6000.BouncyCastle
 
                     return idCert.GetEncoded();
 
-                case CertificateType.ATTRIBUTE:
+                case CertificateType.Attribute:
                     var attrCert = CreateSelfSignedAttributeCertificate(
                         DotNetUtilities.GetDsaKeyPair(dsaKey),
                         name,
@@ -349,7 +351,7 @@ namespace TestSet6000.BouncyCastle
 
             switch (certificateType)
             {
-                case CertificateType.ID:
+                case CertificateType.Id:
                     X509Certificate idCert = ParseIdCertificate(certData);
                     if (idCert != null)
                     {
@@ -363,7 +365,7 @@ namespace TestSet6000.BouncyCastle
 
                     break;
 
-                case CertificateType.ATTRIBUTE:
+                case CertificateType.Attribute:
                     var attrCert = ParseAttributeCertificate(certData);
                     if (attrCert != null && attrCert.Holder.GetEntityNames().Count() > 0)
                     {
