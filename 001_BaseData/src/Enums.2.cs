@@ -517,6 +517,7 @@ namespace BaseData
         ShortTime,
         TimeSeconds,
         TimeSecondsMilliseconds,
-        TimeSecondsHundreds
+        TimeSecondsHundreds,
+        Source
     }
 }

@@ -66,15 +66,15 @@ public class DataLinkIec104 : DataLink
             // apart from S-format (clear). For example, 0x07 is U-format and 0x01 is S-format.
             if ((Control & (uint)1) == 0)
             {
-                return ControlFormat.I_Frame;
+                return ControlFormat.IFormat;
             }
 
             if ((Control & (uint)2) != 0)
             {
-                return ControlFormat.U_Frame;
+                return ControlFormat.UFormat;
             }
 
-            return ControlFormat.S_Frame;
+            return ControlFormat.SFormat;
         }
     }
 

@@ -147,8 +147,8 @@ namespace Protocols.Iec
 			lock( this.Lock )
 			{	
 				// Check if I-Frames are pending
-				if( (type & UFormatTypes.StopDT_ACT) == UFormatTypes.StopDT_ACT ||
-					(type & UFormatTypes.StopDT_CON) == UFormatTypes.StopDT_CON )
+				if( (type & UFormatTypes.StopDTAct) == UFormatTypes.StopDTAct ||
+					(type & UFormatTypes.StopDTCon) == UFormatTypes.StopDTCon )
 				{
 					// A stop request must not leave received I-frames unacknowledged, so a pending
 					// S-frame goes out ahead of the U-frame under the same lock.
@@ -179,7 +179,7 @@ namespace Protocols.Iec
 			lock( this.Lock )
 			{	
 				// If we're not a controlled station, we need to receive a StartDT_ACT before we can send
-				if (this.Iec104Options.StationType != Iec104StationType.Controlled)
+				if (this.Iec104Options.StationType != StationType.Secondary)
 				{
 					if (!StartDT)
 						return false;
@@ -261,12 +261,12 @@ namespace Protocols.Iec
 									{
 										switch(dataLink.ControlType)
 										{
-											case ControlFormat.Information:
+											case ControlFormat.IFormat:
 												// Update AckVS
 												this.AckVS = dataLink.NR;
 												break;
 
-											case ControlFormat.Supervisory:
+											case ControlFormat.SFormat:
 												// Update AckVS
 												this.AckVS = dataLink.NR;
 
@@ -275,11 +275,11 @@ namespace Protocols.Iec
 																							remainingData, 
 																							e.StartTime, 
 																							e.EndTime,
-																							(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave,
+																							(this.Iec104Options.StationType == StationType.Secondary) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave,
 																							dataLink));
 												break;
 
-											case ControlFormat.Unnumbered:
+											case ControlFormat.UFormat:
 
 												// These flags mark a control frame as sent and still
 												// waiting for its confirmation. The flag is cleared
@@ -323,7 +323,7 @@ namespace Protocols.Iec
 									}
 
 									// Raise the send complete only if this isn't a supervisory frame
-									if(dataLink.ControlType != ControlFormat.Supervisory)
+									if(dataLink.ControlType != ControlFormat.SFormat)
 									{
 										RaiseSendComplete(this, new ProtocolDataEventArgs(remainingData, e.StartTime, e.EndTime, dataLink, state.Context));
 									}
@@ -392,7 +392,7 @@ namespace Protocols.Iec
 							{
 								switch(dataLink.ControlType)
 								{
-									case ControlFormat.Information:
+									case ControlFormat.IFormat:
 										// Update AckVR
 										this.AckVR = dataLink.NR;
 
@@ -405,7 +405,7 @@ namespace Protocols.Iec
 																	remainingData, 
 																	e.StartTime, 
 																	e.EndTime,
-																	(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster,
+																	(this.Iec104Options.StationType == StationType.Secondary) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster,
 																	dataLink));
 										
 											// Send pending S-Frame if VR != AckVS
@@ -432,7 +432,7 @@ namespace Protocols.Iec
 											StartDT = false;
 											StopDT = true;
 
-											ProtocolDataCollection dataLinkDataU = BuildDataLinkUnnumbered(UFormatTypes.StopDT_ACT);
+											ProtocolDataCollection dataLinkDataU = BuildDataLinkUnnumbered(UFormatTypes.StopDTAct);
 
 											SendDataLink(FrameType.Variable,
 													   dataLinkDataU,
@@ -493,7 +493,7 @@ namespace Protocols.Iec
 										}
 										break;
 
-									case ControlFormat.Supervisory:
+									case ControlFormat.SFormat:
 										// Update AckVR
 										this.AckVR = dataLink.NR;
 
@@ -502,11 +502,11 @@ namespace Protocols.Iec
 																					remainingData, 
 																					e.StartTime, 
 																					e.EndTime,
-																					(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster,
+																					(this.Iec104Options.StationType == StationType.Secondary) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster,
 																					dataLink));
 										break;
 
-									case ControlFormat.Unnumbered:
+									case ControlFormat.UFormat:
 										// Raise the receive complete
 										RaiseReceiveComplete(this, new ProtocolDataEventArgs(remainingData, e.StartTime, e.EndTime, dataLink, state.Context));
 										
@@ -518,7 +518,7 @@ namespace Protocols.Iec
 											// Send a STARTDT_CON Frame
 											this.StartDT = true;
 											SendAsynchState = new Communication.AsynchState(null, 0, e.Context);
-											ProtocolDataCollection dataLinkDataU = BuildDataLinkUnnumbered(UFormatTypes.StartDT_CON);
+											ProtocolDataCollection dataLinkDataU = BuildDataLinkUnnumbered(UFormatTypes.StartDTCon);
 
 											SendDataLink(FrameType.Variable, dataLinkDataU, SendAsynchState);
 										}
@@ -531,7 +531,7 @@ namespace Protocols.Iec
 											// Send a STOPDT_CON Frame
 											this.StartDT = false;
 											SendAsynchState = new Communication.AsynchState(null, 0, e.Context);
-											ProtocolDataCollection dataLinkDataU = BuildDataLinkUnnumbered(UFormatTypes.StopDT_CON);
+											ProtocolDataCollection dataLinkDataU = BuildDataLinkUnnumbered(UFormatTypes.StopDTCon);
 
 											SendDataLink(FrameType.Variable, dataLinkDataU, SendAsynchState);
 										}
@@ -543,7 +543,7 @@ namespace Protocols.Iec
 											
 											// Send a TESTFR_CON Frame
 											SendAsynchState = new Communication.AsynchState(null, 0, e.Context);
-											ProtocolDataCollection dataLinkDataU = BuildDataLinkUnnumbered(UFormatTypes.TestFR_CON);
+											ProtocolDataCollection dataLinkDataU = BuildDataLinkUnnumbered(UFormatTypes.TestFRCon);
 
 											SendDataLink(FrameType.Variable, dataLinkDataU, SendAsynchState);
 										}
@@ -691,7 +691,7 @@ namespace Protocols.Iec
 								remainingData, 
 								e.StartTime, 
 								e.EndTime,
-								(this.Iec104Options.StationType == Iec104StationType.Controlled) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave,
+								(this.Iec104Options.StationType == StationType.Secondary) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave,
 								dataLink));
 							return;
 						}
@@ -769,7 +769,7 @@ namespace Protocols.Iec
 			if (state != null)
 			{
 				// Create the Data Link
-				ProtocolDataCollection dataLink = BuildDataLinkUnnumbered(UFormatTypes.TestFR_ACT);
+				ProtocolDataCollection dataLink = BuildDataLinkUnnumbered(UFormatTypes.TestFRAct);
 
 				// Send the data
 				SendDataLink(FrameType.Variable, dataLink, state);
@@ -866,7 +866,7 @@ namespace Protocols.Iec
 			ProtocolDataCollection dataLink = new ProtocolDataCollection();
 
 			// Create the data link
-			byte controlField = (byte)(type | UFormatTypes.Identifier);
+			byte controlField = (byte)((byte)type | (byte)ControlFormat.UFormat);
 
 			// Add the control
 			dataLink.Add(new ProtocolData(controlField));

@@ -697,12 +697,12 @@ namespace Protocols.Iec
                                     {
                                         application = ParseApplication(dataLink, applicationData);
                                         // check for an activation confirm
-                                        if (application.TypeIdentifier != TypeIdentification.None)
+                                        if (application.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                         {
                                             switch (application.Cot.Cause)
                                             {
-                                                case Cause.ActivationConfirm:
-                                                case Cause.DeactivationConfirm:
+                                                case Cause.ActivationConfirmation:
+                                                case Cause.DeactivationConfirmation:
                                                     // A confirmation clears the await state only if a
                                                     // command is pending. Confirmations that arrive
                                                     // without a pending command or after a timeout
@@ -720,7 +720,7 @@ namespace Protocols.Iec
 
                                         // Empty or too short data units are only reported for
                                         // statistics and never raised as received.
-                                        if (application.TypeIdentifier != TypeIdentification.None)
+                                        if (application.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                         {
                                             RaiseReceiveComplete(this, new ProtocolDataEventArgs(readBuffer, e.StartTime, e.EndTime, application, state.Context));
                                             if (DLIec101Options.Balanced == false)
@@ -752,12 +752,12 @@ namespace Protocols.Iec
                                     {
                                         application = ParseApplication(dataLink, applicationData);
 
-                                        if (application.TypeIdentifier != TypeIdentification.None)
+                                        if (application.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                         {
                                             switch (application.Cot.Cause)
                                             {
-                                                case Cause.ActivationConfirm:
-                                                case Cause.DeactivationConfirm:
+                                                case Cause.ActivationConfirmation:
+                                                case Cause.DeactivationConfirmation:
                                                     if (ApplicationState.ApplicationState == APState.AwaitConfirm)
                                                     {
                                                         DisableTimer();
@@ -769,7 +769,7 @@ namespace Protocols.Iec
                                         // for application layer statistics
                                         RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, dataLink.Frame.FrameData, e.StartTime, e.EndTime, direction, application, null));
 
-                                        if (application.TypeIdentifier != TypeIdentification.None)
+                                        if (application.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                         {
                                             // A primary IdleStatus03 frame is held until the
                                             // matching secondary ack is sent. The ack handling in
@@ -1009,7 +1009,7 @@ namespace Protocols.Iec
             // Returns the current Poll value unless a case below returns false.
             switch (application.Cot.Cause)
             {
-                case Cause.ActivationConfirm:     // 7
+                case Cause.ActivationConfirmation:     // 7
                     // A positive activation confirmation of an interrogation keeps polling on,
                     // because more data follows. A confirmation of a select stops it. Other types
                     // stop polling.
@@ -1044,21 +1044,21 @@ namespace Protocols.Iec
                     }
                     break;
                 // 5,9,10,13
-                case Cause.Requested:
-                case Cause.DeactivationConfirm:
+                case Cause.Request:
+                case Cause.DeactivationConfirmation:
                 case Cause.ActivationTermination:
                 case Cause.FileTransfer:
                 // 44,45,46,47
                 case Cause.UnknownTypeIdentification:
-                case Cause.UnknownCotCause:
-                case Cause.UnknownCa:
-                case Cause.UnknownObjectAddress:
+                case Cause.UnknownCot:
+                case Cause.UnknownCommonAddress:
+                case Cause.UnknownIoa:
                     return false;
                 // 6,8,11,12
                 case Cause.Activation:
                 case Cause.Deactivation:
-                case Cause.ReturnRemote:
-                case Cause.ReturnLocal:
+                case Cause.ReturnRemoteCommand:
+                case Cause.ReturnLocalCommand:
                     break;
             }
             return Poll;

@@ -160,7 +160,7 @@ namespace Protocols.Iec
         {
             // Do not see how this is possible but keep as a global test case.
             // also used when testing to disconnect the link from the upper layers
-            if (typeId == TypeIdentification.UNDEFINED)
+            if (typeId == TypeIdentification.M_Not_Defined)
             {
                 // An UNDEFINED type sends only the U-format control frame with an empty payload,
                 // bypassing the idle check.
@@ -189,7 +189,7 @@ namespace Protocols.Iec
             {
                 // Only activation and deactivation wait for a confirm; the send-complete handler
                 // then starts the application timer.
-                if (cot.Cause == Cause.ACTIVATION || cot.Cause == Cause.DEACTIVATION)
+                if (cot.Cause == Cause.Activation || cot.Cause == Cause.Deactivation)
                 {
                     ApplicationState.ApplicationState = APState.AwaitConfirm;
                 }
@@ -227,7 +227,7 @@ namespace Protocols.Iec
                             {
                                 switch (dl.ControlType)
                                 {
-                                    case ControlFormat.APCI:
+                                    case ControlFormat.SFormat:
                                     case ControlFormat.UFormat:
                                         RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, dl.Frame.FrameData, e.StartTime, e.EndTime, e.MessageDirection,
                                             new ApplicationIec(dl), null));
@@ -341,9 +341,9 @@ namespace Protocols.Iec
                                     // UNDEFINED means the packet is not yet complete, so no
                                     // confirm check or receive-complete is raised until the rest
                                     // arrives.
-                                    if (ap.TypeIdentifier != TypeIdentification.UNDEFINED)
+                                    if (ap.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                     {
-                                        if (ap.Cot.Cause == Cause.ACTIVATION_CON || ap.Cot.Cause == Cause.DEACTIVATION_CON)
+                                        if (ap.Cot.Cause == Cause.ActivationConfirmation || ap.Cot.Cause == Cause.DeactivationConfirmation)
                                         {
                                             if (ApplicationState.ApplicationState == APState.AwaitConfirm)
                                             {
@@ -357,7 +357,7 @@ namespace Protocols.Iec
 
                                     RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, link.Frame.FrameData, e.StartTime, e.EndTime, direction,
                                         ap, null));
-                                    if (ap.TypeIdentifier != TypeIdentification.UNDEFINED)
+                                    if (ap.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                     {
                                         RaiseReceiveComplete(this, new ProtocolDataEventArgs(msg, e.StartTime, e.EndTime, ap, state.Context));
                                     }

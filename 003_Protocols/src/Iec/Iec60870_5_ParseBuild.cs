@@ -126,7 +126,7 @@ namespace Protocols.Iec
                 {
                     #region Monitor direction
 
-                    case TypeIdentification.M_SP_NA: // Single Point
+                    case TypeIdentification.M_SP_NA_1: // Single Point
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -143,7 +143,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_SP_TA: // Single Point with time tag
+                    case TypeIdentification.M_SP_TA_1: // Single Point with time tag
                         {
                             if (!applicationData.DataAvailable(position + 1 + 3))
                             {
@@ -163,7 +163,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_DP_NA: // Double Point
+                    case TypeIdentification.M_DP_NA_1: // Double Point
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -179,7 +179,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_DP_TA: // Double Point with time tag
+                    case TypeIdentification.M_DP_TA_1: // Double Point with time tag
                         {
                             if (!applicationData.DataAvailable(position + 1 + 3))
                             {
@@ -197,7 +197,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ST_NA: // Step Position
+                    case TypeIdentification.M_ST_NA_1: // Step Position
                         {
                             if (!applicationData.DataAvailable(position + 2))
                             {
@@ -216,7 +216,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ST_TA: // Step Position with time tag
+                    case TypeIdentification.M_ST_TA_1: // Step Position with time tag
                         {
                             if (!applicationData.DataAvailable(position + 2 + 3))
                             {
@@ -234,7 +234,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_BO_NA: // Bit string
+                    case TypeIdentification.M_BO_NA_1: // Bit string
                         {
                             if (!applicationData.DataAvailable(position + 5))
                             {
@@ -251,7 +251,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_BO_TA: // Bit string with time tag
+                    case TypeIdentification.M_BO_TA_1: // Bit string with time tag
                         {
                             if (!applicationData.DataAvailable(position + 5 + 3))
                             {
@@ -269,7 +269,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_NA: // Normalized
+                    case TypeIdentification.M_ME_NA_1: // Normalized
                         {
                             if (!applicationData.DataAvailable(position + 3))
                             {
@@ -286,7 +286,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TA: // Normalized with time tag
+                    case TypeIdentification.M_ME_TA_1: // Normalized with time tag
                         {
                             if (!applicationData.DataAvailable(position + 3 + 3))
                             {
@@ -304,7 +304,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_NB: // Scale
+                    case TypeIdentification.M_ME_NB_1: // Scale
                         {
                             if (!applicationData.DataAvailable(position + 3))
                             {
@@ -319,7 +319,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TB: // Scale with time tag
+                    case TypeIdentification.M_ME_TB_1: // Scale with time tag
                         {
                             if (!applicationData.DataAvailable(position + 3 + 3))
                             {
@@ -337,7 +337,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_NC: // Float
+                    case TypeIdentification.M_ME_NC_1: // Float
                         {
                             if (!applicationData.DataAvailable(position + 5))
                             {
@@ -352,7 +352,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TC: // Float with time tag
+                    case TypeIdentification.M_ME_TC_1: // Float with time tag
                         {
                             if (!applicationData.DataAvailable(position + 5 + 3))
                             {
@@ -370,7 +370,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_IT_NA: // Integrated totals
+                    case TypeIdentification.M_IT_NA_1: // Integrated totals
                         {
                             if (!applicationData.DataAvailable(position + 5))
                             {
@@ -387,7 +387,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_IT_TA: // Integrated totals with time tag
+                    case TypeIdentification.M_IT_TA_1: // Integrated totals with time tag
                         {
                             if (!applicationData.DataAvailable(position + 5 + 3))
                             {
@@ -405,7 +405,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TA: // Protection event
+                    case TypeIdentification.M_EP_TA_1: // Protection event
                         {
                             if (!applicationData.DataAvailable(position + 3 + 3))
                             {
@@ -427,7 +427,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TB: // Packed start events of protection equipment
+                    case TypeIdentification.M_EP_TB_1: // Packed start events of protection equipment
                         {
                             if (!applicationData.DataAvailable(position + 4 + 3))
                             {
@@ -449,7 +449,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TC: // Packed output circuit info of protection equipment
+                    case TypeIdentification.M_EP_TC_1: // Packed output circuit info of protection equipment
                         {
                             if (!applicationData.DataAvailable(position + 4 + 3))
                             {
@@ -469,7 +469,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_PS_NA: // Packed single-point with change detection
+                    case TypeIdentification.M_PS_NA_1: // Packed single-point with change detection
                         {
                             if (!applicationData.DataAvailable(position + 5))
                             {
@@ -487,7 +487,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_ND: // Normalized no quality
+                    case TypeIdentification.M_ME_ND_1: // Normalized no quality
                         {
                             if (!applicationData.DataAvailable(position + 2))
                             {
@@ -502,7 +502,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_SP_TB: // Single with CP56Time2a
+                    case TypeIdentification.M_SP_TB_1: // Single with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 1 + 7))
                             {
@@ -521,7 +521,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_DP_TB: // Double with CP56Time2a
+                    case TypeIdentification.M_DP_TB_1: // Double with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 1 + 7))
                             {
@@ -538,7 +538,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ST_TB: // Step position with CP56Time2a
+                    case TypeIdentification.M_ST_TB_1: // Step position with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 2 + 7))
                             {
@@ -557,7 +557,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_BO_TB: // Bit string with CP56Time2a
+                    case TypeIdentification.M_BO_TB_1: // Bit string with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 5 + 7))
                             {
@@ -574,7 +574,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TD: // Normalized with CP56Time2a
+                    case TypeIdentification.M_ME_TD_1: // Normalized with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 3 + 7))
                             {
@@ -591,7 +591,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TE: // Scaled with CP56Time2a
+                    case TypeIdentification.M_ME_TE_1: // Scaled with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 3 + 7))
                             {
@@ -608,7 +608,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TF: // Float with CP56Time2a
+                    case TypeIdentification.M_ME_TF_1: // Float with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 5 + 7))
                             {
@@ -625,7 +625,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_IT_TB: // Integrated totals with CP56Time2a
+                    case TypeIdentification.M_IT_TB_1: // Integrated totals with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 5 + 7))
                             {
@@ -642,7 +642,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TD: // Protection event with CP56Time2a
+                    case TypeIdentification.M_EP_TD_1: // Protection event with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 3 + 7))
                             {
@@ -660,7 +660,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TE: // Packed start events of protection equipment with CP56Time2a
+                    case TypeIdentification.M_EP_TE_1: // Packed start events of protection equipment with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 4 + 7))
                             {
@@ -679,7 +679,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TF: // Packed output circuit info of protection equipment with CP56Time2a
+                    case TypeIdentification.M_EP_TF_1: // Packed output circuit info of protection equipment with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 4 + 7))
                             {
@@ -702,7 +702,7 @@ namespace Protocols.Iec
 
                     #region Control direction
 
-                    case TypeIdentification.C_SC_NA: // Single command
+                    case TypeIdentification.C_SC_NA_1: // Single command
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -717,7 +717,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_DC_NA: // Double command
+                    case TypeIdentification.C_DC_NA_1: // Double command
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -732,7 +732,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_RC_NA: // Regulating step command
+                    case TypeIdentification.C_RC_NA_1: // Regulating step command
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -747,7 +747,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_NA: // Set-point command, normalized value
+                    case TypeIdentification.C_SE_NA_1: // Set-point command, normalized value
                         {
                             if (!applicationData.DataAvailable(position + 3))
                             {
@@ -762,7 +762,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_NB: // Set-point command, scaled value
+                    case TypeIdentification.C_SE_NB_1: // Set-point command, scaled value
                         {
                             if (!applicationData.DataAvailable(position + 3))
                             {
@@ -777,7 +777,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_NC: // Set-point command, short floating point number
+                    case TypeIdentification.C_SE_NC_1: // Set-point command, short floating point number
                         {
                             if (!applicationData.DataAvailable(position + 5))
                             {
@@ -792,7 +792,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_BO_NA: // Bit string 32 bit
+                    case TypeIdentification.C_BO_NA_1: // Bit string 32 bit
                         {
                             if (!applicationData.DataAvailable(position + 4))
                             {
@@ -808,7 +808,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SC_TA: // Single command with CP56Time2a
+                    case TypeIdentification.C_SC_TA_1: // Single command with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 1 + 7))
                             {
@@ -825,7 +825,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_DC_TA: // Double command with CP56Time2a
+                    case TypeIdentification.C_DC_TA_1: // Double command with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 1 + 7))
                             {
@@ -842,7 +842,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_RC_TA: // Regulating step command with CP56Time2a
+                    case TypeIdentification.C_RC_TA_1: // Regulating step command with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 1 + 7))
                             {
@@ -859,7 +859,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_TA: // Set-point command, normalized value with CP56Time2a
+                    case TypeIdentification.C_SE_TA_1: // Set-point command, normalized value with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 3 + 7))
                             {
@@ -876,7 +876,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_TB: // Set-point command, scaled value with CP56Time2a
+                    case TypeIdentification.C_SE_TB_1: // Set-point command, scaled value with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 3 + 7))
                             {
@@ -893,7 +893,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_TC: // Set-point command, short floating point number with CP56Time2a
+                    case TypeIdentification.C_SE_TC_1: // Set-point command, short floating point number with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 5 + 7))
                             {
@@ -910,7 +910,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_BO_TA: // Bit string 32 bit with CP56Time2a
+                    case TypeIdentification.C_BO_TA_1: // Bit string 32 bit with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 4 + 7))
                             {
@@ -932,7 +932,7 @@ namespace Protocols.Iec
 
                     #region System information
 
-                    case TypeIdentification.M_EI_NA: // End of initialization
+                    case TypeIdentification.M_EI_NA_1: // End of initialization
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -947,7 +947,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_IC_NA: // Interrogation command
+                    case TypeIdentification.C_IC_NA_1: // Interrogation command
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -962,7 +962,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_CI_NA: // Counter interrogation command
+                    case TypeIdentification.C_CI_NA_1: // Counter interrogation command
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -979,10 +979,10 @@ namespace Protocols.Iec
 
                     // A read command has no element after its address, so no object is added for
                     // it.
-                    case TypeIdentification.C_RD_NA: // Read command
+                    case TypeIdentification.C_RD_NA_1: // Read command
                         break;
 
-                    case TypeIdentification.C_CS_NA: // Clock synchronization command
+                    case TypeIdentification.C_CS_NA_1: // Clock synchronization command
                         {
                             if (!applicationData.DataAvailable(position + 7))
                             {
@@ -998,7 +998,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_TS_NA: // Test command
+                    case TypeIdentification.C_TS_NA_1: // Test command
                         {
                             if (!applicationData.DataAvailable(position + 2))
                             {
@@ -1012,7 +1012,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_RP_NA: // Reset process command
+                    case TypeIdentification.C_RP_NA_1: // Reset process command
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -1027,7 +1027,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_CD_NA: // Delay acquisition command
+                    case TypeIdentification.C_CD_NA_1: // Delay acquisition command
                         {
                             if (!applicationData.DataAvailable(position + 2))
                             {
@@ -1044,7 +1044,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_TS_TA: // Test command with CP56Time2a
+                    case TypeIdentification.C_TS_TA_1: // Test command with CP56Time2a
                         {
                             if (!applicationData.DataAvailable(position + 2 + 7))
                             {
@@ -1063,7 +1063,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.P_ME_NA: // Parameter of measured value, normalized value
+                    case TypeIdentification.P_ME_NA_1: // Parameter of measured value, normalized value
                         {
                             if (!applicationData.DataAvailable(position + 3))
                             {
@@ -1078,7 +1078,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.P_ME_NB: // Parameter of measured value, scaled value
+                    case TypeIdentification.P_ME_NB_1: // Parameter of measured value, scaled value
                         {
                             if (!applicationData.DataAvailable(position + 3))
                             {
@@ -1093,7 +1093,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.P_ME_NC: // Parameter of measured value, short floating point number
+                    case TypeIdentification.P_ME_NC_1: // Parameter of measured value, short floating point number
                         {
                             if (!applicationData.DataAvailable(position + 5))
                             {
@@ -1108,7 +1108,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.P_AC_NA: // Parameter activation
+                    case TypeIdentification.P_AC_NA_1: // Parameter activation
                         {
                             if (!applicationData.DataAvailable(position + 1))
                             {
@@ -1127,7 +1127,7 @@ namespace Protocols.Iec
 
                     #region File transfer
 
-                    case TypeIdentification.F_FR_NA: // File ready
+                    case TypeIdentification.F_FR_NA_1: // File ready
                         {
                             if (!applicationData.DataAvailable(position + 6))
                             {
@@ -1150,7 +1150,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_SR_NA: // Section ready
+                    case TypeIdentification.F_SR_NA_1: // Section ready
                         {
                             if (!applicationData.DataAvailable(position + 7))
                             {
@@ -1173,7 +1173,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_SC_NA: // Call directory, select file, call file, call section
+                    case TypeIdentification.F_SC_NA_1: // Call directory, select file, call file, call section
                         {
                             if (!applicationData.DataAvailable(position + 4))
                             {
@@ -1196,7 +1196,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_LS_NA: // Last section, last segment
+                    case TypeIdentification.F_LS_NA_1: // Last section, last segment
                         {
                             if (!applicationData.DataAvailable(position + 5))
                             {
@@ -1218,7 +1218,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_AF_NA: // Ack file, ack section
+                    case TypeIdentification.F_AF_NA_1: // Ack file, ack section
                         {
                             if (!applicationData.DataAvailable(position + 4))
                             {
@@ -1240,7 +1240,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_SG_NA: // Segment
+                    case TypeIdentification.F_SG_NA_1: // Segment
                         {
                             if (!applicationData.DataAvailable(position + 4))
                             {
@@ -1271,7 +1271,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_DR_TA: // Directory
+                    case TypeIdentification.F_DR_TA_1: // Directory
                         {
                             if (!applicationData.DataAvailable(position + 6 + 7))
                             {
@@ -1375,7 +1375,7 @@ namespace Protocols.Iec
                 {
                     #region Monitor direction
 
-                    case TypeIdentification.M_SP_NA: // Single Point
+                    case TypeIdentification.M_SP_NA_1: // Single Point
                         {
                             // Space is checked before anything is written, so an object is never
                             // partly written. Returning here leaves Index on this object.
@@ -1393,7 +1393,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_SP_TA: // Single Point with time tag
+                    case TypeIdentification.M_SP_TA_1: // Single Point with time tag
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 4, maxSize))
                             {
@@ -1409,7 +1409,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_DP_NA: // Double Point
+                    case TypeIdentification.M_DP_NA_1: // Double Point
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
@@ -1423,7 +1423,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_DP_TA: // Double Point with time tag
+                    case TypeIdentification.M_DP_TA_1: // Double Point with time tag
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 4, maxSize))
                             {
@@ -1439,7 +1439,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ST_NA: // Step Position
+                    case TypeIdentification.M_ST_NA_1: // Step Position
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 2, maxSize))
                             {
@@ -1457,7 +1457,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ST_TA: // Step Position with time tag
+                    case TypeIdentification.M_ST_TA_1: // Step Position with time tag
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 5, maxSize))
                             {
@@ -1475,7 +1475,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_BO_NA: // Bit string
+                    case TypeIdentification.M_BO_NA_1: // Bit string
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 5, maxSize))
                             {
@@ -1492,7 +1492,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_BO_TA: // Bit string with time tag
+                    case TypeIdentification.M_BO_TA_1: // Bit string with time tag
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 8, maxSize))
                             {
@@ -1510,7 +1510,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_NA: // Normalized
+                    case TypeIdentification.M_ME_NA_1: // Normalized
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 3, maxSize))
                             {
@@ -1527,7 +1527,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TA: // Normalized with time tag
+                    case TypeIdentification.M_ME_TA_1: // Normalized with time tag
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 6, maxSize))
                             {
@@ -1545,7 +1545,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_NB: // Scale
+                    case TypeIdentification.M_ME_NB_1: // Scale
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 3, maxSize))
                             {
@@ -1561,7 +1561,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TB: // Scale with time tag
+                    case TypeIdentification.M_ME_TB_1: // Scale with time tag
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 6, maxSize))
                             {
@@ -1579,7 +1579,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_NC: // Float
+                    case TypeIdentification.M_ME_NC_1: // Float
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 5, maxSize))
                             {
@@ -1595,7 +1595,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TC: // Float with time tag
+                    case TypeIdentification.M_ME_TC_1: // Float with time tag
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 8, maxSize))
                             {
@@ -1613,7 +1613,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_IT_NA: // Integrated totals
+                    case TypeIdentification.M_IT_NA_1: // Integrated totals
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 5, maxSize))
                             {
@@ -1630,7 +1630,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_IT_TA: // Integrated totals with time tag
+                    case TypeIdentification.M_IT_TA_1: // Integrated totals with time tag
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 8, maxSize))
                             {
@@ -1648,7 +1648,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TA: // Protection event
+                    case TypeIdentification.M_EP_TA_1: // Protection event
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 6, maxSize))
                             {
@@ -1666,7 +1666,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TB: // Packed start events of protection equipment
+                    case TypeIdentification.M_EP_TB_1: // Packed start events of protection equipment
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 7, maxSize))
                             {
@@ -1686,7 +1686,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TC: // Packed output circuit info of protection equipment
+                    case TypeIdentification.M_EP_TC_1: // Packed output circuit info of protection equipment
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 7, maxSize))
                             {
@@ -1704,7 +1704,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_PS_NA: // Packed single-point with change detection
+                    case TypeIdentification.M_PS_NA_1: // Packed single-point with change detection
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 5, maxSize))
                             {
@@ -1726,7 +1726,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_ND: // Normalized no quality
+                    case TypeIdentification.M_ME_ND_1: // Normalized no quality
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 2, maxSize))
                             {
@@ -1742,7 +1742,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_SP_TB: // Single with CP56Time2a
+                    case TypeIdentification.M_SP_TB_1: // Single with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 8, maxSize))
                             {
@@ -1758,7 +1758,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_DP_TB: // Double with CP56Time2a
+                    case TypeIdentification.M_DP_TB_1: // Double with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 8, maxSize))
                             {
@@ -1774,7 +1774,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ST_TB: // Step position with CP56Time2a
+                    case TypeIdentification.M_ST_TB_1: // Step position with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 9, maxSize))
                             {
@@ -1792,7 +1792,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_BO_TB: // Bit string with CP56Time2a
+                    case TypeIdentification.M_BO_TB_1: // Bit string with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 12, maxSize))
                             {
@@ -1810,7 +1810,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TD: // Normalized with CP56Time2a
+                    case TypeIdentification.M_ME_TD_1: // Normalized with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 10, maxSize))
                             {
@@ -1828,7 +1828,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TE: // Scaled with CP56Time2a
+                    case TypeIdentification.M_ME_TE_1: // Scaled with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 10, maxSize))
                             {
@@ -1846,7 +1846,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_ME_TF: // Float with CP56Time2a
+                    case TypeIdentification.M_ME_TF_1: // Float with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 12, maxSize))
                             {
@@ -1864,7 +1864,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_IT_TB: // Integrated totals with CP56Time2a
+                    case TypeIdentification.M_IT_TB_1: // Integrated totals with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 12, maxSize))
                             {
@@ -1882,7 +1882,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TD: // Protection event with CP56Time2a
+                    case TypeIdentification.M_EP_TD_1: // Protection event with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 10, maxSize))
                             {
@@ -1900,7 +1900,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TE: // Packed start events of protection equipment with CP56Time2a
+                    case TypeIdentification.M_EP_TE_1: // Packed start events of protection equipment with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 11, maxSize))
                             {
@@ -1918,7 +1918,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.M_EP_TF: // Packed output circuit info of protection equipment with CP56Time2a
+                    case TypeIdentification.M_EP_TF_1: // Packed output circuit info of protection equipment with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 11, maxSize))
                             {
@@ -1940,7 +1940,7 @@ namespace Protocols.Iec
 
                     #region Control direction
 
-                    case TypeIdentification.C_SC_NA: // Single command
+                    case TypeIdentification.C_SC_NA_1: // Single command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
@@ -1959,7 +1959,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_DC_NA: // Double command
+                    case TypeIdentification.C_DC_NA_1: // Double command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
@@ -1975,7 +1975,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_RC_NA: // Regulating step command
+                    case TypeIdentification.C_RC_NA_1: // Regulating step command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
@@ -1991,7 +1991,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_NA: // Set-point command, normalized value
+                    case TypeIdentification.C_SE_NA_1: // Set-point command, normalized value
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 3, maxSize))
                             {
@@ -2008,7 +2008,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_NB: // Set-point command, scaled value
+                    case TypeIdentification.C_SE_NB_1: // Set-point command, scaled value
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 3, maxSize))
                             {
@@ -2024,7 +2024,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_NC: // Set-point command, short floating point number
+                    case TypeIdentification.C_SE_NC_1: // Set-point command, short floating point number
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 5, maxSize))
                             {
@@ -2040,7 +2040,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_BO_NA: // Bit string 32 bit
+                    case TypeIdentification.C_BO_NA_1: // Bit string 32 bit
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 4, maxSize))
                             {
@@ -2054,7 +2054,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SC_TA: // Single command with CP56Time2a
+                    case TypeIdentification.C_SC_TA_1: // Single command with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 8, maxSize))
                             {
@@ -2072,7 +2072,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_DC_TA: // Double command with CP56Time2a
+                    case TypeIdentification.C_DC_TA_1: // Double command with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 8, maxSize))
                             {
@@ -2090,7 +2090,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_RC_TA: // Regulating step command with CP56Time2a
+                    case TypeIdentification.C_RC_TA_1: // Regulating step command with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 8, maxSize))
                             {
@@ -2108,7 +2108,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_TA: // Set-point command, normalized value with CP56Time2a
+                    case TypeIdentification.C_SE_TA_1: // Set-point command, normalized value with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 10, maxSize))
                             {
@@ -2126,7 +2126,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_TB: // Set-point command, scaled value with CP56Time2a
+                    case TypeIdentification.C_SE_TB_1: // Set-point command, scaled value with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 10, maxSize))
                             {
@@ -2144,7 +2144,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_SE_TC: // Set-point command, short floating point number with CP56Time2a
+                    case TypeIdentification.C_SE_TC_1: // Set-point command, short floating point number with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 12, maxSize))
                             {
@@ -2162,7 +2162,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_BO_TA: // Bit string 32 bit with CP56Time2a
+                    case TypeIdentification.C_BO_TA_1: // Bit string 32 bit with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 11, maxSize))
                             {
@@ -2182,7 +2182,7 @@ namespace Protocols.Iec
 
                     #region System information
 
-                    case TypeIdentification.M_EI_NA: // End of initialization
+                    case TypeIdentification.M_EI_NA_1: // End of initialization
                         {
                             // End of initialization reserves space for the address only, and only
                             // the address is written.
@@ -2196,7 +2196,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_IC_NA: // Interrogation command
+                    case TypeIdentification.C_IC_NA_1: // Interrogation command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
@@ -2210,7 +2210,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_CI_NA: // Counter interrogation command
+                    case TypeIdentification.C_CI_NA_1: // Counter interrogation command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
@@ -2224,7 +2224,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_RD_NA: // Read command
+                    case TypeIdentification.C_RD_NA_1: // Read command
                         {
                             // A read command reserves space for the address only, and only the
                             // address is written.
@@ -2238,7 +2238,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_CS_NA: // Clock synchronization command
+                    case TypeIdentification.C_CS_NA_1: // Clock synchronization command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 7, maxSize))
                             {
@@ -2252,7 +2252,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_TS_NA: // Test command
+                    case TypeIdentification.C_TS_NA_1: // Test command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 2, maxSize))
                             {
@@ -2267,7 +2267,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_RP_NA: // Reset process command
+                    case TypeIdentification.C_RP_NA_1: // Reset process command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
@@ -2281,7 +2281,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_CD_NA: // Delay acquisition command
+                    case TypeIdentification.C_CD_NA_1: // Delay acquisition command
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 2, maxSize))
                             {
@@ -2295,7 +2295,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.C_TS_TA: // Test command with CP56Time2a
+                    case TypeIdentification.C_TS_TA_1: // Test command with CP56Time2a
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 10, maxSize))
                             {
@@ -2311,7 +2311,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.P_ME_NA: // Parameter of measured value, normalized value
+                    case TypeIdentification.P_ME_NA_1: // Parameter of measured value, normalized value
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 3, maxSize))
                             {
@@ -2327,7 +2327,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.P_ME_NB: // Parameter of measured value, scaled value
+                    case TypeIdentification.P_ME_NB_1: // Parameter of measured value, scaled value
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 3, maxSize))
                             {
@@ -2343,7 +2343,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.P_ME_NC: // Parameter of measured value, short floating point number
+                    case TypeIdentification.P_ME_NC_1: // Parameter of measured value, short floating point number
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 5, maxSize))
                             {
@@ -2359,7 +2359,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.P_AC_NA: // Parameter activation
+                    case TypeIdentification.P_AC_NA_1: // Parameter activation
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
@@ -2377,7 +2377,7 @@ namespace Protocols.Iec
 
                     #region File transfer
 
-                    case TypeIdentification.F_FR_NA: // File ready
+                    case TypeIdentification.F_FR_NA_1: // File ready
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 6, maxSize))
                             {
@@ -2397,7 +2397,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_SR_NA: // Section ready
+                    case TypeIdentification.F_SR_NA_1: // Section ready
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 7, maxSize))
                             {
@@ -2417,7 +2417,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_SC_NA: // Call directory, select file, call file, call section
+                    case TypeIdentification.F_SC_NA_1: // Call directory, select file, call file, call section
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 4, maxSize))
                             {
@@ -2435,7 +2435,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_LS_NA: // Last section, last segment
+                    case TypeIdentification.F_LS_NA_1: // Last section, last segment
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 5, maxSize))
                             {
@@ -2453,7 +2453,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_AF_NA: // Ack file, ack section
+                    case TypeIdentification.F_AF_NA_1: // Ack file, ack section
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 4, maxSize))
                             {
@@ -2471,7 +2471,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_SG_NA: // Segment
+                    case TypeIdentification.F_SG_NA_1: // Segment
                         {
                             // For this type the data must be a ByteVector. Its size sets how much
                             // space the segment needs.
@@ -2498,7 +2498,7 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    case TypeIdentification.F_DR_TA: // Directory
+                    case TypeIdentification.F_DR_TA_1: // Directory
                         {
                             if (!applicationData.SpaceAvailable(objAddress + 6 + 7, maxSize))
                             {
@@ -2591,9 +2591,9 @@ namespace Protocols.Iec
                 {
                     var qualities = (TimeQualifiers)pointData.TimestampQuality;
 
-                    invalid = ((qualities & TimeQualifiers.IV) != 0);
+                    invalid = ((qualities & TimeQualifiers.Invalid) != 0);
 
-                    substituted = ((qualities & TimeQualifiers.SU) != 0);
+                    substituted = ((qualities & TimeQualifiers.Substituted) != 0);
                 }
             }
 
@@ -2624,9 +2624,9 @@ namespace Protocols.Iec
                 {
                     TimeQualifiers qualities = (TimeQualifiers)pointData.TimestampQuality;
 
-                    invalid = ((qualities & TimeQualifiers.IV) != 0);
+                    invalid = ((qualities & TimeQualifiers.Invalid) != 0);
 
-                    substituted = ((qualities & TimeQualifiers.SU) != 0);
+                    substituted = ((qualities & TimeQualifiers.Substituted) != 0);
                 }
             }
 
@@ -2645,10 +2645,10 @@ namespace Protocols.Iec
             var velroNex = new VelroNex(applicationData.ParseDateTimeData(ref position, out bool invalid, out bool substituted, out bool isDST));
 
             if (invalid)
-                timeQuality |= (uint)TimeQualifiers.IV;
+                timeQuality |= (uint)TimeQualifiers.Invalid;
 
             if (substituted)
-                timeQuality |= (uint)TimeQualifiers.SU;
+                timeQuality |= (uint)TimeQualifiers.Substituted;
 
             return velroNex;
         }
@@ -2663,10 +2663,10 @@ namespace Protocols.Iec
             VelroNex velroNex = new VelroNex(applicationData.ParseDateTimeData(ref position, out bool invalid, out bool substituted));
 
             if (invalid)
-                timeQuality |= (uint)TimeQualifiers.IV;
+                timeQuality |= (uint)TimeQualifiers.Invalid;
 
             if (substituted)
-                timeQuality |= (uint)TimeQualifiers.SU;
+                timeQuality |= (uint)TimeQualifiers.Substituted;
 
             return velroNex;
         }

@@ -259,7 +259,7 @@ public class Iec60870_5_DirectoryBrowser
 
             dataLink = rxApp.DataLink as DataLinkIec104;
             if (dataLink == null ||
-                dataLink.ControlType != ControlFormat.U_Frame ||
+                dataLink.ControlType != ControlFormat.UFormat ||
                 !dataLink.StartDTCon)
             {
                 break;
@@ -275,7 +275,7 @@ public class Iec60870_5_DirectoryBrowser
 
             dataLink = rxApp.DataLink as DataLinkIec104;
             if (dataLink == null ||
-                dataLink.ControlType != ControlFormat.U_Frame ||
+                dataLink.ControlType != ControlFormat.UFormat ||
                 !dataLink.StopDTCon)
             {
                 break;
@@ -290,8 +290,8 @@ public class Iec60870_5_DirectoryBrowser
             switch (rxApp.Cot.Cause)
             {
 
-            case Cause.RequestFileTransferFiles:
-                if (rxApp.TypeIdentifier != TypeIdentification.ASDU126)
+            case Cause.Request:
+                if (rxApp.TypeIdentifier != TypeIdentification.F_DR_TA_1)
                 {
                     break;
                 }
@@ -305,7 +305,7 @@ public class Iec60870_5_DirectoryBrowser
                     Statusof status = (Statusof)apObj.Data.DataQuality;
                     // The Quality_Coll bit of an entry's status marks the end of the directory;
                     // the break leaves only the foreach, and the count check below still runs.
-                    if ((status & Statusof.Quality_Coll) != 0)
+                    if ((status & Statusof.Lfd) != 0)
                     {
                         FileOpComplete.Set();
                         break;
@@ -324,10 +324,10 @@ public class Iec60870_5_DirectoryBrowser
                 break;
             // Each of these rejection causes ends the request as a bad response, which
             // WaitComplete raises as an IOException.
-            case Cause.CallDirFileUnknownAS:
-            case Cause.CallDirFileUnknownInf:
-            case Cause.CallDirFileUnknownNOFT:
-            case Cause.CallDirFileUnknownNOFD:
+            case Cause.UnknownCommonAddress:
+            case Cause.UnknownIoa:
+            case Cause.UnknownTypeIdentification:
+            case Cause.UnknownCot:
                 FileState = FileStates.ErrorBadResponse;
                 FileOpComplete.Set();
                 break;
@@ -435,7 +435,7 @@ public class Iec60870_5_DirectoryBrowser
         FileState = FileStates.Start;
         try
         {
-            IecMonitor.Send(UFormatTypes.StartDTAct, TypeIdentification.NoType, null, null, 0, 0, null, null);
+            IecMonitor.Send(UFormatTypes.StartDTAct, TypeIdentification.M_Not_Defined, null, null, 0, 0, null, null);
         }
         catch (System.IO.IOException e)
         {
@@ -458,7 +458,7 @@ public class Iec60870_5_DirectoryBrowser
         FileState = FileStates.Stop;
         try
         {
-            IecMonitor.Send(UFormatTypes.StopDTAct, TypeIdentification.NoType, null, null, 0, 0, null, null);
+            IecMonitor.Send(UFormatTypes.StopDTAct, TypeIdentification.M_Not_Defined, null, null, 0, 0, null, null);
         }
         catch (System.IO.IOException e)
         {
@@ -479,7 +479,7 @@ public class Iec60870_5_DirectoryBrowser
         IecAPObjectCollection ioc = new IecAPObjectCollection();
 
         // create a call file request
-        ioc.Add(new IecAPObject(new AseTypeData(0, 0, (byte)new Scq(ScqValue.NoToDo)), Inf, new IecFileOperation(NameFile, 1, 0)));
+        ioc.Add(new IecAPObject(new AseTypeData(0, 0, (byte)new Scq(ScqValue.Default)), Inf, new IecFileOperation(NameFile, 1, 0)));
 
         // send the request
         FileState = FileStates.CallDirectory;
@@ -488,7 +488,7 @@ public class Iec60870_5_DirectoryBrowser
         {
             // The request goes to common address Coa as ASDU 122 with a single object, which
             // matches the one entry added above.
-            Send(TypeIdentification.ASDU122, new Vsq(false, 1), new Cot(Cause.RequestFileTransferFiles), 0, Coa, ioc, null);
+            Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.Request), 0, Coa, ioc, null);
         }
         // outbound messages can throw IO Exceptions and time-out if a device is offline.
         catch (System.IO.IOException e)

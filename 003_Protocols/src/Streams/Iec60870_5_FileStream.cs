@@ -85,9 +85,9 @@ namespace Protocols.Streams
                     default:return;
 
                     case FileStates.Start:
-                    if (iecApplication.TypeIdentifier != TypeIdentification.M_SC_NA)return;
+                    if (iecApplication.TypeIdentifier != TypeIdentification.M_Not_Defined)return;
                         DataLinkIec104 dl = iecApplication.DataLink as DataLinkIec104;
-                        if (dl != null && ((int)dl.ControlType == (int)BaseData.Iec104.ControlFormat.U && dl.StartDTCon))
+                        if (dl != null && ((int)dl.ControlType == (int)BaseData.Iec104.ControlFormat.UFormat && dl.StartDTCon))
                         {
                             if (ReadMode)
                             {
@@ -149,7 +149,7 @@ namespace Protocols.Streams
                         foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
                         {
                             Scq scq = new Scq((byte)apObject.Data.DataQuality);
-                            if (scq.ScqValue != BaseData.Iec101.ScqValue.CallFile)
+                            if (scq.ScqValue != BaseData.Iec101.ScqValue.RequestFile)
                             {
                                 ReportError(FileStates.ErrorWrite);
                                 return;
@@ -174,12 +174,12 @@ namespace Protocols.Streams
                         foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
                         {
                             Afq afq = new Afq((byte)apObject.Data.DataQuality);
-                            if (afq.AfqValue != AfqValue.SectionAck)
+                            if (afq.AfqValue != AfqValue.PositiveSection)
                             {
                                 ReportError(FileStates.ErrorWrite);
                                 return;
                             }
-                            if (afq.Error != FileError.SectionTransferSuccess)
+                            if (afq.Error != FileError.Default)
                             {
                                 ReportError(FileStates.ErrorWrite);
                                 return;
@@ -206,12 +206,12 @@ namespace Protocols.Streams
                         foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
                         {
                             Afq afq = new Afq((byte)apObject.Data.DataQuality);
-                            if (afq.AfqValue != AfqValue.FileDeactivationConf)
+                            if (afq.AfqValue != AfqValue.PositiveFile)
                             {
                                 ReportError(FileStates.ErrorWrite);
                                 return;
                             }
-                            if (afq.Error != FileError.SectionTransferSuccess)
+                            if (afq.Error != FileError.Default)
                             {
                                 ReportError(FileStates.ErrorWrite);
                                 return;
@@ -250,7 +250,7 @@ namespace Protocols.Streams
                                     byte checkSum = AseBitArray.HIByte((ushort)apObject.Data.DataQuality);
                                     switch(lsq)
                                     {
-                                        case Lsq.NotTransferred:
+                                        case Lsq.FileTransfer:
                                     if (checkSum != CheckSumFile)
                                     {
                                     SendFileNegativeAck();
@@ -262,7 +262,7 @@ namespace Protocols.Streams
                                     FileOpComplete.Set();
                                             break;
 
-                                        case Lsq.ChecksumError:
+                                        case Lsq.SectionTransfer:
                                     if (checkSum != CheckSumSection)
                                     {
                                         SendSectionNegativeAck();
@@ -592,7 +592,7 @@ namespace Protocols.Streams
 
             try
             {
-                IecMonitor.Send(UFormatTypes.StartDTAct);
+                IecMonitor.Send(UFormatTypes.StartDTAct, TypeIdentification.M_Not_Defined, null, null, 0, 0, null, null);
             }
             catch (IOException ex)
             {
@@ -613,7 +613,7 @@ namespace Protocols.Streams
             FileState = FileStates.FileReady;
             try
             {
-                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -628,13 +628,13 @@ namespace Protocols.Streams
         {
             IecAPObjectCollection apObjects = new IecAPObjectCollection();
             apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
-            new Scq(ScqValue.CallFile)),
+            new Scq(ScqValue.RequestFile)),
             Inf, new IecFileOperation(NameFile, NameSection, 0)));
 
             FileState = FileStates.SectionReady;
             try
             {
-                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -649,13 +649,13 @@ namespace Protocols.Streams
         {
             IecAPObjectCollection apObjects = new IecAPObjectCollection();
             apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
-            new Scq(ScqValue.SectionRead)),
+            new Scq(ScqValue.RequestSection)),
             Inf, new IecFileOperation(NameFile, NameSection, 0)));
 
             FileState = FileStates.ReadTransfer;
             try
             {
-                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_SC_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -670,13 +670,13 @@ namespace Protocols.Streams
         {
             IecAPObjectCollection apObjects = new IecAPObjectCollection();
             apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
-            new Afq(AfqValue.SectionAck)),
+            new Afq(AfqValue.PositiveSection)),
             Inf, new IecFileOperation(NameFile, NameSection, 0)));
 
             FileState = FileStates.SectionReady;
             try
             {
-                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -691,13 +691,13 @@ namespace Protocols.Streams
         {
             IecAPObjectCollection apObjects = new IecAPObjectCollection();
             apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
-            new Afq(AfqValue.SectionNegativeAck, FileError.SectionTransferError)),
+            new Afq(AfqValue.NegativeSection, FileError.ChecksumError)),
             Inf, new IecFileOperation(NameFile, NameSection, 0)));
 
             FileState = FileStates.SectionReady;
             try
             {
-                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -712,13 +712,13 @@ namespace Protocols.Streams
         {
             IecAPObjectCollection apObjects = new IecAPObjectCollection();
             apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
-            new Afq(AfqValue.FileDeactivationConf)),
+            new Afq(AfqValue.PositiveFile)),
             Inf, new IecFileOperation(NameFile, NameSection, 0)));
 
             FileState = FileStates.Close;
             try
             {
-                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -733,13 +733,13 @@ namespace Protocols.Streams
         {
             IecAPObjectCollection apObjects = new IecAPObjectCollection();
             apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)
-            new Afq(AfqValue.FileNegativeAck, FileError.SectionTransferError)),
+            new Afq(AfqValue.NegativeFile, FileError.ChecksumError)),
             Inf, new IecFileOperation(NameFile, NameSection, 0)));
 
             FileState = FileStates.SectionReady;
             try
             {
-                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_AF_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -759,7 +759,7 @@ namespace Protocols.Streams
             FileState = FileStates.CallFile;
             try
             {
-                Send(TypeIdentification.F_FR_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_FR_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -794,7 +794,7 @@ namespace Protocols.Streams
                 Inf, new IecFileOperation(NameFile, NameSection, 0)));
                 try
                 {
-                    Send(TypeIdentification.F_SG_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                    Send(TypeIdentification.F_SG_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
                 }
                 catch (IOException ex)
                 {
@@ -811,7 +811,7 @@ namespace Protocols.Streams
         private bool SendLastSegment()
         {
             IecAPObjectCollection apObjects = new IecAPObjectCollection();
-            ushort lsqAndChecksum = AseBitArray.MakeWord((byte)Lsq.ChecksumError, CheckSumSection);
+            ushort lsqAndChecksum = AseBitArray.MakeWord((byte)Lsq.SectionTransfer, CheckSumSection);
             CheckSumFile += CheckSumSection;
             CheckSumSection = 0;
             apObjects.Add(new IecAPObject(new AseTypeData(0, 0, lsqAndChecksum),
@@ -820,7 +820,7 @@ namespace Protocols.Streams
             FileState = FileStates.SectionAck;
             try
             {
-                Send(TypeIdentification.F_LS_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_LS_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
@@ -834,14 +834,14 @@ namespace Protocols.Streams
         private bool SendLastSection()
         {
             IecAPObjectCollection apObjects = new IecAPObjectCollection();
-            ushort lsqAndChecksum = AseBitArray.MakeWord((byte)Lsq.NotTransferred, CheckSumFile);
+            ushort lsqAndChecksum = AseBitArray.MakeWord((byte)Lsq.FileTransfer, CheckSumFile);
             apObjects.Add(new IecAPObject(new AseTypeData(0, 0, lsqAndChecksum),
             Inf, new IecFileOperation(NameFile, NameSection, 0)));
 
             FileState = FileStates.FileAck;
             try
             {
-                Send(TypeIdentification.F_LS_NA_1, new Vsq(false, 1), new Cot(Cause.File), 0, Coa, apObjects, null);
+                Send(TypeIdentification.F_LS_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
             }
             catch (IOException ex)
             {
