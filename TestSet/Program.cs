@@ -31,10 +31,27 @@ namespace TestSet
 				Console.Error.WriteLine(Usage);
 				return 2;
 			}
-			Console.WriteLine("{0} {1} on {2}{3}", commandLine.Protocol, commandLine.Role, commandLine.Port,
+			Output.Line("{0} {1} on {2}{3}", commandLine.Protocol, commandLine.Role, commandLine.Port,
 				commandLine.File == null ? "" : " with " + commandLine.File);
-			Console.Error.WriteLine("{0} {1} is not joined to the start yet.", commandLine.Protocol, commandLine.Role);
-			return 1;
+			if (commandLine.Protocol != "dnp3")
+			{
+				Console.Error.WriteLine("{0} {1} is not joined to the start yet.", commandLine.Protocol, commandLine.Role);
+				return 1;
+			}
+			Dnp3Session dnp3 = new Dnp3Session(commandLine);
+			if (!dnp3.Start())
+			{
+				Console.Error.WriteLine("Cannot open {0}.", commandLine.Port);
+				return 1;
+			}
+			if (commandLine.Role == "master")
+				dnp3.RunMaster();
+			// Runs until standard input closes, so one TestSet can be the peer of another.
+			while (Console.In.ReadLine() != null)
+			{
+			}
+			dnp3.Monitor.Disconnect(true);
+			return 0;
 		}
 	}
 
@@ -55,6 +72,18 @@ namespace TestSet
 		public string File { get; private set; }
 		/// <summary>Each --name with the values that follow it.</summary>
 		public Dictionary<string, List<string>> Options { get; private set; }
+
+		/// <summary>The number given with --name, or the default.</summary>
+		public int Number(string name, int defaultValue)
+		{
+			List<string> values;
+			int number;
+			if (!Options.TryGetValue(name, out values) || values.Count == 0)
+				return defaultValue;
+			if (!int.TryParse(values[0], out number))
+				throw new ArgumentException(string.Format("--{0} takes a number.", name));
+			return number;
+		}
 
 		public static CommandLine Parse(string[] args)
 		{

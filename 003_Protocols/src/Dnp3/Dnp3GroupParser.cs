@@ -226,7 +226,7 @@ namespace Protocols.Dnp3
 
         public static ParseState NextState(DnpAPObject apObject, uint objectIdx)
         {
-            ParseState newState = apObject.Qualifier.PrefixCode == 0 ? ParseState.Index : ParseState.Object;
+            ParseState newState = apObject.Qualifier.PrefixCode == 0 ? ParseState.Object : ParseState.Index;
             
             if (objectIdx >= Dnp3GroupParser.NumberPoints(apObject))
             {

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using BaseData;
+using BaseData.Dnp;
+using BaseData.Iec101;
+using BaseData.Messages;
+using Protocols;
+using Protocols.Dnp3;
+using Protocols.Iec;
+
+namespace TestSet
+{
+	/// <summary>
+	/// A DNP3 master or outstation made by the Dnp3TaskMonitor factories: the master sends the task
+	/// file's descriptions in order, the outstation answers with its file's responses.
+	/// </summary>
+	public class Dnp3Session
+	{
+		private readonly CommandLine commandLine;
+		private readonly List<Dnp3TaskDescription> descriptions = new List<Dnp3TaskDescription>();
+		private readonly AutoResetEvent done = new AutoResetEvent(false);
+
+		public Dnp3TaskMonitor Monitor { get; private set; }
+
+		public Dnp3Session(CommandLine commandLine)
+		{
+			this.commandLine = commandLine;
+			if (commandLine.File != null)
+			{
+				foreach (TSProtocolTaskDescription description in Output.LoadTask(commandLine.File).ProtocolTaskDescriptions)
+				{
+					if (description is Dnp3TaskDescription)
+						descriptions.Add((Dnp3TaskDescription)description);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Creates the task monitor on the command line's port; false when the port cannot be had.
+		/// </summary>
+		public bool Start()
+		{
+			bool master = commandLine.Role == "master";
+			bool monitor = commandLine.Role == "monitor";
+			ushort address = (ushort)commandLine.Number("address", master ? 1 : 10);
+			ushort remote = (ushort)commandLine.Number("remote", master ? 10 : 1);
+			int timeout = commandLine.Number("timeout", 2000);
+			Dnp3DataLinkOptions dlOptions = new Dnp3DataLinkOptions(master ? StationType.Primary : StationType.Secondary, monitor,
+				timeout, false, false, commandLine.Options.ContainsKey("confirm"), commandLine.Number("retries", 0), remote, address, false);
+			DnpSecureAuthenticationOptions authentication = new DnpSecureAuthenticationOptions();
+			string[] port = commandLine.PortParts;
+			switch (commandLine.PortKind)
+			{
+				case "serial":
+					SerialParameters serial = Output.Serial(port[0].Split(',')[0], int.Parse(port[1]), master);
+					Monitor = Dnp3TaskMonitor.CreateConnectSerial(null, dlOptions, "rtu", false, timeout, 0, serial, null,
+						authentication, null, null);
+					break;
+				default:
+					LanParameters lan = Output.Lan(commandLine);
+					Monitor = master
+						? Dnp3TaskMonitor.CreatePrimaryLan(dlOptions, "rtu", false, timeout, lan, authentication, null, null)
+						: Dnp3TaskMonitor.CreateSecondaryLan(null, dlOptions, "rtu", false, timeout, lan, authentication, null, null);
+					break;
+			}
+			if (Monitor == null)
+				return false;
+			Monitor.NotificationHandler += Monitor_NotificationHandler;
+			Monitor.ReceiveCompleteHandler += Monitor_ReceiveCompleteHandler;
+			Monitor.DatalinkRequestReceivedHandler += (s, e) => Output.Line("link request received");
+			Monitor.DatalinkConfirmReceivedHandler += (s, e) => Output.Line("link confirm received");
+			Monitor.ApplicationConfirmReceivedHandler += (s, e) => Output.Line("application confirm received");
+			Monitor.ClosedHandler += (s, e) => Output.Line("connection closed");
+			return true;
+		}
+
+		/// <summary>
+		/// The master sends each description once the previous one is answered or timed out.
+		/// </summary>
+		public void RunMaster()
+		{
+			foreach (Dnp3TaskDescription description in descriptions)
+			{
+				Output.Line("task {0}: {1}", description.Name, description.ApplicationFunction);
+				bool sent;
+				if (description.ApplicationFunction == APFunction.None)
+					sent = Monitor.Send(description.DataLinkFunction, description);
+				else
+					sent = Monitor.Send(description.ApplicationFunction, description.ApplicationConfirm,
+						(DnpApplicationGroupCollection)description.ApplicationGroups.Clone(), description);
+				if (!sent)
+					Output.Line("task {0} could not be sent", description.Name);
+				else if (!done.WaitOne(Monitor.ApplicationTimeout * 3))
+					Output.Line("task {0}: no answer", description.Name);
+			}
+		}
+
+		private void Monitor_ReceiveCompleteHandler(object sender, ProtocolDataEventArgs e)
+		{
+			ApplicationDnp3 message = e.Message as ApplicationDnp3;
+			if (commandLine.Role == "master")
+			{
+				if (e.Timeout)
+					Output.Line("response timeout");
+				done.Set();
+				return;
+			}
+			if (message == null || e.Timeout || commandLine.Role != "rtu")
+				return;
+			Answer(message);
+		}
+
+		/// <summary>
+		/// A read gets the file's objects, a control its echo, anything else a null response.
+		/// </summary>
+		private void Answer(ApplicationDnp3 request)
+		{
+			DnpApplicationGroupCollection objects = new DnpApplicationGroupCollection();
+			switch (request.ApplicationFunction)
+			{
+				case APFunction.Read:
+					foreach (Dnp3TaskDescription description in descriptions)
+					{
+						if (description.ApplicationFunction == APFunction.Response)
+							objects.AddRange(((DnpApplicationGroupCollection)description.ApplicationGroups.Clone()));
+					}
+					break;
+				case APFunction.Select:
+				case APFunction.Operate:
+				case APFunction.Direct:
+					objects = (DnpApplicationGroupCollection)request.ApplicationObjects.Clone();
+					break;
+				case APFunction.Confirm:
+					return;
+			}
+			Monitor.Send(APFunction.Response, false, Indications.None, objects, null);
+		}
+
+		private void Monitor_NotificationHandler(object sender, NotifyEventArgs e)
+		{
+			if (e.NotificationType == NotificationType.Timeout)
+			{
+				Output.Line("timeout");
+				return;
+			}
+			ApplicationDnp3 message = e.Message as ApplicationDnp3;
+			StringBuilder text = new StringBuilder();
+			if (message != null && message.ApplicationControl != null)
+				Describe(message, text);
+			Output.Message(e.NotificationType.ToString(), e.MessageDirection, e.StartTime, text.ToString(), e.ProtocolDataCollection);
+		}
+
+		/// <summary>
+		/// Function, sequence, IIN and each object with its points.
+		/// </summary>
+		public static void Describe(ApplicationDnp3 message, StringBuilder text)
+		{
+			text.AppendFormat("{0} seq {1}{2}{3}{4}{5}", message.ApplicationFunction, message.ApplicationControl.Sequence,
+				message.ApplicationControl.Fir ? " FIR" : "", message.ApplicationControl.Fin ? " FIN" : "",
+				message.ApplicationControl.Con ? " CON" : "", message.ApplicationControl.Uns ? " UNS" : "");
+			if (message.ApplicationFunction == APFunction.Response || message.ApplicationFunction == APFunction.Unsolicited)
+				text.AppendFormat(" IIN {0}", message.InternalIndications);
+			foreach (DnpAPObject apObject in message.ApplicationObjects)
+			{
+				text.AppendFormat("{0}  g{1}v{2} ({3}) qualifier 0x{4:X2} range {5}-{6}", Environment.NewLine, (int)apObject.GroupType,
+					apObject.Variation, apObject.GroupType, apObject.QualifierValue, apObject.Range1, apObject.Range2);
+				if (apObject.PointDataVector == null)
+					continue;
+				foreach (AsePointData point in apObject.PointDataVector)
+				{
+					text.AppendFormat("{0}    index {1} value {2}", Environment.NewLine, point.PointId.PointId, point.ValueString);
+					if (point.PointData != null)
+						text.AppendFormat(" flags 0x{0:X2}", point.PointData.DataQuality);
+					if (point.PointData != null && point.PointData.Timestamp != null)
+						text.AppendFormat(" time {0}", point.PointData.Timestamp);
+					if (apObject.GroupType == APObjectType.ControlBlock && point.PointRelayControl != null)
+						text.AppendFormat(" control {0}", point.PointRelayControl);
+				}
+			}
+		}
+	}
+}

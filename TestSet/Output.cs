@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.IO.Ports;
+using System.Text;
+using System.Xml.Serialization;
+using BaseData;
+using BaseData.Messages;
+using Protocols;
+
+namespace TestSet
+{
+	/// <summary>
+	/// What the sessions share: the printed lines, the files they read and the port settings.
+	/// </summary>
+	public static class Output
+	{
+		private static readonly object sync = new object();
+
+		public static void Line(string format, params object[] args)
+		{
+			lock (sync)
+			{
+				Console.WriteLine("{0} {1}", DateTime.Now.ToString("HH:mm:ss.fff"), string.Format(format, args));
+			}
+		}
+
+		/// <summary>
+		/// One message: its kind, direction, time, decoded text and frame bytes in hex.
+		/// </summary>
+		public static void Message(string kind, MessageDirection direction, VelroNex time, string text, ProtocolDataCollection frame)
+		{
+			StringBuilder line = new StringBuilder();
+			line.AppendFormat("{0} {1} {2}", kind, Enums.EnumDescription(direction), time == null ? "" : time.LocaleTimeMS());
+			if (text.Length > 0)
+				line.Append(Environment.NewLine).Append("  ").Append(text);
+			if (frame != null && frame.Count > 0)
+				line.Append(Environment.NewLine).Append("  bytes ").Append(BitConverter.ToString(frame.ToByteArray()).Replace('-', ' '));
+			Line("{0}", line);
+		}
+
+		public static TSProtocolTask LoadTask(string file)
+		{
+			using (StreamReader reader = new StreamReader(file))
+			{
+				return (TSProtocolTask)new XmlSerializer(typeof(TSProtocolTask)).Deserialize(reader);
+			}
+		}
+
+		/// <summary>
+		/// 8N1 on the named device; the master receives what the slave sends.
+		/// </summary>
+		public static SerialParameters Serial(string device, int baudRate, bool master)
+		{
+			return new SerialParameters(true, device, master ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave,
+				CarrierOption.Constant, baudRate, 8, Parity.None, StopBits.One, 0, 0, MarkFavor.None, 0, 50, false, false);
+		}
+
+		/// <summary>
+		/// tcp:HOST:PORT and tls:HOST:PORT connect, listen:PORT listens, udp:HOST:PORT:LOCALPORT
+		/// sends datagrams to PORT and receives them on LOCALPORT.
+		/// </summary>
+		public static LanParameters Lan(CommandLine commandLine)
+		{
+			string[] port = commandLine.PortParts;
+			switch (commandLine.PortKind)
+			{
+				case "listen":
+					int listen = int.Parse(port[0]);
+					return new LanParameters(null, listen, listen, listen, false, ClientModes.Stream, 5000, false, true, false);
+				case "tls":
+					return new LanParameters(port[0], int.Parse(port[1]), 0, int.Parse(port[1]), false, ClientModes.SslStream, 5000, false, true, false);
+				case "udp":
+					return new LanParameters(port[0], int.Parse(port[1]), int.Parse(port[2]), 0, false, ClientModes.Datagram, 5000, false, true, false);
+				default:
+					return new LanParameters(port[0], int.Parse(port[1]), 0, 0, false, ClientModes.Stream, 5000, false, true, false);
+			}
+		}
+	}
+}
