@@ -85,7 +85,9 @@ namespace TestSet
 			{
 				Output.Line("task {0}: {1}", description.Name, description.ApplicationFunction);
 				bool sent;
-				if (description.ApplicationFunction == APFunction.None)
+				if (description.ApplicationFunction == APFunction.None && commandLine.Options.ContainsKey("broadcast"))
+					sent = Monitor.Broadcast((ushort)commandLine.Number("broadcast", 0xFFFF), description.DataLinkFunction, description);
+				else if (description.ApplicationFunction == APFunction.None)
 					sent = Monitor.Send(description.DataLinkFunction, description);
 				else
 					sent = Monitor.Send(description.ApplicationFunction, description.ApplicationConfirm,
@@ -136,6 +138,15 @@ namespace TestSet
 					return;
 			}
 			Monitor.Send(APFunction.Response, false, Indications.None, objects, null);
+			if (request.ApplicationFunction != APFunction.EnableUnsolicited)
+				return;
+			// Once enabled, the file's unsolicited responses go out, each to be confirmed.
+			foreach (Dnp3TaskDescription description in descriptions)
+			{
+				if (description.ApplicationFunction == APFunction.Unsolicited)
+					Monitor.Send(APFunction.Unsolicited, true, Indications.None,
+						(DnpApplicationGroupCollection)description.ApplicationGroups.Clone(), null);
+			}
 		}
 
 		private void Monitor_NotificationHandler(object sender, NotifyEventArgs e)
@@ -147,9 +158,28 @@ namespace TestSet
 			}
 			ApplicationDnp3 message = e.Message as ApplicationDnp3;
 			StringBuilder text = new StringBuilder();
-			if (message != null && message.ApplicationControl != null)
-				Describe(message, text);
+			if (message != null && message.Transport != null && message.Transport.DataLink != null)
+				DescribeLink(message.Transport.DataLink, text);
+			if (message != null && message.ApplicationControl != null && message.ApplicationFunction != APFunction.None)
+				Describe(message, text.Append(Environment.NewLine).Append("  "));
 			Output.Message(e.NotificationType.ToString(), e.MessageDirection, e.StartTime, text.ToString(), e.ProtocolDataCollection);
+		}
+
+		/// <summary>
+		/// The link function (primary requests Req*, secondary answers Rsp*) and addresses.
+		/// </summary>
+		public static void DescribeLink(DataLinkDnp link, StringBuilder text)
+		{
+			if (link.DLControl == null)
+				return;
+			string prefix = link.DLControl.Prm ? "Req" : "Rsp";
+			string function = ((int)link.DLControl.Function).ToString();
+			foreach (string name in Enum.GetNames(typeof(DLFunction)))
+			{
+				if (name.StartsWith(prefix) && (DLFunction)Enum.Parse(typeof(DLFunction), name) == link.DLControl.Function)
+					function = name;
+			}
+			text.AppendFormat("link {0} from {1} to {2}", function, link.Source, link.Destination);
 		}
 
 		/// <summary>
@@ -174,9 +204,11 @@ namespace TestSet
 					if (point.PointData != null)
 						text.AppendFormat(" flags 0x{0:X2}", point.PointData.DataQuality);
 					if (point.PointData != null && point.PointData.Timestamp != null)
-						text.AppendFormat(" time {0}", point.PointData.Timestamp);
-					if (apObject.GroupType == APObjectType.ControlBlock && point.PointRelayControl != null)
-						text.AppendFormat(" control {0}", point.PointRelayControl);
+						text.AppendFormat(" time {0}", point.PointData.Timestamp.LocaleDateTimeMS());
+					DnpRelayControl control = point.PointRelayControl;
+					if (apObject.GroupType == APObjectType.ControlBlock && control != null)
+						text.AppendFormat(" code 0x{0:X2} count {1} on {2} off {3} status {4}", control.ControlCode, control.Count,
+							control.OnTime, control.OffTime, control.Status);
 				}
 			}
 		}

@@ -57,7 +57,8 @@ namespace TestSet
 
 		/// <summary>
 		/// tcp:HOST:PORT and tls:HOST:PORT connect, listen:PORT listens, udp:HOST:PORT:LOCALPORT
-		/// sends datagrams to PORT and receives them on LOCALPORT.
+		/// sends datagrams to PORT and receives them on LOCALPORT; a listener answers datagrams to
+		/// the port they came from.
 		/// </summary>
 		public static LanParameters Lan(CommandLine commandLine)
 		{
@@ -66,7 +67,7 @@ namespace TestSet
 			{
 				case "listen":
 					int listen = int.Parse(port[0]);
-					return new LanParameters(null, listen, listen, listen, false, ClientModes.Stream, 5000, false, true, false);
+					return new LanParameters(null, listen, 0, listen, false, ClientModes.Stream, 5000, false, true, false);
 				case "tls":
 					return new LanParameters(port[0], int.Parse(port[1]), 0, int.Parse(port[1]), false, ClientModes.SslStream, 5000, false, true, false);
 				case "udp":

@@ -242,7 +242,7 @@ namespace Protocols.Dnp3
               ObjectIdx = 0;
               ParseState = ParseGroupHeader(applicationData, ref position);
               if (ParseState == ParseState.Object)
-                ParseState = Dnp3GroupParser.FunctionState(APObject, ParseState, ApplicationFunction);
+                ParseState = Dnp3GroupBuilder.FunctionState(Dnp3GroupParser.FunctionState(APObject, ParseState, ApplicationFunction), ApplicationFunction, APObject.GroupType);
               break;
             case ParseState.Index:
               ParseState = ParseGroupIndex(applicationData, ref position);
