@@ -17,6 +17,8 @@ namespace Protocols
                 aes.Key = key;
                 aes.IV = nonce;
                 aes.TagSize = 12 * 8;   // 12 bytes is 96 bits
+                // GMAC authenticates the data as additional data, with nothing to encrypt.
+                aes.AuthenticatedData = plainData;
                 
 
                 using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
@@ -24,7 +26,7 @@ namespace Protocols
                     using (Security.Cryptography.IAuthenticatedCryptoTransform encryptor = aes.CreateAuthenticatedEncryptor())
                     using (System.Security.Cryptography.CryptoStream cryptoStream = new System.Security.Cryptography.CryptoStream(memoryStream, encryptor, System.Security.Cryptography.CryptoStreamMode.Write))
                     {
-                        encryptor.TransformFinalBlock(plainData, 0, plainData.Length);
+                        encryptor.TransformFinalBlock(new byte[0], 0, 0);
 
                         cipherDataTag = encryptor.GetTag();
                     }

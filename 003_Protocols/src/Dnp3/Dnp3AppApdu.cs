@@ -691,18 +691,18 @@ namespace Protocols.Dnp3
       {
         case RangeSpecifierCode.Range8:
         case RangeSpecifierCode.Address8:
-          objectData.BuildUInt8Data(position, (byte)(apObject.Range1 + start));
-          objectData.BuildUInt8Data(position + 1, (byte)(apObject.Range1 + size - 1));
+          objectData.BuildUInt8Data(position, (byte)start);
+          objectData.BuildUInt8Data(position + 1, (byte)stop);
           break;
         case RangeSpecifierCode.Range16:
         case RangeSpecifierCode.Address16:
-          objectData.BuildUInt16Data(position, (ushort)(apObject.Range1 + start));
-          objectData.BuildUInt16Data(position + 2, (ushort)(apObject.Range1 + size - 1));
+          objectData.BuildUInt16Data(position, (ushort)start);
+          objectData.BuildUInt16Data(position + 2, (ushort)stop);
           break;
         case RangeSpecifierCode.Range32:
         case RangeSpecifierCode.Address32:
-          objectData.BuildUInt32Data(position, apObject.Range1 + start);
-          objectData.BuildUInt32Data(position + 4, apObject.Range1 + size - 1);
+          objectData.BuildUInt32Data(position, start);
+          objectData.BuildUInt32Data(position + 4, stop);
           break;
         case RangeSpecifierCode.Single8:
           objectData.BuildUInt8Data(position, (byte)size);
