@@ -454,7 +454,7 @@ namespace Protocols.Iec
                             // and never go through the state machines.
                             DataLinkIec101 dataLink = ParseDataLink(rawResponseData, frame, applicationData);
 
-                            RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, rawResponseData, e.StartTime, e.EndTime, GetMessageDirection(Iec101Options, dataLink.DLControl), dataLink));
+                            RaiseNotification(this, new NotifyEventArgs(e.NotificationType, rawResponseData, e.StartTime, e.EndTime, GetMessageDirection(Iec101Options, dataLink.DLControl), dataLink));
                             return;
                         }
                     }

@@ -195,9 +195,9 @@ namespace Protocols.Iec
 					k = (32768 - ((AckVR - VS) & 0x7FFF));
 				}
 
-				// When more than K I-frames are unacknowledged, nothing is sent and VS stays as it
+				// When K I-frames are unacknowledged, nothing is sent and VS stays as it
 				// was, so the caller must retry once AckVR moves.
-				if (k > this.Iec104Options.K)
+				if (k >= this.Iec104Options.K)
 				{
 					return false;
 				}
@@ -552,6 +552,7 @@ namespace Protocols.Iec
 										if (dataLink.StartDTCon)
 										{
 											this.DataLinkControl.StartDTCon = false;
+											this.StartDT = true;
 										}
                     
 										// Check for STOPDT_CON

@@ -209,9 +209,9 @@ namespace Protocols.Iec
                             // The value is the low 7 bits of the first byte, stored as 7 bits
                             // wide.
                             pointData = new AseTypeData((long)(valueData & 127), 7);
-                            // Quality combines the second byte with the 7-bit value shifted left
-                            // by one. For example, value byte 0x05 and second byte 0x00 give 0x0A.
-                            pointData.DataQuality = (ulong)(applicationData.ParseUInt8Data(ref position) | (valueData & 127) << 1);
+                            // Quality combines the second byte with the transient bit (bit 7 of
+                            // the first byte) moved to bit 8, where the builder reads it.
+                            pointData.DataQuality = (ulong)(applicationData.ParseUInt8Data(ref position) | (valueData & 0x80) << 1);
                             applicationObjects.Add(new IecAPObject(pointData, address));
                         }
                         break;
@@ -226,7 +226,7 @@ namespace Protocols.Iec
                             var valueData = applicationData.ParseUInt8Data(ref position);
 
                             pointData = new AseTypeData((long)(valueData & 127), 7);
-                            pointData.DataQuality = (ulong)(applicationData.ParseUInt8Data(ref position) | (valueData & 127) << 1);
+                            pointData.DataQuality = (ulong)(applicationData.ParseUInt8Data(ref position) | (valueData & 0x80) << 1);
                             pointData.Timestamp = ParseApplicationTime(applicationData, ref position, out uint timeQuality);
                             pointData.TimestampQuality = timeQuality;
                             pointData.TimestampType = TimestampType.Source;
@@ -550,7 +550,7 @@ namespace Protocols.Iec
                             pointData = new AseTypeData((long)(valueData & 127), 7);
                             // This uses the same packing of value and second byte as the untagged
                             // step position.
-                            pointData.DataQuality = (ulong)(applicationData.ParseUInt8Data(ref position) | (valueData & 127) << 1);
+                            pointData.DataQuality = (ulong)(applicationData.ParseUInt8Data(ref position) | (valueData & 0x80) << 1);
                             pointData.Timestamp = ParseApplicationDateTime(applicationData, ref position, out uint timeQuality);
                             pointData.TimestampQuality = timeQuality;
                             applicationObjects.Add(new IecAPObject(pointData, address));
@@ -1403,7 +1403,7 @@ namespace Protocols.Iec
                             if (numObjects == 0 || !sq)
                                 applicationData.BuildData(address, objAddress);
 
-                            applicationData.BuildUInt8Data((byte)new Diq((Dpi)((ulong)data & 3), (SDQualities)quality));
+                            applicationData.BuildUInt8Data((byte)new Siq((Spi)((ulong)data & 1), (SDQualities)quality));
 
                             BuildApplicationTime(applicationData, data);
                         }
@@ -1752,7 +1752,7 @@ namespace Protocols.Iec
                             if (numObjects == 0 || !sq)
                                 applicationData.BuildData(address, objAddress);
 
-                            applicationData.BuildUInt8Data((byte)new Diq((Dpi)((ulong)data & 3), (SDQualities)quality));
+                            applicationData.BuildUInt8Data((byte)new Siq((Spi)((ulong)data & 1), (SDQualities)quality));
 
                             BuildApplicationDateTime(applicationData, data);
                         }

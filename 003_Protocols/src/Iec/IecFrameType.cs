@@ -184,7 +184,7 @@ namespace Protocols.Iec {
 							// handled it yet. It then counts as handled.
 							if (!e.Handled) {
 								e.Handled = true;
-								RaiseNotification(this, new NotifyEventArgs(NotificationType.ErrorMessage, dataCollection, e.StartTime, e.EndTime, MessageDirection.None, frame));
+								RaiseNotification(this, new NotifyEventArgs(NotificationType.ErrorMessage, frameData, e.StartTime, e.EndTime, MessageDirection.None, frame));
 							}
 						} else {
 							// OR keeps a handled flag that the parser already set.
