@@ -56,7 +56,8 @@ namespace TestSet
 		}
 
 		/// <summary>
-		/// tcp:HOST:PORT and tls:HOST:PORT connect, listen:PORT listens, udp:HOST:PORT:LOCALPORT
+		/// tcp:HOST:PORT and tls:HOST:PORT connect, listen:PORT listens (and with --tls SSLPORT
+		/// for TLS on SSLPORT too), udp:HOST:PORT:LOCALPORT
 		/// sends datagrams to PORT and receives them on LOCALPORT; a listener answers datagrams to
 		/// the port they came from.
 		/// </summary>
@@ -67,7 +68,8 @@ namespace TestSet
 			{
 				case "listen":
 					int listen = int.Parse(port[0]);
-					return new LanParameters(null, listen, 0, listen, false, ClientModes.Stream, 5000, false, true, false);
+					return new LanParameters(null, listen, 0, commandLine.Number("tls", listen), false, ClientModes.Stream, 5000, false, true,
+						commandLine.Options.ContainsKey("tls"));
 				case "tls":
 					return new LanParameters(port[0], int.Parse(port[1]), 0, int.Parse(port[1]), false, ClientModes.SslStream, 5000, false, true, false);
 				case "udp":

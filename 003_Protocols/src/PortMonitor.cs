@@ -216,14 +216,19 @@ namespace Protocols
             {
                 string userName = WindowsIdentity.GetCurrent().Name;
                 string[] domainNamePair = userName.Split('\\');
-                DirectoryEntry directoryEntry = new DirectoryEntry("WinNT://" + domainNamePair[0] + "/" + domainNamePair[1]);
-                try
+                // A user outside a Windows domain (Mono on Linux) is named by the login name alone.
+                clientCertificateName = userName;
+                if (domainNamePair.Length == 2)
                 {
-                    clientCertificateName = directoryEntry.Properties["FullName"].Value.ToString();
-                }
-                catch (Exception e)
-                {
-                    throw new ArgumentException(e.Message);
+                    DirectoryEntry directoryEntry = new DirectoryEntry("WinNT://" + domainNamePair[0] + "/" + domainNamePair[1]);
+                    try
+                    {
+                        clientCertificateName = directoryEntry.Properties["FullName"].Value.ToString();
+                    }
+                    catch (Exception e)
+                    {
+                        throw new ArgumentException(e.Message);
+                    }
                 }
             }
             // The user certificate is checked before any port is created, so a missing certificate

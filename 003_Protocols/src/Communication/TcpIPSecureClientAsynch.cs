@@ -82,9 +82,14 @@ namespace Protocols.Communication
         string name1 = WindowsIdentity.GetCurrent().Name;
         string[] nameParts = name1.Split('\\');
 
-        DirectoryEntry directoryEntry =
-          new DirectoryEntry("WinNT://" + nameParts[0] + "/" + nameParts[1]);
-        clientCertificateName = directoryEntry.Properties["FullName"].Value.ToString();
+        // A user outside a Windows domain (Mono on Linux) is named by the login name alone.
+        clientCertificateName = name1;
+        if (nameParts.Length == 2)
+        {
+          DirectoryEntry directoryEntry =
+            new DirectoryEntry("WinNT://" + nameParts[0] + "/" + nameParts[1]);
+          clientCertificateName = directoryEntry.Properties["FullName"].Value.ToString();
+        }
       }
 
       // Connecting never starts without a client certificate; the lookup result is kept for
