@@ -16,7 +16,7 @@ namespace TestSet
 	/// A DNP3 master or outstation made by the Dnp3TaskMonitor factories: the master sends the task
 	/// file's descriptions in order, the outstation answers with its file's responses.
 	/// </summary>
-	public class Dnp3Session
+	public class Dnp3Session : ISession
 	{
 		private readonly CommandLine commandLine;
 		private readonly List<Dnp3TaskDescription> descriptions = new List<Dnp3TaskDescription>();
@@ -74,6 +74,11 @@ namespace TestSet
 			Monitor.ApplicationConfirmReceivedHandler += (s, e) => Output.Line("application confirm received");
 			Monitor.ClosedHandler += (s, e) => Output.Line("connection closed");
 			return true;
+		}
+
+		public void Stop()
+		{
+			Monitor.Disconnect(true);
 		}
 
 		/// <summary>

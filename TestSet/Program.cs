@@ -33,26 +33,43 @@ namespace TestSet
 			}
 			Output.Line("{0} {1} on {2}{3}", commandLine.Protocol, commandLine.Role, commandLine.Port,
 				commandLine.File == null ? "" : " with " + commandLine.File);
-			if (commandLine.Protocol != "dnp3")
+			ISession session = null;
+			switch (commandLine.Protocol)
+			{
+				case "dnp3":
+					session = new Dnp3Session(commandLine);
+					break;
+			}
+			if (session == null)
 			{
 				Console.Error.WriteLine("{0} {1} is not joined to the start yet.", commandLine.Protocol, commandLine.Role);
 				return 1;
 			}
-			Dnp3Session dnp3 = new Dnp3Session(commandLine);
-			if (!dnp3.Start())
+			if (!session.Start())
 			{
 				Console.Error.WriteLine("Cannot open {0}.", commandLine.Port);
 				return 1;
 			}
 			if (commandLine.Role == "master")
-				dnp3.RunMaster();
+				session.RunMaster();
 			// Runs until standard input closes, so one TestSet can be the peer of another.
 			while (Console.In.ReadLine() != null)
 			{
 			}
-			dnp3.Monitor.Disconnect(true);
+			session.Stop();
 			return 0;
 		}
+	}
+
+	/// <summary>
+	/// A protocol joined to the start: it opens its port, the master sends its task file, and it
+	/// closes when the program ends.
+	/// </summary>
+	public interface ISession
+	{
+		bool Start();
+		void RunMaster();
+		void Stop();
 	}
 
 	/// <summary>
