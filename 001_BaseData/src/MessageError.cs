@@ -12,6 +12,10 @@ namespace BaseData
         /// <summary>
         /// The message decodes, but what it carries reports an error.
         /// </summary>
-        MESSAGE_FORMAT_ERROR = 0x01
+        MESSAGE_FORMAT_ERROR = 0x01,
+        /// <summary>
+        /// The security code received does not match the one computed over the message.
+        /// </summary>
+        MESSAGE_SECURITY_ERROR = 0x02
     }
 }

@@ -129,14 +129,14 @@ namespace Protocols
                     // returns null for the whole monitor.
                     if (primarySerialOptions != null && !taskMonitor.ConnectSerialTestSet(
                         primarySerialOptions.PortName, primarySerialOptions.RcvDirection, primarySerialOptions.Carrier,
-                        (uint)primarySerialOptions.BaudRate, primarySerialOptions.BitsPerWord,
+                        primarySerialOptions.BaudRate, primarySerialOptions.BitsPerWord,
                         primarySerialOptions.Parity, primarySerialOptions.StopBits, 
                         primarySerialOptions.PreMark, primarySerialOptions.PostMark,
                         primarySerialOptions.ReceiveSquelch, primarySerialOptions.CharGap))
                         return null;
                     if (secondarySerialOptions != null && !taskMonitor.ConnectSerialTestSet(
                         secondarySerialOptions.PortName, secondarySerialOptions.RcvDirection, secondarySerialOptions.Carrier,
-                        (uint)secondarySerialOptions.BaudRate, secondarySerialOptions.BitsPerWord,
+                        secondarySerialOptions.BaudRate, secondarySerialOptions.BitsPerWord,
                         secondarySerialOptions.Parity, secondarySerialOptions.StopBits,
                         secondarySerialOptions.PreMark, secondarySerialOptions.PostMark,
                         secondarySerialOptions.ReceiveSquelch, secondarySerialOptions.CharGap))
@@ -148,14 +148,14 @@ namespace Protocols
                     taskMonitor.CreateProtocol(primarySerialOptions);
                     if (primarySerialOptions != null && !taskMonitor.ConnectSerial(
                         primarySerialOptions.PortName, primarySerialOptions.RcvDirection, primarySerialOptions.Carrier,
-                        (uint)primarySerialOptions.BaudRate, primarySerialOptions.BitsPerWord,
+                        primarySerialOptions.BaudRate, primarySerialOptions.BitsPerWord,
                         primarySerialOptions.Parity, primarySerialOptions.StopBits,
                         primarySerialOptions.PreMark, primarySerialOptions.PostMark,
                         primarySerialOptions.ReceiveSquelch, primarySerialOptions.CharGap))
                         return null;
                     if (secondarySerialOptions != null && !taskMonitor.ConnectSerial(
                         secondarySerialOptions.PortName, secondarySerialOptions.RcvDirection, secondarySerialOptions.Carrier,
-                        (uint)secondarySerialOptions.BaudRate, secondarySerialOptions.BitsPerWord,
+                        secondarySerialOptions.BaudRate, secondarySerialOptions.BitsPerWord,
                         secondarySerialOptions.Parity, secondarySerialOptions.StopBits,
                         secondarySerialOptions.PreMark, secondarySerialOptions.PostMark,
                         secondarySerialOptions.ReceiveSquelch, secondarySerialOptions.CharGap))
@@ -175,14 +175,14 @@ namespace Protocols
                     byte idle2 = protocol.Idle2(messageDirection);
                     if (primarySerialOptions != null && !taskMonitor.ConnectSerialRawAsyncTestSet(
                         primarySerialOptions.PortName, primarySerialOptions.RcvDirection, primarySerialOptions.Carrier,
-                        (uint)primarySerialOptions.BaudRate, primarySerialOptions.BitsPerWord,
+                        primarySerialOptions.BaudRate, primarySerialOptions.BitsPerWord,
                         primarySerialOptions.Parity, primarySerialOptions.StopBits,
                         primarySerialOptions.PreMark, primarySerialOptions.PostMark, primarySerialOptions.MarkFavor,
                         primarySerialOptions.ReceiveSquelch, idle1, idle2))
                         return null;
                     if (secondarySerialOptions != null && !taskMonitor.ConnectSerialRawAsyncTestSet(
                         secondarySerialOptions.PortName, secondarySerialOptions.RcvDirection, secondarySerialOptions.Carrier,
-                        (uint)secondarySerialOptions.BaudRate, secondarySerialOptions.BitsPerWord,
+                        secondarySerialOptions.BaudRate, secondarySerialOptions.BitsPerWord,
                         secondarySerialOptions.Parity, secondarySerialOptions.StopBits,
                         secondarySerialOptions.PreMark, secondarySerialOptions.PostMark, secondarySerialOptions.MarkFavor,
                         secondarySerialOptions.ReceiveSquelch, idle1, idle2))
@@ -195,14 +195,14 @@ namespace Protocols
                     taskMonitor.CreateProtocol(primarySerialOptions);
                     if (primarySerialOptions != null && !taskMonitor.ConnectSerial(
                         primarySerialOptions.PortName, primarySerialOptions.RcvDirection, primarySerialOptions.Carrier,
-                        (uint)primarySerialOptions.BaudRate, primarySerialOptions.BitsPerWord,
+                        primarySerialOptions.BaudRate, primarySerialOptions.BitsPerWord,
                         primarySerialOptions.Parity, primarySerialOptions.StopBits,
                         primarySerialOptions.PreMark, primarySerialOptions.PostMark,
                         primarySerialOptions.ReceiveSquelch, primarySerialOptions.CharGap))
                         return null;
                     if (secondarySerialOptions != null && !taskMonitor.ConnectSerial(
                         secondarySerialOptions.PortName, secondarySerialOptions.RcvDirection, secondarySerialOptions.Carrier,
-                        (uint)secondarySerialOptions.BaudRate, secondarySerialOptions.BitsPerWord,
+                        secondarySerialOptions.BaudRate, secondarySerialOptions.BitsPerWord,
                         secondarySerialOptions.Parity, secondarySerialOptions.StopBits,
                         secondarySerialOptions.PreMark, secondarySerialOptions.PostMark,
                         secondarySerialOptions.ReceiveSquelch, secondarySerialOptions.CharGap))
@@ -231,12 +231,12 @@ namespace Protocols
                 byte idle2 = protocol.Idle2(messageDirection);
                 if (primarySerialOptions != null && !taskMonitor.ConnectSerialRawTestSet(
                     primarySerialOptions.PortName, primarySerialOptions.RcvDirection, primarySerialOptions.Carrier,
-                    (uint)primarySerialOptions.BaudRate,
+                    primarySerialOptions.BaudRate,
                     primarySerialOptions.PreMark, primarySerialOptions.PostMark, primarySerialOptions.MarkFavor, primarySerialOptions.ReceiveSquelch, idle1, idle2))
                     return null;
                 if (secondarySerialOptions != null && !taskMonitor.ConnectSerialRawTestSet(
                     secondarySerialOptions.PortName, secondarySerialOptions.RcvDirection, secondarySerialOptions.Carrier,
-                    (uint)secondarySerialOptions.BaudRate,
+                    secondarySerialOptions.BaudRate,
                     secondarySerialOptions.PreMark, secondarySerialOptions.PostMark, secondarySerialOptions.MarkFavor, secondarySerialOptions.ReceiveSquelch, idle1, idle2))
                     return null;
             }

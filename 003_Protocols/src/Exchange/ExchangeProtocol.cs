@@ -5,7 +5,7 @@ namespace Protocols.Exchange
     using Protocols;
     using Protocols.Communication;
     using Protocols.Iec;
-    using Proto;
+    using Proto = Protocols;
     using System;
 
     /// <summary>

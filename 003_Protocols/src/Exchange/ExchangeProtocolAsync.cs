@@ -1,5 +1,5 @@
 using System;
-using Proto = Protocols.MProto;
+using Proto = Protocols;
 using System.Threading;
 using Protocols.Communication;
 using Protocols.Iec;
@@ -111,7 +111,7 @@ namespace Protocols.Exchange
                 // timeout setup; it uses the same state object that is passed as the send context.
                 EnableTimer(ApplicationTimeout, ExchangeAsynchState);
             }
-            ProtocolDataCollection pdc = ba;
+            ProtocolDataCollection pdc = (ProtocolDataCollection)ba;
             return PortMonitor.Send(pdc, pdc.Count, ExchangeAsynchState);
         }
 
@@ -152,7 +152,7 @@ namespace Protocols.Exchange
             // other side.
             ExchangeAsynchState = new ExchangeAsynchState(
                 exchange, position, MessageDirection.SlaveMaster, context);
-            ProtocolDataCollection pdc = ba;
+            ProtocolDataCollection pdc = (ProtocolDataCollection)ba;
             return PortMonitor.Send(pdc, pdc.Count, ExchangeAsynchState);
         }
         /// <summary>
@@ -196,7 +196,7 @@ namespace Protocols.Exchange
                     aState.Data as ProtocolDataCollection;
                 ProtocolDataCollection pdcOutData = 
                     args.ProtocolDataCollection;
-                AseBitArray ba = pdcOutData;
+                AseBitArray ba = (AseBitArray)pdcOutData;
                 TSExchange exchange = aState.Exchange;
                 uint position = (uint)aState.Position;
                 int b = 0;
@@ -295,7 +295,7 @@ namespace Protocols.Exchange
                 ProtocolDataCollection pdcInData = 
                     aState.Data as ProtocolDataCollection;
                 // now extract an appropriate AseBitArray
-                AseBitArray ba = pdcData;
+                AseBitArray ba = (AseBitArray)pdcData;
                 // set up an ExchangeAsynchState to contain the resulting
                 // part of the message
                 ExchangeAsynchState eAState = new ExchangeAsynchState();

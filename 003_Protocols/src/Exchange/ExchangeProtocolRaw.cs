@@ -4,6 +4,7 @@ namespace Protocols.Exchange
     using BaseData.Messages;
     using Protocols.Communication;
     using Protocols.Iec;
+    using Proto = Protocols;
 
     /// <summary>
     /// Exchange protocol that sends and parses exchanges as raw bit streams, timing bits from the
