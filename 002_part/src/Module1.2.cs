@@ -703,12 +703,12 @@ internal partial class Module1
     {
         VelroNex timestamp = (VelroNex)amt(ManagedSlot(TimeStamp));
         TypeDataOf(o).Timestamp = timestamp;
-        TypeDataOf(o).TimestampType = Type;
+        TypeDataOf(o).TimestampType = (TimestampType)Type;
     }
 
     internal static unsafe CASE_DATA_TIMESTAMP arw(CAseTypeData* o)
     {
-        return TypeDataOf(o).TimestampType;
+        return (CASE_DATA_TIMESTAMP)TypeDataOf(o).TimestampType;
     }
 
     internal static unsafe int arx(CAseTypeData* o)

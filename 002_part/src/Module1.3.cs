@@ -35,11 +35,11 @@ internal partial class Module1
         return header;
     }
 
-    internal static unsafe DNP_AP_FUNC DnpGetAPFunction(CTSExchangeDNP* o) => ((ExchangeDnp) amt((m*)((nint)o + (nint) 4))).APFunction;
+    internal static unsafe DNP_AP_FUNC DnpGetAPFunction(CTSExchangeDNP* o) => (DNP_AP_FUNC) ((ExchangeDnp) amt((m*)((nint)o + (nint) 4))).APFunction;
 
     internal static unsafe void DnpSetAPFunction(CTSExchangeDNP* o, DNP_AP_FUNC Func)
     {
-        ((ExchangeDnp) amt((m*)((nint) o + 4))).APFunction = Func;
+        ((ExchangeDnp) amt((m*)((nint) o + 4))).APFunction = (BaseData.Dnp.APFunction) Func;
     }
 
     internal static unsafe CLongVector* DnpGetAddressVector(CTSExchangeDNP* o) => (CLongVector*)((nint)o + (nint) 24);
@@ -208,25 +208,25 @@ internal partial class Module1
         *(int*)((nint) o + 8) = (int) CreateExchange(element.LinkExchange);
     }
 
-    internal static unsafe CTS_EXCH_ELEM_FLAG ElementGetDirection(CTSExchangeElement* o) => ((TSExchangeElement) amt((m*)((nint)o + (nint) 4))).Direction;
+    internal static unsafe CTS_EXCH_ELEM_FLAG ElementGetDirection(CTSExchangeElement* o) => (CTS_EXCH_ELEM_FLAG) ((TSExchangeElement) amt((m*)((nint)o + (nint) 4))).Direction;
 
     internal static unsafe void ElementSetDirection(CTSExchangeElement* o, CTS_EXCH_ELEM_FLAG direction)
     {
-        ((TSExchangeElement) amt((m*) ((nint) o + 4))).Direction = direction;
+        ((TSExchangeElement) amt((m*) ((nint) o + 4))).Direction = (Direction) direction;
     }
 
-    internal static unsafe CTS_EXCH_ELEM_TYPE ElementGetType(CTSExchangeElement* o) => ((TSExchangeElement) amt((m*)((nint)o + (nint) 4))).ExchangeElementType;
+    internal static unsafe CTS_EXCH_ELEM_TYPE ElementGetType(CTSExchangeElement* o) => (CTS_EXCH_ELEM_TYPE) ((TSExchangeElement) amt((m*)((nint)o + (nint) 4))).ExchangeElementType;
 
     internal static unsafe void ElementSetType(CTSExchangeElement* o, CTS_EXCH_ELEM_TYPE type)
     {
-        ((TSExchangeElement) amt((m*) ((nint) o + 4))).ExchangeElementType = type;
+        ((TSExchangeElement) amt((m*) ((nint) o + 4))).ExchangeElementType = (ExchangeElementType) type;
     }
 
-    internal static unsafe CTS_EXCH_ELEM_DISPLAY ElementGetDisplayFormat(CTSExchangeElement* o) => ((TSExchangeElement) amt((m*)((nint)o + (nint) 4))).DisplayFormat;
+    internal static unsafe CTS_EXCH_ELEM_DISPLAY ElementGetDisplayFormat(CTSExchangeElement* o) => (CTS_EXCH_ELEM_DISPLAY) ((TSExchangeElement) amt((m*)((nint)o + (nint) 4))).DisplayFormat;
 
     internal static unsafe void ElementSetDisplayFormat(CTSExchangeElement* o, CTS_EXCH_ELEM_DISPLAY disp)
     {
-        ((TSExchangeElement) amt((m*) ((nint) o + 4))).DisplayFormat = disp;
+        ((TSExchangeElement) amt((m*) ((nint) o + 4))).DisplayFormat = (DisplayFormat) disp;
     }
 
     /// <summary>
@@ -461,10 +461,10 @@ internal partial class Module1
     internal static unsafe void IecSetDLLength(CTSExchangeIEC* o, uint Length) =>
         ((ExchangeIec) amt((m*) ((nint) o + 4))).DLLength = Length;
 
-    internal static unsafe IEC_FRAME IecGetDLFrame(CTSExchangeIEC* o) => ((ExchangeIec) amt((m*)((nint) o + (nint) 4))).DLFrame;
+    internal static unsafe IEC_FRAME IecGetDLFrame(CTSExchangeIEC* o) => (IEC_FRAME) ((ExchangeIec) amt((m*)((nint) o + (nint) 4))).DLFrame;
 
     internal static unsafe void IecSetDLFrame(CTSExchangeIEC* o, IEC_FRAME Frame) =>
-        ((ExchangeIec) amt((m*) ((nint) o + 4))).DLFrame = Frame;
+        ((ExchangeIec) amt((m*) ((nint) o + 4))).DLFrame = (BaseData.Iec101.FrameType) Frame;
 
     internal static unsafe IEC_ASDU_TID IecGetTypeIdentification(CTSExchangeIEC* o) => (IEC_ASDU_TID) ((ExchangeIec) amt((m*)((nint) o + (nint) 4))).APTypeIdentification;
 

@@ -578,22 +578,22 @@ partial class Module1
 
     internal static unsafe void CTSMessage_SetDirection(CTSMessage* o, TS_DIRECTION Direction)
     {
-        ((TSMessage)amt((m*)((byte*)o + 4))).Direction = Direction;
+        ((TSMessage)amt((m*)((byte*)o + 4))).Direction = (MessageDirection)Direction;
     }
 
     internal static unsafe TS_DIRECTION CTSMessage_GetDirection(CTSMessage* o)
     {
-        return ((TSMessage)amt((m*)((byte*)o + 4))).Direction;
+        return (TS_DIRECTION)((TSMessage)amt((m*)((byte*)o + 4))).Direction;
     }
 
     internal static unsafe void CTSMessage_SetType(CTSMessage* o, TS_MSG_TYPE Type)
     {
-        ((TSMessage)amt((m*)((byte*)o + 4))).MessageType = Type;
+        ((TSMessage)amt((m*)((byte*)o + 4))).MessageType = (MessageType)Type;
     }
 
     internal static unsafe TS_MSG_TYPE CTSMessage_GetType(CTSMessage* o)
     {
-        return ((TSMessage)amt((m*)((byte*)o + 4))).MessageType;
+        return (TS_MSG_TYPE)((TSMessage)amt((m*)((byte*)o + 4))).MessageType;
     }
 
     internal static unsafe void CTSMessage_SetCauseEvent(CTSMessage* o, int @event)
