@@ -612,6 +612,14 @@ namespace Protocols.Dnp3
                                         break;
                                 }
                             }
+                            else
+                            {
+                                // A fragment that does not parse to its end is reported as an
+                                // error and goes no further: it is neither run nor answered.
+                                MessageDirection direction = DLOptions.StationType == StationType.Primary ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave;
+                                RaiseNotification(this, new NotifyEventArgs(NotificationType.ErrorMessage, apdu.ApplicationFragment, e.StartTime, e.EndTime, direction,
+                                    new ApplicationDnp3(transport, apdu.ApplicationFunction, apdu.ApplicationControl, apdu.InternalIndications, apdu.ApplicationObjects), AppParameters.MessageTag));
+                            }
                         }
                     }
                 }

@@ -147,8 +147,8 @@ namespace Protocols.Dnp3
       ApplicationFragment = (ProtocolDataCollection)applicationFragment.Clone();
 
       ProtocolDataCollection appHeader = new ProtocolDataCollection();
-      // Only response functions return a known direction. Any other function code returns Unknown,
-      // so requests are rejected here.
+      // Requests give MasterSlave and responses SlaveMaster; only a fragment too short for its
+      // header gives None and is rejected here.
       MessageDirection direction = ParseApplicationHeader(applicationFragment, appHeader);
       if (direction == MessageDirection.None)
         return false;
@@ -223,7 +223,8 @@ namespace Protocols.Dnp3
     /// <param name="version">The version.</param>
     /// <param name="direction">The direction.</param>
     /// <param name="sourceAddress">The source address.</param>
-    /// <returns></returns>
+    /// <returns>True when the data ends between groups; a whole fragment that ends inside a header
+    /// or a group is malformed. Callers that parse segment by segment ignore it.</returns>
     public bool ParseApplicationGroups(Dnp3GroupParser objectParser, ProtocolDataCollection applicationData, int position,
                                        string rtuName, ushort rtuId, bool network, AuthenticationVersion version,
                                        MessageDirection direction, ushort sourceAddress)
@@ -232,6 +233,8 @@ namespace Protocols.Dnp3
       // concurrent calls on one instance must not interleave.
       lock (this)
       {
+        // ParseGroupHeader returns Header only when the data runs out inside the header.
+        bool headerCut = false;
         while (position < applicationData.Count)
         {
           switch (ParseState)
@@ -241,6 +244,7 @@ namespace Protocols.Dnp3
               ObjectData = new ProtocolDataCollection();
               ObjectIdx = 0;
               ParseState = ParseGroupHeader(applicationData, ref position);
+              headerCut = ParseState == ParseState.Header;
               if (ParseState == ParseState.Object)
                 ParseState = Dnp3GroupBuilder.FunctionState(Dnp3GroupParser.FunctionState(APObject, ParseState, ApplicationFunction), ApplicationFunction, APObject.GroupType);
               break;
@@ -287,7 +291,7 @@ namespace Protocols.Dnp3
         if (ObjectData.Count != 0)
           ApplicationObjects.Add((DnpAPObject)APObject.Clone());
 
-        return true;
+        return ParseState == ParseState.Header && !headerCut;
       }
     }
 

@@ -29,11 +29,11 @@ namespace Protocols.Dnp3
 		#endregion
 
 		/// <summary>
-		/// The status reply brings the link back to not-reset idle; no timer is cancelled on this
-		/// path.
+		/// The status reply stops the reply timer and brings the link back to not-reset idle.
 		/// </summary>
 		public override bool ReceiveLinkStatus(Dnp3DataLink dataLink, DataLinkDnp dataLinkDnp, VelroNex startTime, VelroNex endTime, object context)
 		{
+			dataLink.CancelTimer();
 			dataLink.ChangeState(PrimaryStateNotResetIdle.Instance);
 			return true;
 		}

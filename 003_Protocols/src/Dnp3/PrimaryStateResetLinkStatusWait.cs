@@ -31,7 +31,9 @@ namespace Protocols.Dnp3
 
         public override bool ReceiveLinkStatus(Dnp3DataLink dataLink, DataLinkDnp dataLinkDnp, VelroNex startTime, VelroNex endTime, object context)
         {
-            // A link status reply ends the wait, and the link returns to reset idle.
+            // A link status reply ends the wait: the reply timer stops and the link returns to
+            // reset idle.
+            dataLink.CancelTimer();
             dataLink.ChangeState(PrimaryStateResetIdle.Instance);
             return true;
         }
