@@ -21,6 +21,8 @@ namespace TestSet
 		private readonly CommandLine commandLine;
 		private readonly List<Dnp3TaskDescription> descriptions = new List<Dnp3TaskDescription>();
 		private readonly AutoResetEvent done = new AutoResetEvent(false);
+		private Action fileJob;
+		private Dnp3FileServer files;
 
 		public Dnp3TaskMonitor Monitor { get; private set; }
 
@@ -35,6 +37,7 @@ namespace TestSet
 						descriptions.Add((Dnp3TaskDescription)description);
 				}
 			}
+			descriptions.AddRange(Dnp3FileJobs.Requests(commandLine));
 		}
 
 		/// <summary>
@@ -50,6 +53,12 @@ namespace TestSet
 			Dnp3DataLinkOptions dlOptions = new Dnp3DataLinkOptions(master ? StationType.Primary : StationType.Secondary, monitor,
 				timeout, false, false, commandLine.Options.ContainsKey("confirm"), commandLine.Number("retries", 0), remote, address, false);
 			DnpSecureAuthenticationOptions authentication = new DnpSecureAuthenticationOptions();
+			if (master && Dnp3FileJobs.Wanted(commandLine))
+			{
+				// The file stream makes its own monitor on the port.
+				fileJob = () => Dnp3FileJobs.Run(commandLine, dlOptions, "rtu", timeout, authentication, Monitor_NotificationHandler);
+				return true;
+			}
 			string[] port = commandLine.PortParts;
 			switch (commandLine.PortKind)
 			{
@@ -73,12 +82,17 @@ namespace TestSet
 			Monitor.DatalinkConfirmReceivedHandler += (s, e) => Output.Line("link confirm received");
 			Monitor.ApplicationConfirmReceivedHandler += (s, e) => Output.Line("application confirm received");
 			Monitor.ClosedHandler += (s, e) => Output.Line("connection closed");
+			if (commandLine.Role == "rtu")
+				files = new Dnp3FileServer("rtu");
 			return true;
 		}
 
 		public void Stop()
 		{
-			Monitor.Disconnect(true);
+			if (Monitor != null)
+				Monitor.Disconnect(true);
+			if (files != null)
+				files.Dispose();
 		}
 
 		/// <summary>
@@ -86,6 +100,11 @@ namespace TestSet
 		/// </summary>
 		public void RunMaster()
 		{
+			if (fileJob != null)
+			{
+				fileJob();
+				return;
+			}
 			foreach (Dnp3TaskDescription description in descriptions)
 			{
 				Output.Line("task {0}: {1}", description.Name, description.ApplicationFunction);
@@ -120,10 +139,17 @@ namespace TestSet
 		}
 
 		/// <summary>
-		/// A read gets the file's objects, a control its echo, anything else a null response.
+		/// A g70 request is answered from the file store (Dnp3FileServer); otherwise a read gets the
+		/// file's objects, a control its echo, anything else a null response.
 		/// </summary>
 		private void Answer(ApplicationDnp3 request)
 		{
+			DnpApplicationGroupCollection fileAnswer = files.Answer(request);
+			if (fileAnswer != null)
+			{
+				Monitor.Send(APFunction.Response, false, Indications.None, fileAnswer, null);
+				return;
+			}
 			DnpApplicationGroupCollection objects = new DnpApplicationGroupCollection();
 			switch (request.ApplicationFunction)
 			{
@@ -201,7 +227,9 @@ namespace TestSet
 			{
 				text.AppendFormat("{0}  g{1}v{2} ({3}) qualifier 0x{4:X2} range {5}-{6}", Environment.NewLine, (int)apObject.GroupType,
 					apObject.Variation, apObject.GroupType, apObject.QualifierValue, apObject.Range1, apObject.Range2);
-				if (apObject.PointDataVector == null)
+				if (apObject.GroupType == APObjectType.FileIdentifier)
+					Dnp3FileJobs.Describe(apObject, text);
+				if (apObject.PointDataVector == null || apObject.GroupType == APObjectType.FileIdentifier)
 					continue;
 				foreach (AsePointData point in apObject.PointDataVector)
 				{

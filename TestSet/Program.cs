@@ -127,6 +127,11 @@ namespace TestSet
 				else
 					throw new ArgumentException("Unexpected argument: " + args[i]);
 			}
+			foreach (string files in new[] { "get", "put" })
+			{
+				if (c.Options.ContainsKey(files) && c.Options[files].Count != 2)
+					throw new ArgumentException(string.Format("--{0} takes two file names.", files));
+			}
 			if (c.File != null && !System.IO.File.Exists(c.File))
 				throw new ArgumentException("No such file: " + c.File);
 			return c;

@@ -132,7 +132,7 @@ namespace Protocols.Common
             string pathName = PathName(fileName);
             // Appending the wildcard lists the entries inside the folder rather than matching the
             // folder itself.
-            pathName +=  "\\" + "*";
+            pathName += Path.DirectorySeparatorChar + "*";
             IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForAssembly();
             string[] directories = isf.GetDirectoryNames(pathName);
             isf.Close();
@@ -144,7 +144,7 @@ namespace Protocols.Common
             if (NextHandle == 0)               // treat the condition where there is insufficient storage
                 return null;
 
-            string pathName = PathName(fileName) + "\\" + "*";
+            string pathName = PathName(fileName) + Path.DirectorySeparatorChar + "*";
             IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForAssembly();
             string[] files = isf.GetFileNames(pathName);
             isf.Close();
@@ -352,11 +352,12 @@ namespace Protocols.Common
                 }
             }
 
-            // Every path is rooted at the unit folder. A null or empty name maps to that folder
+            // Every path is rooted at the unit folder, joined with the platform's separator (a
+            // backslash is a name character under Mono). A null or empty name maps to that folder
             // itself.
             string path = RtuName;
             if (!string.IsNullOrEmpty(fileName))
-                path += "\\" + fileName;
+                path += Path.DirectorySeparatorChar + fileName.Replace('\\', Path.DirectorySeparatorChar);
             return path;
         }
         

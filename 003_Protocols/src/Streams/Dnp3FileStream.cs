@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Globalization;
 using BaseData;
@@ -150,11 +151,10 @@ namespace Protocols.Streams
 				throw new IOException(ProtocolStrings.StreamClosed);
 			}
 
-			// Sends the whole buffer array, not just the bytes written so far, so a partial last
-			// block goes out at full buffer length.
+			// Sends only the bytes written so far, so a partial last block goes out at its own length.
 			if (BlockingPosition != 0)
 			{
-				FileOps.FileData = new ByteVector(BlockingBuffer);
+				FileOps.FileData = new ByteVector(BlockingBuffer.Take(BlockingPosition).ToArray());
 
 				DnpApplicationGroupCollection command = new DnpApplicationGroupCollection();
 				command.Add(new DnpAPObject(APObjectType.FileIdentifier, 5, APQualifier.VAR2, 1, 0));
@@ -274,8 +274,14 @@ namespace Protocols.Streams
 				return;
 			}
 
-			// The close request is sent even if the transfer failed. If it throws an IOException,
-			// the disconnect below does not run and the monitor stays set.
+			// A write that has not failed first sends the block still buffered. The close request is
+			// sent even if the transfer failed. If the flush or the close throws an IOException, the
+			// disconnect below does not run and the monitor stays set.
+			if (FileOps.OperationalMode != FileOperationalModes.Read && (FileState == FileStates.Open || FileState == FileStates.Transfer))
+			{
+				Flush();
+			}
+
 			DnpApplicationGroupCollection command = new DnpApplicationGroupCollection();
 			command.Add(new DnpAPObject(APObjectType.FileIdentifier, 4, APQualifier.VAR2, 1, 0));
 			command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
@@ -324,16 +330,16 @@ namespace Protocols.Streams
 											// The key from the authentication reply has to be
 											// stored in FileOps before the open request is built
 											// from it. This handler then sends the open itself,
-											// and the state stays OpenAuth.
+											// and the state becomes Open.
 											FileOps.AuthenticationKey = point.PointFileOperations.AuthenticationKey;
 
 											command.Add(new DnpAPObject(APObjectType.FileIdentifier, 3, APQualifier.VAR2, 1, 0));
 											command[0].PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, FileOps));
 
 											// Sent from inside the handler, so the caller in Send
-											// keeps waiting until the open reply is seen. The Open
-											// case then needs FileState to be Open, but here it is
-											// still OpenAuth.
+											// keeps waiting until the open reply is seen, which the
+											// Open case takes.
+											FileState = FileStates.Open;
 											Dnp3Monitor.Send(APFunction.FileOpen, false, command, e.Context);
 										}
 										return;
@@ -421,7 +427,7 @@ namespace Protocols.Streams
 											}
 											break;
 
-										case APObj70Var.FileTransportStatus: // Write
+										case APObj70Var.FileTransportStatus: // Write, or a refused read
 											if (FileOps.OperationalMode == FileOperationalModes.Write || FileOps.OperationalMode == FileOperationalModes.Append)
 											{
 												if (point.PointFileOperations.StatusCode != FileStatus.Success)
@@ -448,7 +454,9 @@ namespace Protocols.Streams
 												}
 												return;
 											}
-											break;
+											// A read the device refuses gets a transport status.
+											ReportError(point.PointFileOperations.StatusCode, FileStates.ErrorRead);
+											return;
 									}
 									break;
 
@@ -468,9 +476,9 @@ namespace Protocols.Streams
 									break;
 							}
 							// Reached only when a file-control point matched no case for the
-							// current state. Setting None here makes the check below skip polling,
-							// and Send then returns without an error even though FileOpComplete
-							// has not been set by this reply.
+							// current state. Setting None here makes the check below skip polling;
+							// nothing sets FileOpComplete, so Send, which has no timeout, keeps
+							// waiting for a reply the device is not asked for.
 							FileState = FileStates.None;
 						}
 					}
@@ -584,12 +592,12 @@ namespace Protocols.Streams
 				FileState = FileStates.Open;
 			}
 
-			// send command and wait for reply
+			// send command (an authentication request as Authenticate File) and wait for reply
 			Dnp3Monitor = dnp3Monitor;
 			Dnp3Monitor.ReceiveCompleteHandler += new EventHandler<ProtocolDataEventArgs>(Dnp3Monitor_ReceiveCompleteHandler);
 			try
 			{
-				Send(APFunction.FileOpen, command, null);
+				Send(FileState == FileStates.OpenAuth ? APFunction.FileAuthenticate : APFunction.FileOpen, command, null);
 			}
 			catch (IOException ex)
 			{
