@@ -109,9 +109,16 @@ namespace TestSet
 			{
 				Output.Line("task {0}: {1}", description.Name, description.ApplicationFunction);
 				bool sent;
-				if (description.ApplicationFunction == APFunction.None && commandLine.Options.ContainsKey("broadcast"))
-					sent = Monitor.Broadcast((ushort)commandLine.Number("broadcast", 0xFFFF), description.DataLinkFunction, description);
-				else if (description.ApplicationFunction == APFunction.None)
+				if (commandLine.Options.ContainsKey("broadcast"))
+				{
+					// A broadcast is user data to every outstation, and none answers it.
+					if (!Monitor.Broadcast((ushort)commandLine.Number("broadcast", 0xFFFF), DLFunction.ReqUserData, description.ApplicationFunction,
+						description.ApplicationConfirm, (DnpApplicationGroupCollection)description.ApplicationGroups.Clone(), description))
+						Output.Line("task {0} could not be sent", description.Name);
+					Thread.Sleep(Monitor.ApplicationTimeout);
+					continue;
+				}
+				if (description.ApplicationFunction == APFunction.None)
 					sent = Monitor.Send(description.DataLinkFunction, description);
 				else
 					sent = Monitor.Send(description.ApplicationFunction, description.ApplicationConfirm,
@@ -144,6 +151,9 @@ namespace TestSet
 		/// </summary>
 		private void Answer(ApplicationDnp3 request)
 		{
+			// A broadcast (to 0xFFFD to 0xFFFF) is not answered.
+			if (request.Transport != null && request.Transport.DataLink != null && request.Transport.DataLink.Destination >= 0xFFFD)
+				return;
 			DnpApplicationGroupCollection fileAnswer = files.Answer(request);
 			if (fileAnswer != null)
 			{
