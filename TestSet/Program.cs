@@ -39,13 +39,29 @@ namespace TestSet
 				case "dnp3":
 					session = new Dnp3Session(commandLine);
 					break;
+				case "iec101":
+				case "iec104":
+					if (commandLine.Role != "monitor")
+						session = new IecSession(commandLine);
+					break;
 			}
 			if (session == null)
 			{
 				Console.Error.WriteLine("{0} {1} is not joined to the start yet.", commandLine.Protocol, commandLine.Role);
 				return 1;
 			}
-			if (!session.Start())
+			bool started;
+			try
+			{
+				started = session.Start();
+			}
+			catch (ArgumentException e)
+			{
+				Console.Error.WriteLine(e.Message);
+				Console.Error.WriteLine(Usage);
+				return 2;
+			}
+			if (!started)
 			{
 				Console.Error.WriteLine("Cannot open {0}.", commandLine.Port);
 				return 1;

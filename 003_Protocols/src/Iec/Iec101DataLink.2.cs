@@ -797,6 +797,8 @@ namespace Protocols.Iec
                                     DLFunction dlFunction = (DLFunction)data[0];
                                     ProtocolDataCollection userData = data[1] as ProtocolDataCollection;
 
+                                    // The reply is built only in WaitResponse, as for a new poll.
+                                    SecondaryStationState = Iec101StationState.WaitResponse;
                                     dlControl = SecondaryUnbalancedSendSecondaryStationState(dlFunction);
                                     if (dlControl != null)
                                     {
@@ -819,6 +821,8 @@ namespace Protocols.Iec
                                 if (!SendPending(acd))
                                 {
                                     dlControl = new IecDLControl(GetDirection(Iec101Options), false, false, GetAcd(), DLFunction.RspNoData);
+                                    // Kept as the last reply, which a repeated poll gets again.
+                                    SendAsynchState = new AsynchState(new object[] { DLFunction.RspNoData, null }, 0, null);
                                 }
                                 // The state returns to LinkAvailable whether or not a pending
                                 // message was sent, and the expected FCB toggles for the next new
@@ -1126,6 +1130,9 @@ namespace Protocols.Iec
             {
                 RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, applicationData, e.StartTime, e.EndTime, GetMessageDirection(Iec101Options, dataLinkIec.DLControl), dataLinkIec));
                 RaiseNotification(this, new NotifyEventArgs(NotificationType.InvalidRequest, frame.FrameData));
+                // A frame not passed up may still have a reply: the ack of a repeated frame.
+                if (dlControl != null)
+                    SendDataLink(dlControl, new ProtocolDataCollection(), new AsynchState(new object[] { dlControl.Function, null }, 0, asynchState));
                 e.MoreData = 0;
                 return false;
             }
@@ -1199,6 +1206,8 @@ namespace Protocols.Iec
             {
                 RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, applicationData, e.StartTime, e.EndTime, GetMessageDirection(Iec101Options, dataLinkIec.DLControl), dataLinkIec));
                 RaiseNotification(this, new NotifyEventArgs(NotificationType.InvalidRequest, frame.FrameData));
+                if (dlControl != null)
+                    SendDataLink(dlControl, new ProtocolDataCollection(), new AsynchState(new object[] { dlControl.Function, null }, 0, asynchState));
                 e.MoreData = 0;
                 return false;
             }
@@ -1472,10 +1481,9 @@ namespace Protocols.Iec
                     MasterStationReset = false;
                     return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                 case Iec101StationState.ExecuteResetLink:
-                    // A timeout during reset falls back to ExecuteStatusLink while still sending a
-                    // Reset. The next answer is then judged by the status-link rules, which call
-                    // for a reset again when DFC is clear.
-                    PrimaryStationState = Iec101StationState.ExecuteStatusLink;
+                    // A timeout during reset sends the Reset again and stays in ExecuteResetLink,
+                    // so its ack is judged by the reset rules (under the status-link rules the ack
+                    // was refused and the link fell back to LinkNotReset).
                     MasterStationReset = false;               
                     return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
 
@@ -1500,11 +1508,12 @@ namespace Protocols.Iec
                         return null;
                     }
                     // ExecuteRequestResponse repeats the function stored in SendAsynchState slot
-                    // 0. It is sent without FCV, so it is not the class-adjusted control built on
-                    // the first attempt.
+                    // 0, not the class-adjusted control built on the first attempt. A class poll
+                    // keeps FCV and the same FCB, so the secondary sees the repeat.
                     object[] data = SendAsynchState.Data as object[];
                     DLFunction function = (DLFunction)data[0];
-                    return new IecDLControl(GetDirection(Iec101Options), true, false, false, function);
+                    bool fcv = function == DLFunction.ReqClass1 || function == DLFunction.ReqClass2;
+                    return new IecDLControl(GetDirection(Iec101Options), true, fcv, fcv && MasterStationNextFcb, function);
 
                 case Iec101StationState.LinkBusy:
                     if (++RetryCount >= Iec101Options.MaxRetries)
@@ -1790,8 +1799,10 @@ namespace Protocols.Iec
         private void EnablePollTimer()
         {
             // The timer is stopped before the interval is set so the countdown restarts from the
-            // full PollInterval.
+            // full PollInterval. A PollInterval of 0 turns the periodic poll off.
             PollTimer.Stop();
+            if (Iec101Options.PollInterval <= 0)
+                return;
             PollTimer.Interval = Iec101Options.PollInterval;
             PollTimer.Start();
         }

@@ -521,7 +521,7 @@ namespace Protocols.Iec
 
                         if (dataLink != null)
                         {
-                            MessageDirection    direction = (dataLink.DLControl.Dir == true) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
+                            MessageDirection    direction = (DLIec101Options.Balanced ? dataLink.DLControl.Dir : dataLink.DLControl.Prm) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
                             ApplicationIec      application = null;
 
                             if (dataLink.DLControl.Prm) // primary
@@ -562,7 +562,8 @@ namespace Protocols.Iec
                                 {
                                     #region Ack
                                     case DLFunction.RspAck:
-                                        // test deferred data
+                                        // test deferred data (the receive handler now raises a
+                                        // confirmed frame at once, so none is left here)
                                         if (ApplicationState.DeferredAsynchState != null)
                                         {
                                             object[]    deferredData = ApplicationState.DeferredAsynchState.Data as object[];
@@ -635,7 +636,7 @@ namespace Protocols.Iec
                     if (dataLink != null)
                     {
                         // for application layer statistics
-                        MessageDirection  direction = (dataLink.DLControl.Dir == true) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
+                        MessageDirection  direction = (DLIec101Options.Balanced ? dataLink.DLControl.Dir : dataLink.DLControl.Prm) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
                         ApplicationIec    application;
 
                         if (dataLink.DLControl.Prm == false) // Secondary
@@ -703,10 +704,11 @@ namespace Protocols.Iec
                                             {
                                                 case Cause.ActivationConfirmation:
                                                 case Cause.DeactivationConfirmation:
-                                                    // A confirmation clears the await state only if a
-                                                    // command is pending. Confirmations that arrive
-                                                    // without a pending command or after a timeout
-                                                    // change nothing.
+                                                case Cause.UnknownTypeIdentification: case Cause.UnknownCot: case Cause.UnknownCommonAddress: case Cause.UnknownIoa:
+                                                    // A confirmation (or the negative answer 44 to 47)
+                                                    // clears the await state only if a command is
+                                                    // pending. Confirmations that arrive without a
+                                                    // pending command or after a timeout change nothing.
                                                     if (ApplicationState.ApplicationState == APState.AwaitConfirm)
                                                     {
                                                         DisableTimer();
@@ -758,6 +760,7 @@ namespace Protocols.Iec
                                             {
                                                 case Cause.ActivationConfirmation:
                                                 case Cause.DeactivationConfirmation:
+                                                case Cause.UnknownTypeIdentification: case Cause.UnknownCot: case Cause.UnknownCommonAddress: case Cause.UnknownIoa:
                                                     if (ApplicationState.ApplicationState == APState.AwaitConfirm)
                                                     {
                                                         DisableTimer();
@@ -771,16 +774,11 @@ namespace Protocols.Iec
 
                                         if (application.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                         {
-                                            // A primary IdleStatus03 frame is held until the
-                                            // matching secondary ack is sent. The ack handling in
-                                            // DataLink101_SendCompleteHandler then raises it.
-                                            if (dataLink.DLControl.Function == DLFunction.ReqUserDataConfirm)
-                                            {
-                                                // deferred reply Ack DL with destination address
-                                                ApplicationState.DeferredAsynchState = new AsynchState(new object[] { applicationData, application }, 2, state);
-                                            }
-                                            else
-                                                RaiseReceiveComplete(this, new ProtocolDataEventArgs(applicationData, e.StartTime, e.EndTime, application, state.Context));  // SLAVE
+                                            // The data link has already sent the ack of a
+                                            // confirmed frame, so it is raised at once: held for
+                                            // the ack's send completion, it was lost when that
+                                            // completion came first.
+                                            RaiseReceiveComplete(this, new ProtocolDataEventArgs(applicationData, e.StartTime, e.EndTime, application, state.Context));  // SLAVE
                                         }
                                     }
                                     return;

@@ -343,12 +343,13 @@ namespace Protocols.Iec
                                     // arrives.
                                     if (ap.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                     {
-                                        if (ap.Cot.Cause == Cause.ActivationConfirmation || ap.Cot.Cause == Cause.DeactivationConfirmation)
+                                        if (ap.Cot.Cause == Cause.ActivationConfirmation || ap.Cot.Cause == Cause.DeactivationConfirmation || ap.Cot.PN)
                                         {
                                             if (ApplicationState.ApplicationState == APState.AwaitConfirm)
                                             {
-                                                // A matching confirm stops the timer and frees the
-                                                // layer for the next Send.
+                                                // A matching confirm, or a negative answer (P/N, as
+                                                // for an unknown address), stops the timer and frees
+                                                // the layer for the next Send.
                                                 DisableTimer();
                                                 ApplicationState.ApplicationState = APState.Idle;
                                             }

@@ -977,9 +977,10 @@ namespace Protocols.Iec
                         }
                         break;
 
-                    // A read command has no element after its address, so no object is added for
-                    // it.
+                    // A read command has no element after its address, so its object carries the
+                    // address only.
                     case TypeIdentification.C_RD_NA_1: // Read command
+                        applicationObjects.Add(new IecAPObject(new AseTypeData(), address));
                         break;
 
                     case TypeIdentification.C_CS_NA_1: // Clock synchronization command
