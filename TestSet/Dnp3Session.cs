@@ -25,6 +25,7 @@ namespace TestSet
 		private Dnp3FileServer files;
 
 		public Dnp3TaskMonitor Monitor { get; private set; }
+		public Dnp3Authentication Authentication { get; private set; }
 
 		public Dnp3Session(CommandLine commandLine)
 		{
@@ -52,11 +53,11 @@ namespace TestSet
 			int timeout = commandLine.Number("timeout", 2000);
 			Dnp3DataLinkOptions dlOptions = new Dnp3DataLinkOptions(master ? StationType.Primary : StationType.Secondary, monitor,
 				timeout, false, false, commandLine.Options.ContainsKey("confirm"), commandLine.Number("retries", 0), remote, address, false);
-			DnpSecureAuthenticationOptions authentication = new DnpSecureAuthenticationOptions();
+			Authentication = new Dnp3Authentication(commandLine, "rtu", master ? remote : address);
 			if (master && Dnp3FileJobs.Wanted(commandLine))
 			{
 				// The file stream makes its own monitor on the port.
-				fileJob = () => Dnp3FileJobs.Run(commandLine, dlOptions, "rtu", timeout, authentication, Monitor_NotificationHandler);
+				fileJob = () => Dnp3FileJobs.Run(commandLine, dlOptions, "rtu", timeout, Authentication.Options, Monitor_NotificationHandler);
 				return true;
 			}
 			string[] port = commandLine.PortParts;
@@ -65,13 +66,13 @@ namespace TestSet
 				case "serial":
 					SerialParameters serial = Output.Serial(port[0].Split(',')[0], int.Parse(port[1]), master);
 					Monitor = Dnp3TaskMonitor.CreateConnectSerial(null, dlOptions, "rtu", false, timeout, 0, serial, null,
-						authentication, null, null);
+						Authentication.Options, Authentication.KeyStates, Authentication.AsymmetricKeys);
 					break;
 				default:
 					LanParameters lan = Output.Lan(commandLine);
 					Monitor = master
-						? Dnp3TaskMonitor.CreatePrimaryLan(dlOptions, "rtu", false, timeout, lan, authentication, null, null)
-						: Dnp3TaskMonitor.CreateSecondaryLan(null, dlOptions, "rtu", false, timeout, lan, authentication, null, null);
+						? Dnp3TaskMonitor.CreatePrimaryLan(dlOptions, "rtu", false, timeout, lan, Authentication.Options, Authentication.KeyStates, Authentication.AsymmetricKeys)
+						: Dnp3TaskMonitor.CreateSecondaryLan(null, dlOptions, "rtu", false, timeout, lan, Authentication.Options, Authentication.KeyStates, Authentication.AsymmetricKeys);
 					break;
 			}
 			if (Monitor == null)
@@ -84,13 +85,16 @@ namespace TestSet
 			Monitor.ClosedHandler += (s, e) => Output.Line("connection closed");
 			if (commandLine.Role == "rtu")
 				files = new Dnp3FileServer("rtu");
+			Authentication.Watch(Monitor.Protocol);
 			return true;
 		}
 
 		public void Stop()
 		{
-			if (Monitor != null)
-				Monitor.Disconnect(true);
+			if (Monitor == null)
+				return;
+			Authentication.PrintStatistics();
+			Monitor.Disconnect(true);
 			if (files != null)
 				files.Dispose();
 		}
@@ -137,6 +141,8 @@ namespace TestSet
 			{
 				if (e.Timeout)
 					Output.Line("response timeout");
+				else if (Dnp3Authentication.IsChallenge(message))
+					return;
 				done.Set();
 				return;
 			}
@@ -176,6 +182,8 @@ namespace TestSet
 					objects = (DnpApplicationGroupCollection)request.ApplicationObjects.Clone();
 					break;
 				case APFunction.Confirm:
+				case APFunction.AuthenticationRequest:
+				case APFunction.AuthenticationRequestNA:
 					return;
 			}
 			Monitor.Send(APFunction.Response, false, Indications.None, objects, null);
@@ -252,6 +260,8 @@ namespace TestSet
 					if (apObject.GroupType == APObjectType.ControlBlock && control != null)
 						text.AppendFormat(" code 0x{0:X2} count {1} on {2} off {3} status {4}", control.ControlCode, control.Count,
 							control.OnTime, control.OffTime, control.Status);
+					if (apObject.GroupType == APObjectType.Authentication && point.PointAuthentication != null)
+						Dnp3Authentication.Describe((byte)apObject.Variation, point.PointAuthentication, text);
 				}
 			}
 		}

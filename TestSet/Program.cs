@@ -16,7 +16,8 @@ namespace TestSet
   PORT      tcp:HOST:PORT | listen:PORT | udp:HOST:PORT:LOCALPORT | tls:HOST:PORT
             | serial:DEVICE[,DEVICE2]:BAUD | capture:ADAPTER
   FILE      dnp3/iec: an XML task file (TSProtocolTask); exchange: the exchange file (TSExchangeFileDef)
-  options   --NAME VALUE...";
+  options   --NAME VALUE...
+            dnp3 secure authentication: --sa v2|v5 --user N --key HEX [--mac NAME] [--aggressive]";
 
 		public static int Main(string[] args)
 		{

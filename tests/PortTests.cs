@@ -73,6 +73,7 @@ namespace Tests
 		}
 	}
 
+	[Collection("loopback capture")]
 	public class PortTests
 	{
 		internal static int FreePort(bool udp = false)

@@ -2382,13 +2382,15 @@ namespace Protocols.Dnp3
                 case Dnp.APFunction.AuthenticationRequest:
                 case Dnp.APFunction.AuthenticationRequestNA:
                     {
+                        // A reply the outstation receives is checked against the challenge it
+                        // sent; the master reading back its own reply uses the one it received.
                         if (this.StationType == StationType.Secondary)
                         {
-                            return this.AuthenticationState.ReceiveChallengeMessage(uns);
+                            return this.AuthenticationState.SentChallengeMessage(uns);
                         }
                         else
                         {
-                            return this.AuthenticationState.SentChallengeMessage(uns);
+                            return this.AuthenticationState.ReceiveChallengeMessage(uns);
                         }
                     }
                 default:
@@ -2412,13 +2414,15 @@ namespace Protocols.Dnp3
                 case Dnp.APFunction.AuthenticationRequest:
                 case Dnp.APFunction.AuthenticationRequestNA:
                     {
+                        // As in ChallengeMessage: the algorithm of the challenge the outstation
+                        // sent, or for the master the one named in the challenge it received.
                         if (this.StationType == StationType.Secondary)
                         {
-                            return this.AuthenticationState.ChallengeMacAlgorithm(uns);
+                            return this.AuthenticationOptions.HmacAlgorithm;
                         }
                         else
                         {
-                            return this.AuthenticationOptions.HmacAlgorithm;
+                            return this.AuthenticationState.ChallengeMacAlgorithm(uns);
                         }
                     }
                 default:

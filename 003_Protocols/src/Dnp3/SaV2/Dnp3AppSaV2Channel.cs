@@ -1131,8 +1131,8 @@ namespace Protocols.Dnp3.SaV2
 
         /// <summary>
         /// For a critical function, the user is the UserNumber of the first point of the first
-        /// object, whatever its group. For a non-critical function, or an APDU with no points, the
-        /// configured user is used.
+        /// object, whatever its group. For a non-critical function, an APDU with no points, or a
+        /// point naming no user (0), the configured user is used.
         /// </summary>
         private ushort UserNumber(Dnp3AppApdu apdu)
         {
@@ -1142,7 +1142,7 @@ namespace Protocols.Dnp3.SaV2
                 {
                     foreach (AsePointData pointData in apObject.PointDataVector)
                     {
-                        return pointData.PointAuthentication.UserNumber;
+                        return pointData.PointAuthentication.UserNumber != 0 ? pointData.PointAuthentication.UserNumber : (ushort)AuthenticationOptions.User;
                     }
                 }
             }

@@ -62,13 +62,12 @@ namespace Protocols.Dnp3.SaV5
                     channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
                     channel.DoRequest(apdu, transport, startTime, endTime, context);
                     break;
-                // A critical ASDU arriving here is also counted as deferred, but it is forwarded
-                // just like a non-critical one.
+                // A critical ASDU arriving here is counted and discarded: it was not challenged,
+                // so it is never acted on.
                 case Dnp3AppSaV5StateEvent.CriticalAsdu:
                     channel.DoStatisticsIncrement(Dnp3SecurityStatistics.CriticalMessagesReceived);
                     channel.DoStatisticsIncrement(Dnp3SecurityStatistics.TotalMessagesReceived);
                     channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
-                    channel.DoRequest(apdu, transport, startTime, endTime, context);
                     break;
                 case Dnp3AppSaV5StateEvent.ReplyOk:
                     channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);

@@ -75,6 +75,35 @@ namespace Protocols.Dnp3.SaV5 {
         }
 
         /// <summary>
+        /// The statistics, for reading by the higher level.
+        /// </summary>
+        public Dnp3SaStatistics Statistics {
+            get { return AuthenticationStatistics; }
+        }
+
+        /// <summary>
+        /// The names of the states the channels are in.
+        /// </summary>
+        public String SolicitedState {
+            get { return SolicitedChannel.State.GetType().Name; }
+        }
+        public String UnsolicitedState {
+            get { return UnsolicitedChannel.State.GetType().Name; }
+        }
+
+        /// <summary>
+        /// Event raised after either channel enters a state.
+        /// </summary>
+        public event EventHandler<EventArgs> StateChanged;
+
+        private void RaiseStateChanged() {
+            EventHandler<EventArgs> handler = StateChanged;
+            if (handler != null) {
+                handler(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
         /// Maintains the exchanged keys used during Secure Authentication communications.
         /// </summary>
         private Dnp3AppSaKeyExchange AuthenticationKeyExchange {
@@ -463,6 +492,7 @@ namespace Protocols.Dnp3.SaV5 {
         /// <param name="sender">Used to send the event.</param>
         /// <param name="e">The event being sent.</param>
         private void SolicitedChannel_StateChanged(object sender, EventArgs e) {
+            RaiseStateChanged();
             // Queued sends are released only once the channel returns to idle, which keeps one
             // transaction per channel.
             if (SolicitedChannel.IsIdle()) {
@@ -556,6 +586,7 @@ namespace Protocols.Dnp3.SaV5 {
         /// <param name="sender">The state machine that sent the event.</param>
         /// <param name="e">The event being sent.</param>
         private void UnsolicitedChannel_StateChanged(object sender, EventArgs e) {
+            RaiseStateChanged();
             if (UnsolicitedChannel.IsIdle()) {
                 CheckSend();
             }
@@ -773,7 +804,7 @@ namespace Protocols.Dnp3.SaV5 {
                                         Dnp3KeyState state = AuthenticationKeyState.GetKeyState(rtuId, auth.UserNumber);
                                         if (state == null) {
                                             return Dnp3AppSaV5StateEvent.KeyStatusInvalid;
-                                        } else if (AuthenticationKeyState[(Int32)auth.UserNumber].KeyStatus == UpdateKeyStatus.NotInit) {
+                                        } else if (state.KeyStatus == UpdateKeyStatus.NotInit) {
                                             return Dnp3AppSaV5StateEvent.KeyStatusOk;
                                         } else {
                                             return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.KeyStatusOk : Dnp3AppSaV5StateEvent.KeyStatusInvalid;
@@ -809,14 +840,14 @@ namespace Protocols.Dnp3.SaV5 {
                                         return Dnp3AppSaV5StateEvent.UpdateKeyChangeInvalid;
                                     }
                                     break;
+                                // An aggressive-mode object (g120v3) has no case: it carries no MAC,
+                                // so the scan goes on to the g120v9 MAC at the end of the fragment,
+                                // which decides (case Mac), as in SAv2.
                                 case APObj120Var.UpdateKeyChangeSignature:
-                                case APObj120Var.Aggressive:
                                     // Compare the received value with that expected and determine whether it is valid and if they keys are valid.
                                     if (!auth.AuthenticationValid) {
-                                        // A lone aggressive mode object signals a challenge. When
-                                        // other objects travel with it, the fragment is treated as
-                                        // a reply, so the object count decides which pair of
-                                        // signals applies.
+                                        // Lone or with other objects, the signature is classed
+                                        // with the aggressive-mode signals.
                                         return applicationObjects.Count == 1 ? Dnp3AppSaV5StateEvent.AggressiveInvalid : Dnp3AppSaV5StateEvent.AggressiveInvalid;
                                     } else {
                                         return applicationObjects.Count == 1 ? Dnp3AppSaV5StateEvent.AggressiveOk : Dnp3AppSaV5StateEvent.AggressiveOk;

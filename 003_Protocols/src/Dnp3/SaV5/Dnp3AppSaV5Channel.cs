@@ -1276,7 +1276,7 @@ namespace Protocols.Dnp3.SaV5
                 {
                     foreach (AsePointData pd in ap.PointDataVector)
                     {
-                        return pd.PointAuthentication.UserNumber;
+                        return pd.PointAuthentication.UserNumber != 0 ? pd.PointAuthentication.UserNumber : (ushort)this.AuthenticationOptions.User;
                     }
                 }
             }

@@ -274,8 +274,9 @@ namespace Protocols.Dnp3.SaV5
                     }
                 case Dnp3AppSaV5StateEvent.KeyChangeInvalid:
                     {
-                        // The invalid key change is recorded and a key status response is still
-                        // sent, so the peer learns the key was not accepted.
+                        // The invalid key change is counted and recorded, and a key status response
+                        // is still sent, so the peer learns the key was not accepted.
+                        channel.DoStatisticsIncrement(Dnp3SecurityStatistics.FailedSessionKeyChanges);
                         channel.DoProcessInvalidKeyChange(transport.DataLink.RtuId(), Dnp3AppSaV5Channel.GetUserKey(apdu));
 
                         if (channel.StationType != StationType.None)
