@@ -45,6 +45,10 @@ namespace TestSet
 					if (commandLine.Role != "monitor")
 						session = new IecSession(commandLine);
 					break;
+				case "exchange":
+					if (commandLine.Role != "monitor")
+						session = new ExchangeSession(commandLine);
+					break;
 			}
 			if (session == null)
 			{

@@ -190,11 +190,13 @@ namespace Tests
 			server.ConnectionAcceptedHandler += (s, e) => accepted.Set();
 			try
 			{
-				// The client talks from 127.0.0.1 to the server on 127.0.0.2, both on lo.
+				// The client talks from 127.0.0.1 to the server on an address of its own on lo, so
+				// that other traffic on lo is not taken for this link.
+				string slave = string.Format("127.{0}.{1}.{2}", port % 200 + 20, port / 200 % 250, port % 250 + 2);
 				Assert.True(monitor.ConnectNetworkMonitor("lo", 0, 0, Protocols.Communication.ProtocolFilter.TCP,
-					new[] { IPAddress.Parse("127.0.0.1") }, new[] { IPAddress.Parse("127.0.0.2") }, false));
+					new[] { IPAddress.Parse("127.0.0.1") }, new[] { IPAddress.Parse(slave) }, false));
 				Assert.True(server.ListenStream(port, false));
-				Assert.True(client.ConnectStream("127.0.0.2", port, false, false));
+				Assert.True(client.ConnectStream(slave, port, false, false));
 				Assert.True(accepted.WaitOne(5000));
 				SendBothWays(server, client, onServer, onClient);
 				Assert.Equal(new byte[] { 1, 2, 3, 9, 8 }, onMonitor.WaitFor(5));

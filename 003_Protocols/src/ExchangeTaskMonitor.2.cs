@@ -270,9 +270,10 @@ namespace Protocols
                         Protocol = new ExchangeProtocolAsync(StationType, Monitor, Address, MProtocol, Components, ApplicationTimeout, 0d);
                     }
                 }
-                else if (serialParameters != null)
+                else
                 {
-                    Protocol = new ExchangeProtocolRaw(StationType, Monitor, Address, MProtocol, Components, ApplicationTimeout, (uint)serialParameters.BaudRate);
+                    // A raw stream on LAN has no baud rate; its bits are timed as at 9600 baud.
+                    Protocol = new ExchangeProtocolRaw(StationType, Monitor, Address, MProtocol, Components, ApplicationTimeout, serialParameters != null ? (uint)serialParameters.BaudRate : 9600);
                 }
             }
         }

@@ -310,8 +310,8 @@ namespace Protocols.Exchange
                 // 65500 and start 100 the delta is 65536 - 65400 = 136.
                 uint delta = (start >= this.LastTime) ? (start - this.LastTime) : (65536 - (this.LastTime - start));
                 // The delta is divided by 10 and the word time is subtracted; with delta 136 and
-                // word time 0 this gives 13.6, truncated to 13.
-                message.ResponseTime = new VelroNexSpan((long)(uint)(delta / 10.0 - wordTime));
+                // word time 0 this gives 13.6, truncated to 13; below the word time it is 0.
+                message.ResponseTime = new VelroNexSpan((long)Math.Max(0, delta / 10.0 - wordTime));
             }
         }
 

@@ -356,8 +356,12 @@ namespace Protocols.Exchange
                             args.MoreData = 1;
                         }
                     }
-                    // Timers stay suspended after this return, so the reception is not timed out
-                    // while more words are awaited.
+                    // Timers stay suspended after this return while the words a match needs are
+                    // awaited, so the reception is not timed out; otherwise they run again.
+                    if (numParsed <= pdcData.Count)
+                    {
+                        ProtocolTimer.ResumeTimers();
+                    }
                     return;
                 }
                 ProtocolTimer.ResumeTimers();

@@ -176,8 +176,12 @@ namespace Protocols.Exchange
                     switch (this.StationType)
                     {
                         case StationType.Primary:
-                            exchange = this.ExchangeAsynchState.Exchange;
-                            position = (uint) this.ExchangeAsynchState.Position;
+                            // Before the first request there is none, and no exchange is given.
+                            if (this.ExchangeAsynchState != null)
+                            {
+                                exchange = this.ExchangeAsynchState.Exchange;
+                                position = (uint) this.ExchangeAsynchState.Position;
+                            }
                             direction = MessageDirection.SlaveMaster;
                             break;
                         case StationType.Secondary:
@@ -209,8 +213,12 @@ namespace Protocols.Exchange
                                 e.MoreData = 1;
                             }
                         }
-                        // On this early return the timers stay suspended; they are resumed only
-                        // after a message has been parsed.
+                        // On this early return the timers stay suspended while the words a match
+                        // needs are awaited; otherwise they are resumed.
+                        if (pos <= stateData.Count)
+                        {
+                            ProtocolTimer.ResumeTimers();
+                        }
                         return;
                     }
                     ProtocolTimer.ResumeTimers();
