@@ -67,7 +67,7 @@ namespace TestSet
 			List<string> simulated;
 			commandLine.Options.TryGetValue("simulate", out simulated);
 			foreach (TSExchange exchange in File.Exchanges)
-				exchange.RtuSimulation = !master && (simulated == null || simulated.Contains(exchange.Name));
+				exchange.RtuSimulation = commandLine.Role == "rtu" && (simulated == null || simulated.Contains(exchange.Name));
 			TSOptions options = File.OptionData.Options;
 			MProtocol protocol = new MProtocol(options.ProtocolDefaults, File.Exchanges);
 			ushort address = (ushort)commandLine.Number("address", 0);
@@ -75,6 +75,10 @@ namespace TestSet
 			string[] port = commandLine.PortParts;
 			switch (commandLine.PortKind)
 			{
+				case "capture":
+					Monitor = ExchangeTaskMonitor.CreateMonitorLan(protocol, options.Components, timeout, null, address, port[0], 0, 0,
+						MonitorSession.Addresses(commandLine, "master"), MonitorSession.Addresses(commandLine, "slave"), false);
+					break;
 				case "serial":
 					SerialParameters serial = Output.Serial(port[0].Split(',')[0], int.Parse(port[1]), master);
 					Monitor = ExchangeTaskMonitor.CreateConnectSerial(protocol, options.Components, timeout, serial, null,

@@ -15,6 +15,8 @@ namespace TestSet
   ROLE      master | rtu | monitor
   PORT      tcp:HOST:PORT | listen:PORT | udp:HOST:PORT:LOCALPORT | tls:HOST:PORT
             | serial:DEVICE[,DEVICE2]:BAUD | capture:ADAPTER
+  monitor   capture:ADAPTER --master IP --slave IP (dnp3, iec104); serial:DEV1,DEV2:BAUD (dnp3, iec101),
+            DEV1 carrying master to slave, DEV2 slave to master
   FILE      dnp3/iec: an XML task file (TSProtocolTask); exchange: the exchange file (TSExchangeFileDef)
   options   --NAME VALUE...
             dnp3 secure authentication: --sa v2|v5 --user N --key HEX [--mac NAME] [--aggressive]";
@@ -35,19 +37,19 @@ namespace TestSet
 			Output.Line("{0} {1} on {2}{3}", commandLine.Protocol, commandLine.Role, commandLine.Port,
 				commandLine.File == null ? "" : " with " + commandLine.File);
 			ISession session = null;
-			switch (commandLine.Protocol)
+			if (commandLine.Role == "monitor" && commandLine.Protocol != "exchange")
+				session = new MonitorSession(commandLine);
+			else switch (commandLine.Protocol)
 			{
 				case "dnp3":
 					session = new Dnp3Session(commandLine);
 					break;
 				case "iec101":
 				case "iec104":
-					if (commandLine.Role != "monitor")
-						session = new IecSession(commandLine);
+					session = new IecSession(commandLine);
 					break;
 				case "exchange":
-					if (commandLine.Role != "monitor")
-						session = new ExchangeSession(commandLine);
+					session = new ExchangeSession(commandLine);
 					break;
 			}
 			if (session == null)

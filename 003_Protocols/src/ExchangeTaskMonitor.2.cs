@@ -89,10 +89,10 @@ namespace Protocols
             int responseTimeout, LanParameters lanOptions, ushort address, string adaptorName, int bufferSize, int numberOfBuffers,
             System.Net.IPAddress[] masterFilter, System.Net.IPAddress[] slaveFilter, bool bpfEnabled)
         {
-            // A passive network monitor is built as a secondary station with Monitor off; traffic
-            // comes from the capture adapter, not a socket.
+            // A passive network monitor takes no station's part, so each message keeps the
+            // direction the capture gives it; traffic comes from the capture adapter, not a socket.
             ExchangeTaskMonitor taskMonitor = new ExchangeTaskMonitor(
-                protocol, components, Iec.StationType.Secondary, false, // Monitor should always be off for Exchange.
+                protocol, components, Iec.StationType.None, false, // Monitor should always be off for Exchange.
                 responseTimeout, address);
 
             taskMonitor.PortMonitor = new PortMonitor(taskMonitor.AllowReconnect);

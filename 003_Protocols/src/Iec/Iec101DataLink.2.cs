@@ -1088,7 +1088,9 @@ namespace Protocols.Iec
                 if (!PrimaryReceiveMasterStationState(frame, ref dlControl))
                 {
                     RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, applicationData, e.StartTime, e.EndTime, GetMessageDirection(Iec101Options, dataLinkIec.DLControl), dataLinkIec));
-                    RaiseNotification(this, new NotifyEventArgs(NotificationType.InvalidResponse, null));
+                    // A monitor's own primary state never sent the request, so that is no fault.
+                    if (!Iec101Options.Monitor)
+                        RaiseNotification(this, new NotifyEventArgs(NotificationType.InvalidResponse, null));
                     e.MoreData = 0;
                     return false;
                 }
@@ -1174,7 +1176,9 @@ namespace Protocols.Iec
                 if (!PrimaryReceiveMasterStationState(frame, ref dlControl))
                 {
                     RaiseNotification(this, new NotifyEventArgs(NotificationType.Message, applicationData, e.StartTime, e.EndTime, GetMessageDirection(Iec101Options, dataLinkIec.DLControl), dataLinkIec));
-                    RaiseNotification(this, new NotifyEventArgs(NotificationType.InvalidResponse, null));
+                    // A monitor's own primary state never sent the request, so that is no fault.
+                    if (!Iec101Options.Monitor)
+                        RaiseNotification(this, new NotifyEventArgs(NotificationType.InvalidResponse, null));
                     e.MoreData = 0;
                     return false;
                 }

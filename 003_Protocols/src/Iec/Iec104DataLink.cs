@@ -396,8 +396,9 @@ namespace Protocols.Iec
 										// Update AckVR
 										this.AckVR = dataLink.NR;
 
-										// Check that N(S) and VR match
-										if(dataLink.NS != this.VR)
+										// Check that N(S) and VR match; a monitor hears both stations' numbering
+										// in one counter, so it does not check.
+										if(dataLink.NS != this.VR && !Iec104Options.Monitor)
 										{
 											// Raise an Error Message showing that the sequence got missed
 											RaiseNotification(this, 
@@ -480,7 +481,7 @@ namespace Protocols.Iec
 											Monitor.Exit(this.Lock);
 
 											// Notify the ReceiveComplete Handler
-											RaiseReceiveComplete(this, new ProtocolDataEventArgs(remainingData, e.StartTime, e.EndTime, dataLink, state.Context));
+											RaiseReceiveComplete(this, new ProtocolDataEventArgs(remainingData, e.Direction, e.StartTime, e.EndTime, dataLink, state.Context));
 
 											// Re-Apply the lock
 											Monitor.Enter(this.Lock);
@@ -502,13 +503,13 @@ namespace Protocols.Iec
 																					remainingData, 
 																					e.StartTime, 
 																					e.EndTime,
-																					(this.Iec104Options.StationType == StationType.Secondary) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster,
+																					Iec104Options.Monitor ? e.Direction : (this.Iec104Options.StationType == StationType.Secondary) ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster,
 																					dataLink));
 										break;
 
 									case ControlFormat.UFormat:
 										// Raise the receive complete
-										RaiseReceiveComplete(this, new ProtocolDataEventArgs(remainingData, e.StartTime, e.EndTime, dataLink, state.Context));
+										RaiseReceiveComplete(this, new ProtocolDataEventArgs(remainingData, e.Direction, e.StartTime, e.EndTime, dataLink, state.Context));
 										
 										// Check for STARTDT_ACT
 										if(dataLink.StartDTAct)

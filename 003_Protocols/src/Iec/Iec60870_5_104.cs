@@ -331,7 +331,8 @@ namespace Protocols.Iec
                         DataLinkIec104 link = e.Message as DataLinkIec104;
                         if (link != null)
                         {
-                            MessageDirection direction = (DLIec104Options.StationType == StationType.Primary) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave;
+                            // A monitor takes the direction its port heard the frame in.
+                            MessageDirection direction = DLIec104Options.Monitor ? e.Direction : (DLIec104Options.StationType == StationType.Primary) ? MessageDirection.SlaveMaster : MessageDirection.MasterSlave;
                             switch (link.ControlType)
                             {
                                 case ControlFormat.IFormat:

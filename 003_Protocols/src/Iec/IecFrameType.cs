@@ -187,8 +187,9 @@ namespace Protocols.Iec {
 								RaiseNotification(this, new NotifyEventArgs(NotificationType.ErrorMessage, frameData, e.StartTime, e.EndTime, MessageDirection.None, frame));
 							}
 						} else {
-							// OR keeps a handled flag that the parser already set.
-							e.Handled |= RaiseReceiveComplete(this, new ProtocolDataEventArgs(frameData, e.StartTime, e.EndTime, frame, state.Context));
+							// OR keeps a handled flag that the parser already set. The port's direction
+							// goes up with the frame, for a monitor that hears both directions.
+							e.Handled |= RaiseReceiveComplete(this, new ProtocolDataEventArgs(frameData, e.Direction, e.StartTime, e.EndTime, frame, state.Context));
 						}
 					} else {
 						if (e.EndOfMessage) {
