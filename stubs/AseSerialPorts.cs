@@ -1,8 +1,15 @@
 // Stand-in for AseSerialPorts, the outside library of the ASE test-set serial and USB devices.
 // It moves real bytes on the named device (a serial port, or a pty such as one made by socat),
 // opened through libc because Mono's System.IO.Ports cannot open a pty. The calls that only a test
-// set answers (error LED, squelch, idle characters and times, timestamps, HDLC, USB) are plain
-// device stand-ins: they change nothing and return false, so no device is taken for a test set.
+// set answers (error LED, squelch, idle characters and times, timestamps, HDLC, USB) change nothing
+// and return false on a plain device, so it is not taken for a test set.
+// A test-set USB port is a device whose name ends in ".testset" (for example a socat pty link
+// /tmp/line.testset): IsAseUsbPort and AseUsbPort are true and the test-set calls return true.
+// Once SetTimeStampMode(true, ...) is set, its reads return 4-byte event records instead of bytes:
+// byte 0 a TestSetEvents code (1 RcvData for each byte from the line, 2 XmtData for each byte
+// written and 3 XmtLastData for the last byte of a write, 5 UsbReset after UsbReset()), byte 1 the
+// data byte, bytes 2-3 a little-endian 16-bit timestamp in 100 us ticks (the 10 kHz clock of
+// SetTimeStampMode(true, 10000)) that wraps. Writes go to the line as plain bytes.
 // Only the members that Protocols (SerialPortAsynch, TaskMonitor) uses. Built for Linux on x86,
 // x64, arm and arm64, whose termios flags, open flags and ioctl numbers are the generic ones below.
 using System;
@@ -64,20 +71,27 @@ namespace AseSerialPorts
 		private bool modemLines;
 		private int lastLines;
 		private int watching;
+		// Test-set USB port: the event records waiting to be read, once timestamps are on.
+		private readonly bool testSet;
+		private volatile bool framing;
+		private readonly System.Collections.Generic.List<byte> records = new System.Collections.Generic.List<byte>();
+		private readonly Stopwatch started = Stopwatch.StartNew();
+		private const byte RcvData = 1, XmtData = 2, XmtLastData = 3, UsbResetEvent = 5;
 
 		public SerialPort(string portName)
 		{
 			if (portName == null)
 				throw new ArgumentNullException("portName");
 			this.portName = portName;
+			testSet = IsAseUsbPort(portName);
 			ReadTimeout = -1;
 			WriteTimeout = -1;
 		}
 
-		/// <summary>A plain serial device or pty is never a test-set USB device.</summary>
+		/// <summary>A device whose name ends in ".testset" stands for a test-set USB device.</summary>
 		public static bool IsAseUsbPort(string portName)
 		{
-			return false;
+			return portName != null && portName.EndsWith(".testset", StringComparison.Ordinal);
 		}
 
 		public int BaudRate
@@ -164,7 +178,7 @@ namespace AseSerialPorts
 
 		public bool AseUsbPort
 		{
-			get { return false; }
+			get { return testSet; }
 		}
 
 		public bool IsOpen
@@ -241,6 +255,7 @@ namespace AseSerialPorts
 		public void DiscardInBuffer()
 		{
 			Use(fd => Check(tcflush(fd, TCIFLUSH), "tcflush"));
+			DropReceived();
 		}
 
 		/// <summary>
@@ -252,46 +267,114 @@ namespace AseSerialPorts
 			return 0;
 		}
 
-		// The test-set calls. A plain device has none of these, so each returns false.
+		// The test-set calls. A plain device has none of these, so each returns false; a test-set
+		// port answers true, and only the timestamp mode and the USB reset change what it does.
 
 		public bool SetErrorLed(bool state)
 		{
-			return false;
+			return testSet;
 		}
 
 		public bool SetSquelchTimer(uint timer)
 		{
-			return false;
+			return testSet;
 		}
 
 		public bool SetIdleChar(byte value1, byte value2)
 		{
-			return false;
+			return testSet;
 		}
 
 		public bool SetIdleTime(uint preXmt, uint postXmt)
 		{
-			return false;
+			return testSet;
 		}
 
+		/// <summary>On a test-set port, turns the event records on or off (div is taken as 10000).</summary>
 		public bool SetTimeStampMode(bool mode, uint div)
 		{
-			return false;
+			framing = testSet && mode;
+			return testSet;
 		}
 
 		public bool SetHdlcEnable(bool mode, bool nrzi)
 		{
-			return false;
+			return testSet;
 		}
 
+		/// <summary>On a test-set port: drops the received bytes and records, then queues a UsbReset record.</summary>
 		public bool UsbReset()
 		{
-			return false;
+			if (!testSet)
+				return false;
+			Use(fd => Check(tcflush(fd, TCIFLUSH), "tcflush"));
+			DropReceived();
+			AddRecords(UsbResetEvent, UsbResetEvent, new byte[] { 0 }, 0, 1);
+			return true;
 		}
 
 		public bool UsbActivateConfiguration()
 		{
-			return false;
+			return testSet;
+		}
+
+		/// <summary>Queues a record for each byte, the last with lastEvent, stamped now.</summary>
+		private void AddRecords(byte eventType, byte lastEvent, byte[] data, int offset, int count)
+		{
+			ushort stamp = (ushort)(started.ElapsedTicks * 10000 / Stopwatch.Frequency);
+			lock (records)
+			{
+				for (int i = 0; i < count; i++)
+				{
+					records.Add(i == count - 1 ? lastEvent : eventType);
+					records.Add(data[offset + i]);
+					records.Add((byte)stamp);
+					records.Add((byte)(stamp >> 8));
+				}
+			}
+		}
+
+		private void DropReceived()
+		{
+			lock (records)
+			{
+				for (int at = records.Count - 4; at >= 0; at -= 4)
+					if (records[at] == RcvData)
+						records.RemoveRange(at, 4);
+			}
+		}
+
+		/// <summary>
+		/// The framed read: whole records only, count of them (rounded down to 4) or those queued
+		/// when ReadTimeout has passed. The line is polled in short slices so that the records of
+		/// a write come soon.
+		/// </summary>
+		private int ReadRecords(byte[] buffer, int offset, int count)
+		{
+			int timeout = ReadTimeout;
+			Stopwatch clock = Stopwatch.StartNew();
+			count -= count % 4;
+			byte[] line;
+			while (true)
+			{
+				lock (records)
+				{
+					int have = records.Count - records.Count % 4;
+					if (have >= count || (timeout >= 0 && clock.ElapsedMilliseconds >= timeout))
+					{
+						have = Math.Min(have, count);
+						records.CopyTo(0, buffer, offset, have);
+						records.RemoveRange(0, have);
+						return have;
+					}
+					line = new byte[Math.Max(1, (count - have) / 4)];
+				}
+				int wait = timeout < 0 ? 10 : Math.Max(0, Math.Min(10, timeout - (int)clock.ElapsedMilliseconds));
+				int n = Use(fd => Transfer(fd, POLLIN, line, 0, line.Length, wait));
+				if (n < 0)
+					throw new IOException("The device " + portName + " has gone.");
+				AddRecords(RcvData, RcvData, line, 0, n);
+			}
 		}
 
 		/// <summary>
@@ -300,6 +383,8 @@ namespace AseSerialPorts
 		/// </summary>
 		internal int ReadBytes(byte[] buffer, int offset, int count)
 		{
+			if (framing)
+				return ReadRecords(buffer, offset, count);
 			int timeout = ReadTimeout;
 			Stopwatch clock = Stopwatch.StartNew();
 			int got = 0;
@@ -345,6 +430,8 @@ namespace AseSerialPorts
 				}
 				if (toggle)
 					Use(fd => Check(tcdrain(fd), "tcdrain"));
+				if (framing)
+					AddRecords(XmtData, XmtLastData, buffer, offset, sent);
 			}
 			finally
 			{

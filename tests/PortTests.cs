@@ -271,10 +271,11 @@ namespace Tests
 		public readonly string A;
 		public readonly string B;
 
-		public PtyPair()
+		/// <summary>suffixA ends the name of A: ".testset" makes A a test-set USB port.</summary>
+		public PtyPair(string suffixA = "")
 		{
 			string stem = Path.Combine(Path.GetTempPath(), "tty" + Guid.NewGuid().ToString("N").Substring(0, 8));
-			A = stem + "a";
+			A = stem + "a" + suffixA;
 			B = stem + "b";
 			socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", A, B)) { UseShellExecute = false });
 			Stopwatch watch = Stopwatch.StartNew();
