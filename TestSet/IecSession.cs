@@ -27,6 +27,7 @@ namespace TestSet
 		private readonly BlockingCollection<Action> answers = new BlockingCollection<Action>();
 		private Predicate<ApplicationIec> awaited;
 		private int started;
+		private Action fileJob;
 
 		public Iec60870_5_Monitor Monitor { get; private set; }
 		public bool Balanced { get; private set; }
@@ -62,6 +63,8 @@ namespace TestSet
 					throw new ArgumentException("iec104 runs over tcp or listen ports.");
 				Iec101DataLinkOptions options = new Iec101DataLinkOptions(station, false, Balanced, true, Timeout, false, false, false,
 					commandLine.Number("retries", 3), commandLine.Number("poll", 1000), (ushort)commandLine.Number("address", 1), sizes.Length > 3 ? sizes[3] : 1);
+				if (FileJob(options, sizes))
+					return true;
 				string[] port = commandLine.PortParts;
 				Monitor = Iec60870_5_Monitor.CreateConnectSerial(null, options, false, Timeout * 3, sizes[0], sizes[1], sizes[2],
 					Output.Serial(port[0].Split(',')[0], int.Parse(port[1]), master), null);
@@ -74,6 +77,8 @@ namespace TestSet
 				int[] timers = Numbers("timers", new[] { 15, 10, 20 });
 				Iec104DataLinkOptions options = new Iec104DataLinkOptions(station, false, Timeout, (ushort)timers[0], (ushort)timers[1],
 					(ushort)timers[2], (ushort)window[0], (ushort)window[1]);
+				if (FileJob(options, sizes))
+					return true;
 				LanParameters lanParameters = Output.Lan(commandLine);
 				Monitor = master
 					? Iec60870_5_Monitor.CreatePrimaryLan(options, false, Timeout * 3, sizes[0], sizes[1], sizes[2], lanParameters)
@@ -98,15 +103,32 @@ namespace TestSet
 
 		public void Stop()
 		{
-			Monitor.Disconnect(true);
+			if (Monitor != null)
+				Monitor.Disconnect(true);
+		}
+
+		/// <summary>
+		/// A master's --dir, --get or --put: the directory browser or file stream makes its own
+		/// monitor on the port when the master runs.
+		/// </summary>
+		private bool FileJob(IecDataLinkOptions options, int[] sizes)
+		{
+			if (master && IecFileJobs.Wanted(commandLine))
+				fileJob = () => IecFileJobs.Run(commandLine, options, Timeout * 3, sizes, Monitor_NotificationHandler);
+			return fileJob != null;
 		}
 
 		/// <summary>
 		/// The master starts data transfer (104) and sends each description once the previous one
-		/// is answered or timed out.
+		/// is answered or timed out; a file job runs instead where one is given.
 		/// </summary>
 		public void RunMaster()
 		{
+			if (fileJob != null)
+			{
+				fileJob();
+				return;
+			}
 			if (lan)
 				Run("STARTDT", new Iec104TaskDescription(UFormatTypes.StartDTAct));
 			foreach (IecTaskDescription description in descriptions)
@@ -420,6 +442,7 @@ namespace TestSet
 			{
 				AseTypeData data = apObject.Data;
 				text.AppendFormat("{0}    address {1}", Environment.NewLine, apObject.Address);
+				IecFileJobs.Describe(message, apObject, text);
 				if (data == null)
 					continue;
 				// Points and commands carry a value; system commands only their qualifier or time.

@@ -508,9 +508,6 @@ namespace Protocols.Iec
 										break;
 
 									case ControlFormat.UFormat:
-										// Raise the receive complete
-										RaiseReceiveComplete(this, new ProtocolDataEventArgs(remainingData, e.Direction, e.StartTime, e.EndTime, dataLink, state.Context));
-										
 										// Check for STARTDT_ACT
 										if(dataLink.StartDTAct)
 										{
@@ -583,6 +580,10 @@ namespace Protocols.Iec
 										{
 											this.DataLinkControl.TestFRCon = false;
 										}
+
+										// Raise the receive complete once the frame is taken in, so a
+										// handler may send I-frames as soon as STARTDT_CON arrives
+										RaiseReceiveComplete(this, new ProtocolDataEventArgs(remainingData, e.Direction, e.StartTime, e.EndTime, dataLink, state.Context));
 										break;
 								}
 							}

@@ -1290,7 +1290,7 @@ namespace Protocols.Iec
                             pointData.Timestamp = ParseApplicationDateTime(applicationData, ref position, out uint timeQuality);
                             pointData.TimestampQuality = timeQuality;
 
-                            fileOperation = new IecFileOperation(fileName, fileQualifier, 0u);
+                            fileOperation = new IecFileOperation(fileName, fileLength);
 
                             applicationObjects.Add(new IecAPObject(pointData, address, fileOperation));
                         }

@@ -200,6 +200,7 @@ public class Iec60870_5_DirectoryBrowser
         // has no such handshake.
         if (!IsSerial)
         {
+            FileOpComplete.Reset();
             SendStopDT();
             WaitComplete();
         }
@@ -281,10 +282,8 @@ public class Iec60870_5_DirectoryBrowser
                 break;
             }
 
-            // A StopDT confirmation sends a new directory call and changes the state without
-            // setting the completion event, so the wait in Close relies on that later reply or on
-            // a timeout.
-            SendCallDirectory();
+            // A StopDT confirmation ends the wait in Close.
+            FileOpComplete.Set();
             break;
         case FileStates.CallDirectory:
             switch (rxApp.Cot.Cause)

@@ -106,6 +106,7 @@ namespace Protocols.Streams
                         {
                             if (apObject.Data.DataQuality != 0UL)
                             {
+                                FileStatus = FileStatus.FileNotFound;
                                 ReportError(FileStates.ErrorOpen);
                                 return;
                             }
@@ -120,6 +121,8 @@ namespace Protocols.Streams
                         break;
 
                         case FileStates.SectionReady:
+                        // After the last section is acknowledged the station sends the last section (F_LS) instead.
+                        if (iecApplication.TypeIdentifier == TypeIdentification.F_LS_NA_1 && ReadMode) goto case FileStates.ReadTransfer;
                         if (iecApplication.TypeIdentifier != TypeIdentification.F_SR_NA_1)return;
                         foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
                         {
@@ -149,7 +152,7 @@ namespace Protocols.Streams
                         foreach (IecAPObject apObject in iecApplication.ApplicationObjects)
                         {
                             Scq scq = new Scq((byte)apObject.Data.DataQuality);
-                            if (scq.ScqValue != BaseData.Iec101.ScqValue.RequestFile)
+                            if (scq.ScqValue != BaseData.Iec101.ScqValue.RequestFile && scq.ScqValue != BaseData.Iec101.ScqValue.RequestSection)
                             {
                                 ReportError(FileStates.ErrorWrite);
                                 return;
@@ -266,12 +269,12 @@ namespace Protocols.Streams
                                     if (checkSum != CheckSumSection)
                                     {
                                         SendSectionNegativeAck();
+                                        ReportError(FileStates.ErrorRead);
                                         return;
                                     }
                                     CheckSumFile += CheckSumSection;
-                                    ++NameSection;
                                     SendSectionPositiveAck();
-                                    FileOpComplete.Set();
+                                    ++NameSection;
                                             break;
 
                                     }
@@ -368,7 +371,17 @@ namespace Protocols.Streams
             {
                 SendStartDT();
             }
-            WaitComplete();
+            try
+            {
+                WaitComplete();
+            }
+            catch (IOException)
+            {
+                // No stream is returned to be closed, so the monitor is shut down here.
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+                throw;
+            }
         }
 
         public override bool CanRead
@@ -464,6 +477,9 @@ namespace Protocols.Streams
             }
             
             FileOpComplete.Reset();
+            SendSectionReady();
+            WaitComplete();
+            FileOpComplete.Reset();
             SendSegments();
             WaitComplete();
         }
@@ -475,16 +491,22 @@ namespace Protocols.Streams
                 throw new IOException(ProtocolStrings.StreamClosed);
             }
 
-            if (!ReadMode)
+            // A written file ends with its last section, unless a section failed; the monitor closes either way.
+            try
             {
-                FileOpComplete.Reset();
-                SendLastSection();
-                FileOpComplete.Reset();
+                if (!ReadMode && FileState < FileStates.ErrorOpen)
+                {
+                    FileOpComplete.Reset();
+                    SendLastSection();
+                    WaitComplete();
+                }
             }
-
-            base.Close();
-            IecMonitor.Disconnect(true);
-            IecMonitor = null;
+            finally
+            {
+                base.Close();
+                IecMonitor.Disconnect(true);
+                IecMonitor = null;
+            }
         }
 
         private FileStates FileState
@@ -519,7 +541,9 @@ namespace Protocols.Streams
 
         private void WaitComplete()
         {
-            FileOpComplete.WaitOne();
+            // File transfer (cause 13) gets no application timer, so the wait is bounded here.
+            if (!FileOpComplete.WaitOne(IecMonitor.ApplicationTimeout))
+                FileState = FileStates.ErrorNoResponse;
             switch (FileState)
             {
                 default:return;
@@ -556,34 +580,12 @@ namespace Protocols.Streams
             }
             else
             {
-                IecMonitor.Send(UFormatTypes.None, typeId, vsq, cot, cotOrigin, coa, applicationObjects, context);
+                // A full k window refuses the I-frame until the station acknowledges.
+                for (int waited = 0; !IecMonitor.Send(UFormatTypes.None, typeId, vsq, cot, cotOrigin, coa, applicationObjects, context)
+                    && waited < IecMonitor.ApplicationTimeout; waited += 10)
+                    Thread.Sleep(10);
             }
-            FileOpComplete.WaitOne();
-            switch (FileState)
-            {
-                default: return;
-
-                case FileStates.ErrorBadResponse:
-                    throw new IOException(ProtocolStrings.BadResponse);
-
-                case FileStates.ErrorNoResponse:
-                    throw new IOException(ProtocolStrings.NoResponse);
-
-                case FileStates.ErrorOpen:
-                    throw new IOException(string.Format(ProtocolStrings.OpenError, Enums.EnumDescription(FileStatus)));
-
-                case FileStates.ErrorAbort:
-                    throw new IOException(string.Format(ProtocolStrings.AbortError, Enums.EnumDescription(FileStatus)));
-
-                case FileStates.ErrorRead:
-                    throw new IOException(string.Format(ProtocolStrings.ReadError, Enums.EnumDescription(FileStatus)));
-
-                case FileStates.ErrorWrite:
-                    throw new IOException(string.Format(ProtocolStrings.WriteError, Enums.EnumDescription(FileStatus)));
-
-                case FileStates.ErrorClose:
-                    throw new IOException(string.Format(ProtocolStrings.CloseError, Enums.EnumDescription(FileStatus)));
-            }
+            // No wait here: the receive handler sends too, and the caller waits in WaitComplete.
         }
 
         private bool SendStartDT()
@@ -770,16 +772,27 @@ namespace Protocols.Streams
             return true;
         }
 
+        private bool SendSectionReady()
+        {
+            IecAPObjectCollection apObjects = new IecAPObjectCollection();
+            apObjects.Add(new IecAPObject(new AseTypeData(0, 0, (byte)0),
+            Inf, new IecFileOperation(NameFile, NameSection, (uint)BlockingBuffer.Count)));
+
+            FileState = FileStates.CallFile;
+            Send(TypeIdentification.F_SR_NA_1, new Vsq(false, 1), new Cot(Cause.FileTransfer), 0, Coa, apObjects, null);
+            return true;
+        }
+
         private bool SendSegments()
         {
             int nbyte = 234
-				+ (IecMonitor.CauseOfTransmissionSize-1)
-				+ (IecMonitor.CommonAddressSize-1)
-				+ (IecMonitor.ObjectAddressSize-1);
+				- (IecMonitor.CauseOfTransmissionSize-1)
+				- (IecMonitor.CommonAddressSize-1)
+				- (IecMonitor.ObjectAddressSize-1);
 			
             if (IsSerial)
             {
-                nbyte +=((Iec101DataLinkOptions)IecMonitor.DLOptions).AddressSize;
+                nbyte -=((Iec101DataLinkOptions)IecMonitor.DLOptions).AddressSize;
             }
 			
 			while (BlockingPosition < BlockingBuffer.Count)
