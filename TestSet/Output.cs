@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.IO.Ports;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Serialization;
 using BaseData;
 using BaseData.Messages;
+using Mono.Security.Interface;
 using Protocols;
 
 namespace TestSet
@@ -61,6 +63,20 @@ namespace TestSet
 		/// sends datagrams to PORT and receives them on LOCALPORT; a listener answers datagrams to
 		/// the port they came from.
 		/// </summary>
+		/// <summary>
+		/// Windows checks a TLS client's certificate against the machine's trusted roots; Mono's TLS
+		/// server checks it only against the trust anchors of its settings, so these get those roots.
+		/// </summary>
+		private static void TrustMachineRoots()
+		{
+			if (Type.GetType("Mono.Runtime") == null)
+				return;
+			X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+			store.Open(OpenFlags.ReadOnly);
+			MonoTlsSettings.DefaultSettings.TrustAnchors = new X509CertificateCollection(store.Certificates);
+			store.Close();
+		}
+
 		public static LanParameters Lan(CommandLine commandLine)
 		{
 			string[] port = commandLine.PortParts;
@@ -68,6 +84,8 @@ namespace TestSet
 			{
 				case "listen":
 					int listen = int.Parse(port[0]);
+					if (commandLine.Options.ContainsKey("tls"))
+						TrustMachineRoots();
 					return new LanParameters(null, listen, 0, commandLine.Number("tls", listen), false, ClientModes.Stream, 5000, false, true,
 						commandLine.Options.ContainsKey("tls"));
 				case "tls":

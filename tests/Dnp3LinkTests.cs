@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -6,6 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using BaseData;
@@ -15,7 +18,13 @@ using Protocols;
 using Protocols.Dnp3;
 using Protocols.Iec;
 using TestSet;
+using TestSet6000.BouncyCastle;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Xunit;
+using MX = Mono.Security.X509;
+using RSACng = Security.Cryptography.RSACng;
 
 namespace Tests
 {
@@ -220,6 +229,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void IntegrityPollOverTlsIsAnsweredWithCertificatesFromTheStores()
+		{
+			TlsCertificates.Install();
+			int port = PortTests.FreePort(), tls = PortTests.FreePort();
+			string answers = TaskFile(Description("Response", Object("Binary", 2, 0, 0, 0, Point(0, true, 0x81))));
+			using (Dnp3Station rtu = new Dnp3Station("dnp3", "rtu", "listen:" + port, answers, "--tls", tls.ToString()))
+			using (Dnp3Station master = new Dnp3Station("dnp3", "master", "tls:" + Environment.MachineName + ":" + tls,
+				TaskFile(Description("Read", IntegrityPoll)), "--timeout", "1000"))
+			{
+				master.Run();
+				Assert.Equal(new[] { "g1v2 q00 0-0 0=1/81" }, Texts(master.NextMessage("response over TLS at the master")));
+			}
+		}
+
+		[Fact]
 		public void SilentOutstationGivesAResponseTimeout()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -369,6 +393,65 @@ namespace Tests
 				Assert.Equal(new byte[] { 0xC4, 0x81, 0, 0, 0x1E, 0x01 }, wire.Receive().Take(6));
 				Assert.Equal(APFunction.Read, rtu.NextMessage("the good request").ApplicationFunction);
 			});
+		}
+	}
+
+	/// <summary>
+	/// Certificates made with the project's Certificate class, put into Mono's stores where TLS looks
+	/// them up: the issuer (the class names the program's product as issuer) among the trusted roots with an empty CRL (a chain validates only with one),
+	/// the outstation's certificate and key in LocalMachine\My under the machine name, the master's in
+	/// CurrentUser\My under the login name. Earlier ones of the same names are replaced.
+	/// </summary>
+	internal static class TlsCertificates
+	{
+		public static void Install()
+		{
+			RSACng issuer = Key();
+			X509Name product = new X509CertificateParser().ReadCertificate(Certificate.CreateSelfSignedRsaCertificate(issuer.Key, issuer.Key, "issuer")).IssuerDN;
+			byte[] root = Certificate.CreateSelfSignedRsaCertificate(issuer.Key, issuer.Key, (string)product.GetValueList()[0]);
+			X509V2CrlGenerator crl = new X509V2CrlGenerator();
+			crl.SetIssuerDN(new X509CertificateParser().ReadCertificate(root).SubjectDN);
+			crl.SetThisUpdate(DateTime.UtcNow.AddMinutes(-5));
+			crl.SetNextUpdate(DateTime.UtcNow.AddYears(1));
+			crl.SetSignatureAlgorithm("SHA256withRSA");
+			MX.X509Crl empty = new MX.X509Crl(crl.Generate(DotNetUtilities.GetRsaKeyPair(issuer).Private).GetEncoded());
+			foreach (MX.X509Stores stores in new[] { MX.X509StoreManager.LocalMachine, MX.X509StoreManager.NewLocalMachine })
+				Put(stores.TrustedRoot, root, null);
+			foreach (MX.X509Crl old in new ArrayList(MX.X509StoreManager.LocalMachine.IntermediateCA.Crls))
+				if (old.IssuerName == empty.IssuerName)
+					MX.X509StoreManager.LocalMachine.IntermediateCA.Remove(old);
+			MX.X509StoreManager.LocalMachine.IntermediateCA.Import(empty);
+			RSACng server = Key(), client = Key();
+			Put(MX.X509StoreManager.LocalMachine.Personal, Certificate.CreateSelfSignedRsaCertificate(issuer.Key, server.Key, Environment.MachineName), server);
+			Put(MX.X509StoreManager.CurrentUser.Personal, Certificate.CreateSelfSignedRsaCertificate(issuer.Key, client.Key, WindowsIdentity.GetCurrent().Name), client);
+		}
+
+		/// <summary>Mono's TLS refuses a private key whose numbers begin with a zero octet.</summary>
+		private static RSACng Key()
+		{
+			while (true)
+			{
+				RSACng key = new RSACng(2048);
+				RSAParameters p = key.ExportParameters(true);
+				if (new[] { p.D, p.P, p.Q, p.DP, p.DQ, p.InverseQ }.All(n => n[0] != 0 && n.Length == (n == p.D ? p.Modulus.Length : p.Modulus.Length / 2)))
+					return key;
+			}
+		}
+
+		/// <summary>The store keeps the key of a certificate imported with one.</summary>
+		private static void Put(MX.X509Store store, byte[] der, RSA key)
+		{
+			MX.X509Certificate certificate = new MX.X509Certificate(der);
+			foreach (MX.X509Certificate old in new ArrayList(store.Certificates))
+				if (old.SubjectName == certificate.SubjectName)
+					store.Remove(new MX.X509Certificate(old.RawData));
+			if (key != null)
+			{
+				RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
+				csp.ImportParameters(key.ExportParameters(true));
+				certificate.RSA = csp;
+			}
+			store.Import(certificate);
 		}
 	}
 }
