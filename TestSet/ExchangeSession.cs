@@ -81,6 +81,7 @@ namespace TestSet
 					break;
 				case "serial":
 					SerialParameters serial = Output.Serial(port[0].Split(',')[0], int.Parse(port[1]), master);
+					serial.NativeAsynch = !commandLine.Options.ContainsKey("raw");
 					Monitor = ExchangeTaskMonitor.CreateConnectSerial(protocol, options.Components, timeout, serial, null,
 						master ? StationType.Primary : StationType.Secondary, false, address);
 					break;

@@ -10,6 +10,11 @@
 // written and 3 XmtLastData for the last byte of a write, 5 UsbReset after UsbReset()), byte 1 the
 // data byte, bytes 2-3 a little-endian 16-bit timestamp in 100 us ticks (the 10 kHz clock of
 // SetTimeStampMode(true, 10000)) that wraps. Writes go to the line as plain bytes.
+// In the raw modes (DataBits 0) each byte on the line carries 8 line bits, the first in bit 0: the
+// receiver hunts for the first bit unlike the idle character's (SetIdleChar), drops it as the start
+// bit and delivers the bits after it, 8 to a RcvData record; once the line is quiet it fills the
+// last byte with idle bits, reports its carrier gone (a ModemChange record whose status byte has the
+// carrier bit 0x08 clear) and hunts again. Its peer is then a test-set port in a raw mode too.
 // Only the members that Protocols (SerialPortAsynch, TaskMonitor) uses. Built for Linux on x86,
 // x64, arm and arm64, whose termios flags, open flags and ioctl numbers are the generic ones below.
 using System;
@@ -76,7 +81,10 @@ namespace AseSerialPorts
 		private volatile bool framing;
 		private readonly System.Collections.Generic.List<byte> records = new System.Collections.Generic.List<byte>();
 		private readonly Stopwatch started = Stopwatch.StartNew();
-		private const byte RcvData = 1, XmtData = 2, XmtLastData = 3, UsbResetEvent = 5;
+		private const byte RcvData = 1, XmtData = 2, XmtLastData = 3, ModemChange = 4, UsbResetEvent = 5;
+		// Raw receiver: the idle character, and the bits gathered since the start bit (-1: hunting).
+		private byte idleChar = 0xFF;
+		private int rawBits, rawCount = -1;
 
 		public SerialPort(string portName)
 		{
@@ -282,6 +290,7 @@ namespace AseSerialPorts
 
 		public bool SetIdleChar(byte value1, byte value2)
 		{
+			idleChar = value1;
 			return testSet;
 		}
 
@@ -341,7 +350,38 @@ namespace AseSerialPorts
 				for (int at = records.Count - 4; at >= 0; at -= 4)
 					if (records[at] == RcvData)
 						records.RemoveRange(at, 4);
+				rawCount = -1;
 			}
+		}
+
+		/// <summary>The raw receiver's bytes from n line bytes; n 0 means the line is quiet.</summary>
+		private byte[] Sample(byte[] line, int n)
+		{
+			System.Collections.Generic.List<byte> bytes = new System.Collections.Generic.List<byte>();
+			int idle = idleChar & 1;
+			for (int i = 0; i < n * 8; i++)
+			{
+				int bit = (line[i / 8] >> (i % 8)) & 1;
+				if (rawCount < 0)
+				{
+					rawBits = 0;
+					rawCount = bit != idle ? 0 : -1;
+					continue;
+				}
+				rawBits |= bit << rawCount++;
+				if (rawCount == 8)
+				{
+					bytes.Add((byte)rawBits);
+					rawBits = rawCount = 0;
+				}
+			}
+			if (n == 0 && rawCount >= 0)
+			{
+				if (rawCount > 0)
+					bytes.Add((byte)(rawBits | (idle == 1 ? 0xFF << rawCount : 0)));
+				rawCount = -1;
+			}
+			return bytes.ToArray();
 		}
 
 		/// <summary>
@@ -373,7 +413,19 @@ namespace AseSerialPorts
 				int n = Use(fd => Transfer(fd, POLLIN, line, 0, line.Length, wait));
 				if (n < 0)
 					throw new IOException("The device " + portName + " has gone.");
+				bool dropped = false;
+				if (dataBits == 0)
+				{
+					lock (records)
+					{
+						dropped = n == 0 && rawCount >= 0;
+						line = Sample(line, n);
+					}
+					n = line.Length;
+				}
 				AddRecords(RcvData, RcvData, line, 0, n);
+				if (dropped)
+					AddRecords(ModemChange, ModemChange, new byte[] { 0 }, 0, 1);
 			}
 		}
 

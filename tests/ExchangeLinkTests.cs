@@ -29,14 +29,14 @@ namespace Tests
 		/// <summary>
 		/// Each parsed message a session's monitor completes, and what the sessions print.
 		/// </summary>
-		private sealed class Pair : IDisposable
+		internal sealed class Pair : IDisposable
 		{
 			public readonly List<TSExchangeMessage> Requests = new List<TSExchangeMessage>();
 			public readonly List<TSExchangeMessage> Responses = new List<TSExchangeMessage>();
 			private readonly ManualResetEvent completed = new ManualResetEvent(false);
 			private readonly StringWriter printed = new StringWriter();
 			private readonly TextWriter console = Console.Out, output;
-			private readonly ExchangeSession rtu, master;
+			internal readonly ExchangeSession rtu, master;
 
 			/// <summary>Both sessions get the options; each heeds its own. No RTU file, no RTU.</summary>
 			public Pair(string rtuPort, string masterPort, string rtuFile, string masterFile, params string[] options)
@@ -99,7 +99,7 @@ namespace Tests
 			}
 		}
 
-		private static void AssertPollAnswered(Pair pair)
+		internal static void AssertPollAnswered(Pair pair)
 		{
 			TSExchangeMessage request = Assert.Single(pair.Requests);
 			Assert.Equal("Poll", request.Name);
@@ -156,7 +156,7 @@ namespace Tests
 		/// <summary>
 		/// The example changed as the test says, in a file deleted after the test.
 		/// </summary>
-		private static void WithVariant(Action<TSExchangeFileDef> change, Action<string> test)
+		internal static void WithVariant(Action<TSExchangeFileDef> change, Action<string> test)
 		{
 			TSExchangeFileDef file = ExchangeSession.Load(example);
 			change(file);

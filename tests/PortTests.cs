@@ -271,12 +271,12 @@ namespace Tests
 		public readonly string A;
 		public readonly string B;
 
-		/// <summary>suffixA ends the name of A: ".testset" makes A a test-set USB port.</summary>
-		public PtyPair(string suffixA = "")
+		/// <summary>The suffixes end the names of A and B: ".testset" makes a test-set USB port.</summary>
+		public PtyPair(string suffixA = "", string suffixB = "")
 		{
 			string stem = Path.Combine(Path.GetTempPath(), "tty" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			A = stem + "a" + suffixA;
-			B = stem + "b";
+			B = stem + "b" + suffixB;
 			socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", A, B)) { UseShellExecute = false });
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!(File.Exists(A) && File.Exists(B)) && watch.ElapsedMilliseconds < 5000)

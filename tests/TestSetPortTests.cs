@@ -28,5 +28,26 @@ namespace Tests
 				Assert.Equal(103u, answer.ApplicationObjects.Single().Address);
 			}
 		}
+
+		/// <summary>
+		/// A raw (bit) exchange file runs on PortMonitorRawTestSet; an asynchronous one with --raw frames
+		/// its characters in PortMonitorRawTestSetAsync. The line between the two test-set ports carries bits.
+		/// </summary>
+		[Theory]
+		[InlineData(StopBitsType.Zero, typeof(PortMonitorRawTestSet))]
+		[InlineData(StopBitsType.One, typeof(PortMonitorRawTestSetAsync))]
+		public void ExchangeMasterAndRtuOnRawTestSetPortsExchangeAPoll(StopBitsType stopBits, System.Type portMonitor)
+		{
+			ExchangeLinkTests.WithVariant(file => file.OptionData.Options.ProtocolDefaults.StopBits = stopBits, raw =>
+			{
+				using (PtyPair line = new PtyPair(".testset", ".testset"))
+				using (ExchangeLinkTests.Pair pair = new ExchangeLinkTests.Pair("serial:" + line.B + ":9600", "serial:" + line.A + ":9600", raw, raw, "--raw"))
+				{
+					Assert.IsType(portMonitor, pair.master.Monitor.PortMonitor);
+					pair.Poll();
+					ExchangeLinkTests.AssertPollAnswered(pair);
+				}
+			});
+		}
 	}
 }

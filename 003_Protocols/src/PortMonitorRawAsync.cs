@@ -112,6 +112,8 @@ namespace Protocols
       // A whole character, from start bit to stop bits, must be available before any of it is
       // consumed.
       uint bitsNeeded = CalculateRawLength();
+      // Positions count data bits, so the array is read past each byte's timestamp.
+      uint timestamp = 0;
 
       // Look for transitions to 0.
       while (bitArray.CheckOffset(position))
@@ -122,7 +124,7 @@ namespace Protocols
         {
           // Idle line is mark (1); the first 0 is the start bit. The position is stepped back so
           // that it points at that start bit.
-          bit = bitArray.GetData0(ref position, 1, false);
+          bit = bitArray.GetData0(ref position, 1, ref timestamp, false);
           if (bit == 0)
           {
             position--;
@@ -142,14 +144,14 @@ namespace Protocols
 
         // Skips the start bit.
         position++;
-        byte data = (byte)bitArray.GetData0(ref position, DataBits, false);
+        byte data = (byte)bitArray.GetData0(ref position, DataBits, ref timestamp, false);
         
         WordStatus status = WordStatus.None;
         switch (Parity)
         {
           case Parity.Even:
           {
-            ushort parity = bitArray.GetData0(ref position, 1, false);
+            ushort parity = bitArray.GetData0(ref position, 1, ref timestamp, false);
             // XOR with the 0 or 1 parity bit flips the data's parity when the bit is set. The
             // result is therefore odd exactly when data plus parity bit has an odd count of ones,
             // which is an error for even parity.
@@ -160,7 +162,7 @@ namespace Protocols
 
           case Parity.Odd:
           {
-            ushort parity = bitArray.GetData0(ref position, 1, false);
+            ushort parity = bitArray.GetData0(ref position, 1, ref timestamp, false);
             if (!CalculateParity((ushort)(data ^ parity)))
               status |= WordStatus.Parity;
           }
@@ -168,7 +170,7 @@ namespace Protocols
 
           case Parity.Mark:
           {
-            ushort parity = bitArray.GetData0(ref position, 1, false);
+            ushort parity = bitArray.GetData0(ref position, 1, ref timestamp, false);
             if (parity == 0)
               status |= WordStatus.Parity;
           }
@@ -176,7 +178,7 @@ namespace Protocols
 
           case Parity.Space:
           {
-            ushort parity = bitArray.GetData0(ref position, 1, false);
+            ushort parity = bitArray.GetData0(ref position, 1, ref timestamp, false);
             if (parity != 0)
               status |= WordStatus.Parity;
           }
@@ -188,7 +190,7 @@ namespace Protocols
           case StopBits.One:
           case StopBits.OnePointFive:
             {
-              ushort stop = bitArray.GetData0(ref position, 1, false);
+              ushort stop = bitArray.GetData0(ref position, 1, ref timestamp, false);
               if (stop != 1)
                 status |= WordStatus.Frame;
             }
@@ -197,7 +199,7 @@ namespace Protocols
           case StopBits.Two:
             {
               // Both stop bits are read together and must both be 1, giving the value 3.
-              ushort stop = bitArray.GetData0(ref position, 2, false);
+              ushort stop = bitArray.GetData0(ref position, 2, ref timestamp, false);
               if (stop!= 3)
                 status |= WordStatus.Frame;
             }
