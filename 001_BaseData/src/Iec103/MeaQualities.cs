@@ -14,14 +14,14 @@ namespace BaseData.Iec103
 	public enum MeaQualities
     {
         /// <summary>
-        /// 正确,溢出
+        /// 溢出,正确
         /// </summary>
-        [PropertyValueDisplayedAs("No Overflow", "Overflow")]
+        [PropertyValueDisplayedAs("Overflow", "No Overflow")]
         OV = 0x01,
         /// <summary>
-        /// 有效,无效
+        /// 无效,有效
         /// </summary>
-        [PropertyValueDisplayedAs("Valid", "Invalid")]
+        [PropertyValueDisplayedAs("Invalid", "Valid")]
         [Description("Invalid")]
         ER = 0x02,
         /// <summary>
