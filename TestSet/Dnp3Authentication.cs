@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using BaseData;
 using BaseData.Dnp;
@@ -70,21 +71,94 @@ namespace TestSet
 			uint[] thresholds = { 3, 5, 5, 3, 3, 100, 100, 100, 100, 10, Options.MaxErrorCount, 10, 100, 10, 5, 1, 1, 3 };
 			foreach (Dnp3SecurityStatistics statistic in Enum.GetValues(typeof(Dnp3SecurityStatistics)))
 				Options.ProtocolStatistics.Add(new TSProtocolStatistic { Index = (uint)statistic, Name = statistic.ToString(), Threshold = thresholds[(int)statistic] });
-			byte[] key = Key(commandLine);
+			byte[] key = Key(commandLine, "key");
 			Options.KeyWrapAlgorithm = key.Length == 32 ? KeyWrapAlgorithm.Aes256 : KeyWrapAlgorithm.Aes128;
 			Dnp3UpdateKey updateKey = new Dnp3UpdateKey(rtuName, outstation, Options.User, key);
 			KeyStates.SetUpdateKey(updateKey, key.Length == 32 ? KeySize.KeySize256 : KeySize.KeySize128);
+			// The authority's symmetric key: the user status change and the symmetric update key
+			// change take it from the key states' slot for outstation 0, user 0.
+			if (commandLine.Options.ContainsKey("authority"))
+				KeyStates.SetUpdateKey(new Dnp3UpdateKey(rtuName, 0, 0, Key(commandLine, "authority")), Options.KeyWrapAlgorithm == KeyWrapAlgorithm.Aes256 ? KeySize.KeySize256 : KeySize.KeySize128);
+			// The asymmetric keys: the authority's, the users' and the outstations', each a public key
+			// (XML) and the name of a private key in the key storage provider.
+			if (commandLine.Options.TryGetValue("keys", out values) && values.Count == 1)
+			{
+				using (System.IO.StreamReader reader = new System.IO.StreamReader(values[0]))
+					AsymmetricKeys = (Dnp3AsymmetricKeys)new System.Xml.Serialization.XmlSerializer(typeof(Dnp3AsymmetricKeys)).Deserialize(reader);
+			}
 		}
 
-		private static byte[] Key(CommandLine commandLine)
+		private static byte[] Key(CommandLine commandLine, string name)
 		{
 			List<string> values;
-			if (!commandLine.Options.TryGetValue("key", out values) || values.Count != 1)
-				throw new ArgumentException("--sa needs --key HEX, the update key (16 or 32 octets).");
+			if (!commandLine.Options.TryGetValue(name, out values) || values.Count != 1)
+				throw new ArgumentException(string.Format("--sa needs --{0} HEX, a key of 16 or 32 octets.", name));
 			string hex = values[0];
 			if ((hex.Length != 32 && hex.Length != 64) || !System.Text.RegularExpressions.Regex.IsMatch(hex, "^[0-9A-Fa-f]+$"))
-				throw new ArgumentException("--key takes 32 or 64 hex digits.");
+				throw new ArgumentException(string.Format("--{0} takes 32 or 64 hex digits.", name));
 			return Dnp3UpdateKey.FromBase16String(hex);
+		}
+
+		/// <summary>
+		/// --change-user NAME: the update key change for that user as three tasks. The authority adds
+		/// the user (g120v10 user status change; with an asymmetric --change-method the g120v8 user
+		/// certificate), the master asks for the change (g120v11, answered by g120v12), then sends the
+		/// new update key (g120v13) with its MAC (g120v15) or, asymmetric, signed (g120v14); the
+		/// outstation confirms with g120v15.
+		/// </summary>
+		public static IEnumerable<Dnp3TaskDescription> UpdateKeyChange(CommandLine commandLine)
+		{
+			List<string> values;
+			if (!commandLine.Options.TryGetValue("change-user", out values) || values.Count != 1)
+				yield break;
+			KeyChangeMethod method = KeyChangeMethod.Sym_3;
+			UserRole role = UserRole.Operator;
+			if (commandLine.Options.ContainsKey("change-method") && !Enum.TryParse(commandLine.Options["change-method"].FirstOrDefault(), true, out method))
+				throw new ArgumentException("--change-method takes one of Sym_3, Sym_4, Sym_5, Asym_67, Asym_68, Asym_69, Asym_70, Asym_71.");
+			if (commandLine.Options.ContainsKey("role") && !Enum.TryParse(commandLine.Options["role"].FirstOrDefault(), true, out role))
+				throw new ArgumentException("--role takes a user role such as Viewer, Operator, Engineer, SecAdm or SingleUser.");
+			bool asymmetric = (int)method >= 0x40;
+			Dnp3TaskDescription add = Task("add user " + values[0], method, values[0], role, asymmetric ? APObj120Var.UserCertification : APObj120Var.UserStatusChange);
+			// A certificate the authority issued (--certificate FILE, DER) goes as it is; without one the
+			// master makes it, signed with the authority's private key.
+			if (asymmetric && commandLine.Options.ContainsKey("certificate"))
+				add.ApplicationGroups[0].PointDataVector[0].PointAuthentication.UserRoleInfo.Certificate = new ByteVector(System.IO.File.ReadAllBytes(commandLine.Options["certificate"][0]));
+			yield return add;
+			yield return Task("update key change request", method, values[0], role, APObj120Var.UpdateKeyChangeRequest);
+			yield return Task("update key change", method, values[0], role, APObj120Var.UpdateKeyChange,
+				asymmetric ? APObj120Var.UpdateKeyChangeSignature : APObj120Var.UpdateKeyChangeConfirmation);
+		}
+
+		private static Dnp3TaskDescription Task(string task, KeyChangeMethod method, string user, UserRole role, params APObj120Var[] variations)
+		{
+			DnpApplicationGroupCollection objects = new DnpApplicationGroupCollection();
+			foreach (APObj120Var variation in variations)
+			{
+				DnpAuthentication auth = new DnpAuthentication();
+				auth.KeyChangeMethod = method;
+				auth.UserRoleInfo = new UserRoleInfo(new List<UserRole> { role }, "", 3, UserStatusOperation.Add, 0);
+				auth.UserRoleInfo.Name = new ByteVector(Encoding.UTF8.GetBytes(user));
+				auth.UserRoleInfo.Expiry = 365;
+				DnpAPObject g120 = new DnpAPObject(APObjectType.Authentication, (byte)variation, APQualifier.VAR2, 1, 0);
+				g120.PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, auth));
+				objects.Add(g120);
+			}
+			return new Dnp3TaskDescription(task, APFunction.AuthenticationRequest, false, objects);
+		}
+
+		/// <summary>
+		/// The user number the outstation gave in its update key change reply (g120v12) goes into the
+		/// tasks still to be sent, as an operator would enter it for the update key change.
+		/// </summary>
+		public static void TakeUserNumber(ApplicationDnp3 message, IEnumerable<Dnp3TaskDescription> descriptions)
+		{
+			if (message == null || message.ApplicationFunction != APFunction.AuthenticationResponse)
+				return;
+			foreach (DnpAPObject reply in message.ApplicationObjects.Where(o => o.GroupType == APObjectType.Authentication && o.Variation == (int)APObj120Var.UpdateKeyChangeReply))
+			{
+				foreach (DnpAPObject apObject in descriptions.SelectMany(d => d.ApplicationGroups).Where(o => o.GroupType == APObjectType.Authentication))
+					apObject.PointDataVector[0].PointAuthentication.UserNumber = reply.PointDataVector[0].PointAuthentication.UserNumber;
+			}
 		}
 
 		/// <summary>

@@ -54,6 +54,7 @@ namespace TestSet
 			Dnp3DataLinkOptions dlOptions = new Dnp3DataLinkOptions(master ? StationType.Primary : StationType.Secondary, monitor,
 				timeout, false, false, commandLine.Options.ContainsKey("confirm"), commandLine.Number("retries", 0), remote, address, false);
 			Authentication = new Dnp3Authentication(commandLine, "rtu", master ? remote : address);
+			descriptions.AddRange(Dnp3Authentication.UpdateKeyChange(commandLine));
 			if (master && Dnp3FileJobs.Wanted(commandLine))
 			{
 				// The file stream makes its own monitor on the port.
@@ -143,6 +144,7 @@ namespace TestSet
 					Output.Line("response timeout");
 				else if (Dnp3Authentication.IsChallenge(message))
 					return;
+				Dnp3Authentication.TakeUserNumber(message, descriptions);
 				done.Set();
 				return;
 			}

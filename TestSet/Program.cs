@@ -19,7 +19,9 @@ namespace TestSet
             DEV1 carrying master to slave, DEV2 slave to master
   FILE      dnp3/iec: an XML task file (TSProtocolTask); exchange: the exchange file (TSExchangeFileDef)
   options   --NAME VALUE...
-            dnp3 secure authentication: --sa v2|v5 --user N --key HEX [--mac NAME] [--aggressive]";
+            dnp3 secure authentication: --sa v2|v5 --user N --key HEX [--mac NAME] [--aggressive]
+            update key change (v5 master): --change-user NAME [--change-method Sym_3..Asym_71] [--role ROLE]
+            with --authority HEX (symmetric) or --keys FILE [--certificate FILE] (asymmetric)";
 
 		public static int Main(string[] args)
 		{

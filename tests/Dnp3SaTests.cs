@@ -11,6 +11,8 @@ using BaseData.Messages;
 using Protocols;
 using Protocols.Dnp3;
 using Protocols.Iec;
+using DSACng = Security.CryptographyDsa.DSACng;
+using TestSet6000.BouncyCastle;
 using TestSet;
 using Xunit;
 
@@ -262,6 +264,54 @@ namespace Tests
 				Assert.Equal(new[] { APFunction.Select }, pair.Executed.ToArray());
 				Assert.Equal(new[] { "M4", "S5", "M6", "S5", "S1", "M2" }, pair.G120());
 			}
+		}
+
+		[Fact]
+		public void SaV5SymmetricUpdateKeyChangeGivesTheNewUserTheSameUpdateKeyOnBothEnds()
+		{
+			string options = V5 + " --authority 000102030405060708090A0B0C0D0E0F";
+			using (SaPair pair = new SaPair(options, options))
+			{
+				List<Dnp3TaskDescription> tasks = Dnp3Authentication.UpdateKeyChange(CommandLine.Parse("dnp3 master tcp:127.0.0.1:1 --change-user alice".Split(' '))).ToList();
+				foreach (Dnp3TaskDescription task in tasks)
+					Dnp3Authentication.TakeUserNumber(pair.Request(task.ApplicationFunction, (DnpApplicationGroupCollection)task.ApplicationGroups.Clone()), tasks);
+				// User status change (null response), update key change request and reply, the wrapped key with the master's confirmation, the outstation's.
+				Assert.Equal(new[] { "M10", "M11", "S12", "M13", "M15", "S15" }, pair.G120().Where(v => int.Parse(v.Substring(1)) >= 10));
+				Assert.Equal(2, pair.OutstationSa.AsymmetricKeys.Users.Single(u => u.UserName == "alice").User);
+				string key = pair.MasterSa.KeyStates.GetUpdateKey(10, 2).Key16String;
+				Assert.Equal(key, pair.OutstationSa.KeyStates.GetUpdateKey(10, 2).Key16String);
+				Assert.NotEqual(SaPair.Key, key);
+				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.UpdateKeyChanges));
+			}
+		}
+
+		/// <summary>
+		/// A g120v8 user certificate signed with the authority's DSA key verifies with that key only, and the
+		/// outstation that takes it answers and adds the user it names with the certificate's public key. Under
+		/// Mono the outstation's check ends at CngKey.Dispose, so in the stack it holds no authority key and takes
+		/// the certificate unverified.
+		/// </summary>
+		[Fact]
+		public void AUserCertificateVerifiesWithTheAuthorityKeyAndAddsItsUser()
+		{
+			DSACng authority = new DSACng(512), user = new DSACng(512), other = new DSACng(512);
+			UserRoleInfo role = new UserRoleInfo(new List<UserRole> { UserRole.Operator }, "area", 3, UserStatusOperation.Add, 0) { Expiry = 30 };
+			string file = System.IO.Path.GetTempFileName();
+			System.IO.File.WriteAllBytes(file, Certificate.CreateSelfSignedDsaCertificate(CertificateType.Id, authority.Key, user.Key, "alice", role));
+			Assert.True(Certificate.VerifyIdCertificate(System.IO.File.ReadAllBytes(file), authority.Key));
+			Assert.False(Certificate.VerifyIdCertificate(System.IO.File.ReadAllBytes(file), other.Key));
+			using (SaPair pair = new SaPair(V5, V5))
+			{
+				pair.OutstationSa.AsymmetricKeys.CAKey = new Dnp3SAV5Ca();
+				string arguments = "dnp3 master tcp:127.0.0.1:1 --change-user alice --change-method Asym_67 --certificate " + file;
+				ApplicationDnp3 answer = pair.Request(APFunction.AuthenticationRequest, Dnp3Authentication.UpdateKeyChange(CommandLine.Parse(arguments.Split(' '))).First().ApplicationGroups);
+				Assert.Equal(APFunction.AuthenticationResponse, answer.ApplicationFunction);
+				Assert.Empty(answer.ApplicationObjects);
+				Dnp3SAV5User added = pair.OutstationSa.AsymmetricKeys.Users.Single();
+				Assert.Equal("alice", added.UserName);
+				Assert.Contains(Convert.ToBase64String(user.ExportParameters(false).Y), added.PublicKey);
+			}
+			System.IO.File.Delete(file);
 		}
 
 		/// <summary>

@@ -830,6 +830,8 @@ namespace Protocols.Dnp3.SaV5 {
                                 case APObj120Var.UserStatusChange:
                                     // Compare the received value with that expected and determine whether it is valid and if they keys are valid.
                                     return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.UserStatusChangeOk : Dnp3AppSaV5StateEvent.UserStatusChangeInvalid;
+                                case APObj120Var.UserCertification:
+                                    return auth.AuthenticationValid ? Dnp3AppSaV5StateEvent.UserCertificateOk : Dnp3AppSaV5StateEvent.UserCertificateInvalid;
                                 case APObj120Var.UpdateKeyChangeRequest:
                                     return Dnp3AppSaV5StateEvent.UpdateKeyChangeRequest;
                                 case APObj120Var.UpdateKeyChangeReply:

@@ -220,8 +220,9 @@ namespace TestSet6000.BouncyCastle
 
                 if (publicKey != null)
                 {
-                    RSACng rsa = new RSACng(publicKey);
-                    idCert.Verify(Org.BouncyCastle.Security.DotNetUtilities.GetRsaPublicKey(rsa));
+                    // The authority's key is DSA: it signs the certificates (CreateSelfSignedDsaCertificate).
+                    DSACng dsa = new DSACng(publicKey);
+                    idCert.Verify(Org.BouncyCastle.Security.DotNetUtilities.GetDsaPublicKey(dsa));
                 }
             }
             catch (Exception ex)
