@@ -82,10 +82,7 @@ namespace TestSet
 			// The asymmetric keys: the authority's, the users' and the outstations', each a public key
 			// (XML) and the name of a private key in the key storage provider.
 			if (commandLine.Options.TryGetValue("keys", out values) && values.Count == 1)
-			{
-				using (System.IO.StreamReader reader = new System.IO.StreamReader(values[0]))
-					AsymmetricKeys = (Dnp3AsymmetricKeys)new System.Xml.Serialization.XmlSerializer(typeof(Dnp3AsymmetricKeys)).Deserialize(reader);
-			}
+				AsymmetricKeys = Output.Load<Dnp3AsymmetricKeys>(values[0]);
 		}
 
 		private static byte[] Key(CommandLine commandLine, string name)

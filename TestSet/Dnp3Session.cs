@@ -32,7 +32,7 @@ namespace TestSet
 			this.commandLine = commandLine;
 			if (commandLine.File != null)
 			{
-				foreach (TSProtocolTaskDescription description in Output.LoadTask(commandLine.File).ProtocolTaskDescriptions)
+				foreach (TSProtocolTaskDescription description in Output.Load<TSProtocolTask>(commandLine.File).ProtocolTaskDescriptions)
 				{
 					if (description is Dnp3TaskDescription)
 						descriptions.Add((Dnp3TaskDescription)description);

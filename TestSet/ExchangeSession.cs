@@ -34,14 +34,6 @@ namespace TestSet
 			this.commandLine = commandLine;
 		}
 
-		public static TSExchangeFileDef Load(string file)
-		{
-			using (StreamReader reader = new StreamReader(file))
-			{
-				return (TSExchangeFileDef)new XmlSerializer(typeof(TSExchangeFileDef)).Deserialize(reader);
-			}
-		}
-
 		/// <summary>
 		/// Loads the exchange file and creates the task monitor on the command line's port; false
 		/// when there is no exchange file or the port cannot be had. The RTU simulates the exchanges
@@ -56,7 +48,7 @@ namespace TestSet
 			}
 			try
 			{
-				File = Load(commandLine.File);
+				File = Output.Load<TSExchangeFileDef>(commandLine.File);
 			}
 			catch (InvalidOperationException e)
 			{

@@ -40,11 +40,12 @@ namespace TestSet
 			Line("{0}", line);
 		}
 
-		public static TSProtocolTask LoadTask(string file)
+		/// <summary>An XML file the sessions read: a task file, an exchange file, asymmetric keys.</summary>
+		public static T Load<T>(string file)
 		{
 			using (StreamReader reader = new StreamReader(file))
 			{
-				return (TSProtocolTask)new XmlSerializer(typeof(TSProtocolTask)).Deserialize(reader);
+				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
 			}
 		}
 

@@ -433,7 +433,7 @@ namespace Tests
 			{
 				RSACng key = new RSACng(2048);
 				RSAParameters p = key.ExportParameters(true);
-				if (new[] { p.D, p.P, p.Q, p.DP, p.DQ, p.InverseQ }.All(n => n[0] != 0 && n.Length == (n == p.D ? p.Modulus.Length : p.Modulus.Length / 2)))
+				if (new[] { p.D, p.P, p.Q, p.DP, p.DQ, p.InverseQ }.All(n => n[0] != 0))
 					return key;
 			}
 		}

@@ -158,7 +158,7 @@ namespace Tests
 		/// </summary>
 		internal static void WithVariant(Action<TSExchangeFileDef> change, Action<string> test)
 		{
-			TSExchangeFileDef file = ExchangeSession.Load(example);
+			TSExchangeFileDef file = Output.Load<TSExchangeFileDef>(example);
 			change(file);
 			string path = Path.GetTempFileName();
 			try
