@@ -21,6 +21,8 @@ namespace TestSet
 		private readonly CommandLine commandLine;
 		private readonly List<Dnp3TaskDescription> descriptions = new List<Dnp3TaskDescription>();
 		private readonly AutoResetEvent done = new AutoResetEvent(false);
+		private readonly Queue<Dnp3TaskDescription> unsolicited = new Queue<Dnp3TaskDescription>();
+		private bool unsolicitedSent;
 		private Action fileJob;
 		private Dnp3FileServer files;
 
@@ -80,10 +82,16 @@ namespace TestSet
 				return false;
 			Monitor.NotificationHandler += Monitor_NotificationHandler;
 			Monitor.ReceiveCompleteHandler += Monitor_ReceiveCompleteHandler;
+			Monitor.SendCompleteHandler += Monitor_SendCompleteHandler;
 			Monitor.DatalinkRequestReceivedHandler += (s, e) => Output.Line("link request received");
 			Monitor.DatalinkConfirmReceivedHandler += (s, e) => Output.Line("link confirm received");
 			Monitor.ApplicationConfirmReceivedHandler += (s, e) => Output.Line("application confirm received");
-			Monitor.ClosedHandler += (s, e) => Output.Line("connection closed");
+			Monitor.ClosedHandler += (s, e) => { Output.Line("connection closed"); done.Set(); };
+			if (commandLine.Options.ContainsKey("broadcast"))
+			{
+				// No outstation answers a broadcast: the request ends once it is sent.
+				Monitor.SetParameter("APNoResponseExpected", true);
+			}
 			if (commandLine.Role == "rtu")
 				files = new Dnp3FileServer("rtu");
 			Authentication.Watch(Monitor.Protocol);
@@ -101,7 +109,8 @@ namespace TestSet
 		}
 
 		/// <summary>
-		/// The master sends each description once the previous one is answered or timed out.
+		/// The master sends each description once the application layer ends the previous one: its
+		/// answer, its timeout or its failure.
 		/// </summary>
 		public void RunMaster()
 		{
@@ -114,24 +123,19 @@ namespace TestSet
 			{
 				Output.Line("task {0}: {1}", description.Name, description.ApplicationFunction);
 				bool sent;
+				// A broadcast is user data to every outstation, and none answers it.
 				if (commandLine.Options.ContainsKey("broadcast"))
-				{
-					// A broadcast is user data to every outstation, and none answers it.
-					if (!Monitor.Broadcast((ushort)commandLine.Number("broadcast", 0xFFFF), DLFunction.ReqUserData, description.ApplicationFunction,
-						description.ApplicationConfirm, (DnpApplicationGroupCollection)description.ApplicationGroups.Clone(), description))
-						Output.Line("task {0} could not be sent", description.Name);
-					Thread.Sleep(Monitor.ApplicationTimeout);
-					continue;
-				}
-				if (description.ApplicationFunction == APFunction.None)
+					sent = Monitor.Broadcast((ushort)commandLine.Number("broadcast", 0xFFFF), DLFunction.ReqUserData, description.ApplicationFunction,
+						description.ApplicationConfirm, (DnpApplicationGroupCollection)description.ApplicationGroups.Clone(), description);
+				else if (description.ApplicationFunction == APFunction.None)
 					sent = Monitor.Send(description.DataLinkFunction, description);
 				else
 					sent = Monitor.Send(description.ApplicationFunction, description.ApplicationConfirm,
 						(DnpApplicationGroupCollection)description.ApplicationGroups.Clone(), description);
 				if (!sent)
 					Output.Line("task {0} could not be sent", description.Name);
-				else if (!done.WaitOne(Monitor.ApplicationTimeout * 3))
-					Output.Line("task {0}: no answer", description.Name);
+				else
+					done.WaitOne();
 			}
 		}
 
@@ -148,9 +152,43 @@ namespace TestSet
 				done.Set();
 				return;
 			}
+			if (e.Timeout && commandLine.Role == "rtu")
+				NextUnsolicited(true);
 			if (message == null || e.Timeout || commandLine.Role != "rtu")
 				return;
 			Answer(message);
+		}
+
+		/// <summary>
+		/// A broadcast ends once it is sent, a request whose send failed at once; an unsolicited
+		/// response once it is confirmed.
+		/// </summary>
+		private void Monitor_SendCompleteHandler(object sender, ProtocolDataEventArgs e)
+		{
+			ApplicationDnp3 message = e.Message as ApplicationDnp3;
+			if (commandLine.Options.ContainsKey("broadcast") || e.Timeout)
+				done.Set();
+			else if (message != null && message.ApplicationFunction == APFunction.Unsolicited)
+				NextUnsolicited(true);
+		}
+
+		/// <summary>
+		/// Sends the next of the file's unsolicited responses once the one before it is confirmed
+		/// or its confirm timed out (ended).
+		/// </summary>
+		private void NextUnsolicited(bool ended)
+		{
+			Dnp3TaskDescription description;
+			lock (unsolicited)
+			{
+				if (ended)
+					unsolicitedSent = false;
+				if (unsolicitedSent || unsolicited.Count == 0)
+					return;
+				unsolicitedSent = true;
+				description = unsolicited.Dequeue();
+			}
+			Monitor.Send(APFunction.Unsolicited, true, Indications.None, (DnpApplicationGroupCollection)description.ApplicationGroups.Clone(), null);
 		}
 
 		/// <summary>
@@ -191,13 +229,16 @@ namespace TestSet
 			Monitor.Send(APFunction.Response, false, Indications.None, objects, null);
 			if (request.ApplicationFunction != APFunction.EnableUnsolicited)
 				return;
-			// Once enabled, the file's unsolicited responses go out, each to be confirmed.
-			foreach (Dnp3TaskDescription description in descriptions)
+			// Once enabled, the file's unsolicited responses go out one at a time, each to be confirmed.
+			lock (unsolicited)
 			{
-				if (description.ApplicationFunction == APFunction.Unsolicited)
-					Monitor.Send(APFunction.Unsolicited, true, Indications.None,
-						(DnpApplicationGroupCollection)description.ApplicationGroups.Clone(), null);
+				foreach (Dnp3TaskDescription description in descriptions)
+				{
+					if (description.ApplicationFunction == APFunction.Unsolicited)
+						unsolicited.Enqueue(description);
+				}
 			}
+			NextUnsolicited(false);
 		}
 
 		private void Monitor_NotificationHandler(object sender, NotifyEventArgs e)
