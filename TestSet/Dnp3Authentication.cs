@@ -82,7 +82,7 @@ namespace TestSet
 			// The asymmetric keys: the authority's, the users' and the outstations', each a public key
 			// (XML) and the name of a private key in the key storage provider.
 			if (commandLine.Options.TryGetValue("keys", out values) && values.Count == 1)
-				AsymmetricKeys = Output.Load<Dnp3AsymmetricKeys>(values[0]);
+				AsymmetricKeys = Output.Load<Dnp3AsymmetricKeys>(values[0], "key file");
 		}
 
 		private static byte[] Key(CommandLine commandLine, string name)

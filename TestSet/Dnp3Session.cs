@@ -34,7 +34,7 @@ namespace TestSet
 			this.commandLine = commandLine;
 			if (commandLine.File != null)
 			{
-				foreach (TSProtocolTaskDescription description in Output.Load<TSProtocolTask>(commandLine.File).ProtocolTaskDescriptions)
+				foreach (TSProtocolTaskDescription description in Output.Load<TSProtocolTask>(commandLine.File, "task file").ProtocolTaskDescriptions)
 				{
 					if (description is Dnp3TaskDescription)
 						descriptions.Add((Dnp3TaskDescription)description);

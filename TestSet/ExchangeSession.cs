@@ -25,6 +25,7 @@ namespace TestSet
 		private readonly AutoResetEvent done = new AutoResetEvent(false);
 		/// <summary>The RTU's request to answer once it is printed.</summary>
 		private MessageExchange request;
+		private int count;
 
 		public TSExchangeFileDef File { get; private set; }
 		public ExchangeTaskMonitor Monitor { get; private set; }
@@ -36,25 +37,15 @@ namespace TestSet
 
 		/// <summary>
 		/// Loads the exchange file and creates the task monitor on the command line's port; false
-		/// when there is no exchange file or the port cannot be had. The RTU simulates the exchanges
-		/// named with --simulate, or every exchange of the file.
+		/// when the port cannot be had. The RTU simulates the exchanges named with --simulate, or
+		/// every exchange of the file.
 		/// </summary>
 		public bool Start()
 		{
 			if (commandLine.File == null)
-			{
-				Console.Error.WriteLine("exchange needs its exchange file (TSExchangeFileDef).");
-				return false;
-			}
-			try
-			{
-				File = Output.Load<TSExchangeFileDef>(commandLine.File);
-			}
-			catch (InvalidOperationException e)
-			{
-				Console.Error.WriteLine("{0} is no exchange file: {1}", commandLine.File, e.InnerException == null ? e.Message : e.InnerException.Message);
-				return false;
-			}
+				throw new ArgumentException("exchange needs its exchange file (TSExchangeFileDef).");
+			File = Output.Load<TSExchangeFileDef>(commandLine.File, "exchange file");
+			count = commandLine.Number("count", 3);
 			bool master = commandLine.Role == "master";
 			List<string> simulated;
 			commandLine.Options.TryGetValue("simulate", out simulated);
@@ -104,7 +95,6 @@ namespace TestSet
 		/// </summary>
 		public void RunMaster()
 		{
-			int count = commandLine.Number("count", 3);
 			var schedule = File.Exchanges.Where(x => x.Transmit)
 				.SelectMany(x => Enumerable.Range(0, count).Select(k => new { Exchange = x, At = (long)k * x.Frequency }))
 				.OrderBy(s => s.At);

@@ -40,7 +40,7 @@ namespace TestSet
 			master = commandLine.Role == "master";
 			if (commandLine.File != null)
 			{
-				foreach (TSProtocolTaskDescription description in Output.Load<TSProtocolTask>(commandLine.File).ProtocolTaskDescriptions)
+				foreach (TSProtocolTaskDescription description in Output.Load<TSProtocolTask>(commandLine.File, "task file").ProtocolTaskDescriptions)
 				{
 					if (description is Iec104TaskDescription == lan && description is IecTaskDescription)
 						descriptions.Add((IecTaskDescription)description);

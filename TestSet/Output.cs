@@ -40,12 +40,22 @@ namespace TestSet
 			Line("{0}", line);
 		}
 
-		/// <summary>An XML file the sessions read: a task file, an exchange file, asymmetric keys.</summary>
-		public static T Load<T>(string file)
+		/// <summary>
+		/// An XML file the sessions read: a task file, an exchange file, asymmetric keys. One that
+		/// cannot be read as a T throws an InvalidDataException naming it as no kind.
+		/// </summary>
+		public static T Load<T>(string file, string kind)
 		{
-			using (StreamReader reader = new StreamReader(file))
+			try
 			{
-				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+				using (StreamReader reader = new StreamReader(file))
+				{
+					return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+				}
+			}
+			catch (Exception e) when (e is InvalidOperationException || e is IOException)
+			{
+				throw new InvalidDataException(string.Format("{0} is no {1}: {2}", file, kind, e.InnerException == null ? e.Message : e.InnerException.Message));
 			}
 		}
 

@@ -39,30 +39,30 @@ namespace TestSet
 			Output.Line("{0} {1} on {2}{3}", commandLine.Protocol, commandLine.Role, commandLine.Port,
 				commandLine.File == null ? "" : " with " + commandLine.File);
 			ISession session = null;
-			if (commandLine.Role == "monitor" && commandLine.Protocol != "exchange")
-				session = new MonitorSession(commandLine);
-			else switch (commandLine.Protocol)
-			{
-				case "dnp3":
-					session = new Dnp3Session(commandLine);
-					break;
-				case "iec101":
-				case "iec104":
-					session = new IecSession(commandLine);
-					break;
-				case "exchange":
-					session = new ExchangeSession(commandLine);
-					break;
-			}
-			if (session == null)
-			{
-				Console.Error.WriteLine("{0} {1} is not joined to the start yet.", commandLine.Protocol, commandLine.Role);
-				return 1;
-			}
 			bool started;
 			try
 			{
+				if (commandLine.Role == "monitor" && commandLine.Protocol != "exchange")
+					session = new MonitorSession(commandLine);
+				else switch (commandLine.Protocol)
+				{
+					case "dnp3":
+						session = new Dnp3Session(commandLine);
+						break;
+					case "iec101":
+					case "iec104":
+						session = new IecSession(commandLine);
+						break;
+					case "exchange":
+						session = new ExchangeSession(commandLine);
+						break;
+				}
 				started = session.Start();
+			}
+			catch (InvalidDataException e)
+			{
+				Console.Error.WriteLine(e.Message);
+				return 1;
 			}
 			catch (ArgumentException e)
 			{

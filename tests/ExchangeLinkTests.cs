@@ -158,7 +158,7 @@ namespace Tests
 		/// </summary>
 		internal static void WithVariant(Action<TSExchangeFileDef> change, Action<string> test)
 		{
-			TSExchangeFileDef file = Output.Load<TSExchangeFileDef>(example);
+			TSExchangeFileDef file = Output.Load<TSExchangeFileDef>(example, "exchange file");
 			change(file);
 			string path = Path.GetTempFileName();
 			try
