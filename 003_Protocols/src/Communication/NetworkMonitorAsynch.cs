@@ -120,10 +120,6 @@ namespace Protocols.Communication
 				// Closing first ends the pending read, so the worker can leave its loop.
 				closing.Close();
 				cover.EndRead();
-				if (CloseHandler != null)
-				{
-					CloseHandler(this, new EventArgs());
-				}
 			}
 		}
 
