@@ -644,10 +644,12 @@ namespace Protocols
                     // The host name is resolved for the disconnect notice. A DNS failure falls
                     // back to the raw address, and any other error only skips the notice, so the
                     // port is still closed below.
-                    string hostname = this.ClientPort.ConnectionAddress;
+                    // The closed port is the sender: ClientPort may already be cleared by a
+                    // Disconnect on another thread.
+                    string hostname = ((IClientPort)sender).ConnectionAddress;
                     try
                     {
-                        hostname = System.Net.Dns.GetHostEntry(this.ClientPort.ConnectionAddress).HostName;
+                        hostname = System.Net.Dns.GetHostEntry(hostname).HostName;
                     }
                     catch (System.Net.Sockets.SocketException ex)
                     {
