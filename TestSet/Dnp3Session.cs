@@ -252,7 +252,9 @@ namespace TestSet
 			StringBuilder text = new StringBuilder();
 			if (message != null && message.Transport != null && message.Transport.DataLink != null)
 				DescribeLink(message.Transport.DataLink, text);
-			if (message != null && message.ApplicationControl != null && message.ApplicationFunction != APFunction.None)
+			// A fragment spread over several link frames is described with the frame that ends it.
+			if (message != null && message.ApplicationControl != null && message.ApplicationFunction != APFunction.None
+				&& (message.Transport == null || message.Transport.TransportControl == null || message.Transport.TransportControl.Fin))
 				Describe(message, text.Append(Environment.NewLine).Append("  "));
 			Output.Message(e.NotificationType.ToString(), e.MessageDirection, e.StartTime, text.ToString(), e.ProtocolDataCollection);
 		}
@@ -286,8 +288,12 @@ namespace TestSet
 				text.AppendFormat(" IIN {0}", message.InternalIndications);
 			foreach (DnpAPObject apObject in message.ApplicationObjects)
 			{
-				text.AppendFormat("{0}  g{1}v{2} ({3}) qualifier 0x{4:X2} range {5}-{6}", Environment.NewLine, (int)apObject.GroupType,
-					apObject.Variation, apObject.GroupType, apObject.QualifierValue, apObject.Range1, apObject.Range2);
+				// The single and variable range codes carry a count, the others a start and stop.
+				RangeSpecifierCode range = apObject.Qualifier.RangeCode;
+				bool count = range == RangeSpecifierCode.Single8 || range == RangeSpecifierCode.Single16 || range == RangeSpecifierCode.Single32
+					|| range == RangeSpecifierCode.Variable;
+				text.AppendFormat("{0}  g{1}v{2} ({3}) qualifier 0x{4:X2} {5}", Environment.NewLine, (int)apObject.GroupType, apObject.Variation,
+					apObject.GroupType, apObject.QualifierValue, count ? "count " + apObject.Range1 : string.Format("range {0}-{1}", apObject.Range1, apObject.Range2));
 				if (apObject.GroupType == APObjectType.FileIdentifier)
 					Dnp3FileJobs.Describe(apObject, text);
 				if (apObject.PointDataVector == null || apObject.GroupType == APObjectType.FileIdentifier)
