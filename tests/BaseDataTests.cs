@@ -131,17 +131,24 @@ namespace Tests
 		{
 			TextWriter error = Console.Error;
 			StringWriter captured = new StringWriter();
+			string file = Path.GetTempFileName();
 			Console.SetError(captured);
 			try
 			{
 				Assert.NotEqual(0, TestSet.Program.Main(new[] { "dnp3", "boss", "tcp:127.0.0.1:1" }));
 				Assert.NotEqual(0, TestSet.Program.Main(new[] { "dnp3", "master", "tcp:127.0.0.1:port" }));
+				// A task file that is no XML is named in one line, and no port is tried.
+				File.WriteAllText(file, "<Task><oops");
+				Assert.NotEqual(0, TestSet.Program.Main(new[] { "dnp3", "master", "tcp:127.0.0.1:1", file }));
 			}
 			finally
 			{
 				Console.SetError(error);
+				File.Delete(file);
 			}
 			Assert.Contains("usage: mono TestSet.exe", captured.ToString());
+			Assert.Contains(file + " is no task file: ", captured.ToString());
+			Assert.DoesNotContain("Cannot open", captured.ToString());
 		}
 	}
 }

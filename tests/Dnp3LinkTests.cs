@@ -290,9 +290,28 @@ namespace Tests
 		}
 
 		[Fact]
-		public void UnsolicitedResponseAfterEnableIsConfirmedByTheMaster()
+		public void BroadcastSendsEveryTaskOnceEachWithItsOwnSequence()
 		{
-			string answers = TaskFile(Description("Unsolicited", Object("BinaryException", 1, 0x17, 1, 0, Point(5, true, 0x81))));
+			int port = PortTests.FreePort();
+			string tasks = TaskFile(Description("Read", IntegrityPoll), Description("ColdRestart"), Description("EnblUnsol", IntegrityPoll.Take(3).ToArray()));
+			using (Dnp3Station rtu = new Dnp3Station("dnp3", "rtu", "listen:" + port))
+			using (Dnp3Station master = new Dnp3Station("dnp3", "master", "tcp:127.0.0.1:" + port, tasks, "--timeout", "1000", "--broadcast", "65535"))
+			{
+				master.Run();
+				ApplicationDnp3[] heard = Enumerable.Range(0, 3).Select(i => rtu.NextMessage("broadcast " + i)).ToArray();
+				Assert.Equal(new[] { APFunction.Read, APFunction.ColdRestart, APFunction.EnableUnsolicited }, heard.Select(m => m.ApplicationFunction).ToArray());
+				Assert.Equal(new[] { 0, 1, 2 }, heard.Select(m => (int)m.ApplicationControl.Sequence).ToArray());
+				Assert.All(heard, m => Assert.Equal(0xFFFF, m.Transport.DataLink.Destination));
+				Assert.False(rtu.Received.TryTake(out _, 500), "a task went out twice");
+				Assert.Empty(master.Received);
+			}
+		}
+
+		[Fact]
+		public void UnsolicitedResponsesAfterEnableAreConfirmedByTheMasterOneAtATime()
+		{
+			string answers = TaskFile(Description("Unsolicited", Object("BinaryException", 1, 0x17, 1, 0, Point(5, true, 0x81))),
+				Description("Unsolicited", Object("BinaryException", 1, 0x17, 1, 0, Point(6, false, 0x01))));
 			// The master's start-up: an integrity poll, then enable unsolicited responses of classes 1 to 3.
 			string tasks = TaskFile(Description("Read", IntegrityPoll), Description("EnblUnsol", IntegrityPoll.Take(3).ToArray()));
 			Pair(tasks, answers, (master, rtu) =>
@@ -302,14 +321,20 @@ namespace Tests
 				Assert.Equal(APFunction.EnableUnsolicited, rtu.NextMessage("enable at the outstation").ApplicationFunction);
 				Assert.Equal(APFunction.Response, master.NextMessage("poll answered").ApplicationFunction);
 				Assert.Equal(APFunction.Response, master.NextMessage("enable answered").ApplicationFunction);
-				ApplicationDnp3 unsolicited = master.NextMessage("unsolicited at the master");
-				Assert.Equal(APFunction.Unsolicited, unsolicited.ApplicationFunction);
-				Assert.True(unsolicited.ApplicationControl.Uns && unsolicited.ApplicationControl.Con);
-				Assert.Equal(new[] { "g2v1 q17 1-0 5=1/81" }, Texts(unsolicited));
-				ApplicationDnp3 confirm = Assert.IsType<ApplicationDnp3>(Dnp3Station.Next(rtu.Confirmed, "confirm at the outstation").Message);
-				Assert.Equal(APFunction.Confirm, confirm.ApplicationFunction);
-				Assert.True(confirm.ApplicationControl.Uns);
-				Assert.Equal(unsolicited.ApplicationControl.Sequence, confirm.ApplicationControl.Sequence);
+				// Each goes out once the one before it is confirmed, with the next sequence.
+				string[] points = { "g2v1 q17 1-0 5=1/81", "g2v1 q17 1-0 6=0/01" };
+				for (int sequence = 0; sequence < points.Length; sequence++)
+				{
+					ApplicationDnp3 unsolicited = master.NextMessage("unsolicited at the master");
+					Assert.Equal(APFunction.Unsolicited, unsolicited.ApplicationFunction);
+					Assert.True(unsolicited.ApplicationControl.Uns && unsolicited.ApplicationControl.Con);
+					Assert.Equal(new[] { points[sequence] }, Texts(unsolicited));
+					Assert.Equal(sequence, unsolicited.ApplicationControl.Sequence);
+					ApplicationDnp3 confirm = Assert.IsType<ApplicationDnp3>(Dnp3Station.Next(rtu.Confirmed, "confirm at the outstation").Message);
+					Assert.Equal(APFunction.Confirm, confirm.ApplicationFunction);
+					Assert.True(confirm.ApplicationControl.Uns);
+					Assert.Equal(unsolicited.ApplicationControl.Sequence, confirm.ApplicationControl.Sequence);
+				}
 			});
 		}
 
