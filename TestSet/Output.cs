@@ -59,12 +59,6 @@ namespace TestSet
 		}
 
 		/// <summary>
-		/// tcp:HOST:PORT and tls:HOST:PORT connect, listen:PORT listens (and with --tls SSLPORT
-		/// for TLS on SSLPORT too), udp:HOST:PORT:LOCALPORT
-		/// sends datagrams to PORT and receives them on LOCALPORT; a listener answers datagrams to
-		/// the port they came from.
-		/// </summary>
-		/// <summary>
 		/// Windows checks a TLS client's certificate against the machine's trusted roots; Mono's TLS
 		/// server checks it only against the trust anchors of its settings, so these get those roots.
 		/// </summary>
@@ -78,6 +72,12 @@ namespace TestSet
 			store.Close();
 		}
 
+		/// <summary>
+		/// tcp:HOST:PORT and tls:HOST:PORT connect, listen:PORT listens (and with --tls SSLPORT
+		/// for TLS on SSLPORT too), udp:HOST:PORT:LOCALPORT
+		/// sends datagrams to PORT and receives them on LOCALPORT; a listener answers datagrams to
+		/// the port they came from.
+		/// </summary>
 		public static LanParameters Lan(CommandLine commandLine)
 		{
 			string[] port = commandLine.PortParts;

@@ -54,11 +54,6 @@ namespace TestSet
 					session = new ExchangeSession(commandLine);
 					break;
 			}
-			if (session == null)
-			{
-				Console.Error.WriteLine("{0} {1} is not joined to the start yet.", commandLine.Protocol, commandLine.Role);
-				return 1;
-			}
 			bool started;
 			try
 			{
@@ -98,7 +93,7 @@ namespace TestSet
 	}
 
 	/// <summary>
-	/// The command line of shared/PLAN.md: protocol, role, port, an optional file and options.
+	/// The command line: protocol, role, port, an optional file and options.
 	/// </summary>
 	public class CommandLine
 	{
