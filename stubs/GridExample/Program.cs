@@ -1,6 +1,6 @@
-// Stand-in for the program's main window, which is not in the seeds: a form with a standard
+// Stand-in for the program's main window, which is not in this repository: a form with a standard
 // System.Windows.Forms.PropertyGrid that shows, in turn, an exchange's elements, a
-// TSProtocolDefaults and an object with a file name, as that window showed them. Each value is
+// TSProtocolDefaults and an object with a file name. Each value is
 // set through the grid's own path: the element through its row's descriptor, the flags and the
 // file name through the row's UITypeEditor, called as the grid calls it. A timer plays the user:
 // it checks two flags in the grid's drop-down list and closes it, and types the file name into the
