@@ -1,6 +1,6 @@
 // Stand-in for VisualHint.SmartPropertyGrid, the commercial property grid that the program's
-// editors use. Only the members BaseData calls: the attributes keep their arguments so that code
-// reading them by reflection (ApplicationTypes, Enums) gets the displayed names.
+// editors use. Only the members BaseData calls: PropertyValueDisplayedAs keeps its arguments so that
+// code reading it by reflection (ApplicationTypes, Enums) gets the displayed names.
 using System;
 using System.ComponentModel;
 
@@ -41,10 +41,7 @@ namespace VisualHint.SmartPropertyGrid
 	{
 		public PropertyFeelAttribute(string feel)
 		{
-			Feel = feel;
 		}
-
-		public string Feel { get; private set; }
 	}
 
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
@@ -52,10 +49,7 @@ namespace VisualHint.SmartPropertyGrid
 	{
 		public PropertyLookAttribute(Type lookType)
 		{
-			LookType = lookType;
 		}
-
-		public Type LookType { get; private set; }
 	}
 
 	public class PropertyCheckboxLook
@@ -67,13 +61,7 @@ namespace VisualHint.SmartPropertyGrid
 	{
 		public PropertyValidatorAttribute(Type validatorType, params object[] arguments)
 		{
-			ValidatorType = validatorType;
-			Arguments = arguments;
 		}
-
-		public Type ValidatorType { get; private set; }
-
-		public object[] Arguments { get; private set; }
 	}
 
 	public class PropertyValidatorMinMax
