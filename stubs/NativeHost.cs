@@ -170,91 +170,41 @@ namespace BaseDataWrap
 	[StructLayout(LayoutKind.Sequential, Size = 1)] internal struct IEC_ASDU_COT { internal byte cot; }
 	[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CIEC104DLControl { internal int control; }
 
-	// The host's enums. Those the wrappers cast to a BaseData enum carry that enum's values.
+	// The host's enums, with the members the wrappers and their tests name. Those the wrappers cast to
+	// a BaseData enum carry that enum's values.
 
 	/// <summary>DNP3 application function codes (IEEE 1815), as BaseData.Dnp.APFunction.</summary>
-	internal enum DNP_AP_FUNC
-	{
-		DNP_AP_CONFIRM = 0, DNP_AP_READ = 1, DNP_AP_WRITE = 2, DNP_AP_SELECT = 3, DNP_AP_OPERATE = 4,
-		DNP_AP_DIRECT_OPERATE = 5, DNP_AP_DIRECT_OPERATE_NR = 6, DNP_AP_COLD_RESTART = 13,
-		DNP_AP_WARM_RESTART = 14, DNP_AP_ENABLE_UNSOLICITED = 20, DNP_AP_DISABLE_UNSOLICITED = 21,
-		DNP_AP_RESPONSE = 129, DNP_AP_UNSOLICITED_RESPONSE = 130
-	}
+	internal enum DNP_AP_FUNC { DNP_AP_DIRECT_OPERATE_NR = 6, DNP_AP_RESPONSE = 129 }
 
 	/// <summary>IEC 60870-5 frame start and single characters, as BaseData.Iec101.FrameType.</summary>
-	internal enum IEC_FRAME
-	{
-		IEC_FRAME_NONE = 0x00, IEC_FRAME_FIXED = 0x10, IEC_FRAME_VARIABLE = 0x68, IEC_FRAME_STOP = 0x16,
-		IEC_FRAME_ACK = 0xE5, IEC_FRAME_NACK = 0xA2
-	}
+	internal enum IEC_FRAME { IEC_FRAME_VARIABLE = 0x68 }
 
-	/// <summary>IEC 60870-5-101/104 type identifications (a few of them).</summary>
-	internal enum IEC_ASDU_TID
-	{
-		M_SP_NA_1 = 1, M_DP_NA_1 = 3, M_ME_NA_1 = 9, M_ME_NB_1 = 11, M_ME_NC_1 = 13, M_IT_NA_1 = 15,
-		M_SP_TB_1 = 30, C_SC_NA_1 = 45, C_DC_NA_1 = 46, C_SE_NA_1 = 48, C_IC_NA_1 = 100,
-		C_CI_NA_1 = 101, C_RD_NA_1 = 102, C_CS_NA_1 = 103
-	}
+	/// <summary>IEC 60870-5-101/104 type identifications.</summary>
+	internal enum IEC_ASDU_TID { C_IC_NA_1 = 100 }
 
 	/// <summary>IEC 60870-5-101 causes of transmission (the low 6 bits of the COT).</summary>
-	internal enum IEC_ASDU_CAUSE
-	{
-		IEC_COT_PERIODIC = 1, IEC_COT_BACKGROUND = 2, IEC_COT_SPONTANEOUS = 3, IEC_COT_INITIALIZED = 4,
-		IEC_COT_REQUEST = 5, IEC_COT_ACTIVATION = 6, IEC_COT_ACTIVATION_CON = 7, IEC_COT_DEACTIVATION = 8,
-		IEC_COT_DEACTIVATION_CON = 9, IEC_COT_ACTIVATION_TERM = 10, IEC_COT_INTERROGATED = 20,
-		IEC_COT_UNKNOWN_TYPE = 44, IEC_COT_UNKNOWN_CAUSE = 45, IEC_COT_UNKNOWN_ASDU_ADDRESS = 46,
-		IEC_COT_UNKNOWN_OBJECT_ADDRESS = 47
-	}
+	internal enum IEC_ASDU_CAUSE { IEC_COT_SPONTANEOUS = 3, IEC_COT_ACTIVATION = 6 }
 
 	/// <summary>As BaseData.Direction.</summary>
-	internal enum CTS_EXCH_ELEM_FLAG { CTS_EXCH_ELEM_REQ = 0, CTS_EXCH_ELEM_RSP = 1 }
+	internal enum CTS_EXCH_ELEM_FLAG { CTS_EXCH_ELEM_RSP = 1 }
 
 	/// <summary>As BaseData.ExchangeElementType.</summary>
-	internal enum CTS_EXCH_ELEM_TYPE
-	{
-		CTS_ELEM_NONE, CTS_ELEM_CONSTANT, CTS_ELEM_DATA, CTS_ELEM_ANALOG, CTS_ELEM_DIGITAL, CTS_ELEM_PULSE,
-		CTS_ELEM_XANALOG, CTS_ELEM_XDIGITAL, CTS_ELEM_XPULSE, CTS_ELEM_POINTS, CTS_ELEM_EXCEPTION,
-		CTS_ELEM_OPTIONAL, CTS_ELEM_NOSECURITY, CTS_ELEM_BLOCK, CTS_ELEM_REPEAT, CTS_ELEM_FILLIN,
-		CTS_ELEM_OPTIONALID, CTS_ELEM_MCD, CTS_ELEM_XMCD, CTS_ELEM_LINK, CTS_ELEM_DIGITALCTL,
-		CTS_ELEM_ANALOGCTL, CTS_ELEM_PULSECTL, CTS_ELEM_DATETIME, CTS_ELEM_TIMEDELAY, CTS_ELEM_DEADBAND,
-		CTS_ELEM_SOE, CTS_ELEM_XDEADBAND, CTS_ELEM_UNKNOWN
-	}
+	internal enum CTS_EXCH_ELEM_TYPE { CTS_ELEM_ANALOG = 3, CTS_ELEM_XDEADBAND = 27 }
 
 	/// <summary>As BaseData.DisplayFormat.</summary>
-	internal enum CTS_EXCH_ELEM_DISPLAY
-	{
-		CTS_DISP_DEFAULT, CTS_DISP_DECIMAL, CTS_DISP_OCTAL, CTS_DISP_HEX, CTS_DISP_ASCII, CTS_DISP_PERCENT,
-		CTS_DISP_BCD, CTS_DISP_DIGITAL, CTS_DISP_DIG1, CTS_DISP_DIG2, CTS_DISP_NOTUSED, CTS_DISP_BINARY,
-		CTS_DISP_NONE, CTS_DISP_TENTHS, CTS_DISP_POSITIVE, CTS_DISP_VOLTSMA, CTS_DISP_FLOAT
-	}
+	internal enum CTS_EXCH_ELEM_DISPLAY { CTS_DISP_HEX = 3 }
 
 	/// <summary>As BaseData.Messages.MessageDirection.</summary>
-	internal enum TS_DIRECTION { TS_DIR_MASTER_SLAVE = 0, TS_DIR_SLAVE_MASTER = 1, TS_DIR_NONE = 2 }
+	internal enum TS_DIRECTION { TS_DIR_SLAVE_MASTER = 1, TS_DIR_NONE = 2 }
 
 	/// <summary>As BaseData.Messages.MessageType.</summary>
-	internal enum TS_MSG_TYPE
-	{
-		TS_MSG_MESSAGE = 0, TS_MSG_TIMEOUT = 1, TS_MSG_EVENT = 2, TS_MSG_MODEM = 3, TS_MSG_BAD_RESPONSE = 4,
-		TS_MSG_MONITOR = 5
-	}
+	internal enum TS_MSG_TYPE { TS_MSG_TIMEOUT = 1, TS_MSG_BAD_RESPONSE = 4 }
 
 	/// <summary>As BaseData.TimestampType.</summary>
-	internal enum CASE_DATA_TIMESTAMP
-	{
-		ASE_TIMESTAMP_DATETIME, ASE_TIMESTAMP_DATETIME_SECONDS, ASE_TIMESTAMP_DATE, ASE_TIMESTAMP_TIME,
-		ASE_TIMESTAMP_SHORTTIME, ASE_TIMESTAMP_TIME_SECONDS, ASE_TIMESTAMP_TIME_SECONDS_MS,
-		ASE_TIMESTAMP_TIME_SECONDS_HUNDREDS, ASE_TIMESTAMP_SOURCE
-	}
+	internal enum CASE_DATA_TIMESTAMP { ASE_TIMESTAMP_TIME_SECONDS = 5 }
 
 	/// <summary>Stored as the ObjectIdIndex.PointType value (aov, aow): as BaseData.PointType.</summary>
-	internal enum CASE_POINT_TYPE
-	{
-		ASE_POINT_STATUS_MEMORY_INPUT, ASE_POINT_DIGITAL_INPUT, ASE_POINT_DIGITAL_INPUT2,
-		ASE_POINT_DIGITAL_OUTPUT_STATUS, ASE_POINT_ANALOG_INPUT, ASE_POINT_ANALOG_OUTPUT_STATUS,
-		ASE_POINT_ACCUMULATOR_INPUT, ASE_POINT_ACCUMULATOR_INPUT_CURRENT,
-		ASE_POINT_ACCUMULATOR_OUTPUT_STATUS, ASE_POINT_DIGITAL_OUTPUT, ASE_POINT_ANALOG_OUTPUT,
-		ASE_POINT_PULSE_OUTPUT, ASE_POINT_DEADBAND, ASE_POINT_UNKNOWN, ASE_POINT_STATISTIC
-	}
+	internal enum CASE_POINT_TYPE { }
 
 	/// <summary>The point format aro switches on and keeps at offset 8; only the host gives it meaning.</summary>
 	internal enum CASE_DATA_VALUE_FORMAT
@@ -269,7 +219,7 @@ namespace b
 {
 	internal static class Progress
 	{
-		internal enum State { Uninitialized = 0, Started = 1, Completed = 2 }
+		internal enum State { }
 	}
 }
 
