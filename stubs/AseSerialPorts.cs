@@ -812,23 +812,6 @@ namespace AseSerialPorts
 			get { return false; }
 		}
 
-		public override bool CanTimeout
-		{
-			get { return true; }
-		}
-
-		public override int ReadTimeout
-		{
-			get { return port.ReadTimeout; }
-			set { port.ReadTimeout = value; }
-		}
-
-		public override int WriteTimeout
-		{
-			get { return port.WriteTimeout; }
-			set { port.WriteTimeout = value; }
-		}
-
 		public override long Length
 		{
 			get { throw new NotSupportedException(); }
