@@ -8,7 +8,6 @@
 //   call file       F_SC_NA_1 (SCQ 2)                 -> F_SR_NA_1 section 1 ready
 //   call section    F_SC_NA_1 (SCQ 6)                 -> F_SG_NA_1 segments, F_LS_NA_1 (LSQ 3, section checksum)
 //   ack section     F_AF_NA_1 (AFQ 3)                 -> F_SR_NA_1 next section, or F_LS_NA_1 (LSQ 1, file checksum)
-//   delete file     F_SC_NA_1 (SCQ 4)                 -> F_FR_NA_1 (FRQ 0x80: no such file)
 //   file ready      F_FR_NA_1 (a file to be written)  -> F_SC_NA_1 call file (SCQ 2)
 //   section ready   F_SR_NA_1                         -> F_SC_NA_1 call section (SCQ 6)
 //   segments F_SG_NA_1, last segment F_LS_NA_1 (LSQ 3)  -> F_AF_NA_1 ack section (AFQ 3, or 4 with a checksum error)
@@ -252,7 +251,7 @@ namespace IecFileServer
 			Send(TypeIdentification.F_DR_TA_1, new Cot(Cause.Request), entries);
 		}
 
-		/// <summary>Select, call and delete a file, call a section (F_SC_NA_1 with cause 13).</summary>
+		/// <summary>Select and call a file, call a section (F_SC_NA_1 with cause 13).</summary>
 		private void Call(uint address, IecFileOperation f, ScqValue call)
 		{
 			string path = Path.Combine(folder, ((int)f.FileName).ToString());
@@ -297,16 +296,6 @@ namespace IecFileServer
 					}
 					byte sum = (byte)(Sum(data) + (Corrupt == BadChecksum.Section ? 1 : 0));
 					Send(TypeIdentification.F_LS_NA_1, Object(AseBitArray.MakeWord((byte)Lsq.SectionTransfer, sum), name, section, 0));
-					break;
-				case ScqValue.DeleteFile:
-					bool found = File.Exists(path);
-					if (found)
-						File.Delete(path);
-					Send(TypeIdentification.F_FR_NA_1, Object((ulong)(found ? 0 : 0x80), f.FileName, 0, 0, address));
-					break;
-				case ScqValue.DeactivateFile:
-				case ScqValue.DeactivateSection:
-					file = null;
 					break;
 			}
 		}
@@ -353,7 +342,7 @@ namespace IecFileServer
 				Send(TypeIdentification.F_AF_NA_1, Object(new Afq(AfqValue.NegativeFile, FileError.NameFile), f.FileName, f.SectionName, 0));
 				return;
 			}
-			if (lsq == Lsq.SectionTransfer || lsq == Lsq.SectionTransferDeactivation)
+			if (lsq == Lsq.SectionTransfer)
 			{
 				bool good = received != null && f.SectionName == section && Sum(received) == checksum;
 				Afq afq = good ? new Afq(AfqValue.PositiveSection) : new Afq(AfqValue.NegativeSection, received == null ? FileError.CommunicationService
