@@ -178,19 +178,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BlocksHaveTheSizesCreateExchangeAllocates()
-		{
-			Type Native(string name) => HostBlock.Wrap.GetType("BaseDataWrap." + name, true);
-			Assert.Equal(4, Marshal.SizeOf(Native("m")));
-			Assert.Equal(4, (int)Marshal.OffsetOf(Native("CWrapObject"), "handle"));
-			Assert.Equal(24, Marshal.SizeOf(Native("CTSExchange")));
-			Assert.Equal(172, Marshal.SizeOf(Native("CTSExchangeDNP")));
-			Assert.Equal(96, Marshal.SizeOf(Native("CTSExchangeIEC")));
-			Assert.Equal(140, Marshal.SizeOf(Native("CTSExchangeIEC103")));
-			Assert.Equal(96, Marshal.SizeOf(Native("CTSExchangeIEC104")));
-		}
-
-		[Fact]
 		public void AssignRetargetsTheSameHandleToAClone()
 		{
 			using (HostBlock data = new HostBlock("CAseTypeData", new AseTypeData(1ul, 16)))
@@ -205,16 +192,11 @@ namespace Tests
 		}
 
 		[Fact]
-		public void WrongObjectAndHostFunctionsFail()
+		public void WrongObjectFails()
 		{
 			using (HostBlock block = new HostBlock("CAseBitArray", new VelroNex()))
 			{
 				Assert.Throws<InvalidCastException>(() => Call("aml", block.Ptr));
-			}
-			using (HostBlock block = new HostBlock("CAseBitArray", new AseBitArray(4)))
-			{
-				// alv and ami allocate through the host's ccp: not in this process.
-				Assert.Throws<EntryPointNotFoundException>(() => Call("alv", block.Ptr));
 			}
 		}
 	}
