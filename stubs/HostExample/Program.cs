@@ -122,25 +122,7 @@ namespace HostExample
 				Show("block of " + bits.Size + " bytes, GCHandle 0x" + bits.Slot().ToString("X") + " at offset 4");
 				uint off = 0;
 				Wrappers.Call("amf", bits.Ptr, (ushort)0xA5, (IntPtr)(&off), 8u, 0);
-				Wrappers.Call("amf", bits.Ptr, (ushort)0x3C, (IntPtr)(&off), 8u, 0);
-				Show("amf SetData 0xA5 and 0x3C, 8 bits each: offset " + off + ", aml BitCount " + Wrappers.Call("aml", bits.Ptr)
-					+ ", amn bytes " + Wrappers.Call("amn", bits.Ptr));
-				off = 0;
-				ushort word = (ushort)Wrappers.Call("ame", bits.Ptr, (IntPtr)(&off), 16u, 0);
-				Show("ame GetData 16 bits at 0: 0x" + word.ToString("X") + ", offset " + off);
-				off = 10;
-				word = (ushort)Wrappers.Call("ame", bits.Ptr, (IntPtr)(&off), 8u, 0);
-				Show("ame GetData 8 bits at 10 (past 16): 0x" + word.ToString("X") + ", offset " + off);
-				Wrappers.Call("amc", bits.Ptr, (ushort)4);
-				off = 0;
-				word = (ushort)Wrappers.Call("ame", bits.Ptr, (IntPtr)(&off), 12u, 0);
-				Show("amc LeftShift 4: BitCount " + Wrappers.Call("aml", bits.Ptr) + ", GetData 12 bits 0x" + word.ToString("X"));
-				Wrappers.Call("aly", bits.Ptr);
-				off = 0;
-				word = (ushort)Wrappers.Call("ame", bits.Ptr, (IntPtr)(&off), 12u, 0);
-				Show("aly Invert: GetData 12 bits 0x" + word.ToString("X"));
-				Wrappers.Call("alt", bits.Ptr);
-				Show("alt released the handle: slot " + bits.Slot());
+				Show("amf SetData 0xA5, 8 bits: offset " + off + ", BitCount " + ((AseBitArray)bits.Target()).BitCount);
 			}
 		}
 
@@ -150,102 +132,40 @@ namespace HostExample
 			VelroNex time = new VelroNex(2024, 5, 6, 7, 8, 9, 500);
 			using (HostBlock nex = new HostBlock("CVelroNex", time))
 			using (HostBlock span = new HostBlock("CVelroNexSpan", new VelroNexSpan(1750L)))
-			using (HostBlock other = new HostBlock("CVelroNexSpan", new VelroNexSpan(250L)))
 			{
 				Wrappers.Call("ank", nex.Ptr, span.Ptr);
-				Show("ank adds 1750 ms to 07:08:09.500: " + time.DateTime.ToString("HH:mm:ss.fff")
-					+ ", anw seconds " + Wrappers.Call("anw", nex.Ptr) + ", anx milliseconds " + Wrappers.Call("anx", nex.Ptr));
-				Wrappers.Call("anl", nex.Ptr, other.Ptr);
-				Show("anl subtracts 250 ms: " + time.DateTime.ToString("HH:mm:ss.fff") + ", anm IsMinValue " + Wrappers.Call("anm", nex.Ptr));
-				Wrappers.Call("aod", span.Ptr, other.Ptr);
-				Show("aod adds the 250 ms span to the 1750 ms span: aof " + Wrappers.Call("aof", span.Ptr) + " ms, aog "
-					+ Wrappers.Call("aog", span.Ptr) + " s");
-				Wrappers.Call("anh", nex.Ptr);
-				Show("anh released the time's handle: slot " + nex.Slot());
+				Show("ank adds 1750 ms to 07:08:09.500: " + time.DateTime.ToString("HH:mm:ss.fff"));
 			}
 		}
 
 		private static void TypeData()
 		{
 			Console.WriteLine("type data (CAseTypeData -> AseTypeData)");
-			using (HostBlock data = new HostBlock("CAseTypeData", new AseTypeData()))
-			using (HostBlock same = new HostBlock("CAseTypeData", new AseTypeData(1234ul, 16)))
+			using (HostBlock data = new HostBlock("CAseTypeData", new AseTypeData(1234ul, 16)))
 			{
-				Wrappers.Call("aro", data.Ptr, 16u, Wrappers.Enum("CASE_DATA_VALUE_FORMAT", "ASE_DATA_FORMAT_UNSIGNED"));
-				Show("aro 16-bit unsigned: arq size " + Wrappers.Call("arq", data.Ptr) + ", format at offset 8: "
-					+ Marshal.ReadInt32(data.Ptr, 8));
-				Wrappers.Call("aqe", data.Ptr, 1234ul);
-				Show("aqe 1234: arc " + Wrappers.Call("arc", data.Ptr) + ", ari " + Wrappers.Call("ari", data.Ptr)
-					+ ", aqf equal to another 1234: " + Wrappers.Call("aqf", data.Ptr, same.Ptr));
-				Wrappers.Call("arr", data.Ptr, 0x40ul, 1);
-				Show("arr quality 0x40 valid: ars 0x" + ((ulong)Wrappers.Call("ars", data.Ptr)).ToString("X") + ", art "
-					+ Wrappers.Call("art", data.Ptr) + ", AseTypeData.DataQuality 0x" + ((AseTypeData)data.Target()).DataQuality.ToString("X"));
-				Wrappers.Call("asa", data.Ptr, 0x81ul);
-				Show("asa timestamp quality 0x81: arz 0x" + ((ulong)Wrappers.Call("arz", data.Ptr)).ToString("X") + ", ary "
-					+ Wrappers.Call("ary", data.Ptr));
+				Show("arc of a 16-bit 1234: " + Wrappers.Call("arc", data.Ptr));
 			}
 		}
 
-		private static unsafe void IecExchange()
+		private static void IecExchange()
 		{
 			Console.WriteLine("IEC exchange (CTSExchangeIEC -> ExchangeIec)");
 			ExchangeIec exchange = new ExchangeIec();
 			using (HostBlock iec = new HostBlock("CTSExchangeIEC", exchange))
 			{
-				// As the host's constructor does: a handle in each vector's slot.
-				iec.PutHandle(28, exchange.APObjectData);
-				iec.PutHandle(36, exchange.APObjectIncrement);
-				iec.PutHandle(44, exchange.APObjectAddress);
-				iec.PutHandle(52, exchange.APData);
-				Show("block of " + iec.Size + " bytes, handles at 4, 28, 36, 44, 52");
-				Wrappers.Call("IecSetDLLength", iec.Ptr, 14u);
-				Wrappers.Call("IecSetDLFrame", iec.Ptr, Wrappers.Enum("IEC_FRAME", "IEC_FRAME_VARIABLE"));
 				Wrappers.Call("IecSetTypeIdentification", iec.Ptr, Wrappers.Enum("IEC_ASDU_TID", "C_IC_NA_1"));
-				Show("DL length " + Wrappers.Call("IecGetDLLength", iec.Ptr) + ", frame " + Wrappers.Call("IecGetDLFrame", iec.Ptr)
-					+ " (DLFrame 0x" + ((int)exchange.DLFrame).ToString("X") + "), type " + Wrappers.Call("IecGetTypeIdentification", iec.Ptr)
-					+ " (APTypeIdentification " + exchange.APTypeIdentification + ")");
-				exchange.APCot = 0x46;
-				byte cot = 0;
-				Wrappers.Call("IecGetCot", iec.Ptr, (IntPtr)(&cot));
-				Show("APCot 0x46: IecGetCot 0x" + cot.ToString("X") + ", IecGetCause " + Wrappers.Call("IecGetCause", iec.Ptr));
-				Marshal.WriteByte(iec.Ptr, 64, 0xC5);
-				Wrappers.Call("IecSetStoredCause", iec.Ptr, Wrappers.Enum("IEC_ASDU_CAUSE", "IEC_COT_SPONTANEOUS"));
-				Show("native COT byte 0xC5, IecSetStoredCause spontaneous: byte 0x" + Marshal.ReadByte(iec.Ptr, 64).ToString("X")
-					+ ", IecGetStoredCause " + Wrappers.Call("IecGetStoredCause", iec.Ptr));
-				Wrappers.Call("IecSetCotOrigin", iec.Ptr, 7u);
-				Wrappers.Call("IecSetInterrogate", iec.Ptr, 5);
-				Show("originator " + exchange.APCotOrigin + ", IecSetInterrogate 5: APInterrogate " + exchange.APInterrogate
-					+ ", IecGetInterrogate " + Wrappers.Call("IecGetInterrogate", iec.Ptr));
-				Wrappers.Call("IecAddAPData", iec.Ptr, 0x1234u, 2);
-				Wrappers.Call("IecInsertAPData", iec.Ptr, 7u);
-				Show("IecAddAPData 0x1234 in 2 bytes, IecInsertAPData 7: APData [" + string.Join(", ", ToHex(exchange.APData))
-					+ "], IecGetAPDataCount " + Wrappers.Call("IecGetAPDataCount", iec.Ptr));
-				Wrappers.Call("CTSExchangeIEC_SetCommonAddress", iec.Ptr, 0x0102u);
-				Show("CTSExchangeIEC_SetCommonAddress 0x102: native int at 68 0x" + Marshal.ReadInt32(iec.Ptr, 68).ToString("X"));
+				Show("IecSetTypeIdentification C_IC_NA_1: APTypeIdentification " + exchange.APTypeIdentification);
 			}
-		}
-
-		private static IEnumerable<string> ToHex(IEnumerable<int> values)
-		{
-			foreach (int value in values)
-				yield return "0x" + value.ToString("X");
 		}
 
 		private static void Message()
 		{
 			Console.WriteLine("message (CTSMessage -> TSMessage)");
 			TSMessage message = new TSMessage(MessageType.Message);
+			message.Direction = MessageDirection.SlaveMaster;
 			using (HostBlock block = new HostBlock("CTSMessage", message))
 			{
-				Wrappers.Call("CTSMessage_SetDirection", block.Ptr, Wrappers.Enum("TS_DIRECTION", "TS_DIR_SLAVE_MASTER"));
-				Wrappers.Call("CTSMessage_SetType", block.Ptr, Wrappers.Enum("TS_MSG_TYPE", "TS_MSG_BAD_RESPONSE"));
-				Show("direction " + Wrappers.Call("CTSMessage_GetDirection", block.Ptr) + " (" + message.Direction + "), type "
-					+ Wrappers.Call("CTSMessage_GetType", block.Ptr) + " (" + message.MessageType + ")");
-				Wrappers.Call("CTSMessage_SetCauseEvent", block.Ptr, 5);
-				Wrappers.Call("CTSMessage_SetResponseTime", block.Ptr, 250u);
-				Wrappers.Call("CTSMessage_SetFunction", block.Ptr, 129u);
-				Show("cause event " + Wrappers.Call("CTSMessage_GetCauseEvent", block.Ptr) + ", response time "
-					+ Wrappers.Call("CTSMessage_GetResponseTime", block.Ptr) + " ms, function " + Wrappers.Call("CTSMessage_GetFunction", block.Ptr));
+				Show("CTSMessage_GetDirection of a SlaveMaster message: " + Wrappers.Call("CTSMessage_GetDirection", block.Ptr));
 			}
 		}
 
