@@ -5,11 +5,9 @@
 // file name through the row's UITypeEditor, called as the grid calls it. A timer plays the user:
 // it checks two flags in the grid's drop-down list and closes it, and types the file name into the
 // file dialog and presses its button, so nothing waits for a person (run it under xvfb-run).
-// Optional argument: a PNG file that gets a screenshot of the form with the flags list open.
 using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
-using System.Drawing;
 using System.Drawing.Design;
 using System.IO;
 using System.Linq;
@@ -33,13 +31,11 @@ namespace GridExample
 		static Form form;
 		static PropertyGrid grid;
 		static Action<Form> answer;
-		static string screenshot;
 
 		[STAThread]
-		public static int Main(string[] args)
+		public static int Main()
 		{
-			screenshot = args.FirstOrDefault();
-			form = new Form { Text = "GridExample", Width = 560, Height = 420, StartPosition = FormStartPosition.Manual, Location = new Point(20, 20) };
+			form = new Form { Text = "GridExample", Width = 560, Height = 420 };
 			grid = new PropertyGrid { Dock = DockStyle.Fill };
 			form.Controls.Add(grid);
 			Timer timer = new Timer { Interval = 300 };
@@ -153,14 +149,6 @@ namespace GridExample
 				Console.WriteLine("  list: " + string.Join(", ", list.Items.Cast<object>()));
 				list.SetItemChecked(1, true);
 				list.SetItemChecked(5, true);
-				Application.DoEvents();
-				if (screenshot != null)
-					using (Bitmap bitmap = new Bitmap(form.Width + 200, form.Height + 200))
-					{
-						using (Graphics g = Graphics.FromImage(bitmap))
-							g.CopyFromScreen(form.Location, Point.Empty, bitmap.Size);
-						bitmap.Save(screenshot);
-					}
 				((IWindowsFormsEditorService)EditorService()).CloseDropDown();
 			});
 			Console.WriteLine("  set {0}: ProtocolProperties is now {1} ({2})", row.Label, defaults.ProtocolProperties, value);
