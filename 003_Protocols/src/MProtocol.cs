@@ -28,14 +28,24 @@ namespace Protocols
         /// </summary>
         public MProtocol(TSProtocolDefaults defaults, TSExchangeCollection exchanges)
         {
-            if (defaults == null) throw new ArgumentNullException("defaults");
-            if (exchanges == null) throw new ArgumentNullException("exchanges");
+            if (defaults == null)
+            {
+                throw new ArgumentNullException("defaults");
+            }
+            if (exchanges == null)
+            {
+                throw new ArgumentNullException("exchanges");
+            }
             this.defaults = defaults;
             this.exchanges = exchanges;
             if (Bits < 1 || Bits > 32)
+            {
                 throw new ArgumentException("BitsPerWord must be 1 to 32", "defaults");
+            }
             if (IsAsynch() && (CommBits < 1 || CommBits > 8))
+            {
                 throw new ArgumentException("BitsPerCommWord must be 1 to 8 for an asynchronous protocol", "defaults");
+            }
             // The polynomial is written whole (0x11021 for CRC-16-CCITT): its top bit gives the width.
             for (uint polynomial = (uint)defaults.SecurityPolynomial; polynomial > 1; polynomial >>= 1)
                 securityWidth++;
@@ -43,7 +53,9 @@ namespace Protocols
             foreach (TSExchange exchange in exchanges)
                 foreach (TSExchangeElement element in exchange.Items)
                     if (element.IsLinked() && element.LinkExchange == null)
+                    {
                         element.LinkExchange = exchanges.Find(e => e.Name == element.Link);
+                    }
         }
 
         /// <summary>
@@ -75,7 +87,10 @@ namespace Protocols
             TSComponentCollection components, LongCollection values)
         {
             List<uint> words = BuildWords(exchange, position, direction, components, values);
-            if (words == null) return null;
+            if (words == null)
+            {
+                return null;
+            }
             int parts = CommWordsPerWord;
             AseBitArray bits = new AseBitArray((uint)(words.Count * parts + 8));
             uint offset = 0;
@@ -98,7 +113,10 @@ namespace Protocols
             TSComponentCollection components, LongCollection values)
         {
             List<uint> words = BuildWords(exchange, position, direction, components, values);
-            if (words == null) return null;
+            if (words == null)
+            {
+                return null;
+            }
             uint invert = Inverted(direction) ? 1u : 0u;
             uint count = (uint)(1 + words.Count * Bits + 7) / 8 * 8;
             AseBitArray bits = new AseBitArray(count / 8 + 8);
@@ -170,7 +188,9 @@ namespace Protocols
                 start++;
             numParsed = 0;
             if (start == count)
+            {
                 return null;
+            }
             List<uint> words = new List<uint>();
             List<LineStatus> status = new List<LineStatus>();
             for (uint at = start + 1; at + Bits <= count; at += (uint)Bits)
@@ -184,14 +204,19 @@ namespace Protocols
             Func<int, bool> idleAfter = total =>
             {
                 for (uint at = start + 1 + (uint)(total * Bits); at < count; at++)
-                    if (ReadBit(bits, at, out timestamp) == invert) return false;
+                    if (ReadBit(bits, at, out timestamp) == invert)
+                    {
+                        return false;
+                    }
                 return true;
             };
             int need, used;
             TSExchangeMessage message = Parse(words, status, idleAfter, endOfMessage,
                 ref exchange, ref position, direction, components, out need, out used);
             if (need > 0)
+            {
                 numParsed = (int)((start + 1 + need * Bits + 7) / 8);
+            }
             if (message != null)
             {
                 ReadBit(bits, start, out timestamp);
@@ -258,10 +283,15 @@ namespace Protocols
         /// </summary>
         private static List<TSExchangeElement> Sequence(TSExchange exchange, uint position, MessageDirection direction)
         {
-            if (exchange == null || position >= exchange.Items.Count) return null;
+            if (exchange == null || position >= exchange.Items.Count)
+            {
+                return null;
+            }
             Direction first = exchange.Items[(int)position].Direction;
             if (direction != MessageDirection.None && first != (direction == MessageDirection.MasterSlave ? Direction.Req : Direction.Rsp))
+            {
                 return null;
+            }
             List<TSExchangeElement> sequence = new List<TSExchangeElement>();
             for (int i = (int)position; i < exchange.Items.Count && exchange.Items[i].Direction == first; i++)
                 sequence.Add(exchange.Items[i]);
@@ -273,7 +303,10 @@ namespace Protocols
         {
             Follow(ref exchange, ref position);
             List<TSExchangeElement> sequence = Sequence(exchange, position, direction);
-            if (sequence == null || direction == MessageDirection.None) return null;
+            if (sequence == null || direction == MessageDirection.None)
+            {
+                return null;
+            }
             Walk walk = new Walk(this, sequence[0].Direction, components, new List<uint>(), null);
             // A component takes the value given, else the exchange's, else the element's own bits.
             for (int i = 0; i < walk.Values.Count; i++)
@@ -281,7 +314,10 @@ namespace Protocols
                 int value = (values != null && i < values.Count) ? values[i] : int.MinValue;
                 walk.Values[i] = (value == int.MinValue && i < exchange.Values.Count) ? exchange.Values[i] : value;
             }
-            if (!walk.Run(sequence, 0, sequence.Count, walk.Build)) return null;
+            if (!walk.Run(sequence, 0, sequence.Count, walk.Build))
+            {
+                return null;
+            }
             if (walk.Secured)
             {
                 ulong code = Crc(walk.Words, walk.Words.Count);
@@ -299,11 +335,15 @@ namespace Protocols
             used = 0;
             List<KeyValuePair<TSExchange, uint>> candidates = new List<KeyValuePair<TSExchange, uint>>();
             if (exchange != null)
+            {
                 candidates.Add(new KeyValuePair<TSExchange, uint>(exchange, position));
+            }
             foreach (TSExchange each in exchanges)
                 for (int i = 0; i < each.Items.Count; i++)
                     if (i == 0 || each.Items[i].Direction != each.Items[i - 1].Direction)
+                    {
                         candidates.Add(new KeyValuePair<TSExchange, uint>(each, (uint)i));
+                    }
 
             foreach (KeyValuePair<TSExchange, uint> candidate in candidates)
             {
@@ -311,19 +351,31 @@ namespace Protocols
                 uint at = candidate.Value;
                 Follow(ref matched, ref at);
                 List<TSExchangeElement> sequence = Sequence(matched, at, direction);
-                if (sequence == null) continue;
+                if (sequence == null)
+                {
+                    continue;
+                }
                 Walk walk = new Walk(this, sequence[0].Direction, components, words, status);
                 // Values the words do not carry (a response's count asked in the request) are the exchange's.
                 for (int i = 0; i < walk.Values.Count && i < matched.Values.Count; i++)
                     walk.Values[i] = matched.Values[i];
-                if (!walk.Run(sequence, 0, sequence.Count, walk.Parse)) continue;
+                if (!walk.Run(sequence, 0, sequence.Count, walk.Parse))
+                {
+                    continue;
+                }
                 int total = walk.Stop ? walk.Index + 1 : walk.Index + (walk.Secured ? SecurityWords : 0);
                 if (walk.Short || walk.Stop || total > words.Count)
                 {
-                    if (!endOfMessage && (need == 0 || total < need)) need = total;
+                    if (!endOfMessage && (need == 0 || total < need))
+                    {
+                        need = total;
+                    }
                     continue;
                 }
-                if (!ends(total)) continue;
+                if (!ends(total))
+                {
+                    continue;
+                }
 
                 TSExchangeMessage message = walk.Message;
                 if (walk.Secured)
@@ -335,7 +387,10 @@ namespace Protocols
                     for (int k = 0; k < SecurityWords; k++)
                         message.AppendRaw(words[walk.Index + k], status[walk.Index + k] | LineStatus.SecurityWord
                             | (bad ? LineStatus.Security : LineStatus.None), message.ParsedElements.Count, 0, false);
-                    if (bad) message.ErrorCode |= (int)MessageError.MESSAGE_SECURITY_ERROR;
+                    if (bad)
+                    {
+                        message.ErrorCode |= (int)MessageError.MESSAGE_SECURITY_ERROR;
+                    }
                 }
                 message.Direction = sequence[0].Direction == Direction.Req ? MessageDirection.MasterSlave : MessageDirection.SlaveMaster;
                 message.Name = matched.Name;
@@ -376,7 +431,10 @@ namespace Protocols
                 {
                     ulong feed = ((words[i] >> b) & 1) ^ (crc >> (securityWidth - 1));
                     crc = (crc << 1) & mask;
-                    if (feed != 0) crc ^= polynomial;
+                    if (feed != 0)
+                    {
+                        crc ^= polynomial;
+                    }
                 }
             }
             return defaults.SecurityType ? ~crc & mask : crc;
@@ -413,19 +471,35 @@ namespace Protocols
         private static uint Encode(TSComponent component, long value, Direction direction, int width)
         {
             if (component.Format == ComponentFormat.Bcd)
+            {
                 value = (long)ProtocolDataCollection.ConvertToBcd((ulong)value, (width + 3) / 4);
-            if (Flag(component, direction, ComponentInversions.NegateReq, ComponentInversions.NegateRsp)) value = -value;
-            if (Flag(component, direction, ComponentInversions.InvertReq, ComponentInversions.InvertRsp)) value = ~value;
+            }
+            if (Flag(component, direction, ComponentInversions.NegateReq, ComponentInversions.NegateRsp))
+            {
+                value = -value;
+            }
+            if (Flag(component, direction, ComponentInversions.InvertReq, ComponentInversions.InvertRsp))
+            {
+                value = ~value;
+            }
             return (uint)value & Mask(width);
         }
 
         private static long Decode(TSComponent component, uint raw, Direction direction, int width)
         {
             long value = raw;
-            if (Flag(component, direction, ComponentInversions.InvertReq, ComponentInversions.InvertRsp)) value = ~value & Mask(width);
-            if (Flag(component, direction, ComponentInversions.NegateReq, ComponentInversions.NegateRsp)) value = -value & Mask(width);
+            if (Flag(component, direction, ComponentInversions.InvertReq, ComponentInversions.InvertRsp))
+            {
+                value = ~value & Mask(width);
+            }
+            if (Flag(component, direction, ComponentInversions.NegateReq, ComponentInversions.NegateRsp))
+            {
+                value = -value & Mask(width);
+            }
             if (component.Format == ComponentFormat.Bcd)
+            {
                 value = (long)ProtocolDataCollection.ConvertFromBcd((ulong)value, (width + 3) / 4);
+            }
             return value;
         }
 
@@ -438,13 +512,20 @@ namespace Protocols
             uint sign = 1u << (Bits - 1);
             switch (type)
             {
-                case AnalogType.TwosCompliment: return (raw & sign) != 0 ? (long)raw - WordMask - 1 : raw;
-                case AnalogType.OnesCompliment: return (raw & sign) != 0 ? -(long)(~raw & WordMask) : raw;
-                case AnalogType.SignMagnitude: return (raw & sign) != 0 ? -(long)(raw & ~sign) : raw;
-                case AnalogType.Bias2048: return (long)raw - 2048;
-                case AnalogType.ReverseBias2048: return 2048 - (long)raw;
-                case AnalogType.Bcd: return (long)ProtocolDataCollection.ConvertFromBcd(raw, (Bits + 3) / 4);
-                default: return raw;
+                case AnalogType.TwosCompliment:
+                    return (raw & sign) != 0 ? (long)raw - WordMask - 1 : raw;
+                case AnalogType.OnesCompliment:
+                    return (raw & sign) != 0 ? -(long)(~raw & WordMask) : raw;
+                case AnalogType.SignMagnitude:
+                    return (raw & sign) != 0 ? -(long)(raw & ~sign) : raw;
+                case AnalogType.Bias2048:
+                    return (long)raw - 2048;
+                case AnalogType.ReverseBias2048:
+                    return 2048 - (long)raw;
+                case AnalogType.Bcd:
+                    return (long)ProtocolDataCollection.ConvertFromBcd(raw, (Bits + 3) / 4);
+                default:
+                    return raw;
             }
         }
 
@@ -452,11 +533,27 @@ namespace Protocols
         {
             switch (type)
             {
-                case AnalogType.OnesCompliment: if (value < 0) value = ~(-value); break;
-                case AnalogType.SignMagnitude: if (value < 0) value = -value | (1L << (Bits - 1)); break;
-                case AnalogType.Bias2048: value += 2048; break;
-                case AnalogType.ReverseBias2048: value = 2048 - value; break;
-                case AnalogType.Bcd: value = (long)ProtocolDataCollection.ConvertToBcd((ulong)value, (Bits + 3) / 4); break;
+                case AnalogType.OnesCompliment:
+                    if (value < 0)
+                    {
+                        value = ~(-value);
+                    }
+                    break;
+                case AnalogType.SignMagnitude:
+                    if (value < 0)
+                    {
+                        value = -value | (1L << (Bits - 1));
+                    }
+                    break;
+                case AnalogType.Bias2048:
+                    value += 2048;
+                    break;
+                case AnalogType.ReverseBias2048:
+                    value = 2048 - value;
+                    break;
+                case AnalogType.Bcd:
+                    value = (long)ProtocolDataCollection.ConvertToBcd((ulong)value, (Bits + 3) / 4);
+                    break;
             }
             return (uint)value & WordMask;
         }
@@ -465,10 +562,14 @@ namespace Protocols
         {
             switch (type)
             {
-                case ExchangeElementType.DigitalCtl: return ElementType.DigitalOut;
-                case ExchangeElementType.AnalogCtl: return ElementType.AnalogOut;
-                case ExchangeElementType.PulseCtl: return ElementType.PulseOut;
-                default: return (ElementType)Enum.Parse(typeof(ElementType), type.ToString());
+                case ExchangeElementType.DigitalCtl:
+                    return ElementType.DigitalOut;
+                case ExchangeElementType.AnalogCtl:
+                    return ElementType.AnalogOut;
+                case ExchangeElementType.PulseCtl:
+                    return ElementType.PulseOut;
+                default:
+                    return (ElementType)Enum.Parse(typeof(ElementType), type.ToString());
             }
         }
 
@@ -477,11 +578,25 @@ namespace Protocols
             AseObjectId id = new AseObjectId();
             switch (type)
             {
-                case ExchangeElementType.Analog: id.PointType = PointType.AnalogInput; number += (uint)defaults.FirstAnalogPoint; break;
-                case ExchangeElementType.Digital: id.PointType = PointType.DigitalInput; number += (uint)defaults.FirstDigitalPoint; break;
-                case ExchangeElementType.Pulse: id.PointType = PointType.AccumulatorInput; number += (uint)defaults.FirstPulsePoint; break;
-                case ExchangeElementType.Mcd: id.PointType = PointType.StatusMemoryInput; number += (uint)defaults.FirstMcdPoint; break;
-                default: id.PointType = PointType.Unknown; break;
+                case ExchangeElementType.Analog:
+                    id.PointType = PointType.AnalogInput;
+                    number += (uint)defaults.FirstAnalogPoint;
+                    break;
+                case ExchangeElementType.Digital:
+                    id.PointType = PointType.DigitalInput;
+                    number += (uint)defaults.FirstDigitalPoint;
+                    break;
+                case ExchangeElementType.Pulse:
+                    id.PointType = PointType.AccumulatorInput;
+                    number += (uint)defaults.FirstPulsePoint;
+                    break;
+                case ExchangeElementType.Mcd:
+                    id.PointType = PointType.StatusMemoryInput;
+                    number += (uint)defaults.FirstMcdPoint;
+                    break;
+                default:
+                    id.PointType = PointType.Unknown;
+                    break;
             }
             id.PointId = number;
             return id;
@@ -512,11 +627,17 @@ namespace Protocols
             public readonly List<uint> Words;
             public readonly LongCollection Values;
             public readonly TSExchangeMessage Message = new TSExchangeMessage();
-            /// <summary>The next word.</summary>
+            /// <summary>
+            /// The next word.
+            /// </summary>
             public int Index;
-            /// <summary>The received words ended before the sequence.</summary>
+            /// <summary>
+            /// The received words ended before the sequence.
+            /// </summary>
             public bool Short;
-            /// <summary>A repeat count is in words not yet received.</summary>
+            /// <summary>
+            /// A repeat count is in words not yet received.
+            /// </summary>
             public bool Stop;
             public bool Secured;
 
@@ -547,7 +668,10 @@ namespace Protocols
                     TSExchangeElement element = sequence[i];
                     if (element.ExchangeElementType != ExchangeElementType.Repeat)
                     {
-                        if (!step(element)) return false;
+                        if (!step(element))
+                        {
+                            return false;
+                        }
                         continue;
                     }
                     int last = (int)Math.Min(to, i + 1 + Math.Max(0, element.Value));
@@ -557,9 +681,15 @@ namespace Protocols
                         Stop = Short;
                         return Short;
                     }
-                    if (count < 0 || count > 65535) return false;
+                    if (count < 0 || count > 65535)
+                    {
+                        return false;
+                    }
                     for (long k = 0; k < count && !Stop; k++)
-                        if (!Run(sequence, i + 1, last, step)) return false;
+                        if (!Run(sequence, i + 1, last, step))
+                        {
+                            return false;
+                        }
                     i = last - 1;
                 }
                 return true;
@@ -575,7 +705,10 @@ namespace Protocols
                         uint word = (uint)element.Value & engine.WordMask;
                         for (int i = 0; i < components.Count && i < 32; i++)
                         {
-                            if (!element.IsComponentReferenced(i) || Value(i) == int.MinValue) continue;
+                            if (!element.IsComponentReferenced(i) || Value(i) == int.MinValue)
+                            {
+                                continue;
+                            }
                             uint field = engine.FieldMask(components[i]);
                             uint value = Encode(components[i], Value(i), direction, engine.FieldWidth(components[i]));
                             word = (word & ~field) | ((value << FieldShift(components[i])) & field);
@@ -587,12 +720,20 @@ namespace Protocols
                     case ExchangeElementType.AnalogCtl:
                     case ExchangeElementType.PulseCtl:
                     case ExchangeElementType.DeadBand:
-                        if (count * engine.Bits > 32) return false;
+                        if (count * engine.Bits > 32)
+                        {
+                            return false;
+                        }
                         int component = (int)element.Misc - 1;
                         long data = element.Value;
                         if (Value(component) != int.MinValue)
+                        {
                             data = Encode(components[component], Value(component), direction, count * engine.Bits);
-                        if (count > 0) Put(count, (ulong)data & Mask(count * engine.Bits));
+                        }
+                        if (count > 0)
+                        {
+                            Put(count, (ulong)data & Mask(count * engine.Bits));
+                        }
                         return true;
                     case ExchangeElementType.Analog:
                     case ExchangeElementType.Pulse:
@@ -622,11 +763,17 @@ namespace Protocols
                     case ExchangeElementType.FillIn:
                         for (int k = 0; k < count; k++)
                         {
-                            if (!Take(1, out raw)) continue;
+                            if (!Take(1, out raw))
+                            {
+                                continue;
+                            }
                             uint fields = 0;
                             for (int i = 0; i < components.Count && i < 32; i++)
                             {
-                                if (!element.IsComponentReferenced(i)) continue;
+                                if (!element.IsComponentReferenced(i))
+                                {
+                                    continue;
+                                }
                                 uint field = engine.FieldMask(components[i]);
                                 fields |= field;
                                 Values[i] = (int)Decode(components[i], ((uint)raw & field) >> FieldShift(components[i]),
@@ -634,7 +781,9 @@ namespace Protocols
                             }
                             if (element.ExchangeElementType == ExchangeElementType.Constant
                                 && (((uint)raw ^ (uint)element.Value) & ~fields & engine.WordMask) != 0)
+                            {
                                 return false;
+                            }
                             Parsed(element, (long)raw, new AseObjectId(), 1);
                         }
                         return true;
@@ -643,8 +792,14 @@ namespace Protocols
                     case ExchangeElementType.AnalogCtl:
                     case ExchangeElementType.PulseCtl:
                     case ExchangeElementType.DeadBand:
-                        if (count * engine.Bits > 32) return false;
-                        if (count == 0 || !Take(count, out raw)) return true;
+                        if (count * engine.Bits > 32)
+                        {
+                            return false;
+                        }
+                        if (count == 0 || !Take(count, out raw))
+                        {
+                            return true;
+                        }
                         int component = (int)element.Misc - 1;
                         long data = (long)raw;
                         if (component >= 0 && component < components.Count)
@@ -662,7 +817,10 @@ namespace Protocols
                         ExchangeElementType kind = element.ExchangeElementType;
                         for (int k = 0; k < count; k++)
                         {
-                            if (!Take(1, out raw)) continue;
+                            if (!Take(1, out raw))
+                            {
+                                continue;
+                            }
                             long value = kind == ExchangeElementType.Analog ? engine.DecodeAnalog(engine.defaults.AnalogType, (uint)raw)
                                 : kind == ExchangeElementType.Pulse ? engine.DecodeAnalog(engine.defaults.PulseType, (uint)raw) : (long)raw;
                             uint next;
