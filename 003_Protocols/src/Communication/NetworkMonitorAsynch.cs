@@ -16,6 +16,7 @@ namespace Protocols.Communication
 	/// </summary>
 	public class NetworkMonitorAsynch : IClientPort, IDisposable
 	{
+		#region Variables
 		/// <summary>
 		/// One captured payload and what is still to be handed on of it.
 		/// </summary>
@@ -38,7 +39,9 @@ namespace Protocols.Communication
 		private int pendingLength;
 		private object pendingContext;
 		private bool receivePending;
+		#endregion
 
+		#region Properties
 		/// <summary>
 		/// Largest payload kept, in bytes; a longer one is cut.
 		/// </summary>
@@ -49,27 +52,34 @@ namespace Protocols.Communication
 		/// </summary>
 		public int Buffers { get; private set; }
 
-		/// <summary>
-		/// True when the capture driver filters; the filter rules are the same either way.
-		/// </summary>
-		public bool BpfEnabled { get; private set; }
-
 		public int ReceiveTimeout { get; set; }
 
 		public string ConnectionAddress { get; set; }
+		#endregion
 
+		#region Event Handlers
 		public event EventHandler<EventArgs> ConnectionHandler;
 		public event EventHandler<CommunicationEventArgs> ReceiveCompleteHandler;
 		public event EventHandler<CommunicationEventArgs> SendCompleteHandler;
 		public event EventHandler<EventArgs> CloseHandler;
+		#endregion
 
+		#region Construction
 		public NetworkMonitorAsynch(int bufferSize, int buffers, bool bpf)
 		{
 			BufferSize = bufferSize > 0 ? bufferSize : 65536;
 			Buffers = buffers > 0 ? buffers : 1024;
-			BpfEnabled = bpf;
 		}
+		#endregion
 
+		#region Destruction
+		public void Dispose()
+		{
+			Disconnect();
+		}
+		#endregion
+
+		#region External Functions
 		/// <summary>
 		/// Opens the adapter and starts capturing. An empty address list lets any address pass on
 		/// that side.
@@ -173,12 +183,9 @@ namespace Protocols.Communication
 		public void UsbReset()
 		{
 		}
+		#endregion
 
-		public void Dispose()
-		{
-			Disconnect();
-		}
-
+		#region Internal Functions
 		private void Deliver()
 		{
 			CommunicationEventArgs e;
@@ -318,5 +325,6 @@ namespace Protocols.Communication
 			Array.Copy(data, offset, slice, 0, count);
 			return slice;
 		}
+		#endregion
 	}
 }
