@@ -98,7 +98,7 @@ namespace TestSet
 	}
 
 	/// <summary>
-	/// The command line of shared/PLAN.md: protocol, role, port, an optional file and options.
+	/// The command line: protocol, role, port, an optional file and options.
 	/// </summary>
 	public class CommandLine
 	{
