@@ -121,6 +121,7 @@ namespace Protocols.Dnp3.SaV2 {
       AuthenticationOptions       = authenticationOptions;
 
       AuthenticationStatistics    = new Dnp3SaStatistics();
+      AuthenticationStatistics.StatisticsAdjust += RaiseStatisticsAdjust;
       // The session key interval is configured in seconds and converted to milliseconds for the
       // key exchange timer, so an interval of 900 becomes 900000.
       AuthenticationKeyExchange   = new Dnp3AppSaKeyExchange(AuthenticationOptions.SessionKeyInterval * 1000, AuthenticationOptions.SessionKeyChangeCount);

@@ -230,11 +230,7 @@ namespace Protocols.Dnp3.SaV5 {
             AuthenticationKeyState = authenticationKeyState;
             AuthenticationOptions = authenticationOptions;
             AuthenticationStatistics = new Dnp3SaStatistics();
-            // Only a secondary station forwards statistics threshold notifications to the higher
-            // level.
-            if (StationType == StationType.Secondary) {
-                AuthenticationStatistics.StatisticsAdjust += AuthenticationStatistics_StatisticsAdjust;
-            }
+            AuthenticationStatistics.StatisticsAdjust += AuthenticationStatistics_StatisticsAdjust;
             // The session key interval option is multiplied by 1000 before it is passed on; an
             // interval of 900, for example, is passed as 900000.
             AuthenticationKeyExchange = new Dnp3AppSaKeyExchange(AuthenticationOptions.SessionKeyInterval * 1000, AuthenticationOptions.SessionKeyChangeCount);
