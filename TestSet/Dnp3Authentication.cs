@@ -12,8 +12,8 @@ namespace TestSet
 	/// <summary>
 	/// DNP3 secure authentication from the command line: --sa v2|v5 with --user N and --key HEX (the
 	/// symmetric update key both ends share) gives the options, key states and asymmetric keys the
-	/// Dnp3TaskMonitor factories take. It also prints the g120 objects, the states the SA layer reaches
-	/// and its Dnp3SaStatistics counters.
+	/// Dnp3TaskMonitor factories take. It also prints the g120 objects and the SA layer's
+	/// Dnp3SecurityStatistics counters.
 	/// </summary>
 	public class Dnp3Authentication
 	{
@@ -21,8 +21,6 @@ namespace TestSet
 		public Dnp3KeyStates KeyStates { get; private set; }
 		public Dnp3AsymmetricKeys AsymmetricKeys { get; private set; }
 
-		private IDnp3AppSA layer;
-		private string lastState;
 		// The counters as they last changed: a reset (on reconnect) does not take them back.
 		private readonly uint[] counted = new uint[Enum.GetNames(typeof(Dnp3SecurityStatistics)).Length];
 
@@ -159,18 +157,15 @@ namespace TestSet
 		}
 
 		/// <summary>
-		/// Follows the SA layer the protocol made: its states and its counters as they change.
+		/// Follows the SA counters as the protocol hands them on (StatisticsAdjust), each as it changes.
 		/// </summary>
 		public void Watch(IProtocolInterface protocol)
 		{
-			Dnp3App app = protocol as Dnp3App;
-			layer = app == null ? null : app.SecureAuthentication;
-			if (layer == null)
+			if (!Options.Enabled)
 				return;
-			Output.Line("secure authentication {0} ({1}), user {2}, MAC {3}, key wrap {4}, aggressive mode {5}", Options.Version,
-				layer.GetType().Name, Options.User, Options.HmacAlgorithm, Options.KeyWrapAlgorithm, Options.AggressiveMode ? "on" : "off");
-			layer.StateChanged += (s, e) => PrintState();
-			layer.Statistics.StatisticsAdjust += (s, e) =>
+			Output.Line("secure authentication {0}, user {1}, MAC {2}, key wrap {3}, aggressive mode {4}", Options.Version,
+				Options.User, Options.HmacAlgorithm, Options.KeyWrapAlgorithm, Options.AggressiveMode ? "on" : "off");
+			protocol.StatisticsAdjust += (s, e) =>
 			{
 				lock (counted)
 				{
@@ -178,19 +173,6 @@ namespace TestSet
 				}
 				Output.Line("SA statistic {0} = {1}", (Dnp3SecurityStatistics)e.StatisticId, e.Value);
 			};
-			PrintState();
-		}
-
-		private void PrintState()
-		{
-			string state = string.Format("SA state: solicited {0}, unsolicited {1}", layer.SolicitedState, layer.UnsolicitedState);
-			lock (counted)
-			{
-				if (state == lastState)
-					return;
-				lastState = state;
-			}
-			Output.Line("{0}", state);
 		}
 
 		/// <summary>
@@ -198,7 +180,7 @@ namespace TestSet
 		/// </summary>
 		public void PrintStatistics()
 		{
-			if (layer == null)
+			if (!Options.Enabled)
 				return;
 			StringBuilder text = new StringBuilder("SA statistics:");
 			foreach (Dnp3SecurityStatistics statistic in Enum.GetValues(typeof(Dnp3SecurityStatistics)))

@@ -66,6 +66,7 @@ namespace Tests
 				? Dnp3TaskMonitor.CreatePrimaryLan(link, "rtu", false, timeout, Output.Lan(commandLine), sa.Options, sa.KeyStates, sa.AsymmetricKeys)
 				: Dnp3TaskMonitor.CreateSecondaryLan(null, link, "rtu", false, timeout, Output.Lan(commandLine), sa.Options, sa.KeyStates, sa.AsymmetricKeys);
 			Assert.NotNull(monitor);
+			sa.Watch(monitor.Protocol);
 			return monitor;
 		}
 
@@ -114,11 +115,6 @@ namespace Tests
 			Assert.True(Master.Send(function, false, objects, null), function + " not sent");
 			Assert.True(Answers.TryTake(out answer, 15000), function + ": nothing ended the request within 15 s");
 			return answer;
-		}
-
-		public static uint Count(Dnp3TaskMonitor monitor, Dnp3SecurityStatistics statistic)
-		{
-			return ((Dnp3App)monitor.Protocol).SecureAuthentication.Statistics[(int)statistic];
 		}
 
 		public static void Until(Func<bool> condition, int milliseconds, string what)
@@ -185,10 +181,10 @@ namespace Tests
 				// Key status request and status, session key change and status, then challenge and reply; the read is not challenged.
 				Assert.Equal(new[] { "M4", "S5", "M6", "S5", "S1", "M2" }, pair.G120());
 				Assert.Equal(UpdateKeyStatus.OK, pair.MasterSa.KeyStates.GetKeyStatus(10, 1));
-				Assert.Equal(1u, SaPair.Count(pair.Master, Dnp3SecurityStatistics.SessionKeyChanges));
-				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.SessionKeyChanges));
-				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.CriticalMessagesReceived));
-				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.SuccessfulAuthentication));
+				Assert.Equal(1u, pair.MasterSa.Counted(Dnp3SecurityStatistics.SessionKeyChanges));
+				Assert.Equal(1u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.SessionKeyChanges));
+				Assert.Equal(1u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.CriticalMessagesReceived));
+				Assert.Equal(1u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.SuccessfulAuthentication));
 			}
 		}
 
@@ -209,14 +205,14 @@ namespace Tests
 				{
 					Assert.Equal(APFunction.Response, answer.ApplicationFunction);
 					Assert.Equal(new[] { APFunction.Select, APFunction.Operate }, pair.Executed.ToArray());
-					Assert.Equal(2u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.SuccessfulAuthentication));
+					Assert.Equal(2u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.SuccessfulAuthentication));
 					return;
 				}
 				Assert.True(SaPair.Has(answer, APObj120Var.Error), "no g120v7");
 				Assert.Equal((byte)ErrorCode.AggressiveModeNotSupported, answer.ApplicationObjects[0].PointDataVector[0].PointAuthentication.Reason);
 				Assert.Equal(new[] { APFunction.Select }, pair.Executed.ToArray());
-				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.ErrorMessagesSent));
-				Assert.Equal(1u, SaPair.Count(pair.Master, Dnp3SecurityStatistics.ErrorMessagesReceived));
+				Assert.Equal(1u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.ErrorMessagesSent));
+				Assert.Equal(1u, pair.MasterSa.Counted(Dnp3SecurityStatistics.ErrorMessagesReceived));
 			}
 		}
 
@@ -228,8 +224,8 @@ namespace Tests
 				Assert.True(pair.Master.Send(APFunction.Direct, false, SaPair.Crob(), null));
 				// The session key change wrapped under the wrong key cannot be unwrapped: the outstation
 				// reports key status AUTH_FAIL, and the master gives the change up after its reply timeouts.
-				SaPair.Until(() => SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.FailedSessionKeyChanges) > 0, 10000, "outstation failed key change");
-				SaPair.Until(() => SaPair.Count(pair.Master, Dnp3SecurityStatistics.FailedSessionKeyChanges) > 0, 10000, "master failed key change");
+				SaPair.Until(() => pair.OutstationSa.Counted(Dnp3SecurityStatistics.FailedSessionKeyChanges) > 0, 10000, "outstation failed key change");
+				SaPair.Until(() => pair.MasterSa.Counted(Dnp3SecurityStatistics.FailedSessionKeyChanges) > 0, 10000, "master failed key change");
 				Assert.Contains(pair.Wire, m => m.Item1 == MessageDirection.SlaveMaster && SaPair.Has(m.Item2, APObj120Var.SessionStatus)
 					&& m.Item2.ApplicationObjects[0].PointDataVector[0].PointAuthentication.KeyStatus == UpdateKeyStatus.AuthFail);
 				Assert.NotEqual(UpdateKeyStatus.OK, pair.OutstationSa.KeyStates.GetKeyStatus(10, 1));
@@ -247,9 +243,9 @@ namespace Tests
 				Assert.True(SaPair.Has(answer, APObj120Var.Error), "no g120v7");
 				Assert.Equal((byte)ErrorCode.AuthenticationFailed, answer.ApplicationObjects[0].PointDataVector[0].PointAuthentication.Reason);
 				Assert.Empty(pair.Executed);
-				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.AuthenticationFailures));
-				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.ErrorMessagesSent));
-				Assert.Equal(1u, SaPair.Count(pair.Master, Dnp3SecurityStatistics.ErrorMessagesReceived));
+				Assert.Equal(1u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.AuthenticationFailures));
+				Assert.Equal(1u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.ErrorMessagesSent));
+				Assert.Equal(1u, pair.MasterSa.Counted(Dnp3SecurityStatistics.ErrorMessagesReceived));
 			}
 		}
 
@@ -259,10 +255,11 @@ namespace Tests
 			const string v2 = "--sa v2 --user 1 --key " + SaPair.Key;
 			using (SaPair pair = new SaPair(v2, v2))
 			{
-				Assert.Equal("Dnp3AppSaV2", ((Dnp3App)pair.Master.Protocol).SecureAuthentication.GetType().Name);
 				Assert.Equal(APFunction.Response, pair.Request(APFunction.Select, SaPair.Crob()).ApplicationFunction);
 				Assert.Equal(new[] { APFunction.Select }, pair.Executed.ToArray());
 				Assert.Equal(new[] { "M4", "S5", "M6", "S5", "S1", "M2" }, pair.G120());
+				// The SAv2 layer counts only the error messages it sends; an SAv5 layer counts every message.
+				Assert.Equal(0u, pair.MasterSa.Counted(Dnp3SecurityStatistics.TotalMessagesSent));
 			}
 		}
 
@@ -281,7 +278,7 @@ namespace Tests
 				string key = pair.MasterSa.KeyStates.GetUpdateKey(10, 2).Key16String;
 				Assert.Equal(key, pair.OutstationSa.KeyStates.GetUpdateKey(10, 2).Key16String);
 				Assert.NotEqual(SaPair.Key, key);
-				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.UpdateKeyChanges));
+				Assert.Equal(1u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.UpdateKeyChanges));
 			}
 		}
 
@@ -356,8 +353,8 @@ namespace Tests
 				SaPair.Until(() => pair.G120().Count(v => v == "S1") == 2, 5000, "second challenge");
 				ProtocolDataCollection replay = PortTests.Bytes(oldReply);
 				Assert.True(pair.Master.PortMonitor.Send(replay, replay.Count, null));
-				SaPair.Until(() => SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.AuthenticationFailures) == 1, 5000, "refusal of the replayed reply");
-				Assert.Equal(1u, SaPair.Count(pair.Outstation, Dnp3SecurityStatistics.ErrorMessagesSent));
+				SaPair.Until(() => pair.OutstationSa.Counted(Dnp3SecurityStatistics.AuthenticationFailures) == 1, 5000, "refusal of the replayed reply");
+				Assert.Equal(1u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.ErrorMessagesSent));
 				Thread.Sleep(500);
 				Assert.Equal(new[] { APFunction.Select }, pair.Executed.ToArray());
 			}
@@ -383,14 +380,14 @@ namespace Tests
 			{
 				foreach (APFunction function in new[] { APFunction.Select, APFunction.Operate, APFunction.Direct })
 					Assert.Equal(APFunction.Response, pair.Request(function, SaPair.Crob()).ApplicationFunction);
-				SaPair.Until(() => SaPair.Count(pair.Master, Dnp3SecurityStatistics.SessionKeyChanges) >= 2, 5000, "change after the count");
+				SaPair.Until(() => pair.MasterSa.Counted(Dnp3SecurityStatistics.SessionKeyChanges) >= 2, 5000, "change after the count");
 				Assert.Equal(3, pair.Executed.Count);
 			}
 			// And after the interval (--key-interval 1 second).
 			using (SaPair pair = new SaPair(V5 + " --key-interval 1", V5))
 			{
 				Assert.Equal(APFunction.Response, pair.Request(APFunction.Read, SaPair.ReadAnalogs()).ApplicationFunction);
-				SaPair.Until(() => SaPair.Count(pair.Master, Dnp3SecurityStatistics.SessionKeyChanges) >= 2, 8000, "change after the interval");
+				SaPair.Until(() => pair.MasterSa.Counted(Dnp3SecurityStatistics.SessionKeyChanges) >= 2, 8000, "change after the interval");
 				Assert.Equal(UpdateKeyStatus.OK, pair.MasterSa.KeyStates.GetKeyStatus(10, 1));
 			}
 		}
