@@ -27,10 +27,6 @@ namespace Protocols.Dnp3
         public Dnp3KeyStates AuthenticationKeyState { get; set; }
         public Dnp3AsymmetricKeys AuthenticationAsymmetricKeys { get; set; }
         public DnpSecureAuthenticationOptions AuthenticationOptions { get; set; }
-        /// <summary>
-        /// The SAv2 or SAv5 layer both channels use, or null without secure authentication.
-        /// </summary>
-        public IDnp3AppSA SecureAuthentication { get; private set; }
         private Dnp3GroupParser ObjectParser { get; set; }
         private Dnp3GroupBuilder ObjectBuilder { get; set; }
         private Dnp3AppChannelSolicited SolicitedChannel { get; set; }
@@ -131,7 +127,6 @@ namespace Protocols.Dnp3
                             AuthenticationOptions, AuthenticationKeyState, AuthenticationState);
                         SolicitedChannel.Dnp3AppSa = dnp3SA;
                         UnsolicitedChannel.Dnp3AppSa = dnp3SA;
-                        SecureAuthentication = dnp3SA;
                         break;
                     }
                 case AuthenticationVersion.V5:
@@ -140,7 +135,6 @@ namespace Protocols.Dnp3
                             AuthenticationOptions, AuthenticationKeyState, AuthenticationAsymmetricKeys, AuthenticationState);
                         SolicitedChannel.Dnp3AppSa = dnp3SA;
                         UnsolicitedChannel.Dnp3AppSa = dnp3SA;
-                        SecureAuthentication = dnp3SA;
                         break;
                     }
             }

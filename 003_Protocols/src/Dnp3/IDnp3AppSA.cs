@@ -63,23 +63,7 @@ namespace Protocols.Dnp3
         /// in PortThread as things go on.
         /// </summary>
         event EventHandler<ProtocolStatisticsNotification> StatisticsAdjust;
-
-        /// <summary>
-        /// Raised after the solicited or unsolicited channel enters a state.
-        /// </summary>
-        event EventHandler<EventArgs> StateChanged;
         #endregion
-
-        /// <summary>
-        /// The counters this layer keeps, one per Dnp3SecurityStatistics member.
-        /// </summary>
-        Dnp3SaStatistics Statistics { get; }
-
-        /// <summary>
-        /// The names of the states the solicited and unsolicited channels are in.
-        /// </summary>
-        string SolicitedState { get; }
-        string UnsolicitedState { get; }
 
         /// <summary>
         /// The Send method is used to send a DNP3 apdu from the

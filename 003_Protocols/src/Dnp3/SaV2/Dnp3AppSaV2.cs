@@ -57,22 +57,6 @@ namespace Protocols.Dnp3.SaV2 {
       get;
       set;
     }
-    public Dnp3SaStatistics Statistics {
-      get { return AuthenticationStatistics; }
-    }
-    public string SolicitedState {
-      get { return SolicitedChannel.State.GetType().Name; }
-    }
-    public string UnsolicitedState {
-      get { return UnsolicitedChannel.State.GetType().Name; }
-    }
-    public event EventHandler<EventArgs> StateChanged;
-    private void RaiseStateChanged() {
-      EventHandler<EventArgs> handler = StateChanged;
-      if (handler != null) {
-        handler(this, EventArgs.Empty);
-      }
-    }
     private Dnp3AppSaKeyExchange AuthenticationKeyExchange {
       get;
       set;
@@ -284,7 +268,6 @@ namespace Protocols.Dnp3.SaV2 {
     /// A channel returning to idle may unblock a frame that CheckSend held back earlier.
     /// </summary>
     private void SolicitedChannel_StateChanged(object sender, EventArgs e) {
-      RaiseStateChanged();
       if (SolicitedChannel.IsIdle()) {
         CheckSend();
       }
@@ -329,7 +312,6 @@ namespace Protocols.Dnp3.SaV2 {
     }
 
     private void UnsolicitedChannel_StateChanged(object sender, EventArgs e) {
-      RaiseStateChanged();
       if (UnsolicitedChannel.IsIdle()) {
         CheckSend();
       }

@@ -75,35 +75,6 @@ namespace Protocols.Dnp3.SaV5 {
         }
 
         /// <summary>
-        /// The statistics, for reading by the higher level.
-        /// </summary>
-        public Dnp3SaStatistics Statistics {
-            get { return AuthenticationStatistics; }
-        }
-
-        /// <summary>
-        /// The names of the states the channels are in.
-        /// </summary>
-        public String SolicitedState {
-            get { return SolicitedChannel.State.GetType().Name; }
-        }
-        public String UnsolicitedState {
-            get { return UnsolicitedChannel.State.GetType().Name; }
-        }
-
-        /// <summary>
-        /// Event raised after either channel enters a state.
-        /// </summary>
-        public event EventHandler<EventArgs> StateChanged;
-
-        private void RaiseStateChanged() {
-            EventHandler<EventArgs> handler = StateChanged;
-            if (handler != null) {
-                handler(this, EventArgs.Empty);
-            }
-        }
-
-        /// <summary>
         /// Maintains the exchanged keys used during Secure Authentication communications.
         /// </summary>
         private Dnp3AppSaKeyExchange AuthenticationKeyExchange {
@@ -488,7 +459,6 @@ namespace Protocols.Dnp3.SaV5 {
         /// <param name="sender">Used to send the event.</param>
         /// <param name="e">The event being sent.</param>
         private void SolicitedChannel_StateChanged(object sender, EventArgs e) {
-            RaiseStateChanged();
             // Queued sends are released only once the channel returns to idle, which keeps one
             // transaction per channel.
             if (SolicitedChannel.IsIdle()) {
@@ -582,7 +552,6 @@ namespace Protocols.Dnp3.SaV5 {
         /// <param name="sender">The state machine that sent the event.</param>
         /// <param name="e">The event being sent.</param>
         private void UnsolicitedChannel_StateChanged(object sender, EventArgs e) {
-            RaiseStateChanged();
             if (UnsolicitedChannel.IsIdle()) {
                 CheckSend();
             }
