@@ -1486,8 +1486,7 @@ namespace Protocols.Iec
                     return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqLinkStatus);
                 case Iec101StationState.ExecuteResetLink:
                     // A timeout during reset sends the Reset again and stays in ExecuteResetLink,
-                    // so its ack is judged by the reset rules (under the status-link rules the ack
-                    // was refused and the link fell back to LinkNotReset).
+                    // so its ack is judged by the reset rules.
                     MasterStationReset = false;               
                     return new IecDLControl(GetDirection(Iec101Options), true, false, false, DLFunction.ReqResetLink);
 

@@ -562,8 +562,8 @@ namespace Protocols.Iec
                                 {
                                     #region Ack
                                     case DLFunction.RspAck:
-                                        // test deferred data (the receive handler now raises a
-                                        // confirmed frame at once, so none is left here)
+                                        // test deferred data; the receive handler raises a
+                                        // confirmed frame at once and defers none
                                         if (ApplicationState.DeferredAsynchState != null)
                                         {
                                             object[]    deferredData = ApplicationState.DeferredAsynchState.Data as object[];
@@ -774,10 +774,8 @@ namespace Protocols.Iec
 
                                         if (application.TypeIdentifier != TypeIdentification.M_Not_Defined)
                                         {
-                                            // The data link has already sent the ack of a
-                                            // confirmed frame, so it is raised at once: held for
-                                            // the ack's send completion, it was lost when that
-                                            // completion came first.
+                                            // Raised at once, a confirmed frame too: the data
+                                            // link has already sent its ack.
                                             RaiseReceiveComplete(this, new ProtocolDataEventArgs(applicationData, e.StartTime, e.EndTime, application, state.Context));  // SLAVE
                                         }
                                     }
