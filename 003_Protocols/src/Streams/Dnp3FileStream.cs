@@ -476,9 +476,8 @@ namespace Protocols.Streams
 									break;
 							}
 							// Reached only when a file-control point matched no case for the
-							// current state. Setting None here makes the check below skip polling;
-							// nothing sets FileOpComplete, so Send, which has no timeout, keeps
-							// waiting for a reply the device is not asked for.
+							// current state. Setting None here makes the check below skip polling,
+							// and nothing sets FileOpComplete, so Send goes on waiting.
 							FileState = FileStates.None;
 						}
 					}
