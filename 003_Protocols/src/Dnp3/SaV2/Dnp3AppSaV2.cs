@@ -57,22 +57,6 @@ namespace Protocols.Dnp3.SaV2 {
       get;
       set;
     }
-    public Dnp3SaStatistics Statistics {
-      get { return AuthenticationStatistics; }
-    }
-    public string SolicitedState {
-      get { return SolicitedChannel.State.GetType().Name; }
-    }
-    public string UnsolicitedState {
-      get { return UnsolicitedChannel.State.GetType().Name; }
-    }
-    public event EventHandler<EventArgs> StateChanged;
-    private void RaiseStateChanged() {
-      EventHandler<EventArgs> handler = StateChanged;
-      if (handler != null) {
-        handler(this, EventArgs.Empty);
-      }
-    }
     private Dnp3AppSaKeyExchange AuthenticationKeyExchange {
       get;
       set;
@@ -121,6 +105,7 @@ namespace Protocols.Dnp3.SaV2 {
       AuthenticationOptions       = authenticationOptions;
 
       AuthenticationStatistics    = new Dnp3SaStatistics();
+      AuthenticationStatistics.StatisticsAdjust += RaiseStatisticsAdjust;
       // The session key interval is configured in seconds and converted to milliseconds for the
       // key exchange timer, so an interval of 900 becomes 900000.
       AuthenticationKeyExchange   = new Dnp3AppSaKeyExchange(AuthenticationOptions.SessionKeyInterval * 1000, AuthenticationOptions.SessionKeyChangeCount);
@@ -283,7 +268,6 @@ namespace Protocols.Dnp3.SaV2 {
     /// A channel returning to idle may unblock a frame that CheckSend held back earlier.
     /// </summary>
     private void SolicitedChannel_StateChanged(object sender, EventArgs e) {
-      RaiseStateChanged();
       if (SolicitedChannel.IsIdle()) {
         CheckSend();
       }
@@ -328,7 +312,6 @@ namespace Protocols.Dnp3.SaV2 {
     }
 
     private void UnsolicitedChannel_StateChanged(object sender, EventArgs e) {
-      RaiseStateChanged();
       if (UnsolicitedChannel.IsIdle()) {
         CheckSend();
       }
