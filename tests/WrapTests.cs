@@ -41,6 +41,9 @@ namespace Tests
 				off = 0;
 				Assert.Equal((ushort)0xAC3, Call("ame", block.Ptr, (IntPtr)(&off), 12u, 0));
 				Assert.Equal(12u, Call("aml", block.Ptr));
+				Call("amc", block.Ptr, (ushort)8);
+				off = 0;
+				Assert.Equal((ushort)0x3, Call("ame", block.Ptr, (IntPtr)(&off), 4u, 0));
 				Call("alt", block.Ptr);
 				Assert.Equal(0, block.Slot());
 			}

@@ -221,8 +221,8 @@ namespace BaseData
 
         /// <summary>
         /// Drops the first shiftCount bits of the MSB-first layout. shiftCount must not exceed
-        /// BitCount or the uint subtraction wraps. BitCount drops before the loop, so only bytes
-        /// covering the new count are rewritten, and the last of them takes zeros in its low bits.
+        /// BitCount or the uint subtraction wraps. BitCount drops by each pass's bits after the
+        /// pass, so every byte of the old count is rewritten and the last takes zeros in its low bits.
         /// </summary>
         public void LeftShift(uint shiftCount)
         {
@@ -230,7 +230,6 @@ namespace BaseData
             {
                 return;
             }
-            BitCount -= shiftCount;
             while (shiftCount > 0)
             {
                 int _shiftBits = Math.Min(8, (int)shiftCount);
@@ -245,6 +244,7 @@ namespace BaseData
                     BitArray[i] = tmp;
                 }
                 shiftCount -= (uint)_shiftBits;
+                BitCount -= (uint)_shiftBits;
             }
         }
 
@@ -258,7 +258,6 @@ namespace BaseData
             {
                 return;
             }
-            BitCount -= shiftCount;
             while (shiftCount > 0)
             {
                 int _shiftBits = Math.Min(8, (int)shiftCount);
@@ -273,6 +272,7 @@ namespace BaseData
                     BitArray[i] = tmp;
                 }
                 shiftCount -= (uint)_shiftBits;
+                BitCount -= (uint)_shiftBits;
             }
         }
 
