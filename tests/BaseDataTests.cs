@@ -66,6 +66,7 @@ namespace Tests
 			Iec104TaskDescription iec = new Iec104TaskDescription();
 			iec.Name = "Interrogation";
 			iec.TypeIdentifier = BaseData.Iec101.TypeIdentification.C_IC_NA_1;
+			iec.Cause = BaseData.Iec101.Cause.RequestCounterGroup;
 			task.ProtocolTaskDescriptions.Add(dnp);
 			task.ProtocolTaskDescriptions.Add(iec);
 
@@ -78,6 +79,7 @@ namespace Tests
 			Iec104TaskDescription iecLoaded = Assert.IsType<Iec104TaskDescription>(loaded.ProtocolTaskDescriptions[1]);
 			Assert.Equal("Interrogation", iecLoaded.Name);
 			Assert.Equal(BaseData.Iec101.TypeIdentification.C_IC_NA_1, iecLoaded.TypeIdentifier);
+			Assert.Equal(BaseData.Iec101.Cause.RequestCounterGroup, iecLoaded.Cause);
 		}
 
 		[Fact]

@@ -143,7 +143,7 @@ namespace BaseData.Iec101
 		[Description("Interrogation Group X")]										InterrogationGroup          = 21,
 		[XmlEnum("Reqcogen")]
 		[Description("General Counter Request")]									GeneralCounterRequest       = 37,
-		[XmlEnum("Reqcogen")]
+		[XmlEnum("Reqcox")]
 		[Description("Request Counter Group X")]									RequestCounterGroup         = 38,
 		[XmlEnum("Untypeid")]
 		[Description("Unknown Type Identification")]								UnknownTypeIdentification   = 44,
