@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using BaseData;
 using BaseData.Iec103;
+using BaseData.UITypeEditors;
 using Xunit;
 
 namespace Tests
@@ -30,6 +31,13 @@ namespace Tests
 			public void CloseDropDown() { }
 
 			public DialogResult ShowDialog(Form dialog) { return DialogResult.Cancel; }
+		}
+
+		/// <summary>A file name without Description, edited through FileNameEditor.</summary>
+		private class LogFile
+		{
+			[DisplayName("Log file")]
+			public string FileName { get; set; } = "";
 		}
 
 		private static TSExchangeElementCollection Elements()
@@ -75,6 +83,23 @@ namespace Tests
 			object value = editor.EditValue((ITypeDescriptorContext)row, services, row.Value);
 			Assert.Equal("LowBitFirst,Nrzi", user.Checked);
 			Assert.Equal(ProtocolDefaultProperties.LowBitFirst | ProtocolDefaultProperties.Nrzi | ProtocolDefaultProperties.Frame, value);
+
+			grid.SelectedObject = new LogFile();
+			string title = null;
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += delegate
+			{
+				Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible);
+				if (dialog != null)
+				{
+					title = dialog.Text;
+					dialog.Close();
+				}
+			};
+			timer.Start();
+			new FileNameEditor().EditValue((ITypeDescriptorContext)grid.SelectedGridItem, services, "");
+			timer.Stop();
+			Assert.Equal("Log file", title);
 		}
 
 		[Fact]

@@ -45,9 +45,10 @@ namespace BaseData.UITypeEditors
 				dialog.CheckFileExists = false;
 			}
 
-			// Description wins over DisplayName as the dialog title.
+			// Description wins over DisplayName as the dialog title; a property without one gets
+			// the empty default DescriptionAttribute.
 			DescriptionAttribute descAttr = (DescriptionAttribute)context.PropertyDescriptor.Attributes[typeof(DescriptionAttribute)];
-			if (descAttr != null)
+			if (!descAttr.IsDefaultAttribute())
 				dialog.Title = descAttr.Description;
 			else
 				dialog.Title = context.PropertyDescriptor.DisplayName;
