@@ -9,7 +9,8 @@
 // byte 0 a TestSetEvents code (1 RcvData for each byte from the line, 2 XmtData for each byte
 // written and 3 XmtLastData for the last byte of a write, 5 UsbReset after UsbReset()), byte 1 the
 // data byte, bytes 2-3 a little-endian 16-bit timestamp in 100 us ticks (the 10 kHz clock of
-// SetTimeStampMode(true, 10000)) that wraps. Writes go to the line as plain bytes.
+// SetTimeStampMode(true, 10000)) that wraps. Writes go to the line as plain bytes, each once it has
+// left at the baud rate, and its XmtData record is stamped with that time.
 // In the raw modes (DataBits 0) each byte on the line carries 8 line bits, the first in bit 0: the
 // receiver hunts for the first bit unlike the idle character's (SetIdleChar), drops it as the start
 // bit and delivers the bits after it, 8 to a RcvData record; once the line is quiet it fills the
@@ -327,14 +328,19 @@ namespace AseSerialPorts
 			return testSet;
 		}
 
-		/// <summary>Queues a record for each byte, the last with lastEvent, stamped now.</summary>
-		private void AddRecords(byte eventType, byte lastEvent, byte[] data, int offset, int count)
+		/// <summary>
+		/// Queues a record for each byte, the last with lastEvent, stamped now, or for a write begun
+		/// at Stopwatch tick begun, byte i stamped as it has left the line, (i + 1) * charTicks later.
+		/// </summary>
+		private void AddRecords(byte eventType, byte lastEvent, byte[] data, int offset, int count, long begun = -1, double charTicks = 0)
 		{
-			ushort stamp = (ushort)(started.ElapsedTicks * 10000 / Stopwatch.Frequency);
+			if (begun < 0)
+				begun = started.ElapsedTicks;
 			lock (records)
 			{
 				for (int i = 0; i < count; i++)
 				{
+					ushort stamp = (ushort)((begun + (long)((i + 1) * charTicks)) * 10000 / Stopwatch.Frequency);
 					records.Add(i == count - 1 ? lastEvent : eventType);
 					records.Add(data[offset + i]);
 					records.Add((byte)stamp);
@@ -458,7 +464,9 @@ namespace AseSerialPorts
 		}
 
 		/// <summary>
-		/// Writes until all is out or WriteTimeout has passed, and returns the bytes written.
+		/// Writes until all is out or WriteTimeout has passed, and returns the bytes written. Once
+		/// timestamps are on, each byte goes out when it has left the line at the baud rate, so the
+		/// write ends when the last has left.
 		/// </summary>
 		internal int WriteBytes(byte[] buffer, int offset, int count)
 		{
@@ -466,6 +474,10 @@ namespace AseSerialPorts
 			bool toggle = rtsControl == RtsControlType.Toggle && modemLines;
 			Stopwatch clock = Stopwatch.StartNew();
 			int sent = 0;
+			// A raw line byte carries 8 bits; a character its start, data, parity and stop bits.
+			double charTicks = (double)Stopwatch.Frequency / baudRate * (dataBits == 0 ? 8
+				: 2 + dataBits + (parity == Parity.None ? 0 : 1) + (stopBits == StopBits.Two ? 1 : stopBits == StopBits.OnePointFive ? 0.5 : 0));
+			long begun = started.ElapsedTicks;
 			if (toggle)
 				SetRts(true);
 			try
@@ -473,7 +485,13 @@ namespace AseSerialPorts
 				while (sent < count)
 				{
 					int wait = timeout < 0 ? Slice : Math.Max(0, Math.Min(Slice, timeout - (int)clock.ElapsedMilliseconds));
-					int n = Use(fd => Transfer(fd, POLLOUT, buffer, offset + sent, count - sent, wait));
+					int due = framing ? Math.Min(count, (int)((started.ElapsedTicks - begun) / charTicks)) - sent : count - sent;
+					if (due == 0)
+					{
+						Thread.Sleep(1);
+						continue;
+					}
+					int n = Use(fd => Transfer(fd, POLLOUT, buffer, offset + sent, due, wait));
 					if (n < 0)
 						throw new IOException("The device " + portName + " has gone.");
 					sent += n;
@@ -483,7 +501,7 @@ namespace AseSerialPorts
 				if (toggle)
 					Use(fd => Check(tcdrain(fd), "tcdrain"));
 				if (framing)
-					AddRecords(XmtData, XmtLastData, buffer, offset, sent);
+					AddRecords(XmtData, XmtLastData, buffer, offset, sent, begun, charTicks);
 			}
 			finally
 			{

@@ -46,6 +46,7 @@ namespace Tests
 					Assert.IsType(portMonitor, pair.master.Monitor.PortMonitor);
 					pair.Poll();
 					ExchangeLinkTests.AssertPollAnswered(pair);
+					Assert.InRange(pair.Responses[0].ResponseTime.TimeSpan.TotalMilliseconds, 0, 5000);
 				}
 			});
 		}
