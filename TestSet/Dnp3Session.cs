@@ -87,11 +87,9 @@ namespace TestSet
 			Monitor.DatalinkConfirmReceivedHandler += (s, e) => Output.Line("link confirm received");
 			Monitor.ApplicationConfirmReceivedHandler += (s, e) => Output.Line("application confirm received");
 			Monitor.ClosedHandler += (s, e) => { Output.Line("connection closed"); done.Set(); };
+			// No outstation answers a broadcast: the request ends once it is sent.
 			if (commandLine.Options.ContainsKey("broadcast"))
-			{
-				// No outstation answers a broadcast: the request ends once it is sent.
 				Monitor.SetParameter("APNoResponseExpected", true);
-			}
 			if (commandLine.Role == "rtu")
 				files = new Dnp3FileServer("rtu");
 			Authentication.Watch(Monitor.Protocol);
@@ -160,16 +158,16 @@ namespace TestSet
 		}
 
 		/// <summary>
-		/// A broadcast ends once it is sent, a request whose send failed at once; an unsolicited
-		/// response once it is confirmed.
+		/// An unsolicited response ends once it is confirmed or its send failed; a broadcast once it
+		/// is sent, a request once its send failed.
 		/// </summary>
 		private void Monitor_SendCompleteHandler(object sender, ProtocolDataEventArgs e)
 		{
 			ApplicationDnp3 message = e.Message as ApplicationDnp3;
-			if (commandLine.Options.ContainsKey("broadcast") || e.Timeout)
-				done.Set();
-			else if (message != null && message.ApplicationFunction == APFunction.Unsolicited)
+			if (message != null && message.ApplicationFunction == APFunction.Unsolicited)
 				NextUnsolicited(true);
+			else if (commandLine.Options.ContainsKey("broadcast") || e.Timeout)
+				done.Set();
 		}
 
 		/// <summary>
