@@ -597,7 +597,7 @@ namespace BaseData
       System.Reflection.PropertyInfo pi = type.GetProperty(name);
       if (pi != null)
       {
-        object[] protocolAttribute = pi.GetCustomAttributes(typeof(BaseData.ProtocolSpecificAttribute), true);
+        object[] protocolAttribute = pi.GetCustomAttributes(typeof(BaseData.TerminateTreeAttribute), true);
         return ((protocolAttribute != null) && (protocolAttribute.Length > 0));
       }
       return false;
