@@ -86,7 +86,11 @@ namespace BaseData
         }
 
         protected AseTimestampBitArray(AseTimestampBitArray obj) : base(obj)
-        {}
+        {
+            bitTime = obj.bitTime;
+            startTime = obj.startTime;
+            lastTime = obj.lastTime;
+        }
 
         public new bool CheckOffset(uint bitOff)
         {
