@@ -186,7 +186,7 @@ namespace BaseData.Dnp
 				// Clears the old sequence while leaving bits 6 and 7 in place before the new value
 				// is merged in.
 				tPControl &= 0xC0;
-				tPControl |= value;
+				tPControl |= (byte)(value & 0x3F);
 			}
 		}
 
