@@ -56,7 +56,7 @@ namespace BaseData
             // A null source key is not copied, so the new instance keeps the null left by the
             // default constructor.
             if (obj.CertificateAuthorityKey != null)
-                CertificateAuthorityKey = obj.CertificateAuthorityKey;
+                CertificateAuthorityKey = (Dnp3SymmetricKey)obj.CertificateAuthorityKey.Clone();
 
             UserUpdateKeys.Clear();
             // The clone of the source list is added item by item into a fresh list; whether the
