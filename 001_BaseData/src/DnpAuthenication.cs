@@ -62,6 +62,7 @@ namespace BaseData
 
 			SequenceNumber = obj.SequenceNumber;
 			UserNumber = obj.UserNumber;
+			AssociationId = obj.AssociationId;
 			KeyStatus = obj.KeyStatus;
 			KeyWrapAlgorithm = obj.KeyWrapAlgorithm;
 			HmacAlgorithm = obj.HmacAlgorithm;
