@@ -688,7 +688,7 @@ namespace BaseData
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						& ((int)(ulong)value2.Data)),
 						(uint)((McdData)value1.Data).Change.Data.Data
-						& ((uint)(ulong)value2.Data)),
+						& ((uint)((ulong)value2.Data >> 32))),
 						value1.DataSize);
 
 			}
@@ -1137,7 +1137,7 @@ namespace BaseData
 			if (type == typeof(DigitalData))
 				Data = new DigitalData((uint)value);
 			if (type == typeof(McdData))
-				Data = new McdData((uint)(long)value, (uint)((long)value));
+				Data = new McdData((uint)(long)value, (uint)((long)value >> 32));
 		}
 
 		/// <summary>
@@ -1254,7 +1254,7 @@ namespace BaseData
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return DataQualityValid ? DataQuality.GetHashCode() : 0;
 		}
 
 		/// <summary>
