@@ -1108,9 +1108,9 @@ namespace BaseData
 
         public void Insert(int index,TSExchange exchange)
         {
-            // An index equal to Count is ignored rather than appended, so Insert cannot add at the
-            // end and an empty collection cannot take an insert at all.
-            if(index < Count)
+            // An index greater than Count is ignored; an index equal to Count appends at the
+            // end, so an empty collection can take an insert at index 0.
+            if(index <= Count)
             {
                 base.Insert( index, exchange);
                 ResolveLinkExchanges();
