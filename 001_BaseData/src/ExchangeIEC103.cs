@@ -295,7 +295,7 @@ namespace BaseData
             APRpv = obj.APRpv;
             APRsv = obj.APRsv;
             APRfa = obj.APRfa;
-            // APNog is not in this copy list, so a clone starts with the default value of 0.
+            APNog = obj.APNog;
             APNgd = obj.APNgd;
             APNde = obj.APNde;
             // New list so that the clone and the source do not share SDV values. Each element is
