@@ -96,14 +96,23 @@ namespace BaseData
 		}
 
 		/// <summary>
-		/// Bypasses InsertItem/RemoveItem, so no CollectionChanged or EmptyStateChanged is raised
-		/// here.
+		/// Bypasses InsertItem/RemoveItem, so a single Refresh is raised here instead of one
+		/// Removed per item.
 		/// </summary>
 		public int RemoveAll(Predicate<T> match)
 		{
 			List<T> list = Items as List<T>;
 			if (list != null)
-				return list.RemoveAll(match);
+			{
+				int removed = list.RemoveAll(match);
+				if (removed > 0)
+				{
+					OnRaiseChanged(this, new ListCollectionChangedEventArgs<T>(ListCollectionChangeType.Refresh));
+					if (Count == 0)
+						OnRaiseEmptyChanged(this);
+				}
+				return removed;
+			}
 			// -1 signals that the backing store was not a List<T>, distinct from zero removed.
 			return -1;
 		}
