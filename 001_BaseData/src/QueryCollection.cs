@@ -69,13 +69,18 @@ namespace BaseData
 
         public new void Insert(int index, TSQuery query)
         {
-            // An index equal to Count, which would append, is silently ignored, and no event is
-            // raised. A negative index reaches the base call.
-            if (index < this.Count)
+            // An index equal to Count appends. A negative index reaches the base call.
+            if (index <= this.Count)
             {
                 this.criticalSection.EnterCS();
-                base.Insert(index, query);
-                this.criticalSection.LeaveCS();
+                try
+                {
+                    base.Insert(index, query);
+                }
+                finally
+                {
+                    this.criticalSection.LeaveCS();
+                }
                 if (this.QueryCollectionChanged != null)
                 {
                     this.QueryCollectionChanged(this, 
@@ -86,7 +91,7 @@ namespace BaseData
 
         public new void RemoveAt(int index)
         {
-            if (index < this.Count)
+            if (index >= 0 && index < this.Count)
             {
                 this.criticalSection.EnterCS();
                 TSQuery query = base[index];
