@@ -73,7 +73,7 @@ namespace BaseData
         /// </summary>
         public override bool Equals(object obj)
         {
-            return this.Location.Equals((object)obj);
+            return obj is ToolStripInfo && this.Location.Equals(((ToolStripInfo)obj).Location);
         }
 
         /// <summary>
