@@ -556,13 +556,13 @@ namespace BaseData
             // Destination Address
             if (msg.ParsedElements.Count > 3)
             {
-                DestinationAddress = (uint)(ulong)msg.ParsedElements[2].ParsedValue;
+                DestinationAddress = (uint)(ulong)msg.ParsedElements[3].ParsedValue;
             }
 
             // Source Address
             if (msg.ParsedElements.Count > 4)
             {
-                SourceAddress = (uint)(ulong)msg.ParsedElements[2].ParsedValue;
+                SourceAddress = (uint)(ulong)msg.ParsedElements[4].ParsedValue;
             }
         }
 
@@ -658,7 +658,7 @@ namespace BaseData
                 throw new System.ArgumentNullException("obj");
             }
             // The control is cloned rather than shared with the source.
-            Control = (TPControl)(obj.Control.Clone());
+            Control = obj.Control == null ? null : (TPControl)(obj.Control.Clone());
         }
 
         #endregion
