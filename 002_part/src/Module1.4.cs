@@ -150,8 +150,8 @@ partial class Module1
             CTSExchangeIEC103_SetNde(o, nde);
             byte ngd = (CTSExchangeIEC103_GetNgd((CTSExchangeIEC103*)@base));
             CTSExchangeIEC103_SetNgd(o, ngd);
-            byte ngdAgain = (CTSExchangeIEC103_GetNgd((CTSExchangeIEC103*)@base));
-            CTSExchangeIEC103_SetNgd(o, ngdAgain);
+            ushort gin = (CTSExchangeIEC103_GetGin((CTSExchangeIEC103*)@base));
+            CTSExchangeIEC103_SetGin(o, gin);
             byte nog = (CTSExchangeIEC103_GetNog((CTSExchangeIEC103*)@base));
             CTSExchangeIEC103_SetNog(o, nog);
             // The Kod and Gdd vector addresses are computed inline. The offsets 104 and 112 must
