@@ -28,8 +28,8 @@ namespace Protocols.Common
             set { handleMap = value; }
         }
         /// <summary>
-        /// Each read advances the counter, so every guard below that reads this property also uses
-        /// up a value. For example, 5 yields 6, and uint.MaxValue wraps to 0 and then yields 1, so
+        /// Each read advances the counter and uses up a value. For example, 5 yields 6, and
+        /// uint.MaxValue wraps to 0 and then yields 1, so
         /// the getter never returns 0.
         /// </summary>
         uint NextHandle
@@ -75,7 +75,7 @@ namespace Protocols.Common
 
         public bool IsDirectory(string fileName)
         {
-            if (NextHandle == 0)               // treat the condition where there is insufficient storage
+            if (nextHandle == 0)               // treat the condition where there is insufficient storage
                 return false;
 
             // Opens and immediately closes a temporary handle. The block size is irrelevant
@@ -88,7 +88,7 @@ namespace Protocols.Common
         }
         public uint LengthFile(string fileName)
         {
-            if (NextHandle == 0)               // treat the condition where there is insufficient storage
+            if (nextHandle == 0)               // treat the condition where there is insufficient storage
                 return 0;
 
             // For a directory, the length is the number of entries it holds, not a byte count.
@@ -106,7 +106,7 @@ namespace Protocols.Common
         }
         public void CreateDirectory(string fileName)
         {
-            if (NextHandle == 0)               // treat the condition where there is insufficient storage
+            if (nextHandle == 0)               // treat the condition where there is insufficient storage
                 return;
 
             string directoryPath = PathName(fileName);
@@ -116,7 +116,7 @@ namespace Protocols.Common
         }
         public void DeleteDirectory(string fileName)
         {
-            if (NextHandle == 0)               // treat the condition where there is insufficient storage
+            if (nextHandle == 0)               // treat the condition where there is insufficient storage
                 return;
 
             string directoryPath = PathName(fileName);
@@ -126,7 +126,7 @@ namespace Protocols.Common
         }
         public string[] DirectoryNames(string fileName)
         {
-            if (NextHandle == 0)               // treat the condition where there is insufficient storage
+            if (nextHandle == 0)               // treat the condition where there is insufficient storage
                 return null;
 
             string pathName = PathName(fileName);
@@ -141,7 +141,7 @@ namespace Protocols.Common
         }
         public string[] FileNames(string fileName)
         {
-            if (NextHandle == 0)               // treat the condition where there is insufficient storage
+            if (nextHandle == 0)               // treat the condition where there is insufficient storage
                 return null;
 
             string pathName = PathName(fileName) + Path.DirectorySeparatorChar + "*";
@@ -158,7 +158,7 @@ namespace Protocols.Common
         /// </summary>
         public uint OpenFile(string fileName, FileMode fileMode, FileAccess fileAccess, uint blockSize)
         {
-            if (NextHandle == 0)
+            if (nextHandle == 0)
                 throw new ArgumentException("Invalid RTU Name");
 
             string path = PathName(fileName);
@@ -194,7 +194,7 @@ namespace Protocols.Common
         }
         public void DeleteFile(string fileName)
         {
-            if (NextHandle == 0)
+            if (nextHandle == 0)
                 throw new ArgumentException("Invalid RTU Name");
 
     // Check that the file isn't already open.
@@ -217,7 +217,7 @@ namespace Protocols.Common
         }
         public void CloseFile(uint handle)
         {
-            if (NextHandle == 0)
+            if (nextHandle == 0)
                 throw new ArgumentException("Invalid RTU Name");
 
             if (!HandleMap.ContainsKey(handle))
