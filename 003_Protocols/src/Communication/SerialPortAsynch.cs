@@ -449,6 +449,10 @@ namespace Protocols.Communication
                     else // abort
                         return;
                 }
+                catch (InvalidOperationException) // Is thrown when USB device is removed
+                {
+                    return;  // Abort because the device is not there anymore
+                }
                 catch (System.IO.IOException)
                 {
                     Shutdown();
@@ -612,25 +616,32 @@ namespace Protocols.Communication
 
         private void SerialPort_PinChanged(object sender, AseSerialPorts.SerialPinChangedEventArgs e)
         {
+            bool holding = true;
             lock (LockObject)
             {
-                // Only the null check is made under the lock. The holding-state reads below run
-                // after it is released.
+                // The null check and the holding-state read are made under the lock. The
+                // notifications below run after it is released.
                 if (SerialPort == null)
                     return;
+                if (e.EventType == SerialPinChange.CDChanged)
+                    holding = SerialPort.CDHolding;
+                else if (e.EventType == SerialPinChange.CtsChanged)
+                    holding = SerialPort.CtsHolding;
+                else if (e.EventType == SerialPinChange.DsrChanged)
+                    holding = SerialPort.DsrHolding;
             }
 
             if (e.EventType == SerialPinChange.CDChanged)
             {
-                NotifyPinChanged(SerialPinChange.CDChanged, SerialPort.CDHolding);
+                NotifyPinChanged(SerialPinChange.CDChanged, holding);
             }
             if (e.EventType == SerialPinChange.CtsChanged)
             {
-                NotifyPinChanged(SerialPinChange.CtsChanged, SerialPort.CtsHolding);
+                NotifyPinChanged(SerialPinChange.CtsChanged, holding);
             }
             if (e.EventType == SerialPinChange.DsrChanged)
             {
-                NotifyPinChanged(SerialPinChange.DsrChanged, SerialPort.DsrHolding);
+                NotifyPinChanged(SerialPinChange.DsrChanged, holding);
             }
             if (e.EventType == SerialPinChange.Break)
             {
