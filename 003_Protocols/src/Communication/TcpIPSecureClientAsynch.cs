@@ -316,7 +316,7 @@ namespace Protocols.Communication
         // The handshake runs synchronously. Any failure here disconnects, so callers see the
         // connection dropped rather than an exception.
         sslStream.AuthenticateAsClient(ServerCertificateName,
-          collection, SslProtocols.Default, CheckCertificateRevocation);
+          collection, SslProtocols.None, CheckCertificateRevocation);
       }
       catch (AuthenticationException e)
       {
