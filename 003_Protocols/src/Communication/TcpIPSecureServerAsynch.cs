@@ -42,7 +42,7 @@ namespace Protocols.Communication {
     public TcpIPSecureServerAsynch ( X509Certificate serverCertificate, Int32 maxConnections ) 
     : base ( maxConnections ) {
       ServerCertificate = serverCertificate;
-      SslProtocols = SslProtocols.Default;
+      SslProtocols = SslProtocols.Tls12;
       ClientCertificateRequired = true;
       AuthenticateAsServerCallback = new AsyncCallback ( AuthenticateAsServerComplete );
       }
