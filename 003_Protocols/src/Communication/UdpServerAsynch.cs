@@ -208,10 +208,16 @@ namespace Protocols.Communication
                         return;
                     }
                 }
-                catch (System.Net.Sockets.SocketException )
+                catch (System.Net.Sockets.SocketException e)
                 {
-                    // Called while the lock is held; Monitor locks are reentrant, so StopListen
-                    // can take the same lock again.
+                    // Called while the lock is held; Monitor locks are reentrant, so Receive and
+                    // StopListen can take the same lock again.
+                    if (e.SocketErrorCode == SocketError.ConnectionReset)
+                    {
+                        // A reset concerns one peer only, so keep serving the others.
+                        this.Receive();
+                        return;
+                    }
                     Shutdown();
                     return;
                 }
@@ -225,11 +231,17 @@ namespace Protocols.Communication
 			// A zero-length datagram is dropped, but the next receive is still started.
 			if((rcvBuffer != null) && (rcvBuffer.Length > 0))
 			{
-                NotifyReceiveComplete(remoteEP, rcvBuffer, rcvBuffer.Length, new AsynchState(new ProtocolDataCollection(), 0));
+                try
+                {
+                    NotifyReceiveComplete(remoteEP, rcvBuffer, rcvBuffer.Length, new AsynchState(new ProtocolDataCollection(), 0));
+                }
+                catch (Exception)
+                {
+                    // Already logged and reported by NotifyReceiveComplete.
+                }
 			} //end if received
 			
-            // Reached only if notification did not throw; an exception from the handlers escapes
-            // the callback and leaves no receive pending.
+            // Reached even if notification threw, so a receive stays pending.
             this.Receive();
 		} //end ReceiveComplete
 
