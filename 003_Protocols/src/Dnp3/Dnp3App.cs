@@ -1037,15 +1037,25 @@ namespace Protocols.Dnp3
             {
                 Dnp3AppApduEvent apduEvent = null;
                 lock (SendQueue)
+                {
+                    if (Sending)
+                        return false;
                     if (SendQueue.Count != 0)
+                    {
                         apduEvent = SendQueue.Dequeue();
+                        Sending = true;
+                    }
+                }
 
                 if (apduEvent != null)
                 {
                     // A fragment that was never built is dequeued, logged and dropped, and the
                     // next queued item waits for a later CheckSend.
                     if (apduEvent.Apdu.ApplicationFragment == null)
+                    {
                         Console.WriteLine("ApplicationFragment not built {0}", apduEvent.Apdu.ApplicationFunction);
+                        Sending = false;
+                    }
 
                     if (apduEvent.Apdu.ApplicationFragment != null)
                     {
