@@ -168,6 +168,7 @@ namespace Protocols.Dnp3
                         // Message was received but
                         // confirmation failed to send - the outstation has
                         // repeated the message and we can finish up
+                        channel.State = Dnp3AppChannelStateIdle.Instance;
                         channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
                     }
                     else // Out of sequence
