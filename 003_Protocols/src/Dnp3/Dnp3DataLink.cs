@@ -122,8 +122,8 @@ namespace Protocols.Dnp3
 
       default:
         // Unknown parameters go to the frame layer. The result is false when no frame layer is
-        // connected, because of null handling there.
-        return IecFrameType.SetParameter(parameter, value);
+        // connected.
+        return IecFrameType != null && IecFrameType.SetParameter(parameter, value);
       }
 
       return true;
