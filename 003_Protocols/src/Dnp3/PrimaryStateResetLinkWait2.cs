@@ -61,7 +61,7 @@ namespace Protocols.Dnp3
 		}
 
 		/// <summary>
-		/// Unlike the first reset wait, exhausted retries here return false.
+		/// As in the first reset wait, exhausted retries here return true.
 		/// </summary>
 		public override bool OnTimeout(Dnp3DataLink dataLink, object context)
 		{
@@ -72,7 +72,7 @@ namespace Protocols.Dnp3
 				return false;
 			}
 			dataLink.ChangeState(PrimaryStateNotResetIdle.Instance);
-			return false;
+			return true;
 		}
 
 		/// <summary>
