@@ -582,6 +582,7 @@ namespace Protocols.Dnp3.SaV2 {
             }
           }
           if (apduEvent != null) {
+            SendEvent = apduEvent;
             // Response, unsolicited response and authentication response frames leave through
             // SendResponse, and every other function code leaves through SendRequest. Both set
             // Sending, which blocks further dequeues until SendComplete or SendFailure clears it.
