@@ -276,8 +276,8 @@ namespace Protocols.Dnp3.SaV2
 
 
 		/// <summary>
-		/// Unsolicited data is always passed on, critical or not, and the wait for the outstanding
-		/// reply continues.
+		/// Non-critical unsolicited data is passed on and the wait for the outstanding reply continues;
+		/// critical unsolicited data is held and challenged as on the solicited path.
 		/// </summary>
 		public override void OnUnsolResponse (Dnp3AppSaV2Channel channel, Dnp3AppSaV2Channel solicitedChannel, Dnp3AppApdu apdu, TransportDnp3 transport, Dnp3AppSaV2StateEvent stateEvent, VelroNex startTime, VelroNex endTime, object context)
 		{
@@ -288,7 +288,19 @@ namespace Protocols.Dnp3.SaV2
 					break;
 
 				case Dnp3AppSaV2StateEvent.UnsolicitedCriticalAsdu:
-					channel.DoFinalResponse(apdu, transport, startTime, endTime, context);
+					channel.DoDiscardCriticalAsdu();
+					channel.CancelReplyTimer();
+					channel.DoStatisticsIncrement(Dnp3SecurityStatistics.ErrorMessagesSent);
+					if( channel.Statistics[(int)Dnp3SecurityStatistics.ErrorMessagesSent] < channel.AuthenticationOptions.MaxErrorCount )
+					{
+						channel.DoProcessDeferCritical(apdu, transport, startTime, endTime, context);
+						channel.State = Dnp3AppSaV2ChannelStateSendExpectReplyResponse.Instance;
+						channel.DoSendChallenge(apdu,1);
+					}
+					else
+					{
+						ProcessErrorCounter(channel, Dnp3AppSaV2ChannelStateSendExpectReplyResponse.Instance, false, ErrorCode.UnexpectedResponse, Dnp3AppSaV2Channel.GetUserKey(apdu), channel.GetChallengeSequence(apdu), transport.DataLink.RtuId(), 0);
+					}
 					break;
 
 				// Unlike the solicited path, an unsolicited ReplyOk does not clear the failure
