@@ -884,6 +884,7 @@ namespace Protocols.Dnp3.SaV5 {
                         }
                     }
                     if (item != null) {
+                        SendEvent = item;
                         // Response type functions go out through the response event; everything
                         // else goes out as a request.
                         switch (item.Apdu.ApplicationFunction) {
