@@ -261,7 +261,7 @@ namespace Protocols
 
             System.Security.Cryptography.AesManaged aes = new System.Security.Cryptography.AesManaged();
             aes.Key = updateKeyBytes;
-            aes.IV = updateKeyBytes;
+            aes.IV = Dnp3UpdateKey.ResizeArray(updateKeyBytes, aes.BlockSize / 8);
 
             using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
             {
@@ -282,7 +282,7 @@ namespace Protocols
 
             System.Security.Cryptography.AesManaged aes = new System.Security.Cryptography.AesManaged();
             aes.Key = updateKeyBytes;
-            aes.IV = updateKeyBytes;
+            aes.IV = Dnp3UpdateKey.ResizeArray(updateKeyBytes, aes.BlockSize / 8);
 
             using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
             {
