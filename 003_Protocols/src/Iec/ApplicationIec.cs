@@ -53,14 +53,18 @@ namespace Protocols.Iec
         }
 
         /// <summary>
-        /// Copy constructor: it deep-clones the data link and objects but does not copy the type,
-        /// qualifier, cause, origin or common address, which stay at their defaults.
+        /// Copy constructor: it deep-clones the data link and objects and copies the type,
+        /// qualifier, cause, origin and common address.
         /// </summary>
         protected ApplicationIec(ApplicationIec obj) : this()
         {
-            // The cast throws if the source's data link is not a DataLinkIec.
-            DataLink = (DataLinkIec)obj.DataLink.Clone();
+            DataLink = obj.DataLink == null ? null : (DataLink)obj.DataLink.Clone();
             applicationObjects = (IecAPObjectCollection)obj.ApplicationObjects.Clone();
+            TypeIdentifier = obj.TypeIdentifier;
+            Vsq = obj.Vsq;
+            Cot = obj.Cot;
+            CotOrigin = obj.CotOrigin;
+            Coa = obj.Coa;
         }
 
         public object Clone()

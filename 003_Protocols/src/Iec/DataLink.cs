@@ -23,12 +23,10 @@ namespace Protocols.Iec
 
         protected DataLink(DataLink obj)
         {
-            // The copy constructor calls Clone on the frame, so a DataLink with a null Frame
-            // cannot be cloned and throws here.
-            Frame = (Frame) obj.Frame.Clone();
+            Frame = obj.Frame == null ? null : (Frame) obj.Frame.Clone();
         }
 
-        public Object Clone()
+        public virtual Object Clone()
         {
             return new DataLink(this);
         }
@@ -51,16 +49,10 @@ namespace Protocols.Iec
         protected DataLinkIec(DataLinkIec obj)
             : base(obj)
         {
-            // DLControl is cloned with no null check, so cloning a DataLinkIec built without a
-            // control field throws.
-            DLControl = (IecDLControl)obj.DLControl.Clone();
+            DLControl = obj.DLControl == null ? null : (IecDLControl)obj.DLControl.Clone();
         }
 
-        /// <summary>
-        /// Clone is hidden with new, not overridden, so the copy type depends on the static type of
-        /// the reference it is called through.
-        /// </summary>
-        public new Object Clone()
+        public override Object Clone()
         {
             return new DataLinkIec(this);
         }
@@ -86,7 +78,7 @@ namespace Protocols.Iec
             Address = obj.Address;
         }
 
-        public new Object Clone()
+        public override Object Clone()
         {
             return new DataLinkIec101(this);
         }

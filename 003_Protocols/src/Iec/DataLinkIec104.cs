@@ -205,7 +205,7 @@ public class DataLinkIec104 : DataLink
     /// Copies the current object to an object of type DataLinkIec104.
     /// </summary>
     /// <returns>returns a DataLinkIec104 object</returns>
-    public object Clone()
+    public override object Clone()
     {
         return new DataLinkIec104(this);
     }
