@@ -409,10 +409,9 @@ namespace Protocols.Iec
             ProtocolDataCollection  userData     = null;
 
             // Only one transfer runs at a time. While a confirmation is still awaited, a new
-            // request is dropped and true is returned, so the caller cannot tell it apart from a
-            // send that was accepted.
+            // request is not sent and false is returned.
             if (ApplicationState.ApplicationState != APState.Idle)
-                return true;   // in progress
+                return false;   // in progress
 
             // The state is stored before anything is sent, so the send-complete and timer handlers
             // can find the request that belongs to this transfer.
