@@ -171,7 +171,7 @@ namespace Protocols.Iec
             // Cannot send if not idle
             if (ApplicationState.ApplicationState != APState.Idle)
             {
-                return true;
+                return false;
             }
 
             // Must start at the application because of fragmenting needs.
@@ -261,6 +261,10 @@ namespace Protocols.Iec
             {
                 if (e.Timeout)
                 {
+                    if (ApplicationState.ApplicationState == APState.AwaitConfirm)
+                    {
+                        ApplicationState.ApplicationState = APState.Idle;
+                    }
                     RaiseSendComplete(this, new ProtocolDataEventArgs(null, e.StartTime, e.EndTime, state.Context, true));
                     return;
                 }
