@@ -214,19 +214,21 @@ namespace Protocols.Iec
 
         protected void EnableTimer(Int64 interval, Object context)
         {
-            // The timer instance is the lock target, separate from LockObject, so starting and
-            // stopping it never waits on connect or disconnect.
-            lock (Timer)
+            // LockObject guards the timer, so starting and stopping it cannot overlap a disconnect
+            // that disposes it.
+            lock (LockObject)
             {
-                Timer.Start(interval, context);
+                if (Timer != null)
+                    Timer.Start(interval, context);
             }
         }
 
         protected void DisableTimer()
         {
-            lock (Timer)
+            lock (LockObject)
             {
-                Timer.Stop();
+                if (Timer != null)
+                    Timer.Stop();
             }
         }
 
@@ -271,19 +273,22 @@ namespace Protocols.Iec
 
         private void Timer_Elapsed(Object sender, EventArgs e)
         {
+            Object context;
             lock (LockObject)
             {
-                if (IecFrameType == null)
+                if (IecFrameType == null || Timer == null)
                     return;
+
+                // The timer is stopped before OnTimeout, so a handler that resends can start it again
+                // with a new context.
+                DisableTimer();
+
+                // Timer.Context is read while the lock is held, so a disconnect cannot clear Timer
+                // in between.
+                context = Timer.Context;
             }
 
-            // The timer is stopped before OnTimeout, so a handler that resends can start it again
-            // with a new context.
-            DisableTimer();
-
-            // Timer.Context is read after the lock is released, so a disconnect in between leaves
-            // Timer null and this line throws.
-            OnTimeout(new ProtocolDataEventArgs(null, null, new VelroNex(), new VelroNex(), Timer.Context, true));
+            OnTimeout(new ProtocolDataEventArgs(null, null, new VelroNex(), new VelroNex(), context, true));
         }
         #endregion
 
