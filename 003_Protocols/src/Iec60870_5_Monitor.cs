@@ -342,8 +342,8 @@ namespace Protocols
                     }
                     else
                     {
-                        // When a connect fails, null is returned without disconnecting a side that
-                        // already connected.
+                        // When the secondary connect fails, the side that already connected is
+                        // disconnected before null is returned.
                         monitor.PortMonitor = new PortMonitor(monitor.AllowReconnect);
                         monitor.CreateProtocol(true);
                         if (primarySerialOptions != null)
