@@ -933,7 +933,7 @@ namespace Protocols
                 serialPortAsynch.RcvDirection = rcvDirection;
                 // The event mask is applied only after the port has opened. If the mask or any
                 // setting below fails, the port is removed and ClientPort is cleared. The device
-                // is not closed on that path.
+                // is closed on that path.
                 serialPortAsynch.CommMask = 0x178;
                 // Idle characters, idle times, squelch, LED and timestamp mode apply only to
                 // devices that report themselves as ASE. A plain serial port ignores these
@@ -956,6 +956,7 @@ namespace Protocols
             }
             catch (Exception)
             {
+                serialPortAsynch.Disconnect();
                 ClientPorts.Remove(serialPortAsynch);
                 this.ClientPort = null;
                 return false;
