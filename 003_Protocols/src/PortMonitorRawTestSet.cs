@@ -281,6 +281,7 @@ namespace Protocols
 								ProtocolDataCollection[] newCollections = new ProtocolDataCollection[] { dataCollection, new ProtocolDataCollection() };
 								monitorContext.ResetXmtData();
 								asynchState.Data = newCollections;
+								xmtDataCollection = newCollections[1];
 							}
 
 							if (purge)
