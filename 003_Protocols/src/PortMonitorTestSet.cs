@@ -250,7 +250,8 @@ namespace Protocols {
 								}
 								// Starts a fresh transmit collection for the next send while
 								// keeping the receive words.
-								state.Data = new ProtocolDataCollection[2] {dataCollection, new ProtocolDataCollection()};
+								xmtDataCollection = new ProtocolDataCollection();
+								state.Data = new ProtocolDataCollection[2] {dataCollection, xmtDataCollection};
 							}
 							if (sendAbort) {
 								if (SendAsynchState != null) {
