@@ -354,12 +354,12 @@ namespace Protocols
 		public static UInt64 ConvertFromBcd(UInt64 bcd, Int32 digits)
 		{
 			UInt64 value = 0;
-			Int32 weight = 1;
+			UInt64 weight = 1;
 			while ((bcd != 0) && (digits > 0))
 			{
 				// Each nibble is one decimal digit, lowest first, so 0x1234 with 4 digits gives
 				// 1234. The loop stops at the digit limit or once the remaining bits are zero.
-				value = value + (UInt32)(AseBitArray.LONib((UInt16)bcd) * weight);
+				value = value + (UInt64)AseBitArray.LONib((UInt16)bcd) * weight;
 				bcd >>= 4;
 				weight *= 10;
 				--digits;
