@@ -57,9 +57,11 @@ namespace Protocols
                 WordTime = (uint)(PortMonitorRawAsync.AsyncRawLength((uint)dataBits, parity, stopBits) * 1000.0 / baudRate);
                 return true;
             }
-            // A failed connect drops both references. After this, a further connect call on this
-            // task would dereference a null PortMonitor, except in ConnectStream and
+            // A failed connect closes the ports already opened on the monitor, such as the first
+            // of two serial ports, and drops both references. After this, a further connect call
+            // on this task would dereference a null PortMonitor, except in ConnectStream and
             // ReConnectStream, which check for null.
+            PortMonitor.Disconnect(true);
             PortMonitor = null;
             Protocol = null;
             return false;
@@ -74,6 +76,7 @@ namespace Protocols
                 WordTime = PortMonitorRawAsync.AsyncRawLength((uint)dataBits, parity, stopBits) * 1000.0 / baudRate;
                 return true;
             }
+            PortMonitor.Disconnect(true);
             PortMonitor = null;
             Protocol = null;
             return false;
@@ -90,6 +93,7 @@ namespace Protocols
                 WordTime = (uint)(8000.0 / baudRate);
                 return true;
             }
+            PortMonitor.Disconnect(true);
             PortMonitor = null;
             Protocol = null;
             return false;
@@ -102,6 +106,7 @@ namespace Protocols
                 WordTime = (uint)(PortMonitorRawAsync.AsyncRawLength((uint)dataBits, parity, stopBits) * 1000.0 / baudRate);
                 return true;
             }
+            PortMonitor.Disconnect(true);
             PortMonitor = null;
             Protocol = null;
             return false;
@@ -116,6 +121,7 @@ namespace Protocols
                 WordTime = (uint)(8000.0 / baudRate);
                 return true;
             }
+            PortMonitor.Disconnect(true);
             PortMonitor = null;
             Protocol = null;
             return false;
@@ -128,6 +134,7 @@ namespace Protocols
                 WordTime = (uint)(PortMonitorRawAsync.AsyncRawLength((uint)dataBits, parity, stopBits) * 1000.0 / baudRate);
                 return true;
             }
+            PortMonitor.Disconnect(true);
             PortMonitor = null;
             Protocol = null;
             return false;
