@@ -302,6 +302,42 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TransportSequenceWrapsAfter63AndLeavesFirAndFin()
+		{
+			TPControl control = new TPControl(0x80 | 63);
+			control.Sequence += 1;
+			Assert.Equal(0x80, (byte)control);
+		}
+
+		[Fact]
+		public void ConfirmedDataToASilentStationEndsInATimeoutOnceTheResetRetriesRunOut()
+		{
+			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			// The station accepts and reads, and never answers.
+			Task.Run(() => { using (System.Net.Sockets.Socket socket = listener.AcceptSocket()) for (byte[] buffer = new byte[292]; socket.Receive(buffer) > 0; ) { } });
+			PortMonitor masterPort = new PortMonitor(false);
+			Dnp3DataLink master = new Dnp3DataLink(new Dnp3DataLinkOptions(StationType.Primary, false, 300, true, true, true, 1, 1, 1024, false));
+			BlockingCollection<ProtocolDataEventArgs> received = new BlockingCollection<ProtocolDataEventArgs>();
+			master.ReceiveCompleteHandler += (s, e) => received.Add(e);
+			try
+			{
+				Assert.True(master.ConnectProtocol(masterPort));
+				Assert.True(masterPort.ConnectStream("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, false, false));
+				// The link is reset first; the held data ends in a timeout once those retries run out.
+				Assert.True(master.Send(DLFunction.ReqUserDataConfirm, Data(new byte[] { 0xC0, 0xC0, 0x01 }), null));
+				Assert.True(received.TryTake(out ProtocolDataEventArgs e, 5000), "the link never gave up");
+				Assert.True(e.Timeout);
+			}
+			finally
+			{
+				master.DisconnectProtocol(masterPort);
+				masterPort.Disconnect(true);
+				listener.Stop();
+			}
+		}
+
+		[Fact]
 		public void AesKeyWrapMatchesRfc3394AndRejectsATamperedWrap()
 		{
 			AesKeyWrap wrap = new AesKeyWrap(Hex("000102030405060708090A0B0C0D0E0F"));
