@@ -1384,13 +1384,13 @@ namespace BaseData
 		}
 
 		// Converts a AseTypeData instance to an McdData instance.
-		public static McdData ToDratedexMcdData(AseTypeData value)
+		public static McdData ToMcdData(AseTypeData value)
 		{
 			return (McdData)value;
 		}
 
 		// Converts a AseTypeData instance to an DigitalData instance.
-		public static DigitalData ToDratedexDigitalData(AseTypeData value)
+		public static DigitalData ToDigitalData(AseTypeData value)
 		{
 			return (DigitalData)value;
 		}
