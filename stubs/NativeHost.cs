@@ -94,7 +94,7 @@ namespace BaseDataWrap
 		[FieldOffset(8)] internal CLongVector addresses;
 	}
 
-	/// <summary>172 bytes; the offsets Module1.3's Dnp* functions use.</summary>
+	/// <summary>172 bytes; the offsets the Dnp* functions of Module1.Exchanges.cs use.</summary>
 	[StructLayout(LayoutKind.Explicit, Size = 172)]
 	internal struct CTSExchangeDNP
 	{
@@ -120,7 +120,7 @@ namespace BaseDataWrap
 		[FieldOffset(156)] internal CLongVector2 indexVector;
 	}
 
-	/// <summary>96 bytes, IEC 60870-5-101 and 104 alike; the offsets of Module1.3's Iec* functions.</summary>
+	/// <summary>96 bytes, IEC 60870-5-101 and 104 alike; the offsets of the Iec* functions of Module1.Exchanges.cs.</summary>
 	[StructLayout(LayoutKind.Explicit, Size = 96)]
 	internal struct CTSExchangeIEC
 	{
