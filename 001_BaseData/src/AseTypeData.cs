@@ -688,7 +688,7 @@ namespace BaseData
 						(uint)(((McdData)value1.Data).Status.Data.Data
 						& ((int)(ulong)value2.Data)),
 						(uint)((McdData)value1.Data).Change.Data.Data
-						& ((uint)(ulong)value2.Data)),
+						& ((uint)((ulong)value2.Data >> 32))),
 						value1.DataSize);
 
 			}
@@ -1137,7 +1137,7 @@ namespace BaseData
 			if (type == typeof(DigitalData))
 				Data = new DigitalData((uint)value);
 			if (type == typeof(McdData))
-				Data = new McdData((uint)(long)value, (uint)((long)value));
+				Data = new McdData((uint)(long)value, (uint)((long)value >> 32));
 		}
 
 		/// <summary>
@@ -1254,7 +1254,7 @@ namespace BaseData
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return DataQualityValid ? DataQuality.GetHashCode() : 0;
 		}
 
 		/// <summary>
@@ -1384,13 +1384,13 @@ namespace BaseData
 		}
 
 		// Converts a AseTypeData instance to an McdData instance.
-		public static McdData ToDratedexMcdData(AseTypeData value)
+		public static McdData ToMcdData(AseTypeData value)
 		{
 			return (McdData)value;
 		}
 
 		// Converts a AseTypeData instance to an DigitalData instance.
-		public static DigitalData ToDratedexDigitalData(AseTypeData value)
+		public static DigitalData ToDigitalData(AseTypeData value)
 		{
 			return (DigitalData)value;
 		}
