@@ -53,7 +53,7 @@ namespace BaseData.Iec101
         /// <summary>
         /// Converts Nul to a <see cref="Byte"/>.
         /// </summary>
-        public static long ToByte(Inv value) { return (byte)value; }
+        public static long ToByte(Nul value) { return (byte)value; }
 
         public object Clone()
         {
