@@ -163,11 +163,14 @@ namespace Protocols.Communication
 
       // A dropped or never-opened connection is reopened here with the stored names, address and
       // port before writing.
-      if (TcpClient == null || TcpClient.Connected == false)
+      lock (LockObject)
       {
-        if (Connect(ClientCertificateName, ServerCertificateName,
-            ConnectionAddress, Port, IpV6, false) == false)
-          return false;
+        if (TcpClient == null || TcpClient.Connected == false)
+        {
+          if (Connect(ClientCertificateName, ServerCertificateName,
+              ConnectionAddress, Port, IpV6, false) == false)
+            return false;
+        }
       }
 
       lock (LockObject)
