@@ -530,7 +530,9 @@ namespace Protocols.Dnp3
         if (!BuildApplicationHeader(data, ref objectState, apObject, buildObjIdx, apObject.Range1,
                                     apObject.Range2, applicationFragmentSize))
         {
-          // didn't fit in the application fragment
+          // didn't fit in the application fragment: the group goes in a further fragment
+          if (i == GroupIdx)
+            UpdateApplicationControl();
           break;
         }
 
