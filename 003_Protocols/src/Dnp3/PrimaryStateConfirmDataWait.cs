@@ -75,11 +75,10 @@ namespace Protocols.Dnp3
 			// we then go ahead and treat this like a confirm received.
 			if (dataLinkDnp.DLControl.Function == DLFunction.ReqUserData)
 			{
-				// After the confirm is reported, Failure still runs, so the link ends in not-reset
-				// either way.
-				dataLink.DoConfirmReceived(dataLinkDnp, null, startTime, endTime, context);
+				ReceiveAck(dataLink, dataLinkDnp, startTime, endTime, context);
 			}
-			Failure(dataLink, dataLinkDnp, null, startTime, endTime, context);
+			else
+				Failure(dataLink, dataLinkDnp, null, startTime, endTime, context);
 		}
 
 		/// <summary>
