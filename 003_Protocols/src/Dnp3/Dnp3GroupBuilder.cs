@@ -526,11 +526,10 @@ namespace Protocols.Dnp3
           {
             return false;
           }
-          // Event with flags only. The state shift shrinks as objectIdx % 8 grows, so the bit the
-          // state lands in depends on the point's position in the vector, not only on its value.
+          // Event with flags only: the state in bit 7 and the flags in bits 0-6.
           tempValue = (byte)(ulong)apObject.PointDataVector[objectIdx].PointData;
           tempFlags = apObject.PointDataVector[objectIdx].PointData.DataQuality;
-          tempValue = (byte)((tempValue << 7 - (objectIdx % 8)) + (int)(tempFlags & 0x7F));
+          tempValue = (byte)((tempValue << 7) + (int)(tempFlags & 0x7F));
           objectData.BuildUInt8Data(tempValue);
           break;
         }
@@ -749,8 +748,8 @@ namespace Protocols.Dnp3
           }
           tempValue = (byte)(ulong)apObject.PointDataVector[objectIdx].PointData;
           tempFlags = apObject.PointDataVector[objectIdx].PointData.DataQuality;
-          // As in group 2 variation 1, the state shift depends on objectIdx % 8.
-          tempValue = (byte)((tempValue << 7 - (objectIdx % 8)) + (int)(tempFlags & 0x7F));
+          // As in group 2 variation 1, the state goes in bit 7.
+          tempValue = (byte)((tempValue << 7) + (int)(tempFlags & 0x7F));
           objectData.BuildUInt8Data(tempValue);
           break;
         }
@@ -866,8 +865,8 @@ namespace Protocols.Dnp3
           }
           tempValue = (byte)(ulong)apObject.PointDataVector[objectIdx].PointData;
           tempFlags = apObject.PointDataVector[objectIdx].PointData.DataQuality;
-          // As in group 2 variation 1, the shift depends on objectIdx % 8.
-          tempValue = (byte)((tempValue << 7 - (objectIdx % 8)) + (int)(tempFlags & 0x7F));
+          // As in group 2 variation 1, the state goes in bit 7.
+          tempValue = (byte)((tempValue << 7) + (int)(tempFlags & 0x7F));
           objectData.BuildUInt8Data(tempValue);
           break;
         }
@@ -879,9 +878,7 @@ namespace Protocols.Dnp3
           }
           tempValue = (byte)(ulong)apObject.PointDataVector[objectIdx].PointData;
           tempFlags = apObject.PointDataVector[objectIdx].PointData.DataQuality;
-          // Unlike group 11, variation 2 here also applies the position-dependent shift before the
-          // time.
-          tempValue = (byte)((tempValue << 7 - (objectIdx % 8)) + (int)(tempFlags & 0x7F));
+          tempValue = (byte)((tempValue << 7) + (int)(tempFlags & 0x7F));
           objectData.BuildUInt8Data(tempValue);
           BuildApplicationDateTime(objectData, apObject.PointDataVector[objectIdx].PointData);
           break;
