@@ -437,8 +437,8 @@ namespace Protocols
 
 		public void BuildStringData(String value)
 		{
-			// Strings are written as UTF-8, so one char may take several bytes.
-			this.BuildByteArrayData(System.Text.Encoding.UTF8.GetBytes(value));
+			// One byte a char (ISO-8859-1), as ParseStringData reads them and as callers count them.
+			this.BuildByteArrayData(System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(value));
 		}
 
 		public void BuildDateTimeData(DateTime value)
