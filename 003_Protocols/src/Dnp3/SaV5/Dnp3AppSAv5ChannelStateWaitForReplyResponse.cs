@@ -261,9 +261,7 @@ namespace Protocols.Dnp3.SaV5
                 case Dnp3AppSaV5StateEvent.ReplyOk:
                     channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
                     channel.CancelReplyTimer();
-                    // Here the MaxReplyTimeouts limit property is set to 0. OnRequest instead
-                    // resets the MaxReplyTimeouts statistic through DoStatisticsReset.
-                    channel.Statistics.MaxReplyTimeouts = 0;
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                     if (channel.DoProcessDeferrredUserRoles(Dnp3AppSaV5Channel.GetRtuName(apdu), Dnp3AppSaV5Channel.GetUserKey(apdu)) == true)
                     {
                         channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;
@@ -337,7 +335,7 @@ namespace Protocols.Dnp3.SaV5
                 case Dnp3AppSaV5StateEvent.ReplyOk:
                     channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SuccessfulAuthentication);
                     channel.CancelReplyTimer();
-                    channel.Statistics.MaxReplyTimeouts = 0;
+                    channel.DoStatisticsReset(Dnp3SecurityStatistics.ReplyTimeouts);
                     if (channel.DoProcessDeferrredUserRoles(Dnp3AppSaV5Channel.GetRtuName(apdu), Dnp3AppSaV5Channel.GetUserKey(apdu)) == true)
                     {
                         channel.State = Dnp3AppSaV5ChannelStateIdle.Instance;

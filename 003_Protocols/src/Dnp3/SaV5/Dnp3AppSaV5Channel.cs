@@ -469,12 +469,15 @@ namespace Protocols.Dnp3.SaV5
                     }
                     catch (System.InvalidOperationException)
                     {
+                        return false;
                     }
                     catch (System.Security.Cryptography.CryptographicException)
                     {
+                        return false;
                     }
                     catch (System.Exception)
                     {
+                        return false;
                     }
                 }
             }
@@ -541,7 +544,8 @@ namespace Protocols.Dnp3.SaV5
                         case Dnp.APFunction.Select:
                         case Dnp.APFunction.Operate:
                         case Dnp.APFunction.Direct:
-                            switch (user.UserRole)
+                            // A user missing from the list has no role and is refused.
+                            switch (user?.UserRole)
                             {
                                 case Dnp.UserRole.Operator:
                                 case Dnp.UserRole.SingleUser:

@@ -467,8 +467,8 @@ namespace Protocols.Dnp3.SaV5
                         break;
 
                     }
-                // An invalid challenge is answered with MacFailed, using the key change sequence
-                // from the APDU.
+                // An invalid challenge is answered with AuthenticationFailed, using the challenge's
+                // sequence.
                 case Dnp3AppSaV5StateEvent.ChallengeInvalid:
                     {
                         channel.DoStatisticsIncrement(Dnp3SecurityStatistics.DiscardedMessages);
@@ -481,7 +481,7 @@ namespace Protocols.Dnp3.SaV5
                             {
                                 // do status response
                                 channel.DoSendError(false, Dnp3AppSaV5Channel.GetUserKey(apdu),
-                                    channel.GetKeyChangeSequence(apdu), ErrorCode.AuthenticationFailed);
+                                    channel.GetChallengeSequence(apdu), ErrorCode.AuthenticationFailed);
                             }
                         }
                         break;
