@@ -30,10 +30,10 @@ public class DataLinkIec104 : DataLink
     /// </summary>
     /// <param name="frame">Frame associated with the data link</param>
     /// <param name="control">Control value from the received frame</param>
-    public DataLinkIec104(Frame frame, ushort control)
+    public DataLinkIec104(Frame frame, uint control)
         : base(frame)
     {
-        // The 16-bit received control value is widened into the uint field without change.
+        // The received control value is stored whole: NS in the low word and NR in the high one.
         Control = control;
     }
 
