@@ -444,16 +444,15 @@ namespace Protocols
             int applicationTimeout, int causeOfTransmissionSize, int commonAddressSize,
             int objectAddressSize, LanParameters lanOptions)
         {
-            // A supplied portMonitor gets a 101 protocol (serial = true) even though the options
-            // here are 104 options. The cast in CreateProtocol then needs a 104 options object to
-            // also be an Iec101DataLinkOptions.
+            // A supplied portMonitor is reused without listening; either way the protocol is the
+            // 104 one that these options are for.
             Iec60870_5_Monitor monitor = new Iec60870_5_Monitor(dlOptions, timeBase, applicationTimeout,
                 causeOfTransmissionSize, commonAddressSize,
                 objectAddressSize);
             if (portMonitor != null)
             {
                 monitor.PortMonitor = portMonitor;
-                monitor.CreateProtocol(true);
+                monitor.CreateProtocol(false);
             }
             else
             {
