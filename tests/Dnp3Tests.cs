@@ -134,6 +134,19 @@ namespace Tests
 			Assert.Equal(new uint[] { 0, 1 }, ai.Select(p => p.PointId.PointId));
 			Assert.Equal(new long[] { -123456, 70000 }, ai.Select(p => (long)p.PointData));
 			Assert.Equal(new ulong[] { 0x01, 0x21 }, ai.Select(p => p.PointData.DataQuality));
+
+			// Every event octet, not only the first of eight, keeps its state in bit 7.
+			DnpAPObject events = new DnpAPObject(APObjectType.BinaryException, 1, APQualifier.SF18, 2, 0);
+			events.PointDataVector.Add(Point(3, new AseTypeData(new DigitalData(1), 1, 0x01)));
+			events.PointDataVector.Add(Point(4, new AseTypeData(new DigitalData(1), 1, 0x01)));
+			byte[] eventResponse = Build(APFunction.Response, 6, events);
+			Assert.Equal(Hex("C6818002" + "02011702" + "0381" + "0481"), eventResponse);
+			Assert.Equal(new ulong[] { 1, 1 }, Parse(eventResponse).ApplicationObjects[0].PointDataVector.Select(p => (ulong)p.PointData));
+
+			// A device attribute string comes back as it went, a letter beyond ASCII too.
+			DnpAPObject name = new DnpAPObject(APObjectType.DeviceAttribute, 252, APQualifier.SS8, 0, 0);
+			name.PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, "Zürich"));
+			Assert.Equal("Zürich", (string)Assert.Single(Parse(Build(APFunction.Response, 7, name)).ApplicationObjects[0].PointDataVector).PointData);
 		}
 
 		[Fact]
@@ -198,6 +211,20 @@ namespace Tests
 				apdu.BuildApplicationResponse(new Dnp3GroupBuilder(false), "", 1, false, AuthenticationVersion.None, 1, false, 29);
 			}
 			Assert.Equal(new[] { "A0-81-80-02-1E-01-00-0A-0D +20", "21-81-80-02-1E-01-00-0E-11 +20", "42-81-80-02-1E-01-00-12-13 +10" }, fragments);
+
+			// A group whose header no longer fits goes in a further fragment.
+			DnpAPObject first = new DnpAPObject(APObjectType.Analog, 1, APQualifier.SS8, 10, 13);
+			for (uint i = 10; i <= 13; i++)
+				first.PointDataVector.Add(Point(i, new AseTypeData((long)i, 0x01UL)));
+			DnpAPObject second = new DnpAPObject(APObjectType.Analog, 1, APQualifier.SS8, 20, 20);
+			second.PointDataVector.Add(Point(20, new AseTypeData(20L, 0x01UL)));
+			apdu = Build(APFunction.Response, 0, 29, first, second);
+			Assert.Equal("A0-81-80-02-1E-01-00-0A-0D", BitConverter.ToString(Bytes(apdu.ApplicationFragment).Take(9).ToArray()));
+			apdu.ApplicationControl.Fir = false;
+			apdu.ApplicationControl.Con = false;
+			apdu.ApplicationControl.Sequence = 1;
+			apdu.BuildApplicationResponse(new Dnp3GroupBuilder(false), "", 1, false, AuthenticationVersion.None, 1, false, 29);
+			Assert.Equal("41-81-80-02-1E-01-00-14-14-01-14-00-00-00", BitConverter.ToString(Bytes(apdu.ApplicationFragment)));
 		}
 
 		/// <summary>
@@ -328,6 +355,52 @@ namespace Tests
 				Assert.True(master.Send(DLFunction.ReqUserDataConfirm, Data(new byte[] { 0xC0, 0xC0, 0x01 }), null));
 				Assert.True(received.TryTake(out ProtocolDataEventArgs e, 5000), "the link never gave up");
 				Assert.True(e.Timeout);
+			}
+			finally
+			{
+				master.DisconnectProtocol(masterPort);
+				masterPort.Disconnect(true);
+				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void ConfirmedDataAnsweredWithAnUnusedSecondaryFunctionCountsAsConfirmedOnce()
+		{
+			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			BlockingCollection<byte> controls = new BlockingCollection<byte>();
+			// The station acknowledges a reset, and answers user data with secondary function 4.
+			Task.Run(() =>
+			{
+				using (System.Net.Sockets.Socket socket = listener.AcceptSocket())
+					for (byte[] buffer = new byte[292]; socket.Receive(buffer) > 0; )
+					{
+						controls.Add(buffer[3]);
+						socket.Send(LinkFrame((byte)(buffer[3] == 0xC0 ? 0x00 : 0x04), 1024, 1, new byte[0]));
+					}
+			});
+			PortMonitor masterPort = new PortMonitor(false);
+			Dnp3DataLink master = new Dnp3DataLink(new Dnp3DataLinkOptions(StationType.Primary, false, 2000, true, true, true, 0, 1, 1024, false));
+			BlockingCollection<ProtocolDataEventArgs> confirms = new BlockingCollection<ProtocolDataEventArgs>();
+			BlockingCollection<NotifyEventArgs> errors = new BlockingCollection<NotifyEventArgs>();
+			master.ReceiveConfirmHandler += (s, e) => confirms.Add(e);
+			master.NotificationHandler += (s, e) => { if (e.NotificationType == NotificationType.ErrorMessage) errors.Add(e); };
+			try
+			{
+				Assert.True(master.ConnectProtocol(masterPort));
+				Assert.True(masterPort.ConnectStream("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, false, false));
+				// The first data is confirmed after the reset's own confirm, the second at once.
+				foreach (int expected in new[] { 2, 1 })
+				{
+					Assert.True(master.Send(DLFunction.ReqUserDataConfirm, Data(new byte[] { 0xC0, 0xC0, 0x01 }), null));
+					for (int i = 0; i < expected; i++)
+						Assert.True(confirms.TryTake(out ProtocolDataEventArgs e, 5000), "no confirm");
+				}
+				Thread.Sleep(300);
+				Assert.Empty(errors);
+				// The link stays reset: the second data goes out without a second reset.
+				Assert.Equal(new byte[] { 0xC0, 0xF3, 0xD3 }, controls.ToArray());
 			}
 			finally
 			{

@@ -266,6 +266,9 @@ namespace Tests
 				Assert.True(master.Send(TypeIdentification.C_IC_NA_1, Act, Qualifier(20)));
 				AssertInterrogationAnswered(master);
 			}
+			// A station handed a port monitor gets the 104 protocol as well.
+			Assert.Equal("Iec60870_5_104", Iec60870_5_Monitor.CreateSecondaryLan(new PortMonitor(false),
+				new Iec104DataLinkOptions(StationType.Secondary, false, 2000, 15, 10, 20, 12, 8), false, 5000, 2, 2, 3, null).Protocol.GetType().Name);
 		}
 
 		[Fact]
