@@ -70,7 +70,7 @@ namespace Protocols.Communication
 
         /// <summary>
         /// One lock serialises stream access among Send, Receive, the completion routines and
-        /// Disconnect. Connect runs outside it, but for the reconnect that Send makes.
+        /// Disconnect. Connect itself runs outside it.
         /// </summary>
         private object LockObject { get; set; }
 
@@ -242,18 +242,15 @@ namespace Protocols.Communication
 			// If we are not initialized, then we probably are in a race condition
 			// with Camera. ie, camera pulled the rug from underneath us, or the vice versa.
 			// in this case, just recreate the rug.
-			// The check and the reconnect run under the lock, so a completion's Shutdown cannot
-			// null the client between them and two Sends cannot both reconnect.
-			lock (LockObject)
+			// The client is read once, so a completion's Shutdown cannot null it between the checks.
+			TcpClient client = TcpClient;
+			if (client == null || !client.Connected)
 			{
-				if (TcpClient == null || !TcpClient.Connected)
+				// This reconnects with the address, port and family stored by the last Connect
+				// call. When it fails, Send reports false and nothing is written.
+				if (!Connect(ConnectionAddress, Port, IpV6, false))
 				{
-					// This reconnects with the address, port and family stored by the last Connect
-					// call. When it fails, Send reports false and nothing is written.
-					if (!Connect(ConnectionAddress, Port, IpV6, false))
-					{
-						return (false);
-					}
+					return (false);
 				}
 			}
 

@@ -163,14 +163,13 @@ namespace Protocols.Communication
 
       // A dropped or never-opened connection is reopened here with the stored names, address and
       // port before writing.
-      lock (LockObject)
+      // The client is read once, so a completion's Shutdown cannot null it between the checks.
+      TcpClient client = TcpClient;
+      if (client == null || client.Connected == false)
       {
-        if (TcpClient == null || TcpClient.Connected == false)
-        {
-          if (Connect(ClientCertificateName, ServerCertificateName,
-              ConnectionAddress, Port, IpV6, false) == false)
-            return false;
-        }
+        if (Connect(ClientCertificateName, ServerCertificateName,
+            ConnectionAddress, Port, IpV6, false) == false)
+          return false;
       }
 
       lock (LockObject)
