@@ -50,8 +50,8 @@ namespace Protocols.Dnp3.SaV5
 
                 case Dnp3AppSaV5StateEvent.KeyStatusOk:
                     // On success the session key change count is raised while the unexpected
-                    // message and rekey-due-to-failure counters are reset. The timer is then cancelled and the
-                    // channel goes idle before the new key is applied.
+                    // message and rekey-due-to-failure counters are reset. The timer is then
+                    // cancelled and the channel goes idle before the new key is applied.
                     channel.DoStatisticsIncrement(Dnp3SecurityStatistics.SessionKeyChanges);
                     channel.DoStatisticsReset(Dnp3SecurityStatistics.UnexpectedMessages);
                     channel.DoStatisticsReset(Dnp3SecurityStatistics.RekeysAuthenticationFailure);
