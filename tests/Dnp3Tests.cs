@@ -411,6 +411,47 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ConfirmedDataAnsweredWithANackIsConfirmedOnlyByTheAckToItsResend()
+		{
+			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			BlockingCollection<byte> controls = new BlockingCollection<byte>();
+			// The station acknowledges each reset, refuses the first user data with a Nack (DFC clear)
+			// and acknowledges the resent data.
+			Task.Run(() =>
+			{
+				using (System.Net.Sockets.Socket socket = listener.AcceptSocket())
+					for (byte[] buffer = new byte[292]; socket.Receive(buffer) > 0; )
+					{
+						controls.Add(buffer[3]);
+						socket.Send(LinkFrame((byte)(controls.Count == 2 ? 0x01 : 0x00), 1024, 1, new byte[0]));
+					}
+			});
+			PortMonitor masterPort = new PortMonitor(false);
+			Dnp3DataLink master = new Dnp3DataLink(new Dnp3DataLinkOptions(StationType.Primary, false, 2000, true, true, true, 0, 1, 1024, false));
+			BlockingCollection<ProtocolDataEventArgs> confirms = new BlockingCollection<ProtocolDataEventArgs>();
+			master.ReceiveConfirmHandler += (s, e) => confirms.Add(e);
+			try
+			{
+				Assert.True(master.ConnectProtocol(masterPort));
+				Assert.True(masterPort.ConnectStream("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, false, false));
+				Assert.True(master.Send(DLFunction.ReqUserDataConfirm, Data(new byte[] { 0xC0, 0xC0, 0x01 }), null));
+				// Reset, data (Nack), reset again, the data resent.
+				SpinWait.SpinUntil(() => controls.Count == 4, 5000);
+				Thread.Sleep(300);
+				Assert.Equal(new[] { 0, 3, 0, 3 }, controls.Select(c => c & 0x0F));
+				// One confirm for each reset's Ack and one for the data's: none for the Nack.
+				Assert.Equal(3, confirms.Count);
+			}
+			finally
+			{
+				master.DisconnectProtocol(masterPort);
+				masterPort.Disconnect(true);
+				listener.Stop();
+			}
+		}
+
+		[Fact]
 		public void AesKeyWrapMatchesRfc3394AndRejectsATamperedWrap()
 		{
 			AesKeyWrap wrap = new AesKeyWrap(Hex("000102030405060708090A0B0C0D0E0F"));

@@ -51,9 +51,8 @@ namespace Protocols.Dnp3
 				dataLink.ResetRetry();
 				dataLink.StartTimer();
 				dataLink.ChangeState(PrimaryStateResetLinkWait2.Instance);
-				// The confirm is reported before the reset goes out, and the held data is resent
-				// once the second reset wait receives its Ack.
-				dataLink.DoConfirmReceived(dataLinkDnp, null, startTime, endTime, context);
+				// A Nack confirms nothing: the held data is resent once the second reset wait
+				// receives its Ack, and that data's own Ack is its confirm.
 				dataLink.SendResetLinks();
 			}
 			else
