@@ -146,7 +146,14 @@ namespace Tests
 			// Step position: VTI value -5 with the transient bit (kept in quality bit 8 by the
 			// builder) and QDS invalid.
 			new Case(TypeIdentification.M_ST_NA_1, 0x03, false, 2, Point(-5, 7, 0x180)),
+			// End of initialization: its COI; test command: its pattern, both kept in quality.
+			new Case(TypeIdentification.M_EI_NA_1, 0x04, false, 1, Value(new AseTypeData(), 2)),
+			new Case(TypeIdentification.C_TS_NA_1, 0x06, false, 2, Value(new AseTypeData(), 0xAA55)),
+			// The measured sequence (type 137): values, then the quality and time after the last.
+			new Case(Sequence, 0x03, true, 10, Timed(Value(new AseTypeData(-300L), 0x80), TimeQualifiers.Invalid)),
 		};
+
+		private const TypeIdentification Sequence = (TypeIdentification)137;
 
 		[Theory]
 		[InlineData(false, 1, 1, 1)]
@@ -197,6 +204,21 @@ namespace Tests
 				}
 			}
 			Assert.True(errors.Count == 0, string.Join("\n", errors));
+		}
+
+		[Fact]
+		public void MeasuredSequenceOverSeveralAsdusEndsEachWithQualityAndTime()
+		{
+			object application = Application(false, 1, 2, 3);
+			IecAPObjectCollection collection = new IecAPObjectCollection();
+			collection.AddRange(Enumerable.Range(0, 120).Select(i => new IecAPObject(Timed(Value(new AseTypeData(i - 60L), 0x80), 0), 100 + (uint)i)));
+			List<IecAPObject> parsed = new List<IecAPObject>();
+			// 118 values fill the first ASDU of 248 octets, the other two go in a second.
+			object[] args = { Sequence, new Vsq(true, 120), new Cot(3), (byte)0, 0x125Au, collection };
+			for (object data = Call(application, "BuildApplication", args); data != null; data = Call(application, "BuildNextApplication", args))
+				parsed.AddRange(((ApplicationIec)Call(application, "ParseApplication", new DataLinkIec101(), data)).ApplicationObjects);
+			Assert.Equal(collection.Select(o => o.Address), parsed.Select(o => o.Address));
+			Assert.Equal(collection.Select(o => (long)o.Data), parsed.Select(o => (long)o.Data));
 		}
 
 		[Fact]

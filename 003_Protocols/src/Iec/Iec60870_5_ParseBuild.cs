@@ -1006,9 +1006,11 @@ namespace Protocols.Iec
                                 return applicationObjects;
                             }
 
-                            var valueData = applicationData.ParseInt16Data(ref position);
+                            // The test pattern is kept in DataQuality, as for C_TS_TA_1.
+                            var testPattern = applicationData.ParseUInt16Data(ref position);
 
-                            pointData = new AseTypeData((long)valueData);
+                            pointData = new AseTypeData();
+                            pointData.DataQuality = testPattern;
                             applicationObjects.Add(new IecAPObject(pointData, address));
                         }
                         break;
@@ -1309,7 +1311,7 @@ namespace Protocols.Iec
                                 return applicationObjects;
                             }
 
-                            applicationData.ParseInt16Data(ref position);
+                            pointData = new AseTypeData((long)applicationData.ParseInt16Data(ref position));
 
                             // The quality and time are checked and read only at the last element
                             // of the ASDU.
@@ -1325,7 +1327,7 @@ namespace Protocols.Iec
                                 pointData.TimestampQuality = timeQuality;
                             }
 
-                            pointData = new AseTypeData();
+                            applicationObjects.Add(new IecAPObject(pointData, address));
                         }
                         break;
 
@@ -2185,15 +2187,15 @@ namespace Protocols.Iec
 
                     case TypeIdentification.M_EI_NA_1: // End of initialization
                         {
-                            // End of initialization reserves space for the address only, and only
-                            // the address is written.
-                            if (!applicationData.SpaceAvailable(objAddress, maxSize))
+                            if (!applicationData.SpaceAvailable(objAddress + 1, maxSize))
                             {
                                 return applicationData;
                             }
 
                             if (numObjects == 0 || !sq)
                                 applicationData.BuildData(address, objAddress);
+
+                            applicationData.BuildUInt8Data((byte)quality); // coi
                         }
                         break;
 
@@ -2537,10 +2539,11 @@ namespace Protocols.Iec
 
                             applicationData.BuildInt16Data((short)(long)data);
 
-                            // The comparison is with the whole collection, not with this ASDU.
-                            // Quality and time follow only the value of the collection's last
-                            // object.
-                            if (numObjects + 1 >= applicationObjects.Count)
+                            // Quality and time follow the value of this ASDU's last object: the
+                            // collection's last, the 127th, or one after which the next element
+                            // would not fit.
+                            if (Index + 1 >= applicationObjects.Count || numObjects + 1 >= 127
+                                || !applicationData.SpaceAvailable((sq ? 0 : ObjectAddressSize) + 10, maxSize))
                             {
                                 applicationData.BuildUInt8Data((byte)quality);
 
