@@ -114,17 +114,23 @@ namespace Tests
 			PortMonitor client = new PortMonitor(false);
 			ByteProtocol onServer = new ByteProtocol(server);
 			ByteProtocol onClient = new ByteProtocol(client);
+			PortMonitor first = new PortMonitor(false);
 			AutoResetEvent accepted = new AutoResetEvent(false);
-			server.ConnectionAcceptedHandler += (s, e) => accepted.Set();
+			int accepts = 0;
+			// A subscriber that throws on the first accept leaves the server taking the next client.
+			server.ConnectionAcceptedHandler += (s, e) => { accepted.Set(); if (Interlocked.Increment(ref accepts) == 1) throw new InvalidOperationException("a failing subscriber"); };
 			try
 			{
 				Assert.True(server.ListenStream(port, false));
+				Assert.True(first.ConnectStream("127.0.0.1", port, false, false));
+				Assert.True(accepted.WaitOne(5000));
 				Assert.True(client.ConnectStream("127.0.0.1", port, false, false));
 				Assert.True(accepted.WaitOne(5000));
 				SendBothWays(server, client, onServer, onClient);
 			}
 			finally
 			{
+				first.Disconnect(true);
 				client.Disconnect(true);
 				server.Disconnect(true);
 			}

@@ -213,8 +213,8 @@ namespace Protocols.Communication
             {
                Console.WriteLine("Exception in TcpIPServerAsynch.ErrorHandler: {0}\n\r" +
                     " {1}",innerException.Message,innerException.StackTrace);
-                // Rethrown after logging, so a failing subscriber's exception reaches the caller.
-                throw;
+                // Not rethrown: the callers run on accept and handshake callbacks of the thread
+                // pool, where an exception would end the process.
             }
         }
 
@@ -232,7 +232,6 @@ namespace Protocols.Communication
             {
                 Console.WriteLine("Exception in TcpIPServerAsynch.AcceptHandler: {0}\n\r" +
                     " {1}", innerException.Message, innerException.StackTrace);
-                throw;
             }
         }  
 
