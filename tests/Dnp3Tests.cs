@@ -143,6 +143,29 @@ namespace Tests
 			Assert.Equal(Hex("C6818002" + "02011702" + "0381" + "0481"), eventResponse);
 			Assert.Equal(new ulong[] { 1, 1 }, Parse(eventResponse).ApplicationObjects[0].PointDataVector.Select(p => (ulong)p.PointData));
 
+			// Packed inputs over more than one octet keep each point's index (g1v1 3-12, g3v1 0-4).
+			DnpAPObject packed = new DnpAPObject(APObjectType.Binary, 1, APQualifier.SS8, 3, 12);
+			for (uint i = 3; i <= 12; i++)
+				packed.PointDataVector.Add(Point(i, new AseTypeData(new DigitalData(i % 2), 1)));
+			DnpAPObject doubles = new DnpAPObject(APObjectType.Binary2, 1, APQualifier.SS8, 0, 4);
+			for (uint i = 0; i <= 4; i++)
+				doubles.PointDataVector.Add(Point(i, new AseTypeData(new DigitalData(i % 4), 2)));
+			var packedParsed = Parse(Build(APFunction.Response, 8, packed, doubles)).ApplicationObjects;
+			Assert.Equal(packed.PointDataVector.Select(p => p.PointId.PointId), packedParsed[0].PointDataVector.Select(p => p.PointId.PointId));
+			Assert.Equal(packed.PointDataVector.Select(p => (ulong)p.PointData), packedParsed[0].PointDataVector.Select(p => (ulong)p.PointData));
+			Assert.Equal(doubles.PointDataVector.Select(p => p.PointId.PointId), packedParsed[1].PointDataVector.Select(p => p.PointId.PointId));
+
+			// 16-bit counters with time (g21v6, g22v6, g23v6): index, flags, two value octets, six time octets.
+			foreach (APObjectType group in new[] { APObjectType.FrozenCounter, APObjectType.BinaryCounterException, APObjectType.FrozenCounterException })
+			{
+				DnpAPObject counters = new DnpAPObject(group, 6, APQualifier.SF18, 2, 0);
+				counters.PointDataVector.Add(Point(3, new AseTypeData(0x1234L, 0x01UL)));
+				counters.PointDataVector.Add(Point(4, new AseTypeData(0xBEEFL, 0x21UL)));
+				byte[] built = Build(APFunction.Response, 9, counters);
+				Assert.Equal(8 + 2 * 10, built.Length);
+				Assert.Equal(new ulong[] { 0x1234, 0xBEEF }, Parse(built).ApplicationObjects[0].PointDataVector.Select(p => (ulong)p.PointData));
+			}
+
 			// A device attribute string comes back as it went, a letter beyond ASCII too.
 			DnpAPObject name = new DnpAPObject(APObjectType.DeviceAttribute, 252, APQualifier.SS8, 0, 0);
 			name.PointDataVector.Add(new AsePointData(new AseObjectId(), PointType.Unknown, "Zürich"));

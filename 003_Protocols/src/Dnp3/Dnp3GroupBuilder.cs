@@ -1017,8 +1017,7 @@ namespace Protocols.Dnp3
           tempUint16 = (ushort)(ulong)apObject.PointDataVector[objectIdx].PointData;
           tempFlags = (byte)apObject.PointDataVector[objectIdx].PointData.DataQuality; 
           objectData.BuildUInt8Data(tempFlags);
-          // The 16-bit value is written through BuildUInt32Data.
-          objectData.BuildUInt32Data(tempUint16);
+          objectData.BuildUInt16Data(tempUint16);
           BuildApplicationDateTime(objectData, apObject.PointDataVector[objectIdx].PointData);
           break;
         }
@@ -1108,8 +1107,7 @@ namespace Protocols.Dnp3
           tempUint16 = (ushort)(ulong)apObject.PointDataVector[objectIdx].PointData;
           tempFlags = (byte)apObject.PointDataVector[objectIdx].PointData.DataQuality; 
           objectData.BuildUInt8Data(tempFlags);
-          // The 16-bit value is written through BuildUInt32Data, as in group 21.
-          objectData.BuildUInt32Data(tempUint16);
+          objectData.BuildUInt16Data(tempUint16);
           BuildApplicationDateTime(objectData, apObject.PointDataVector[objectIdx].PointData);
           break;
         }
@@ -1176,8 +1174,7 @@ namespace Protocols.Dnp3
           tempUint16 =(ushort)(ulong)apObject.PointDataVector[objectIdx].PointData;
           tempFlags = (byte)apObject.PointDataVector[objectIdx].PointData.DataQuality;
           objectData.BuildUInt8Data(tempFlags);
-          // The 16-bit value is written through BuildUInt32Data, as in groups 21 and 22.
-          objectData.BuildUInt32Data(tempUint16);
+          objectData.BuildUInt16Data(tempUint16);
           BuildApplicationDateTime(objectData, apObject.PointDataVector[objectIdx].PointData);
           break;
         }

@@ -369,6 +369,8 @@ namespace Protocols.Dnp3
                         digitalInputs >>= 1;
                         objectId.PointId++;
                     }
+                    // The caller steps past the last point, as it does past objectIdx.
+                    objectId.PointId--;
                     objectIdx += numPoints - 1;
                     break;
                 case 2:
@@ -436,6 +438,7 @@ namespace Protocols.Dnp3
                         doubleInputs >>= 2;
                         objectId.PointId++;
                     }
+                    objectId.PointId--;
                     objectIdx += numPoints - 1;
                     break;
                 case 2:
