@@ -267,11 +267,24 @@ namespace Tests
 		public void SaV5SymmetricUpdateKeyChangeGivesTheNewUserTheSameUpdateKeyOnBothEnds()
 		{
 			string options = V5 + " --authority 000102030405060708090A0B0C0D0E0F";
-			using (SaPair pair = new SaPair(options, options))
+			foreach (bool authority in new[] { false, true })
+			using (SaPair pair = new SaPair(options, authority ? options : V5))
 			{
 				List<Dnp3TaskDescription> tasks = Dnp3Authentication.UpdateKeyChange(CommandLine.Parse("dnp3 master tcp:127.0.0.1:1 --change-user alice".Split(' '))).ToList();
+				List<ApplicationDnp3> answers = new List<ApplicationDnp3>();
 				foreach (Dnp3TaskDescription task in tasks)
-					Dnp3Authentication.TakeUserNumber(pair.Request(task.ApplicationFunction, (DnpApplicationGroupCollection)task.ApplicationGroups.Clone()), tasks);
+				{
+					answers.Add(pair.Request(task.ApplicationFunction, (DnpApplicationGroupCollection)task.ApplicationGroups.Clone()));
+					Dnp3Authentication.TakeUserNumber(answers.Last(), tasks);
+				}
+				if (!authority)
+				{
+					// An outstation without the authority's key refuses the user status change and the new key.
+					Assert.True(SaPair.Has(answers[0], APObj120Var.Error) && SaPair.Has(answers[2], APObj120Var.Error), "no g120v7");
+					Assert.Empty(pair.OutstationSa.AsymmetricKeys.Users.Where(u => u.UserName == "alice"));
+					Assert.Equal(0u, pair.OutstationSa.Counted(Dnp3SecurityStatistics.UpdateKeyChanges));
+					continue;
+				}
 				// User status change (null response), update key change request and reply, the wrapped key with the master's confirmation, the outstation's.
 				Assert.Equal(new[] { "M10", "M11", "S12", "M13", "M15", "S15" }, pair.G120().Where(v => int.Parse(v.Substring(1)) >= 10));
 				Assert.Equal(2, pair.OutstationSa.AsymmetricKeys.Users.Single(u => u.UserName == "alice").User);

@@ -2093,10 +2093,18 @@ namespace Protocols.Dnp3
                             signedMessage.BuildByteVectorData(auth.UserRoleInfo.Name);
                             if (this.AuthenticationSymmetricKeyState != null)
                             {
+                                // Without the authority's key (rtu 0, user 0) the change cannot be
+                                // checked, and is refused.
+                                Dnp3UpdateKey authorityKey = this.AuthenticationSymmetricKeyState.GetUpdateKey(0, 0);
+                                if (authorityKey == null)
+                                {
+                                    auth.AuthenticationValid = false;
+                                    break;
+                                }
                                 ushort sourceAddress = (ushort)(auth.UserRoleInfo.Operation == Dnp.UserStatusOperation.Add ? 0 : this.AuthenticationOptions.User);
                                 ByteVector mac = new ByteVector(Dnp3GroupParserBuilder.BuildMac(
                                     Dnp3GroupParserBuilder.MacKeyChangeMethod(auth.KeyChangeMethod), network, Dnp.AuthenticationVersion.V5,
-                                    this.AuthenticationSymmetricKeyState.GetUpdateKey(0, 0).DecryptUpdateKey(), 
+                                    authorityKey.DecryptUpdateKey(), 
                                     Dnp3GroupParserBuilder.BuildIv((ushort)objectId.RtuId, sourceAddress, auth.SequenceNumber, 0),
                                     signedMessage.ToByteArray()));
                                 auth.AuthenticationValid = auth.UserRoleInfo.Certificate.Items.Equals(mac.Items);
@@ -2192,8 +2200,12 @@ namespace Protocols.Dnp3
                             case Dnp.KeyChangeMethod.Sym_3:
                             case Dnp.KeyChangeMethod.Sym_5:
                             case Dnp.KeyChangeMethod.Sym_4:
-                                AesKeyWrap transportEncrypt = new AesKeyWrap(AuthenticationSymmetricKeyState.GetUpdateKey(0, 0).DecryptUpdateKey());
-                                updateKeyData = transportEncrypt.KeyUnwrap(AuthenticationState.EncryptedUpdateKey.Items.ToArray());
+                                Dnp3UpdateKey authorityKey = AuthenticationSymmetricKeyState.GetUpdateKey(0, 0);
+                                if (authorityKey != null)
+                                {
+                                    AesKeyWrap transportEncrypt = new AesKeyWrap(authorityKey.DecryptUpdateKey());
+                                    updateKeyData = transportEncrypt.KeyUnwrap(AuthenticationState.EncryptedUpdateKey.Items.ToArray());
+                                }
                                 break;
                             case Dnp.KeyChangeMethod.Asym_67:
                             case Dnp.KeyChangeMethod.Asym_68:
