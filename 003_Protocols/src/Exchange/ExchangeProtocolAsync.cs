@@ -82,10 +82,10 @@ namespace Protocols.Exchange
         public override bool SendRequest(TSExchange exchange, int position, 
             object context)
         {
-            // The word is built under the lock because Components and the protocol engine are
+            // The word is built under the protocol engine's lock because it and Components are
             // shared by every device on the port; the send itself happens outside the lock.
             AseBitArray ba;
-            lock (this)
+            lock (Protocol)
             {
                 ba = Protocol.BuildExchangeWord(exchange, (uint)position, 
                     MessageDirection.MasterSlave, Components, 
@@ -135,7 +135,7 @@ namespace Protocols.Exchange
             int position, object context)
         {
             AseBitArray ba;
-            lock (this)
+            lock (Protocol)
             {
                 // Responses are built from LastRequestValues rather than a fresh collection, so
                 // they echo the values of the most recently parsed request; that field must be set
@@ -205,7 +205,7 @@ namespace Protocols.Exchange
                 // the application timeout; they are resumed only when a message is produced.
                 ProtocolTimer.SuspendTimers();
                 args.Handled = true;
-                lock (this)
+                lock (Protocol)
                 {
                     // Parsing may advance exchange and position through the ref arguments, which
                     // is why they are written back into aState below.
@@ -336,7 +336,7 @@ namespace Protocols.Exchange
                 TSExchangeMessage m = null;
                 ProtocolTimer.SuspendTimers();
                 args.Handled = true;
-                lock (this)
+                lock (Protocol)
                 {
                     // EndOfMessage tells the parser whether it may give up on a short word or
                     // should report how many words it still needs through numParsed.

@@ -27,9 +27,9 @@ namespace Protocols.Exchange
         public override bool SendRequest(TSExchange exchange, int position, object context)
         {
             AseBitArray data;
-            // Building and parsing lock on this instance so the shared protocol and components are
-            // never used by two threads at once.
-            lock (this)
+            // Building and parsing lock on the shared protocol, so it and the components are never
+            // used by two threads at once, even by two devices on one port.
+            lock (Protocol)
             {
                 data = this.Protocol.BuildExchangeRaw(exchange, (uint) position, 
                     MessageDirection.MasterSlave, this.Components, 
@@ -54,7 +54,7 @@ namespace Protocols.Exchange
         public override bool SendResponse(TSExchange exchange, int position, object context)
         {
             AseBitArray data;
-            lock (this)
+            lock (Protocol)
             {
                 data = this.Protocol.BuildExchangeRaw(exchange, (uint) position, 
                     MessageDirection.SlaveMaster, this.Components, this.LastRequestValues);
@@ -108,7 +108,7 @@ namespace Protocols.Exchange
                     int pos = 0;
                     TSExchangeMessage message = null;
                     e.Handled = true;
-                    lock (this)
+                    lock (Protocol)
                     {
                         // Parsing may advance the exchange and the position, and the new values
                         // are written back into the state afterwards.
@@ -196,7 +196,7 @@ namespace Protocols.Exchange
                     // timeout cannot fire halfway through a reception.
                     ProtocolTimer.SuspendTimers();
                     e.Handled = true;
-                    lock (this)
+                    lock (Protocol)
                     {
                         message = this.Protocol.ParseExchangeRaw(eData, e.EndOfMessage, ref exchange, ref position, 
                             direction, this.Components, ref pos);
