@@ -95,7 +95,8 @@ namespace Tests
 				File.WriteAllBytes(Path.Combine(folder, "2"), Bytes(100));
 				File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a name of file");
 				Iec60870_5_DirectoryBrowser browser = new Iec60870_5_DirectoryBrowser(1, 1, 0, Options(), false, 15000, 2, 2, 3, Output.Lan(Line(port)));
-				IecAPObjectCollection entries = Within(() => { IecAPObjectCollection read = browser.ReadDirectory(); browser.Close(); return read; });
+				// A second read lists the directory anew, without the entries of the first.
+				IecAPObjectCollection entries = Within(() => { browser.ReadDirectory(); IecAPObjectCollection read = browser.ReadDirectory(); browser.Close(); return read; });
 				Assert.Equal(new[] { "file 2 length 100 status 0 time", "file 5 length 700 status 0 LFD time" },
 					entries.Select(e => IecFileJobs.Entry(e).Substring(0, IecFileJobs.Entry(e).IndexOf(" time") + 5)));
 				DateTime written = File.GetLastWriteTime(Path.Combine(folder, "5"));

@@ -169,6 +169,8 @@ public class Iec60870_5_DirectoryBrowser
         // The event is reset before any request goes out so a completion signalled by an earlier
         // operation cannot release this wait early.
         FileOpComplete.Reset();
+        // Each read lists the directory anew; the collection an earlier read returned is kept.
+        ApObjects = new IecAPObjectCollection();
 
         // A serial link has no start handshake, so the directory call goes out at once; over TCP
         // the call is sent only after the station confirms StartDT.
