@@ -157,15 +157,18 @@ namespace Tests
 			{
 				File.WriteAllBytes(Path.Combine(folder, "3"), Bytes(1200));
 				station.Corrupt = corrupt;
+				Stream stream = null;
 				IOException e = Within(() => Assert.Throws<IOException>(() =>
 				{
 					// File 4 is missing; file 3 comes with a wrong checksum.
-					using (Stream stream = new Iec60870_5_FileStream(1, 1, corrupt == BadChecksum.None ? (FileNames)4 : (FileNames)3,
+					using (stream = new Iec60870_5_FileStream(1, 1, corrupt == BadChecksum.None ? (FileNames)4 : (FileNames)3,
 						FileMode.Open, FileAccess.Read, FileShare.None, Options(), false, 15000, 2, 2, 3, Output.Lan(Line(port))))
 						stream.CopyTo(Stream.Null);
 				}));
 				Assert.Equal(corrupt == BadChecksum.None ? Text("OpenError", FileStatus.FileNotFound) : Text("ReadError", FileStatus.Success), e.Message);
 				Assert.True(station.Closed.WaitOne(5000), "the stream did not close its connection");
+				// A stream closed already closes again without a throw.
+				stream?.Close();
 			});
 		}
 	}

@@ -486,9 +486,10 @@ namespace Protocols.Streams
 
         public override void Close()
         {
+            // Closed already, or by an I/O error: nothing is left to close.
             if (IecMonitor == null)
             {
-                throw new IOException(ProtocolStrings.StreamClosed);
+                return;
             }
 
             // A written file ends with its last section, unless a section failed; the monitor closes either way.
