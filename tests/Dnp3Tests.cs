@@ -388,19 +388,20 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ConfirmedDataAnsweredWithAnUnusedSecondaryFunctionCountsAsConfirmedOnce()
+		public void ConfirmedDataAnsweredWithAnUnusedSecondaryFunctionCountsAsConfirmedOnceAndANackAsNone()
 		{
 			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 			listener.Start();
 			BlockingCollection<byte> controls = new BlockingCollection<byte>();
-			// The station acknowledges a reset, and answers user data with secondary function 4.
+			// The station acknowledges each reset, answers the first two user data with secondary
+			// function 4, refuses the third with a Nack (DFC clear) and acknowledges its resend.
 			Task.Run(() =>
 			{
 				using (System.Net.Sockets.Socket socket = listener.AcceptSocket())
 					for (byte[] buffer = new byte[292]; socket.Receive(buffer) > 0; )
 					{
 						controls.Add(buffer[3]);
-						socket.Send(LinkFrame((byte)(buffer[3] == 0xC0 ? 0x00 : 0x04), 1024, 1, new byte[0]));
+						socket.Send(LinkFrame((byte)(controls.Count == 2 || controls.Count == 3 ? 0x04 : controls.Count == 4 ? 0x01 : 0x00), 1024, 1, new byte[0]));
 					}
 			});
 			PortMonitor masterPort = new PortMonitor(false);
@@ -413,58 +414,20 @@ namespace Tests
 			{
 				Assert.True(master.ConnectProtocol(masterPort));
 				Assert.True(masterPort.ConnectStream("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, false, false));
-				// The first data is confirmed after the reset's own confirm, the second at once.
-				foreach (int expected in new[] { 2, 1 })
+				// The first data is confirmed after the reset's own confirm, the second at once, the third
+				// after the confirm of the reset that follows its Nack.
+				foreach (int expected in new[] { 2, 1, 2 })
 				{
 					Assert.True(master.Send(DLFunction.ReqUserDataConfirm, Data(new byte[] { 0xC0, 0xC0, 0x01 }), null));
 					for (int i = 0; i < expected; i++)
 						Assert.True(confirms.TryTake(out ProtocolDataEventArgs e, 5000), "no confirm");
 				}
 				Thread.Sleep(300);
+				Assert.Empty(confirms);
 				Assert.Empty(errors);
-				// The link stays reset: the second data goes out without a second reset.
-				Assert.Equal(new byte[] { 0xC0, 0xF3, 0xD3 }, controls.ToArray());
-			}
-			finally
-			{
-				master.DisconnectProtocol(masterPort);
-				masterPort.Disconnect(true);
-				listener.Stop();
-			}
-		}
-
-		[Fact]
-		public void ConfirmedDataAnsweredWithANackIsConfirmedOnlyByTheAckToItsResend()
-		{
-			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			listener.Start();
-			BlockingCollection<byte> controls = new BlockingCollection<byte>();
-			// The station acknowledges each reset, refuses the first user data with a Nack (DFC clear)
-			// and acknowledges the resent data.
-			Task.Run(() =>
-			{
-				using (System.Net.Sockets.Socket socket = listener.AcceptSocket())
-					for (byte[] buffer = new byte[292]; socket.Receive(buffer) > 0; )
-					{
-						controls.Add(buffer[3]);
-						socket.Send(LinkFrame((byte)(controls.Count == 2 ? 0x01 : 0x00), 1024, 1, new byte[0]));
-					}
-			});
-			PortMonitor masterPort = new PortMonitor(false);
-			Dnp3DataLink master = new Dnp3DataLink(new Dnp3DataLinkOptions(StationType.Primary, false, 2000, true, true, true, 0, 1, 1024, false));
-			BlockingCollection<ProtocolDataEventArgs> confirms = new BlockingCollection<ProtocolDataEventArgs>();
-			master.ReceiveConfirmHandler += (s, e) => confirms.Add(e);
-			try
-			{
-				Assert.True(master.ConnectProtocol(masterPort));
-				Assert.True(masterPort.ConnectStream("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, false, false));
-				Assert.True(master.Send(DLFunction.ReqUserDataConfirm, Data(new byte[] { 0xC0, 0xC0, 0x01 }), null));
-				// Reset, data (Nack), reset again, the data resent.
-				SpinWait.SpinUntil(() => controls.Count == 4, 5000);
-				Thread.Sleep(300);
-				Assert.Equal(new[] { 0, 3, 0, 3 }, controls.Select(c => c & 0x0F));
-				// One confirm for each reset's Ack and one for the data's: none for the Nack.
-				Assert.Equal(3, confirms.Count);
+				// The link stays reset: the second data goes out without a second reset; the Nack resets it.
+				Assert.Equal(new[] { 0, 3, 3, 3, 0, 3 }, controls.Select(c => c & 0x0F));
+				Assert.Equal(new byte[] { 0xC0, 0xF3, 0xD3 }, controls.Take(3));
 			}
 			finally
 			{
